@@ -1,0 +1,13 @@
+using Players.Controls;
+using UnityEngine;
+
+namespace UI.Screens.MainMenuScreen
+{
+    /// <summary>
+    /// Empty CustomButton subclass with no behaviour of its own.
+    /// </summary>
+    public class SwitchControlTabButton : CustomButton
+    {
+        
+    }
+}
