@@ -110,7 +110,8 @@ namespace Rennotra.ProcessManagement
             // leaves it canceled without running the action.
             _task          = Task.Run(() => action(_cancellationTokenSource.Token), _cancellationTokenSource.Token);
             // The continuation runs on the main thread scheduler, so Complete, Kill and the
-            // callbacks touch Unity objects from the main thread only.
+            // callbacks touch Unity objects from the main thread only. It shares the token, so a
+            // Stop on the main thread cancels it while it is still queued instead of waiting on it.
             _continuationTask = _task.ContinueWith(task =>
                 {
                     if (task is { IsFaulted: true })
@@ -132,7 +133,7 @@ namespace Rennotra.ProcessManagement
                         Complete();
                     }
                 },
-                ProcessManager.MainThreadScheduler);
+                _cancellationTokenSource.Token, TaskContinuationOptions.None, ProcessManager.MainThreadScheduler);
         }
 
         /// <summary>
@@ -170,19 +171,17 @@ namespace Rennotra.ProcessManagement
                         lock (_stopLock)
                             if (_stopping) return;
                         
-                        // A canceled task also reaches this branch, and reading Result on it
-                        // throws inside the continuation.
                         Complete((task as Task<TResult> ).Result);
                     }
                 },
-                ProcessManager.MainThreadScheduler);
+                _cancellationTokenSource.Token, TaskContinuationOptions.None, ProcessManager.MainThreadScheduler);
         }
 
         void Complete(object result = null)
         {
-            // Stop runs before OnComplete; it clears the task and coroutine references and fires
-            // OnStop if one is set, so a job that finishes normally with both callbacks registered
-            // gets both.
+            // Stop runs before OnComplete and clears the task and coroutine references; OnStop is
+            // dropped first, since it is only for a job that is actively terminated.
+            OnStop = null;
             Stop();
             _processManager.Release(_handle, kill: false);
             if (OnComplete == null) return;
@@ -258,7 +257,8 @@ namespace Rennotra.ProcessManagement
                     }
                     catch (Exception ex)
                     {
-                        Debug.LogError(
+                        // A continuation that Stop canceled before it ran is no fault.
+                        if (!_continuationTask.IsCanceled) Debug.LogError(
                             $"[P] {_handle.Name} continuation threw an exception: {ex}");
                     }
                 }
@@ -287,9 +287,8 @@ namespace Rennotra.ProcessManagement
         }
 
         /// <summary>
-        /// All routines are started together in the same frame and run side by side; the sequence
-        /// ends once every one has finished or thrown. For example, with 3 routines the counter
-        /// goes 3, 2, 1, 0 before Complete is called.
+        /// The routines run one after another, each started once the one before it has finished or
+        /// thrown. For example, with 3 routines the counter goes 3, 2, 1, 0 before Complete is called.
         /// </summary>
         IEnumerator ProcessSequence(params IEnumerator[] routines)
         {
@@ -300,6 +299,7 @@ namespace Rennotra.ProcessManagement
                 var runningCoroutine = _processManager.StartCoroutine(Sequentialize(routine));
                 if (runningCoroutine != null)
                     _coroutines.Add(runningCoroutine);
+                yield return runningCoroutine;
             }
 
             while (remainingRoutines > 0) yield return null;
