@@ -17,7 +17,7 @@ using UnityEngine.InputSystem.DualShock;
 using UnityEngine.InputSystem.XInput;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
-using static UnityEngine.InputSystem.InputAction;
+using CallbackContext = UnityEngine.InputSystem.InputAction.CallbackContext;
 
 /// <summary>
 /// One lobby slot bound to a player index; tracks joined and ready state and drives the info,

@@ -1,7 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using CodeBase.Constants;
-using CodeBase.Gameplay.VFX.Cameras;
 
 /// <summary>
 /// Base for timed animations run as a coroutine. Subclasses apply the progress value in Update or

@@ -1,15 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Core.Constants;
-using Core.Interfaces.Environment;
 using Data.Repositories.FishRepository;
 using Data.Repositories.FishRepository.Entities;
-using Environment.Elements;
 using Environment.FX;
-using Environment.Waters;
 using Rennotra.ProcessManagement;
-using General;
 using Interfaces;
 using UI.PerPlayerUI;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Data;
-using Data.LevelMaps;
 using Data.Trackers;
 using DG.Tweening;
 using Rennotra.ProcessManagement;

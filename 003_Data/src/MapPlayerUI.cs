@@ -6,7 +6,6 @@ using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 using Sirenix.OdinInspector;
 using TMPro;
-using UI.Windows;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using Rennotra.ProcessManagement;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using Utils;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.AddressableAssets;

@@ -5,7 +5,6 @@ using Core;
 using Data.Repositories.EffectRepository.Effects.Records;
 using Pawns.Behaviours;
 using Sirenix.OdinInspector;
-using SoundManager;
 using UnityEngine;
 using ValueType = Core.ValueType;
 using Time = UnityEngine.Time;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using Utilities;
 
 /// <summary>
 /// Each fixed update finds attackable or interactable targets within attack range and uses the

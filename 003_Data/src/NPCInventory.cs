@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Pawns;
 
 [Serializable]
 public class NPCInventory : PawnInventory

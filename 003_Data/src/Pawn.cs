@@ -355,7 +355,7 @@ public class Pawn : LevelElement, IUpdate, IExecutableElement, ILateUpdate, IFix
         Movement.SetMovementType(MovementType.Grounded);
         TogglePhysics(false);
         
-        if(this is Pawns.Player.Player)
+        if(this is Player)
             ((Pawns.Player.PlayerActions)Actions).ExitNearbyInteractionsExceptMountable();
     }
 

@@ -117,7 +117,7 @@ public class PawnActions : PawnComponent
     {
         actionAvailable = true;
         
-        if (Pawn is Pawns.Player.Player player)
+        if (Pawn is Player player)
         {
             player.Actions.ComboAction = false;
             player.Actions.AcceptingCombo = false;

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Data.Repositories;
+using AbilityRepository = Data.Repositories.AbilityRepository;
 using Rennotra.ProcessManagement;
 using Managers.Effect;
 using Pawns.Player;

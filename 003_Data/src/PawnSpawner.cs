@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Events;
 using Pawns;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Events;
-using Construction = Buildings.Construction;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -8,7 +8,6 @@ using Managers;
 using Managers.Effect;
 using Sirenix.OdinInspector;
 using TMPro;
-using UIScripts;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Events;

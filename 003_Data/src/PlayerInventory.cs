@@ -1,4 +1,5 @@
 using System.Linq;
+using Pawns;
 using Rennotra.ProcessManagement;
 using UnityEngine;
 using UnityEngine.InputSystem;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using VALLALIO.Maps;
 
 /// <summary>
 /// Owns pop-up instances by type and shows queued pop-ups one at a time, stacking sort orders for

@@ -3,20 +3,19 @@ using System.Collections;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Data;
-using Data.LevelScriptableObject;
 using Data.Repositories.EffectRepository.Effects;
 using Data.Repositories.EffectRepository.Effects.Records;
 using Rennotra.ProcessManagement;
 using Interfaces;
 using Managers.Effect;
 using Pawns;
-using Pawns.States;
 using UnityEngine;
 using UnityEngine.Events;
 using static I2.Loc.LocalizationManager;
 using static SaveManager;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
+using Debug = UnityEngine.Debug;
 using ValueType = Core.ValueType;
 
 // note a resource cannot die, and all damage to it is done in units

@@ -1,5 +1,4 @@
 using System;
-using Managers.Achievement;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -2,11 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Sirenix.OdinInspector;
-using CodeBase.Configs;
-using CodeBase.DataSaves;
-using CodeBase.Gameplay.Game;
-using CodeBase.Gameplay.PlayerLogic;
-using CodeBase.Gameplay.EventRecorder;
 using Random = UnityEngine.Random;
 
 [CreateAssetMenu(fileName = "SaveCreator", menuName = "Data/SaveCreator", order = 10001)]

@@ -1,6 +1,5 @@
 using I2.Loc;
 using VALLALIO;
-using VALLALIO.UI.Elements.Timer;
 using TMPro;
 using UI.Elements.Selectable;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using Rennotra.ProcessManagement;
-using Game.Managers;
 using VALLALIO;
 using UI.PerPlayerUI;
 using UnityEngine;

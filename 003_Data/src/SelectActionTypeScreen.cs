@@ -3,7 +3,6 @@ using I2.Loc;
 using InputManagement;
 using VALLALIO;
 using VALLALIO.UI.Elements;
-using VALLALIO.UI.Screen;
 using TMPro;
 using UI.Elements.Selectable;
 using UI.PerPlayerUI;

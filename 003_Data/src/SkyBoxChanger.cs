@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Data.Repositories.LevelRepository.Levels.Records;
 
 /// <summary>
 /// Changes the skybox: a timed transition during gameplay, an immediate override in any other game

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 
 using TMPro;
 
-using CodeBase.UI.ProcessStates;
 
 public class SpriteAssetGenerator : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Consts;
 using Data.Repositories.EffectRepository;
 using DG.Tweening;
 using Managers;

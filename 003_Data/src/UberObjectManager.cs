@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UberUtilities;
-using UberUtilities.Attributes;
 using UnityEngine;
 using UnityEngine.Rendering;
 

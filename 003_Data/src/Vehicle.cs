@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Rennotra.EventSystem;
 using Rennotra.ProcessManagement;
 using Interfaces;
 using UnityEngine;

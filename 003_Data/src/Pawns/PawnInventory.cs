@@ -10,8 +10,6 @@ using Sirenix.OdinInspector;
 
 namespace Pawns
 {
-    using Armors;
-    using Tools;
     using Attributes;
 
     /// <summary>

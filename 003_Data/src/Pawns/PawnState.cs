@@ -1,4 +1,3 @@
-using Pawns.Combat;
 using UnityEngine;
 
 namespace Pawns

@@ -1,4 +1,3 @@
-using Environments.Cameras;
 using UnityEngine;
 
 namespace Environment.FX

@@ -1,11 +1,6 @@
 using Data;
-using Data.Nodes;
 using Data.Trackers;
-using Data.Biome.Entities;
-using Saves.Trackers.Trips;
 using Data.Zones;
-using Data.Repositories.MusicRepository.Entities;
-using Data.Repositories.WorldRepository.Entities;
 using Interfaces;
 using UnityEngine;
 using UnityEngine.Events;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Data.Interfaces;
 using Managers;
-using Pawns.Combat;
 using UnityEngine;
 
 namespace Saves.Player

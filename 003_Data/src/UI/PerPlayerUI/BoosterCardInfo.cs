@@ -33,7 +33,7 @@ namespace UI.PerPlayerUI
       _player = player;
 
       // If TutorialLevel, disable
-      if (_player.Level is World.Tutorial.TutorialLevel)
+      if (_player.Level is global::World.Tutorial.TutorialLevel)
       {
         gameObject.SetActive(false);
         return;
@@ -69,7 +69,7 @@ namespace UI.PerPlayerUI
     /// </summary>
     public void OpenBoosterScreenButton()
     {
-      if (LevelManager.I.CurrentLevel is World.Tutorial.TutorialLevel ||
+      if (LevelManager.I.CurrentLevel is global::World.Tutorial.TutorialLevel ||
           LevelManager.I.CurrentLevel.Index == -2001) return;
       if (!_player.User.TryGetTarget(out var user)) return;
       if (user.PCDeviceType != PCDeviceType.None) return;

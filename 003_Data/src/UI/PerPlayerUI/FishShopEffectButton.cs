@@ -9,7 +9,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Utility.ScriptableObjectReferences;
 
 namespace UI.PerPlayerUI
 {

@@ -1,10 +1,8 @@
 using DG.Tweening;
 using I2.Loc;
-using Mechanics.ApplyEffects;
 using VALLALIO.UI.Elements;
 using TMPro;
 using UI.PerPlayerUI.FishingMinigame;
-using UI.Popups;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;

@@ -56,9 +56,9 @@ namespace UI.PerPlayerUI
 
       // Every listener added here must be removed in Close and in OnPairingScreenOpen, or it keeps
       // firing while the screen is closed.
-      EventManager.Events.RefreshTools[Tools.ToolType.Scythe].AddListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshTools[Tools.ToolType.Hoe].AddListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshTools[Tools.ToolType.Wrench].AddListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[ToolType.Scythe].AddListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[ToolType.Hoe].AddListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[ToolType.Wrench].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshArmors[ArmorType.Chest].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshArmors[ArmorType.Helmet].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.ResourceCountChanged.AddListener(OnResourceCountChanged);
@@ -90,9 +90,9 @@ namespace UI.PerPlayerUI
 
       Player.PlayerCanvas.PauseModule.AddListener();
 
-      EventManager.Events.RefreshTools[Tools.ToolType.Scythe].RemoveListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshTools[Tools.ToolType.Hoe].RemoveListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshTools[Tools.ToolType.Wrench].RemoveListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[ToolType.Scythe].RemoveListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[ToolType.Hoe].RemoveListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[ToolType.Wrench].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshArmors[ArmorType.Chest].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshArmors[ArmorType.Helmet].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.ResourceCountChanged.RemoveListener(OnResourceCountChanged);

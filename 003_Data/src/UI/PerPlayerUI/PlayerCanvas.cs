@@ -1,7 +1,5 @@
-using cepa_lib;
 using DG.Tweening;
 using Rennotra.ProcessManagement;
-using Events.Triggers;
 using I2.Loc;
 using InputManagement;
 using Sirenix.OdinInspector;
@@ -11,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sirenix.Utilities;
 using TMPro;
-using UI.BoosterCards;
 using UI.Elements;
 using UI.Indicators;
 using UnityEngine;

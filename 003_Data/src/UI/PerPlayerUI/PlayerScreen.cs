@@ -8,7 +8,6 @@ using UnityEngine.Serialization;
 using Cinemachine;
 using InputManagement;
 using UnityEngine.InputSystem;
-using Utility;
 
 namespace UI.PerPlayerUI
 {

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using I2.Loc;
 using TMPro;
-using Utility;
 
 namespace UI.PerPlayerUI
 {

@@ -5,7 +5,6 @@ using Pawns.Attributes;
 using UnityEngine;
 using UnityEngine.Events;
 using TMPro;
-using Utility;
 
 namespace UI.PerPlayerUI
 {

@@ -5,7 +5,6 @@ using Pawns;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using Utility;
 using static UnityEngine.Animator;
 
 namespace UI.PerPlayerUI

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 using Data;
-using Data.Repositories.SaveRepository;
 using I2.Loc;
 using Pawns.Attributes;
 using TMPro;

@@ -5,7 +5,6 @@ using System.Linq;
 using Data.Kraken;
 using DG.Tweening;
 using Rennotra.ProcessManagement;
-using EventManager;
 using InputManagement;
 using Managers.Effect;
 using UnityEngine;

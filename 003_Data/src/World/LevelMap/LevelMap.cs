@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using InputManagement;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using World.Level;
 
 namespace World.LevelMap
 {
@@ -30,10 +29,10 @@ namespace World.LevelMap
 
         [HeaderAttribute("Player")]
         [SerializeField] private MapPlayer mapPlayerPrefab;
-        private Dictionary<Player.Player, MapPlayer> _mapPlayers = new Dictionary<Player.Player, MapPlayer>();
+        private Dictionary<Player, MapPlayer> _mapPlayers = new Dictionary<Player, MapPlayer>();
 
-        public Dictionary<Player.Player, LevelMapCameraTarget> CameraTargets { get; private set; } = new Dictionary<Player.Player, LevelMapCameraTarget>();
-        private List<Player.Player> _viewers = new List<Player.Player>();
+        public Dictionary<Player, LevelMapCameraTarget> CameraTargets { get; private set; } = new Dictionary<Player, LevelMapCameraTarget>();
+        private List<Player> _viewers = new List<Player>();
         
         [HeaderAttribute("GameObjects")]
         [SerializeField] private GameObject[] cachedGameObjects;
@@ -42,7 +41,7 @@ namespace World.LevelMap
         [SerializeField] private AssetReference mapConstructionUIReference;
         public AssetReference MapConstructionUIReference { get => mapConstructionUIReference; set => mapConstructionUIReference = value; }
 
-        private Level.Level _level;
+        private Level _level;
 
         private void OnDestroy()
         {
@@ -63,7 +62,7 @@ namespace World.LevelMap
         /// Order matters: the cache must be filled before initializing and before any construction
         /// event can arrive, because both look entries up by index.
         /// </summary>
-        public void Initialize(Level.Level level)
+        public void Initialize(Level level)
         {
             _level = level;
 
@@ -280,7 +279,7 @@ namespace World.LevelMap
 
         private void CreateMapPlayers()
         {
-            foreach (Player.Player player in _level.Players)
+            foreach (Player player in _level.Players)
             {
                 MapPlayer mapPlayer = Instantiate(mapPlayerPrefab, transform);
                 mapPlayer.Initialize(player);
@@ -297,7 +296,7 @@ namespace World.LevelMap
         
         private void RemoveCameraTargets()
         {
-            foreach ((Player.Player _, LevelMapCameraTarget cameraTarget) in CameraTargets)
+            foreach ((Player _, LevelMapCameraTarget cameraTarget) in CameraTargets)
             {
                 Destroy(cameraTarget.Transform.gameObject);
             }
@@ -307,7 +306,7 @@ namespace World.LevelMap
 
         private void CreateCameraTargets()
         {
-            foreach (Player.Player player in _level.Players)
+            foreach (Player player in _level.Players)
             {
                 GameObject gameObject = new GameObject($"Player{player.Index}CameraTarget");
                 Transform cameraTarget = gameObject.transform;
@@ -357,7 +356,7 @@ namespace World.LevelMap
             
             // Every target is updated, not just those of viewers; a non-viewer keeps zero input
             // only if whatever feeds it does not change it.
-            foreach ((Player.Player _, LevelMapCameraTarget cameraTarget) in CameraTargets)
+            foreach ((Player _, LevelMapCameraTarget cameraTarget) in CameraTargets)
             {
                 cameraTarget.UpdateZoom(deltaTime);
                 cameraTarget.UpdateRotation(deltaTime);
@@ -366,7 +365,7 @@ namespace World.LevelMap
         
         
         //  VIEWERS
-        public void AddViewer(Player.Player player)
+        public void AddViewer(Player player)
         {
             // Adding a viewer twice is harmless, but one RemoveViewer call then clears the player.
             _viewers.AddIfNotContains(player);
@@ -376,7 +375,7 @@ namespace World.LevelMap
             CameraTargets[player].Setup();
         }
         
-        public void RemoveViewer(Player.Player player)
+        public void RemoveViewer(Player player)
         {
             // Camera state is kept, since Setup resets it on the next AddViewer.
             _viewers.Remove(player);

@@ -1,6 +1,5 @@
 using Cinemachine;
 using UnityEngine;
-using World.Player;
 
 namespace World.LevelMap
 {
@@ -48,7 +47,7 @@ namespace World.LevelMap
 
         private void Recenter()
         {
-            Player.Player player = MapPlayer.Player;
+            Player player = MapPlayer.Player;
             Transform playerTransform = player.transform;
             // Turns the map view to match the player's free-look yaw, so opening the map faces the
             // way the player is looking.

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using Utility;
-using World.Level;
 
 namespace World.LevelMap
 {
@@ -27,7 +25,7 @@ namespace World.LevelMap
         [SerializeField] private UnityEvent onSetupAndCompleted;
         public UnityEvent OnSetupAndCompleted => onSetupAndCompleted;
 
-        private Level.Level _level;
+        private Level _level;
         private Construction _construction;
         private GenericBillboardController _billboardController;
 
@@ -39,7 +37,7 @@ namespace World.LevelMap
             }
         }
 
-        public void Initialize(Level.Level level)
+        public void Initialize(Level level)
         {
             _level = level;
             // Throws if the level has no construction at this index, since ConstructionsCache is
@@ -117,7 +115,7 @@ namespace World.LevelMap
 
             // One UI entity per player, so each split-screen view gets its own requirement
             // display.
-            foreach (Player.Player player in _level.Players)
+            foreach (Player player in _level.Players)
             {
                 _billboardController.GetEntity(player, ui =>
                 {

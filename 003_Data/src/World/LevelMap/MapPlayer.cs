@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using Utility;
-using World.Level;
 
 namespace World.LevelMap
 {
@@ -11,7 +9,7 @@ namespace World.LevelMap
     /// </summary>
     public class MapPlayer : MonoBehaviour
     {
-        public Player.Player Player { get; private set; }
+        public Player Player { get; private set; }
         
         [SerializeField] private Transform billboard;
         [SerializeField] private AssetReference billboardUIAssetReference;
@@ -30,7 +28,7 @@ namespace World.LevelMap
             EventManager.Events.OnPlayerRespawn.RemoveListener(OnPlayerRespawn);
         }
         
-        public void Initialize(Player.Player player)
+        public void Initialize(Player player)
         {
             Player = player;
             _playerTransform = Player.transform;
@@ -50,7 +48,7 @@ namespace World.LevelMap
 
         private void SetupUI()
         {
-            foreach (Player.Player player in Player.Level.Players)
+            foreach (Player player in Player.Level.Players)
             {
                 _billboardController.GetEntity(player, ui =>
                 {
@@ -62,7 +60,7 @@ namespace World.LevelMap
             }
         }
 
-        private void OnPlayerRespawn(Player.Player player)
+        private void OnPlayerRespawn(Player player)
         {
             // The event fires for every player, so only this marker's player is handled.
             if (Player != player) return;

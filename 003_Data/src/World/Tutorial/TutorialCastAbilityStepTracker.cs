@@ -1,4 +1,4 @@
-using World.Pawns.Attributes;
+using Pawns.Attributes;
 
 namespace World.Tutorial
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using World.Data.Tutorial;
+using Data.Tutorial;
 
 namespace World.Tutorial
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using World.Pawns.Attributes;
-using World.Tools;
-using World.Tools.ToolData;
-using World.Data.Tutorial;
+using Pawns.Attributes;
+using Data.Tutorial;
 
 namespace World.Tutorial
 {

@@ -1,7 +1,7 @@
 using System.Collections;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using World.Pawns.Player;
+using Pawns.Player;
 
 namespace World.Tutorial
 {

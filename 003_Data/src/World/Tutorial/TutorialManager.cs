@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using World.Data.Tutorial;
+using Data.Tutorial;
 
 namespace World.Tutorial
 {

@@ -4,9 +4,7 @@ using DG.Tweening;
 using Rennotra.ProcessManagement;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using World.Helper;
-using World.Pawns.Player;
-using World.Pawns.UI;
+using Pawns.Player;
 
 namespace World.Tutorial
 {
@@ -80,7 +78,7 @@ namespace World.Tutorial
             }
         }
 
-        private IEnumerator Enter(Pawns.Player.Player player)
+        private IEnumerator Enter(Player player)
         {
             // A destroyed player is skipped, so the others still enter.
             if (!player)
@@ -187,7 +185,7 @@ namespace World.Tutorial
             playerSkinTransform.localRotation = Quaternion.identity;
         }
 
-        private void Prepare(Pawns.Player.Player player)
+        private void Prepare(Player player)
         {
             if (!player)
                 return;
@@ -202,7 +200,7 @@ namespace World.Tutorial
             playerSkin.ToggleAttackableColliders(false);
         }
 
-        private void SetupCamera(Pawns.Player.Player player)
+        private void SetupCamera(Player player)
         {
             const PlayerCameraType cameraType = PlayerCameraType.TutorialRocket;
 
@@ -215,7 +213,7 @@ namespace World.Tutorial
             player.CameraController.SetBrainUpOverride(cameraTarget);
         }
 
-        private void OnPlayerDisconnected(Pawns.Player.Player disconnectedPlayer)
+        private void OnPlayerDisconnected(Player disconnectedPlayer)
         {
             UnsubscribeFromOnPlayerDisconnected();
             KillEnterSequence();

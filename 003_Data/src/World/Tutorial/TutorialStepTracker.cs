@@ -3,7 +3,7 @@ using Rennotra.ProcessManagement;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Events;
-using World.Data.Tutorial;
+using Data.Tutorial;
 
 namespace World.Tutorial
 {

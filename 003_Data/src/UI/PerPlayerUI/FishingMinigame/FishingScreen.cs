@@ -8,7 +8,6 @@ using DG.Tweening;
 using Rennotra.ProcessManagement;
 using I2.Loc;
 using InputManagement;
-using RandomExtensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Managers;
-using Players.Controls;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

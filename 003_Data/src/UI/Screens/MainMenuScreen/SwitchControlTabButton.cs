@@ -1,4 +1,3 @@
-using Players.Controls;
 using UnityEngine;
 
 namespace UI.Screens.MainMenuScreen

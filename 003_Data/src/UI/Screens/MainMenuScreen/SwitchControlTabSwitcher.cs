@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Players;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Rennotra.Achievements;
 using Rennotra.Achievements.Commands;

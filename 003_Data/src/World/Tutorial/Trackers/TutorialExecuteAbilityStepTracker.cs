@@ -1,7 +1,7 @@
 using UnityEngine;
-using World.Data.Repositories.AbilityRepository.Entities;
-using World.Pawns.Attributes;
-using World.InputManagement;
+using Data.Repositories.AbilityRepository.Entities;
+using Pawns.Attributes;
+using InputManagement;
 
 namespace World.Tutorial.Trackers
 {
