@@ -95,6 +95,7 @@ namespace UnityEngine
             RenderingState.Reset();
             InputSystem.InputSystem.Reset();
             DG.Tweening.DOTween.Clear();
+            Steamworks.SteamClientStandIn.LogOff();
         }
 
         static void Send(string message)
