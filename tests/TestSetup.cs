@@ -17,7 +17,7 @@ namespace Tests
 
         protected EngineTest()
         {
-            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, DataPath);
+            System.Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, DataPath);
             Host.Reset();
         }
 

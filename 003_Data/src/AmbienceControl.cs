@@ -42,7 +42,7 @@ public class AmbienceControl : AudioComponent {
     {
         // Editing and the coop screen skip all work, including camera filtering; multiplayer still
         // gets camera filtering but no transitions.
-        if(GameManager.I.currentGameState == GameManager.GameState.Editing) { return;}
+        if(GameManager.I.currentGameState == GameState.Editing) { return;}
 
         // Stop process on UI screens
         if(_manager.State.Last == AudioStateControl.AudioStates.CoopScreen) { return; }

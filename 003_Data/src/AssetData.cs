@@ -10,7 +10,6 @@ using Data.Repositories.EffectRepository;
 using Data.Repositories.EffectRepository.Effects.Records;
 using Data.Repositories.EffectUIRepository;
 using Data.Repositories.FishRepository;
-using Data.Repositories.VehicleCameraModeRepository;
 using Sirenix.OdinInspector;
 using TMPro;
 using UI.World;

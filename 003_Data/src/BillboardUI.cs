@@ -1,4 +1,5 @@
 using DG.Tweening;
+using Rennotra.ProcessManagement;
 using UnityEngine;
 
 /// <summary>

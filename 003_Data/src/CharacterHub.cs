@@ -1,4 +1,5 @@
 using System.Collections;
+using Rennotra.ProcessManagement;
 using UnityEngine;
 
 /// <summary>

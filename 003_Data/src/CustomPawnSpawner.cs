@@ -5,6 +5,7 @@ using Cinemachine;
 using AbilityRepository = Data.Repositories.AbilityRepository;
 using Pawns;
 using Pawns.Behaviours;
+using Rennotra.ProcessManagement;
 using Shapes;
 using Sirenix.OdinInspector;
 using UnityEngine;

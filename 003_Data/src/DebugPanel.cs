@@ -697,7 +697,7 @@ public class DebugPanel : MonoBehaviour
                 // Health is set to 1 when god mode turns on and refilled to full when it turns
                 // off.
                 foreach (var player in LevelManager.I.CurrentLevel.Players)
-                    player.Health.SetHealth(1);
+                    player.Health.SetHealth(1, AttackType.None);
             }
             else
             {

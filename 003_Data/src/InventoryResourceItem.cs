@@ -1,3 +1,4 @@
+using System.Linq;
 using DG.Tweening;
 using I2.Loc;
 using UnityEngine;

@@ -230,7 +230,7 @@ public class ItemSave : SaveBase
 			{
 				SaveManager.I.Game.SetRefineryTier(toolData.RefineryType, tier);
 				// RefreshTools is indexed by the ToolType value.
-				EventManager.Events.RefreshTools[(int)type]();
+				EventManager.Events.RefreshTools[(int)type].Invoke();
 			}
 
 			if (equip)
@@ -407,7 +407,7 @@ public class ItemSave : SaveBase
 							if (tool && tier > highestTier)
 							{
 								SaveManager.I.Game.SetRefineryTier(tool.RefineryType, tier);
-								EventManager.Events.RefreshTools[(int)type]();
+								EventManager.Events.RefreshTools[(int)type].Invoke();
 							}
 							else if (tier < highestTier)
 							{
@@ -484,7 +484,7 @@ public class ItemSave : SaveBase
 				if (tool && tier > highestTier)
 				{
 					SaveManager.I.Game.SetRefineryTier(tool.RefineryType, tier);
-					EventManager.Events.RefreshTools[(int)type]();
+					EventManager.Events.RefreshTools[(int)type].Invoke();
 				}
 				else if (tier < highestTier)
 				{
@@ -640,12 +640,12 @@ public class ItemSave : SaveBase
 			{
 				SaveManager.I.Game.SetRefineryTier(RefineryType.TailorChestplate, chestplateTier);
 				// RefreshArmors slot 1 belongs to the chestplate and slot 2 to the helmet.
-				EventManager.Events.RefreshArmors[1]();
+				EventManager.Events.RefreshArmors[1].Invoke();
 			}
 			if (helmetTier > highestTierHelmet)
 			{
 				SaveManager.I.Game.SetRefineryTier(RefineryType.TailorHelmet, helmetTier);
-				EventManager.Events.RefreshArmors[2]();
+				EventManager.Events.RefreshArmors[2].Invoke();
 			}
 
 			if (spawnArmors)

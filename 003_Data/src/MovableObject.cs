@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Managers.Effect;
+using Rennotra.ProcessManagement;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rennotra.ProcessManagement;
 using UnityEngine;
 using System;
 

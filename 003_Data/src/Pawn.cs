@@ -11,7 +11,7 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
-using Actions;
+using Pawns.Behaviours;
 
 /// <summary>
 /// Character root that owns its PawnComponents and drives them from the level's update, late update

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Actions;
+using Pawns.Behaviours;
 using Rennotra.ProcessManagement;
 using UnityEngine;
 

@@ -604,7 +604,7 @@ public class PawnSkin : MonoBehaviour, IPoolable, IAttackable
     #endregion Methods - Transform
 
     #region Methods - Attack
-    public void Damage(float damage, AttackType attackType, Pawn attacker)
+    public void Damage(float damage, AttackType attackType, Pawn attacker = null)
     {
         this._pawn.Combat.Damage(damage, attackType, attacker);
     }

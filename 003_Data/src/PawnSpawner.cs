@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Pawns;
+using Rennotra.ProcessManagement;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Events;

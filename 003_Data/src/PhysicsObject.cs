@@ -1,4 +1,5 @@
 using System;
+using Rennotra.ProcessManagement;
 using UnityEngine;
 using UnityEngine.Assertions;
 

@@ -147,11 +147,11 @@ public class Player : Pawn
 
         Attributes = (PlayerAttributes)attributes;
 
-        Actions = (PlayerActions)yw;
+        Actions = (PlayerActions)actions;
 
-        movement = (PlayerMovement)yx;
+        movement = (PlayerMovement)base.movement;
 
-        inventory = (PlayerInventory)yy;
+        inventory = (PlayerInventory)base.inventory;
 
         AbilitySound.Initialize();
 

@@ -9,7 +9,7 @@ public class ResourceSave : SaveBase
     public static string FileDirectory => $"{SaveManager.I.RemoteDirectory}/{SaveManager.I.Settings.SaveSlotIndex}";
     public static string FileName => $"ResourcesSaveData";
 
-    [SerializeField] List<ResourceSaveData> r = null;
+    [SerializeField] List<ResourceSaveData> r = new List<ResourceSaveData>();
 
     private List<ResourceType> CheatCheckList = new List<ResourceType>()
     { ResourceType.Needle, ResourceType.Thread, ResourceType.Pen, ResourceType.Wood, ResourceType.Screw};
@@ -18,7 +18,10 @@ public class ResourceSave : SaveBase
     public Dictionary<ResourceType, ResourceSaveData> ResourceCache { get; private set; }
 
     public int ResourcesQueueIndex { get; private set; }
-    public Dictionary<int, ResourceSaveData> ResourcesQueued { get; private set; }
+    public Dictionary<int, ResourceSaveData> ResourcesQueued { get; private set; } = new Dictionary<int, ResourceSaveData>();
+
+    public ResourceSave() { }
+    public ResourceSave(bool instance) : base(instance) { }
 
     public override void CheckBackwardsCompatibility(string data = null)
     {

@@ -36,7 +36,7 @@ public class SaveDataCache : MonoBehaviour
 
             foreach (PlanetConnectedLevels planetConnectedLevels in levels)
             {
-                for (int j = 0; j < planetConnectedLevels.LevelIndexes.Length; j++)
+                for (int j = 0; j < planetConnectedLevels.LevelIndexes.Count; j++)
                 {
                     int levelIndex = planetConnectedLevels.LevelIndexes[j];
                     LevelSave save = LoadSave(levelIndex, i);

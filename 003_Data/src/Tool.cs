@@ -9,7 +9,6 @@ using MEC;
 using Managers.Effect;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using AudioSettings = Data.Objects.Audio.AudioSettings;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using DG.Tweening;
 using Managers;
+using Rennotra.ProcessManagement;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;

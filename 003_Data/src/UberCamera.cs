@@ -46,7 +46,7 @@ public class UberCamera : MonoBehaviour
     /// Off: Depends on quality settings.
     /// Force On: Force Enable Post Process effects regardless of quality settings. 
     /// </summary>
-    [SerializeField] private UberCameraEnums.PostProcessStateType _postProcessState = UberCameraEnums.PostProcessStateType.Off;
+    [SerializeField] private UberCameraEnums.PostProcessStateType _postProcessState = UberCameraEnums.PostProcessStateType.UseQualitySettings;
     public UberCameraEnums.PostProcessStateType PostProcessState
     {
         get
@@ -71,7 +71,7 @@ public class UberCamera : MonoBehaviour
         {
             // Off defers to the quality settings, ForceOn ignores them, and ForceOff is never
             // enabled.
-            return (_postProcessState == UberCameraEnums.PostProcessStateType.Off && GraphicsModule<UberQualitySettings>.Instance.PostProcessEanbled) || _postProcessState == UberCameraEnums.PostProcessStateType.ForceOn;
+            return (_postProcessState == UberCameraEnums.PostProcessStateType.UseQualitySettings && GraphicsModule<UberQualitySettings>.Instance.PostProcessEanbled) || _postProcessState == UberCameraEnums.PostProcessStateType.ForceOn;
         }
     }
 

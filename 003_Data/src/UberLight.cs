@@ -39,7 +39,7 @@ public class UberLight : MonoBehaviour
     public Shader ShadowCasterShader { get; private set; }
 
     [field: SerializeField] public ShadowVolumeTypes ShadowProjectionVolume { get; private set; }
-    [field: SerializeField] public ShadowTypes ShadowType { get; private set; } = ShadowTypes.NoShadow;
+    [field: SerializeField] public ShadowTypes ShadowType { get; private set; } = ShadowTypes.None;
     [field: SerializeField] public bool InfiniteRange { get; set; } = true;
     [field: SerializeField] public float ShadowVolumeSize { get; private set; } = 20f;
     [field: SerializeField] public float ShadowVolumeRange { get; private set; } = 20f;
@@ -263,7 +263,7 @@ public class UberLight : MonoBehaviour
 
         // Only directional lights with shadows keep a shadow camera; any other setup removes it.
         // UpdateShadowMap still runs first and allocates a map for any directional light.
-        if (ShadowType == ShadowTypes.NoShadow || UberLightType != UberLightTypes.Directional)
+        if (ShadowType == ShadowTypes.None || UberLightType != UberLightTypes.Directional)
         {
             RemoveShadowCamera();
             return;

@@ -2,7 +2,6 @@ using Data;
 using Data.Repositories.BoosterRepository.Boosters;
 using System.Collections.Generic;
 using System.Linq;
-using Data.Interfaces;
 using Managers;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using VALLALIO.UI.Animations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

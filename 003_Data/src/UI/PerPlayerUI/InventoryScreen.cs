@@ -59,8 +59,8 @@ namespace UI.PerPlayerUI
       EventManager.Events.RefreshTools[ToolType.Scythe].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshTools[ToolType.Hoe].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshTools[ToolType.Wrench].AddListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshArmors[ArmorType.Chest].AddListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshArmors[ArmorType.Helmet].AddListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshArmors[(int)ArmorType.Chestplate].AddListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshArmors[(int)ArmorType.Helmet].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.ResourceCountChanged.AddListener(OnResourceCountChanged);
     }
 
@@ -93,8 +93,8 @@ namespace UI.PerPlayerUI
       EventManager.Events.RefreshTools[ToolType.Scythe].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshTools[ToolType.Hoe].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshTools[ToolType.Wrench].RemoveListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshArmors[ArmorType.Chest].RemoveListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshArmors[ArmorType.Helmet].RemoveListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshArmors[(int)ArmorType.Chestplate].RemoveListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshArmors[(int)ArmorType.Helmet].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.ResourceCountChanged.RemoveListener(OnResourceCountChanged);
     }
 

@@ -4,6 +4,7 @@ using Data;
 using Rennotra.ProcessManagement;
 using I2.Loc;
 using InputManagement;
+using InputActionType = InputManagement.InputActions;
 using JetBrains.Annotations;
 using Sirenix.OdinInspector;
 using TMPro;

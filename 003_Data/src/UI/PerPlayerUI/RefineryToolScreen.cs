@@ -116,7 +116,7 @@ namespace UI.PerPlayerUI
 
         private void UpdateProducts()
         {
-            RefineryTierSaveData refineryTier = SaveManager.I.Game.GetRefineryTierSaveData(refinery.Data.RefineryType);
+            GameSave.RefineryTiersSaveData refineryTier = SaveManager.I.Game.GetRefineryTierSaveData(refinery.Data.RefineryType);
             currentTier = refineryTier.TierCurrent;
             // products[0] is used later without a check, so the current tier must have at least
             // one product.

@@ -115,7 +115,7 @@ namespace UI.PerPlayerUI
 
         private void UpdateProducts()
         {
-            RefineryTierSaveData refineryTier = SaveManager.I.Game.GetRefineryTierSaveData(refinery.Data.RefineryType);
+            GameSave.RefineryTiersSaveData refineryTier = SaveManager.I.Game.GetRefineryTierSaveData(refinery.Data.RefineryType);
             currentTier = refineryTier.TierCurrent;
             products = refinery.Data.GetProducts(currentTier);
 

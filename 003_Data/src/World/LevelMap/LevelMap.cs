@@ -321,7 +321,7 @@ namespace World.LevelMap
                 levelMapCamera.LevelMap = this;
                 levelMapCamera.MapPlayer = _mapPlayers[player];
                 // Every target shares the one profile chosen by the current player count.
-                levelMapCamera.Profile = cameraSettingsRecord.GetProfile(_level.PlayerCount);
+                levelMapCamera.Profile = cameraSettingsRecord.GetProfile((Enums.PlayerCount)_level.PlayerCount);
                 // Needs MapPlayer set first, because the camera is found through MapPlayer.Player.
                 levelMapCamera.CacheCamera();
                 CameraTargets.Add(player, levelMapCamera);

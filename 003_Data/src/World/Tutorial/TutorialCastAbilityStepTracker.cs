@@ -1,4 +1,5 @@
 using Pawns.Attributes;
+using Rennotra.ProcessManagement;
 
 namespace World.Tutorial
 {

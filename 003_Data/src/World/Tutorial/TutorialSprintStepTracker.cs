@@ -1,3 +1,5 @@
+using Rennotra.ProcessManagement;
+
 namespace World.Tutorial
 {
     /// <summary>

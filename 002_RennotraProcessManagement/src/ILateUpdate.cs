@@ -1,0 +1,14 @@
+namespace Rennotra.ProcessManagement
+{
+    /// <summary>
+    /// Ticked once per frame after every <see cref="IUpdate"/> has run.
+    /// </summary>
+    public interface ILateUpdate : IExecutableElement
+    {
+        /// <summary>
+        /// arg has the same meaning as in <see cref="IUpdate.OnUpdate"/>: false from the owner, true
+        /// to skip the implementer's own availability check.
+        /// </summary>
+        void OnLateUpdate(float deltaTime, bool arg = false);
+    }
+}

@@ -1,0 +1,15 @@
+namespace Rennotra.ProcessManagement
+{
+    /// <summary>
+    /// Ticked once per frame by its owner instead of through its own Update message.
+    /// </summary>
+    public interface IUpdate : IExecutableElement
+    {
+        /// <summary>
+        /// The owner passes only the frame's delta time, so arg is false there. An implementer that
+        /// gates its work (for example on distance to a player) skips that check when arg is true,
+        /// which is how a subclass forces the base update to run.
+        /// </summary>
+        void OnUpdate(float deltaTime, bool arg = false);
+    }
+}
