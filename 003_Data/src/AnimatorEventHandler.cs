@@ -23,7 +23,7 @@ public class AnimatorEventHandler : MonoBehaviour
         StartCoroutine(ClipEvent(clipName, action, normalizedTime, layer, executeOnClipChange));
     }
      
-    public void AddStateEvent(string stateName, Action action, float normalizedTime, int layer = 0, bool executeOnStateChange = false)
+    public void AddStateEvent(string stateName, Action action, float normalizedTime = 1f, int layer = 0, bool executeOnStateChange = false)
     {
         if(action == null)
             return;

@@ -283,7 +283,7 @@ public class AssetData : ScriptableObject
         // An unknown GUID returns default(PlayerSkinData), whose AssetReference is null. Callers
         // must check for that.
         if (!_playerSkins.Contains(skinAssetReference.AssetGUID)) return default;
-        int currentIndex = _playerSkins.IndexOf(skinAssetReference.AssetGUID);
+        int currentIndex = _playerSkins.Keys.Cast<string>().ToList().IndexOf(skinAssetReference.AssetGUID);
         int index = currentIndex;
         do
         {
@@ -301,7 +301,7 @@ public class AssetData : ScriptableObject
     public PlayerSkinData GetNextPlayerSkinData(AssetReferenceT<GameObject> skinAssetReference, Predicate<PlayerSkinData> condition)
     {
         if (!_playerSkins.Contains(skinAssetReference.AssetGUID)) return default;
-        int currentIndex = _playerSkins.IndexOf(skinAssetReference.AssetGUID);
+        int currentIndex = _playerSkins.Keys.Cast<string>().ToList().IndexOf(skinAssetReference.AssetGUID);
         int index = currentIndex;
         do
         {

@@ -148,6 +148,18 @@ public static class CollectionExt
     }
 
     /// <summary>
+    /// Runs the action on every element of the set. It walks a copy, so the action may add or
+    /// remove elements.
+    /// </summary>
+    public static void ForEach<T>(this HashSet<T> set, Action<T> action)
+    {
+        foreach (T item in set.ToArray())
+        {
+            action(item);
+        }
+    }
+
+    /// <summary>
     /// True for the pair that FirstOrDefault returns when nothing matched: default key and value.
     /// </summary>
     public static bool IsDefault<TKey, TValue>(this KeyValuePair<TKey, TValue> pair)

@@ -599,7 +599,7 @@ public class Construction : Building, ISetup, IExecutableElement, IMultipleCondi
         {
             resourceData.GetPickupPrefab(pickupPrefab =>
             {
-                var go = PoolManager.Spawn(pickupPrefab, 1, 1, clone:true, autoDelete:true);
+                var go = PoolManager.Spawn(pickupPrefab, 1, 1, destroyObjectsAfterDelay: true);
                 var pos = pawn.SkinSet ? pawn.Skin.CenterPoint.position : pawn.transform.position;
                 var upDir = Level.LevelSurfaceType == LevelSurfaceType.Flat ? Vector3.up : pos.normalized;
 

@@ -379,12 +379,12 @@ public sealed class CoopScreenPlayer : MonoBehaviour
                 pcDeviceTypes.AddIfNotContains(PCInputService.GetPCDeviceType(device));
         }
         
-        // When there are fewer free device types than playerIndex needs, the mouse prompt is
-        // shown.
+        // When there are fewer free device types than playerIndex needs, the keyboard-and-mouse
+        // prompt is shown.
         string controller = InputSpriteHandler.GetSpriteString(
             pcDeviceTypes.Count > playerIndex
                 ? (int)pcDeviceTypes[playerIndex]
-                : (int)PCDeviceType.Mouse, "UIButtonRight", new InputSpriteConfig(string.Empty, "220", "0"));
+                : (int)PCDeviceType.Keyboard, "UIButtonRight", new InputSpriteConfig(string.Empty, "220", "0"));
 
         var stringBuilder = new StringBuilder();
 

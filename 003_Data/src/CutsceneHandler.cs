@@ -178,7 +178,7 @@ public class CutsceneHandler : LevelElement, IUpdate, IExecutableElement
         // prefab.
         Destroy(cutsceneInstance.gameObject);
         
-        AssetManager.UnloadAsset(cutsceneAddress, force: true);
+        AssetManager.UnloadAsset(cutsceneAddress);
         
         // The key is saved only after a full finish, so an interrupted cutscene plays again.
         SaveManager.I.Game.CutscenesPlayed.Add(key);

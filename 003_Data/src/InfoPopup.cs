@@ -105,7 +105,7 @@ public class InfoPopup : MonoBehaviour
         {
             transition = new[] {
                 new TransitionTextAlpha(titleText, alphaCurve ?? _curves.UIPopupTextAlpha, 
-                        ctype : CustomTransition.Type.Linear).GetTransition(true),
+                        type : CustomTransition.Type.Linear).GetTransition(true),
                     new TransitionAnchoredPosition(titleText.rectTransform, CustomTransition.Axis.Y, positionCurve ?? _curves.UIPopupTextPosition)
                         .GetTransition(true),
             };
@@ -133,7 +133,7 @@ public class InfoPopup : MonoBehaviour
         
         // Reuses one handle, so a new Show run goes through the same _showProcess as the one
         // before it.
-        _processManager.Run(_showProcess, transition , callback: callback);
+        _processManager.Run(_showProcess, transition , onComplete: callback);
     }
     
     public void Show(string text, System.Action callback = null)

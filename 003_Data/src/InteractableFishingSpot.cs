@@ -390,14 +390,14 @@ public class InteractableFishingSpot : LevelElement, IInteractable, ISelectable
 
             var pickup = PoolManager.Spawn(fishGib);
 
-            pickup.Initialize(this.Level, fishGib, position: pickupPosition, rotation: UnityEngine.Random.rotation, scaling: pickupScaling);
+            pickup.Initialize(this.Level, fishGib, spawnPosition: pickupPosition, spawnRotation: UnityEngine.Random.rotation, spawnScale: pickupScaling);
             // throwDirection is set in this object's local space, so rotating the spot rotates the
             // throw.
             var worldLocalThrowDirection = transform.TransformDirection(throwDirection);
             
-            pickup.Throw(worldLocalThrowDirection * throwForce, UnityEngine.Random.rotation.eulerAngles * throwTorque, duration: throwDuration, onComplete: () =>
+            pickup.Throw(worldLocalThrowDirection * throwForce, UnityEngine.Random.rotation.eulerAngles * throwTorque, duration: throwDuration, callback: () =>
                 {
-                    pickup.Animate(targetPoint, duration: flyInDuration, easing: Curves.easeIn, onComplete: () =>
+                    pickup.Animate(targetPoint, duration: flyInDuration, curve: Curves.easeIn, callback: () =>
                     {
                         // The sound needs this object as its source, so it is skipped if the spot
                         // is already destroyed.

@@ -64,7 +64,7 @@ public class InventoryItemPanel : MonoBehaviour
                 return;
             }
 
-            if (user.PCDeviceType != PCDeviceType.Mouse) 
+            if (user.PCDeviceType != PCDeviceType.Keyboard) 
                 return;
 
             // Tool switching from this button only applies to mouse users.

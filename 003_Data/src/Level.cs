@@ -646,7 +646,7 @@ public class Level : MonoBehaviour
         {
             // Runs on the shared process handle, so starting a new transition replaces the one in
             // progress. OnDisable kills it when the level is disabled.
-            _processManager.Run(_skyboxTransitionProcess, skybox.ApplyTransition(transitionDuration));
+            _processManager.Run(_skyboxTransitionProcess, skybox.ApplyTransition(transitionDuration, Curves.linear));
         }
     }
     

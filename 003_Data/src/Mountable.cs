@@ -201,10 +201,9 @@ public class Mountable : LevelElement,
         
         Pawn.Mount(this);
         
-        // The rider's tool is hidden while mounted and shown again in Deactivate; the movement
-        // settings are left untouched.
+        // The rider's tool is hidden while mounted and shown again in Deactivate.
         if (Pawn.Inventory.ToolEquipped)
-            Pawn.Inventory.Tool.Toggle(false, updateMovementSöttings: false);
+            Pawn.Inventory.Tool.Toggle(false);
         
         if (_mountableBillboardController)
         {
@@ -244,7 +243,7 @@ public class Mountable : LevelElement,
         ActivationTime = 0f;
 
         if (Pawn.Inventory.ToolEquipped)
-            Pawn.Inventory.Tool.Toggle(true, updateMovementSöttings: false);
+            Pawn.Inventory.Tool.Toggle(true);
 
         if (Pawn)
         {
@@ -452,7 +451,7 @@ public class Mountable : LevelElement,
             
             
             if (_mountableBillboardController)
-                _mountableBillboardController.ReleaseAll(immediately: true);
+                _mountableBillboardController.ReleaseAll(animate: false);
 
             // The skin and the body are both moved to the spawn pose, setting each rigidbody and
             // its transform so neither lags a frame behind.

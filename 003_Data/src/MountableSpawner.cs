@@ -89,7 +89,7 @@ public class MountableSpawner : LevelElement,
         // Only riderless vehicles are candidates; the one closest to the spawner is replaced.
         var mountableToKill = GetMountableToKill();
         if (mountableToKill != null && killPrevious)
-            mountableToKill.Kill(removeMountableFromData: true);
+            mountableToKill.Kill(save: true);
 
         var mountable = PoolManager.Spawn(mountableData.Prefab);
         var mountableSaveData = SaveManager.I.CurrentLevel.GetMountableSaveData(mountableIndex);
@@ -242,7 +242,7 @@ public class MountableSpawner : LevelElement,
             // PreviousPawn is cleared before Kill so the replaced vehicle is no longer tied to the
             // player.
             mountable.PreviousPawn = null;
-            mountable.Kill(removeMountableFromData: true);
+            mountable.Kill(save: true);
 
             Spawn(player);
             break;

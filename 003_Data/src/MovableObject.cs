@@ -260,7 +260,7 @@ public class MovableObject : LevelElement, ILateUpdate, IExecutableElement, IFix
 
         if (pawn.Inventory.ToolEquipped)
         {
-            pawn.Inventory.Tool.Toggle();
+            pawn.Inventory.Tool.Toggle(true);
         }
 
         pawn = null;
@@ -270,7 +270,7 @@ public class MovableObject : LevelElement, ILateUpdate, IExecutableElement, IFix
             ToggleInteractionState(false, true);
         }
 
-        PhysicsObject.Toggle();
+        PhysicsObject.Toggle(true);
 
         // An inactive object cannot run coroutines or take forces, so the throw and the save stop
         // here.

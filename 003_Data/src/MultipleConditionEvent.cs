@@ -112,7 +112,7 @@ public class ConditionExecutedCheck
     public MonoBehaviour    referenceObject;
     public bool             executed;
 
-    public ConditionExecutedCheck(MonoBehaviour referenceObject, bool executed)
+    public ConditionExecutedCheck(MonoBehaviour referenceObject, bool executed = false)
     {
         this.referenceObject = referenceObject;
         this.executed = executed;

@@ -588,8 +588,7 @@ public class PawnCombat : PawnComponent
                     return true;
                 }
                 break;
-            case ToolType.Fishing:
-            case ToolType.Fork:
+            case ToolType.Sword:
                 if (Pawn.Combat.AttackCooldown > 0)
                 {
                     return true;

@@ -258,7 +258,7 @@ public class PawnMovement : PawnComponent
             {
                 SetMovementType(MovementType.Swimming);
                 firstHitInWater = true;
-                Pawn.Drop(suppressDamage: true);
+                Pawn.Drop();
 
                 Pawn.Effects.RemoveDebuff(PawnDebuffType.Fire);
             }

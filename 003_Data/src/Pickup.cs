@@ -409,7 +409,7 @@ public class Pickup : LevelElement, ISetup, IExecutableElement, ISavableElement,
                 {
                     // Resource pieces animate straight to this pickup; other pieces are thrown up
                     // first and then fly to the player.
-                    pickupObject.Animate(transform, rotation, Vector3.zero, .25f, onComplete: () =>
+                    pickupObject.Animate(transform, rotation, Vector3.zero, .25f, callback: () =>
                     {
                         // The callbacks below run once per piece, so with three pieces onPickup,
                         // effects and the achievement fire three times.
@@ -472,7 +472,7 @@ public class Pickup : LevelElement, ISetup, IExecutableElement, ISavableElement,
                     Vector3 dir = (transform.TransformVector(new Vector3(UnityEngine.Random.Range(-1f, 1f), 3, UnityEngine.Random.Range(-1f, 1f)))).normalized;
                     pickupObject.Throw(dir * 12f, UnityEngine.Random.rotation.eulerAngles * 1.5f, 0, 0, .6f, () =>
                     {
-                        pickupObject.Animate(targetPoint, .25f, Curves.easeIn, onComplete: () =>
+                        pickupObject.Animate(targetPoint, .25f, Curves.easeIn, callback: () =>
                         {
                             if (productData)
                             {

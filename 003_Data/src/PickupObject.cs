@@ -36,7 +36,7 @@ public class PickupObject : MonoBehaviour
 		StopAllCoroutines();
 	}
 
-	public void Initialize(Level level, PickupObject prefab)
+	public void Initialize(Level level, PickupObject prefab = null)
 	{
 		Prefab = prefab;
 		_playerCameraController = level.MainPlayer.CameraController;

@@ -464,9 +464,9 @@ public class Player : Pawn
             {
                 if (addResources)
                 {
-                    // showText is off here because this method builds its own combined popup
+                    // AddResource shows no popup of its own; this method builds one combined popup
                     // below.
-                    SaveManager.I.Resources.AddResource(resource.Type, resource.Amount, showText: false);
+                    SaveManager.I.Resources.AddResource(resource.Type, resource.Amount);
                 }
 
                 AssetData.LoadResourceData(resource.Type, resourceData =>
@@ -555,7 +555,7 @@ public class Player : Pawn
                 // amount around that axis, giving a cone of throws.
                 Vector3 shootDirection = Quaternion.AngleAxis(Random.Range(0.0f, 360.0f), direction.Value) * (Quaternion.Euler(Random.Range(10.0f, 30f), 0.0f, 0.0f) * direction.Value);
 
-                pickupObject.Throw(shootDirection, Random.rotation.eulerAngles * 2, delay: 0f, randomRotationOnDelay: 0f, duration: 0.4f, () =>
+                pickupObject.Throw(shootDirection, Random.rotation.eulerAngles * 2, damping: 0f, gravity: 0f, duration: 0.4f, () =>
                 {
                     pickupObject.Animate(target, Quaternion.identity, Vector3.zero, 0.35f, Curves.easeIn, AssetManager.I.Curves.RewardGibScaleCurve, () =>
                     {

@@ -198,7 +198,7 @@ public class PlayerInventory : PawnInventory
 	public override void SetTool(ToolData toolData, System.Action<Tool> callback = null)
 	{
 		// Appended after the caller's callback so the slot's UI refresh runs once the tool exists.
-		callback += (_) => EventManager.Events.RefreshTools[(int)toolData.Type]();
+		callback += (_) => EventManager.Events.RefreshTools[(int)toolData.Type].Invoke();
 
         base.SetTool(toolData, callback);
 	}
@@ -222,7 +222,7 @@ public class PlayerInventory : PawnInventory
             SaveManager.I.Items.Save();
         }
         
-        EventManager.Events.OnToolEquipped(Tool.ToolData.Type);
+        EventManager.Events.OnToolEquipped.Invoke(Tool.ToolData.Type);
 
         foreach (var swooshParticleSystem in _player.Skin.PawnParticles.Swoosh)
         {
@@ -252,7 +252,7 @@ public class PlayerInventory : PawnInventory
         }
 
         Pawn.Health.SetFullHealth();
-        EventManager.Events.OnArmorEquipped(type);
+        EventManager.Events.OnArmorEquipped.Invoke(type);
     }
 
     private void SwitchToSword(InputAction.CallbackContext context)

@@ -56,7 +56,7 @@ public static class PoolManager
 	/// Pools are keyed by the prefab's GameObject, so a component prefab and its GameObject share
 	/// one key; asking for a different T on the same key makes the cast yield null.
 	/// </summary>
-	public static Pool<T> Validate<T>(T prefab, int sizeInitial, int sizeMin, bool destroyObjectsAfterDelay = true) where T : UnityEngine.Object
+	public static Pool<T> Validate<T>(T prefab, int sizeInitial, int sizeMin = 0, bool destroyObjectsAfterDelay = true) where T : UnityEngine.Object
 	{
 		GameObject key = prefab.GetGameObject();
 

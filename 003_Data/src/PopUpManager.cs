@@ -24,7 +24,7 @@ public class PopUpManager : MonoBehaviour
     return instance;
   }
 
-  public void Pause(bool value)
+  public void Pause(bool value = true)
   {
     if (Paused == value)
       return;

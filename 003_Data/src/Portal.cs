@@ -266,7 +266,7 @@ public class Portal : LevelElement, ISavableElement
 		{
 			base.Level.SetSurfaceGravity(0f);
 			player.Collider.enabled = false;
-			player.Skin.ToggleAttackableColliders(state: false);
+			player.Skin.ToggleAttackableColliders(enable: false);
 		}
 	}
 

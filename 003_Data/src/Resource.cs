@@ -370,14 +370,14 @@ public class Resource : LevelElement, IAttackable, ISavableElement, IPoolable, I
 
                     InfoPopup infoPopup = AssetManager.I.Assets.InfoPopupWorldOutline;
                     Vector3 popupPosition = transform.position + transform.up;
-                    Level.SpawnWorldPopup(infoPopup: infoPopup,
-                        content: rotate + switchInfo,
+                    Level.SpawnWorldPopup(prefab: infoPopup,
+                        text: rotate + switchInfo,
                         position: popupPosition,
                         rotation: player.CameraController.Rotation,
                         scale: Vector3.one,
                         parent: transform,
                         layer: player.CameraController.gameObject.layer,
-                        koParent: player,
+                        player: player,
                         null);
                 });
             });
@@ -396,14 +396,14 @@ public class Resource : LevelElement, IAttackable, ISavableElement, IPoolable, I
                     //spawn info popup tool increase this specific case
                     InfoPopup infoPopup = AssetManager.I.Assets.InfoPopupWorldOutline;
                     Vector3 popupPosition = transform.position + transform.up;
-                    Level.SpawnWorldPopup(infoPopup: infoPopup,
-                        content: rotate + toolIncreaseInfo.ToUpper(),
+                    Level.SpawnWorldPopup(prefab: infoPopup,
+                        text: rotate + toolIncreaseInfo.ToUpper(),
                         position: popupPosition,
                         rotation: player.CameraController.Rotation,
                         scale: Vector3.one,
                         parent: transform,
                         layer: player.CameraController.gameObject.layer,
-                        koParent: player,
+                        player: player,
                         null);
                 });
 
@@ -591,7 +591,7 @@ public class Resource : LevelElement, IAttackable, ISavableElement, IPoolable, I
 
                 pickupObject.Throw(randomDirection * 12, Random.rotation.eulerAngles * 2, 0, 0, 0.6f, () =>
                 {
-                    pickupObject.Animate(targetPoint, 0.25f, Curves.easeIn, onComplete: () =>
+                    pickupObject.Animate(targetPoint, 0.25f, Curves.easeIn, callback: () =>
                     {
                         if (gameObject)
                         {
@@ -610,7 +610,7 @@ public class Resource : LevelElement, IAttackable, ISavableElement, IPoolable, I
                 // Non-player pawns returned earlier, so pawn is a Player here.
                 Player cameraKO = (Player)pawn;
                 PlayerCameraController camera = cameraKO.CameraController;
-                Level.SpawnWorldPopup(content: spriteContent, position: spawnPosition, rotation: camera.Rotation, layer: camera.gameObject.layer, koParent: cameraKO);
+                Level.SpawnWorldPopup(text: spriteContent, position: spawnPosition, rotation: camera.Rotation, layer: camera.gameObject.layer, player: cameraKO);
             });
         });
     }

@@ -103,9 +103,9 @@ public class ResourcePanel : MonoBehaviour
     public void Show(bool animate = true)
     {
         openLevelMapText.text = InputSpriteHandler.GetSpriteStringForAllPlayers("Map",
-            new InputSpriteConfig(color: "#ffbf00", size: "170", spacing: "0"));
+            new InputSpriteConfig(color: "#ffbf00", size: "170", offset: "0"));
         controlsText.text = InputSpriteHandler.GetSpriteStringForAllPlayers("SwitchTool",
-                new InputSpriteConfig(color: "#ffbf00", size: "170", spacing: "0"));
+                new InputSpriteConfig(color: "#ffbf00", size: "170", offset: "0"));
 
         // Bumped on every Show so a HideAfterDelay scheduled under an older index does nothing.
         ShowIndex++;

@@ -128,5 +128,9 @@ public enum ResourceType
 	SpiritLeaf,
 	Pearl,
 	Tungsten,
-	FishOil
+	FishOil,
+	Needle,
+	Thread,
+	Pen,
+	Screw
 }

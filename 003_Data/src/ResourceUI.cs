@@ -45,6 +45,6 @@ public class ResourceUI : BillboardUI
 
         // The fill grows as time runs out. For example, with 30s regeneration and 12s left, the
         // fill is 1 - 12/30 = 0.6.
-        timerFill.fillAmount = 1f - (timeRemaining / _resource.RegenerationDuration);
+        timerFill.fillAmount = 1f - (float)(timeRemaining / _resource.RegenerationDuration);
     }
 }

@@ -424,7 +424,7 @@ public class SoundManager : MonoBehaviour
         Sound.PlaySound(shopModules.boosterScreen, index);
     }
 
-    public void BoosterCardPop(int index)
+    public void BoosterCardPop(int index = 0)
     {
         Sound.PlaySound(shopModules.boosterCardPop, index);
     }
@@ -434,7 +434,7 @@ public class SoundManager : MonoBehaviour
         Sound.PlaySound(shopModules.levelDown);
     }
 
-    public void BoosterCardRemove(int index)
+    public void BoosterCardRemove(int index = 0)
     {
         Sound.PlaySound(shopModules.boosterCardRemove, index);
     }
@@ -461,7 +461,7 @@ public class SoundManager : MonoBehaviour
         return 0;
     }
 
-    public void ButtonClick(ButtonType type)
+    public void ButtonClick(ButtonType type = ButtonType.Default)
     {
         // Suspend never plays a click, and clicks during loading are dropped.
         if (type == ButtonType.Suspend || State.Last == AudioStateControl.AudioStates.Loading)

@@ -189,7 +189,7 @@ public class Vehicle : LevelElement, IInteractable, ISelectable
         
         if (_vehicleBillboardController && !MoveProcessRunning)
         {
-            _vehicleBillboardController.ReleaseBillboardEntity(player, byUser: true);
+            _vehicleBillboardController.ReleaseBillboardEntity(player);
         }
 
         if (exitFreeLookSettingsRecord)
@@ -305,7 +305,7 @@ public class Vehicle : LevelElement, IInteractable, ISelectable
         
         if (_vehicleBillboardController)
         {
-            _vehicleBillboardController.ReleaseAll(returnEntityToPool: true);
+            _vehicleBillboardController.ReleaseAll();
         }
 
         onMoveStarted.Invoke();

@@ -182,7 +182,7 @@ namespace Pawns
                     return;
                 }
 
-                this.Tool.Toggle();
+                this.Tool.Toggle(false);
             }
 
             if (tools.ContainsKey(type))

@@ -45,7 +45,7 @@ namespace Data.Repositories
 
             foreach (var key in toolKeys)
             {
-                AssetManager.LoadAsset($"Tools/{key}.asset", (toolData) => { newTools.Add(toolData); });
+                AssetManager.LoadAsset<ToolData>($"Tools/{key}.asset", (toolData) => { newTools.Add(toolData); });
             }
 
             // Results arrive in load-completion order, not key order. If any load never calls

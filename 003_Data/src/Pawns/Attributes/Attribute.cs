@@ -77,7 +77,7 @@ namespace Pawns.Attributes
             
             switch (_baseAttribute.AllowedValueType)
             {
-                case AttributeAllowedValueType.All:
+                case AttributeAllowedValueType.Both:
                     return true;
                 case AttributeAllowedValueType.Flat when modifier.ValueType == Core.ValueType.Flat:
                     return true;
@@ -96,7 +96,7 @@ namespace Pawns.Attributes
             {
                 // Flat modifiers add first, then the summed percentage scales both ends. Example:
                 // base 10–20, +5 flat, +50% gives 22.5–37.5.
-                case AttributeAllowedValueType.All:
+                case AttributeAllowedValueType.Both:
                     modifiedValue = _baseAttribute.Value;
                     var percentageModifier  = default(RangeF);
                     

@@ -59,7 +59,7 @@ namespace UI.Elements
             inputContent.SetActive(true);
             if (DebugManager.I.DebugMode)
             {
-                DebugPanel.I.ShortcutToggle(isActive: false);
+                DebugPanel.I.ShortcutToggle(toggle: false);
             }
 
             // If the player's user is gone, no listeners are added and the popup stays hidden.
@@ -109,7 +109,7 @@ namespace UI.Elements
             _settingsScreen.ClosedRedeem();
             if (DebugManager.I.DebugMode)
             {
-                DebugPanel.I.ShortcutToggle(isActive: true);
+                DebugPanel.I.ShortcutToggle(toggle: true);
             }
             
             gameObject.SetActive(false);

@@ -235,7 +235,7 @@ namespace UI.Elements
                 var transition = new TransitionCanvasGroupAlpha(panelCanvasGroup, panelFadeDuration, panelCanvasGroup.alpha, 1.0f, Curves.smooth);
                 // Raycasts are blocked only after the fade-in finishes. Hide clears them
                 // immediately so the fading panel cannot take input.
-                _processManager.Run(_panelVisibilityProcess, transition.GetTransition(), onFinish: () => panelCanvasGroup.blocksRaycasts = true);
+                _processManager.Run(_panelVisibilityProcess, transition.GetTransition(), onComplete: () => panelCanvasGroup.blocksRaycasts = true);
             }
             else
             {

@@ -65,19 +65,19 @@ namespace UI.PerPlayerUI
 
     /// <summary>
     /// Does nothing in the tutorial, in the level with index -2001, when the user reference is
-    /// gone, or when a PC device type is set.
+    /// gone, or when the user is not on keyboard and mouse.
     /// </summary>
     public void OpenBoosterScreenButton()
     {
       if (LevelManager.I.CurrentLevel is global::World.Tutorial.TutorialLevel ||
           LevelManager.I.CurrentLevel.Index == -2001) return;
       if (!_player.User.TryGetTarget(out var user)) return;
-      if (user.PCDeviceType != PCDeviceType.None) return;
+      if (user.PCDeviceType != PCDeviceType.Keyboard) return;
 
       // Opens the level-up screen instead of the plain booster screen when upgrades are waiting,
       // so pending choices come first.
       _player.PlayerCanvas.Screens.Open(
-        _player.Boosters.HasUpgradeBoosters ? PlayerScreenType.BoosterLevelUpScreen : PlayerScreenType.BoosterScreen,
+        _player.Boosters.HasUpgradeBoosters ? PlayerScreenType.SelectBoosterScreen : PlayerScreenType.BoosterCardScreen,
         true);
     }
 

@@ -48,17 +48,17 @@ namespace UI.PerPlayerUI
       }
 
       // Close fires on release: OnBackButton acts only on Canceled.
-      Player.Controls.AddListener("UIButtonDown", OnBackButton, InputActionPhase.Waiting);
-      Player.Controls.AddListener("UIButtonUp", OnBackButton, InputActionPhase.Disabled);
+      Player.Controls.AddListener("UIButtonDown", OnBackButton, 1);
+      Player.Controls.AddListener("UIButtonUp", OnBackButton, 0);
 
       SetupArmorsToolsPanel();
       SetupControlTexts();
 
       // Every listener added here must be removed in Close and in OnPairingScreenOpen, or it keeps
       // firing while the screen is closed.
-      EventManager.Events.RefreshTools[ToolType.Scythe].AddListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshTools[ToolType.Hoe].AddListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshTools[ToolType.Wrench].AddListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[(int)ToolType.Axe].AddListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[(int)ToolType.Pickaxe].AddListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[(int)ToolType.Sword].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshArmors[(int)ArmorType.Chestplate].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshArmors[(int)ArmorType.Helmet].AddListener(UpdateInventoryPanelItems);
       EventManager.Events.ResourceCountChanged.AddListener(OnResourceCountChanged);
@@ -77,8 +77,8 @@ namespace UI.PerPlayerUI
     {
       Player.PlayerCanvas.HidableContent.Show();
 
-      Player.Controls.RemoveListener("UIButtonDown", OnBackButton, InputActionPhase.Waiting);
-      Player.Controls.RemoveListener("UIButtonUp", OnBackButton, InputActionPhase.Disabled);
+      Player.Controls.RemoveListener("UIButtonDown", OnBackButton, 1);
+      Player.Controls.RemoveListener("UIButtonUp", OnBackButton, 0);
       Player.Controls.SelectionController.Deselect();
 
       // Puts the player's input back on gameplay controls.
@@ -90,9 +90,9 @@ namespace UI.PerPlayerUI
 
       Player.PlayerCanvas.PauseModule.AddListener();
 
-      EventManager.Events.RefreshTools[ToolType.Scythe].RemoveListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshTools[ToolType.Hoe].RemoveListener(UpdateInventoryPanelItems);
-      EventManager.Events.RefreshTools[ToolType.Wrench].RemoveListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[(int)ToolType.Axe].RemoveListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[(int)ToolType.Pickaxe].RemoveListener(UpdateInventoryPanelItems);
+      EventManager.Events.RefreshTools[(int)ToolType.Sword].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshArmors[(int)ArmorType.Chestplate].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.RefreshArmors[(int)ArmorType.Helmet].RemoveListener(UpdateInventoryPanelItems);
       EventManager.Events.ResourceCountChanged.RemoveListener(OnResourceCountChanged);
@@ -103,8 +103,8 @@ namespace UI.PerPlayerUI
     /// </summary>
     public void OnPairingScreenOpen()
     {
-      Player.Controls.RemoveListener("UIButtonDown", OnBackButton, InputActionPhase.Waiting);
-      Player.Controls.RemoveListener("UIButtonUp", OnBackButton, InputActionPhase.Disabled);
+      Player.Controls.RemoveListener("UIButtonDown", OnBackButton, 1);
+      Player.Controls.RemoveListener("UIButtonUp", OnBackButton, 0);
       Player.Controls.SelectionController.Deselect();
       base.Close(true);
       GameUI.I.OpenScreen(GameScreenType.Gameplay);

@@ -105,24 +105,24 @@ namespace UI.PerPlayerUI
       // Clears the existing bindings before the map controls are added, so gameplay actions do not
       // also fire.
       Player.Controls.ResetActions();
-      Player.Controls.AddListener("UIMove", OnMoveAction, InputActionPhase.Waiting);
+      Player.Controls.AddListener("UIMove", OnMoveAction, 1);
       Player.Controls.AddListener("UIScroll", OnScrollAction,
-        InputActionPhase.Disabled);
-      Player.Controls.AddListener("UILook", OnLookAction, InputActionPhase.Disabled);
-      Player.Controls.AddListener("UILookToggle", OnLookToggleAction, InputActionPhase.Disabled);
-      Player.Controls.AddListener("UIButtonDown", OnBackButton, InputActionPhase.Disabled);
-      Player.Controls.AddListener("UIMap", OnBackButton, InputActionPhase.Disabled);
+        0);
+      Player.Controls.AddListener("UILook", OnLookAction, 0);
+      Player.Controls.AddListener("UILookToggle", OnLookToggleAction, 0);
+      Player.Controls.AddListener("UIButtonDown", OnBackButton, 0);
+      Player.Controls.AddListener("UIMap", OnBackButton, 0);
     }
 
     private void RemoveMapControls()
     {
-      Player.Controls.RemoveListener("UIMove", OnMoveAction, InputActionPhase.Waiting);
+      Player.Controls.RemoveListener("UIMove", OnMoveAction, 1);
       Player.Controls.RemoveListener("UIScroll", OnScrollAction,
-        InputActionPhase.Disabled);
-      Player.Controls.RemoveListener("UILook", OnLookAction, InputActionPhase.Disabled);
-      Player.Controls.RemoveListener("UILookToggle", OnLookToggleAction, InputActionPhase.Disabled);
-      Player.Controls.RemoveListener("UIButtonDown", OnBackButton, InputActionPhase.Disabled);
-      Player.Controls.RemoveListener("UIMap", OnBackButton, InputActionPhase.Disabled);
+        0);
+      Player.Controls.RemoveListener("UILook", OnLookAction, 0);
+      Player.Controls.RemoveListener("UILookToggle", OnLookToggleAction, 0);
+      Player.Controls.RemoveListener("UIButtonDown", OnBackButton, 0);
+      Player.Controls.RemoveListener("UIMap", OnBackButton, 0);
     }
 
     public void OnPairingScreenOpen()

@@ -442,8 +442,8 @@ namespace UI.PerPlayerUI
             
             RemoveUIScreenActionMap();
             Screens.Open(_player.Boosters.HasUpgradeBoosters
-                ? PlayerScreenType.BoosterScreenHasUpgrade
-                : PlayerScreenType.BoosterScreen);
+                ? PlayerScreenType.SelectBoosterScreen
+                : PlayerScreenType.BoosterCardScreen);
         }
         
         private void OpenInventory(InputAction.CallbackContext context)

@@ -65,7 +65,7 @@ namespace UI.PerPlayerUI
         {
             SoundManager.I.UIParticleSpawn();
             
-            var particle = PoolManager.Spawn(particlePrefab, 1, 1, defaultPool: true, assignNewInstanceAsDefaultPrefab: true);
+            var particle = PoolManager.Spawn(particlePrefab, 1, 1);
             var particleRect = particle.rectTransform;
 
             particle.sprite = settings.sprite;

@@ -19,6 +19,8 @@ namespace Data.Repositories.EffectRepository
         Default,
         Boosters,
         Debuff,
-        FishingShop
+        FishingShop,
+        // A saved effect restored with lifetime left.
+        Continue
     }
 }

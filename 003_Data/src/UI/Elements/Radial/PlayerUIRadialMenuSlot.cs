@@ -23,9 +23,9 @@ namespace UI.Elements.Radial
                     RadialMenu.TargetPlayer.PlayerCanvas.TryOpenLevelMapScreen();
                     break;
                 case PlayerUIRadialActionType.Boosters:
-                    // Opens the booster tree when upgrade boosters are available, and the plain
-                    // booster screen otherwise.
-                    RadialMenu.TargetPlayer.PlayerCanvas.Screens.Open(RadialMenu.TargetPlayer.Boosters.HasUpgradeBoosters ? PerPlayerUI.PlayerScreenType.DeployingBoosterTree : PerPlayerUI.PlayerScreenType.DeployingBooster);
+                    // Opens the booster selection when upgrade boosters are available, and the
+                    // plain booster screen otherwise.
+                    RadialMenu.TargetPlayer.PlayerCanvas.Screens.Open(RadialMenu.TargetPlayer.Boosters.HasUpgradeBoosters ? PerPlayerUI.PlayerScreenType.SelectBoosterScreen : PerPlayerUI.PlayerScreenType.BoosterCardScreen);
                     break;
                 case PlayerUIRadialActionType.None:
                     SoundManager.I.RadialMenu(1);

@@ -69,7 +69,7 @@ namespace UI.PerPlayerUI.FishingMinigame
             rewardText.text = "+" + MathExt.GetNumberWithSuffix(reward);
 
             _player.User.TryGetTarget(out InputManagement.InputUser user);
-            acceptInputIcon.text = InputSpriteHandler.GetSpriteString(user, "Submit", new InputSpriteConfig(inputIconSize: $"{inputIconSize}", yOffset: "-0.19")) + " ";
+            acceptInputIcon.text = InputSpriteHandler.GetSpriteString(user, "Submit", new InputSpriteConfig(size: $"{inputIconSize}", offset: "-0.19")) + " ";
             icon.sprite = fishingEntity.Sprite;
             AssetData.LoadResourceData(fishingEntity.ResourceType, (ResourceData resourceData) =>
             {
