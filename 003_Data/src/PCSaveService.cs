@@ -106,7 +106,7 @@ public class PCSaveService : ISaveService
         }
         try
         {
-            if (File.Exists(fileInfo.path)
+            if (File.Exists(fileInfo.path + ".bac")
                 && LoadSave(AESDecryption(File.ReadAllBytes(fileInfo.path + ".bac")), fileInfo, out saveData, initialize))
                 return true;
         }
