@@ -1,0 +1,407 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Data;
+using Data.Repositories.BoosterRepository.Boosters;
+using Data.Repositories.BoosterRepository.Entities;
+using Data.Repositories.EffectRepository;
+using Data.Repositories.EffectRepository.Effects.Records;
+using Pawns;
+using Pawns.Attributes;
+using Pawns.Player;
+using Rennotra.ProcessManagement;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using VALLALIO.Data;
+using World;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Rules of the world, pawn and economy data: refinery tiers and upgrades, NPC loot, level-up
+    /// booster offers, pawn-type collision filters.
+    /// </summary>
+    public class WorldEconomyTests : EngineTest
+    {
+        readonly PlayerLevelProgression progression;
+        readonly PlayerLevelBoostersRecord levelBoosters;
+        readonly SaveManager saves;
+
+        public WorldEconomyTests()
+        {
+            // Made here, not in field initializers: those run before the base class resets the engine.
+            var assetData = ScriptableObject.CreateInstance<AssetData>();
+            progression = ScriptableObject.CreateInstance<PlayerLevelProgression>();
+            levelBoosters = ScriptableObject.CreateInstance<PlayerLevelBoostersRecord>();
+            EventManager.Initialize();
+            var assets = new GameObject("Assets").AddComponent<AssetManager>();
+            Set(assets, "processManager", assets.gameObject.AddComponent<ProcessManager>());
+            Set(assets, "assetData", assetData);
+            Set(assets, "curveData", ScriptableObject.CreateInstance<CurveData>());
+            Set(assetData, "playerLevelProgression", progression);
+            Set(progression, "levelBoosters", levelBoosters);
+
+            saves = new GameObject("Saves").AddComponent<SaveManager>();
+            saves.LoadSettings();
+            saves.LoadMainSaves();
+        }
+
+        /// <summary>Sets a serialized field (or serialized auto-property) as the scene or asset data would.</summary>
+        static T Set<T>(T target, string field, object value)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                var info = type.GetField(field, flags) ?? type.GetField($"<{field}>k__BackingField", flags);
+                if (info == null) continue;
+                info.SetValue(target, value);
+                return target;
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        /// <summary>A pawn body with its components, wired by the pawn's own ForceSetup and initialized as Pawn.Initialize does.</summary>
+        static T Pawn<T>(PawnData data, params Type[] components) where T : Pawn
+        {
+            var pawn = new GameObject(typeof(T).Name).AddComponent<T>();
+            foreach (var type in components) pawn.gameObject.AddComponent(type);
+            pawn.ForceSetup();
+            pawn.SetData(data);
+            foreach (var component in pawn.GetComponentsInChildren<PawnComponent>().OrderBy(c => c.ExecutionOrder))
+                component.Initialize(pawn);
+            return pawn;
+        }
+
+        static T WithSkin<T>(T pawn) where T : Pawn
+        {
+            var skin = new GameObject(pawn.name + "Skin").AddComponent<PawnSkin>();
+            pawn.Skin = Set(skin, "centerPoint", skin.transform);
+            return pawn;
+        }
+
+        static PawnData Data(PawnType type)
+        {
+            var data = ScriptableObject.CreateInstance<PawnData>();
+            Set(data.BaseAttributes, "KnockbackUp", new BaseAttribute(0f));
+            Set(data.BaseAttributes, "KnockbackBack", new BaseAttribute(0f));
+            return Set(data, "type", type);
+        }
+
+        #region Refinery
+
+        RefineryData Refinery(params float[] decreasePercents)
+        {
+            // Tier t asks 10 (t + 1) wood and gives t + 1 planks, or 10 (t + 1) for an ad.
+            var tiers = new RefineryData.TierTable(
+                Enumerable.Range(0, 3).Select(t => new ResourceCollections
+                {
+                    resourceCollections = new[] { new ResourceCollection { resources = new[] { new ResourceInfo(ResourceType.Wood, 10 * (t + 1)) } } }
+                }).ToArray(),
+                Enumerable.Range(0, 3).Select(t => new RefineryData.ProductTier(
+                    new[] { new ProductInfo { productKey = "Plank", amount = t + 1 } },
+                    new[] { new ProductInfo { productKey = "Plank", amount = 10 * (t + 1) } })).ToArray());
+            var upgrades = ScriptableObject.CreateInstance<RefineryUpgradeData>();
+            Set(upgrades, "productionTimeUpgrades", decreasePercents.Select(p => new ProductionTimeUpgrade { decreasePercent = p }).ToArray());
+            var data = ScriptableObject.CreateInstance<RefineryData>();
+            Set(data, "refineryType", RefineryType.Wood);
+            Set(data, "refiningDuration", 10f);
+            Set(data, "refineryTiers", tiers);
+            return Set(data, "upgradeData", upgrades);
+        }
+
+        [Theory]
+        [InlineData(1, 1)]
+        [InlineData(7, 2)]
+        public void RefineryAsksAndGivesWhatTheSavedTierSays(int savedTier, int usedTier)
+        {
+            var data = Refinery();
+            saves.Game.SetRefineryTier(RefineryType.Wood, savedTier);
+
+            Assert.Equal(usedTier + 1, Assert.Single(data.GetProductsCurrent()).amount);
+            Assert.Equal(10 * (usedTier + 1), Assert.Single(data.GetProductsForAdCurrent()).amount);
+            Assert.Equal(10 * (usedTier + 1), Assert.Single(Assert.Single(data.GetRequirementsCurrent()).resources).Amount);
+            Assert.Null(data.GetProducts(3));
+            Assert.Null(data.GetProducts(-1));
+        }
+
+        [Fact]
+        public void RefineryWithoutTiersAsksAndGivesNothing()
+        {
+            var data = ScriptableObject.CreateInstance<RefineryData>();
+            saves.Game.SetRefineryTier(RefineryType.None, 4);
+
+            Assert.Null(data.GetProductsCurrent());
+            Assert.Null(data.GetProductsForAdCurrent());
+            Assert.Empty(data.GetRequirementsCurrent());
+        }
+
+        [Theory]
+        [InlineData(0, 10f)]
+        [InlineData(2, 7.2f)]
+        [InlineData(9, 3.6f)]
+        public void BoughtUpgradesShortenRefiningOnceEach(int boughtSteps, float seconds)
+        {
+            var data = Refinery(10f, 20f, 50f);
+            for (int i = 0; i < boughtSteps; i++) saves.Game.RaiseRefineryUpgradeProgress(RefineryType.Wood);
+
+            data.Setup();
+            data.ApplySpeedModifiers();
+            data.ApplySpeedModifiers();
+            Assert.Equal(seconds, data.RefiningDuration, 3);
+
+            // A level loaded again sets the shared asset up again: still no stacking.
+            data.Setup();
+            data.ApplySpeedModifiers();
+            Assert.Equal(seconds, data.RefiningDuration, 3);
+        }
+
+        [Fact]
+        public void RefiningNeverDropsBelowItsFloor()
+        {
+            var data = Refinery(100f);
+            saves.Game.RaiseRefineryUpgradeProgress(RefineryType.Wood);
+            data.ApplySpeedModifiers();
+            Assert.Equal(0.1f, data.RefiningDuration, 3);
+        }
+
+        #endregion
+
+        #region Loot
+
+        /// <summary>A resource product loadable under the key NPC loot names (AssetData.GetProductData).</summary>
+        static string Product(ResourceType type)
+        {
+            var resource = Set(ScriptableObject.CreateInstance<ResourceData>(), "type", type);
+            var product = Set(ScriptableObject.CreateInstance<ProductData>(), "resourceData", resource);
+            string key = type + Guid.NewGuid().ToString("N");
+            Addressables.Register($"{AssetData.GetType(key)}/{key}.asset", product);
+            return key;
+        }
+
+        (NPC npc, Player killer) Kill(bool enabled, params PawnLootDrops[] outcomes)
+        {
+            var npcData = ScriptableObject.CreateInstance<NPCData>();
+            Set(npcData, "lootDrops", new Optional<PawnLootDrops[]>(outcomes, enabled));
+            var npc = WithSkin(Pawn<NPC>(npcData, typeof(PawnState)));
+            var killer = WithSkin(Pawn<Player>(Data(PawnType.Player), typeof(PawnState), typeof(PawnEffects)));
+            return (npc, killer);
+        }
+
+        /// <summary>
+        /// NPC.Death's loot step for a live killing player: Death itself also tears down the whole
+        /// pawn (skin, combat, level), which needs a fully spawned NPC.
+        /// </summary>
+        static void RollLoot(NPC npc, Player killer)
+        {
+            typeof(NPC).GetMethod("HandleLootDrops", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(npc, new object[] { killer });
+            Host.Tick();
+        }
+
+        static PawnLootDrops Outcome(params (string key, float min, float max)[] drops) =>
+            new PawnLootDrops { lootDrops = drops.Select(d => new PawnLootDrop(d.key, new RangeF(d.min, d.max))).ToArray() };
+
+        int Amount(ResourceType type) => saves.Resources.GetResourceAmount(type);
+
+        [Fact]
+        public void KillingAnNpcBanksOneOutcomeWithAmountsInItsRanges()
+        {
+            string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock), plank = Product(ResourceType.Plank);
+            var (npc, killer) = Kill(true, Outcome((wood, 2, 5), (rock, 3, 3)), Outcome((plank, 1, 2)));
+            int woodRolls = 0, plankRolls = 0;
+            var woodAmounts = new HashSet<int>();
+            UnityEngine.Random.InitState(7);
+
+            for (int i = 0; i < 40; i++)
+            {
+                int woodBefore = Amount(ResourceType.Wood), rockBefore = Amount(ResourceType.Rock), plankBefore = Amount(ResourceType.Plank);
+                RollLoot(npc, killer);
+                int woodGot = Amount(ResourceType.Wood) - woodBefore, rockGot = Amount(ResourceType.Rock) - rockBefore, plankGot = Amount(ResourceType.Plank) - plankBefore;
+
+                if (plankGot == 0)
+                {
+                    woodRolls++;
+                    Assert.InRange(woodGot, 2, 5);
+                    woodAmounts.Add(woodGot);
+                    Assert.Equal(3, rockGot);
+                }
+                else
+                {
+                    plankRolls++;
+                    Assert.InRange(plankGot, 1, 2);
+                    Assert.Equal(0, woodGot + rockGot);
+                }
+            }
+
+            Assert.True(woodRolls > 0 && plankRolls > 0, $"wood outcome {woodRolls}, plank outcome {plankRolls}");
+            Assert.True(woodAmounts.Count > 1, "amounts are rolled, not fixed");
+        }
+
+        [Fact]
+        public void BountiesRaiseTheKillersDropsAndAddTheirOwn()
+        {
+            string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock);
+            var (npc, killer) = Kill(true, Outcome((wood, 2, 2)));
+            foreach (var (key, type, value) in new[] { (wood, Core.ValueType.Flat, 1f), (wood, Core.ValueType.Percentage, 100f), (rock, Core.ValueType.Flat, 2f) })
+            {
+                var bounty = ScriptableObject.CreateInstance<BountyEffectRecord>();
+                bounty.name = "Bounty" + key + type;
+                Set(bounty, "LifeTime", new Optional<float>(0f, false));
+                Set(bounty, "productDataResourceKey", key);
+                Set(bounty, "valueType", type);
+                killer.Effects.Add(Set(bounty, "value", value).CreateEntity());
+            }
+
+            RollLoot(npc, killer);
+
+            // Flat first, then the percentage: (2 + 1) * 2, given once; the rock bounty alone drops 0 + 2.
+            Assert.Equal(6, Amount(ResourceType.Wood));
+            Assert.Equal(2, Amount(ResourceType.Rock));
+        }
+
+        [Theory]
+        [InlineData(false, ResourceType.Wood)]     // loot switched off for this NPC
+        [InlineData(true, ResourceType.None)]      // the only outcome is an empty entry: nothing drops
+        [InlineData(true, ResourceType.EventCoin)] // event coins are not banked as resources
+        public void SomeKillsBankNothing(bool enabled, ResourceType type)
+        {
+            var outcome = type == ResourceType.None ? null : Outcome((Product(type), 4, 4));
+            var (npc, killer) = Kill(enabled, outcome);
+
+            RollLoot(npc, killer);
+
+            Assert.Equal(0, Amount(type));
+        }
+
+        #endregion
+
+        #region Level boosters
+
+        static BoosterRecord Booster(string id, int maxDuplicates = 1, float dropChance = 100f)
+        {
+            var booster = ScriptableObject.CreateInstance<AttributeBoosterRecord>();
+            booster.name = id;
+            Set(booster, "MaxDuplicates", maxDuplicates);
+            return Set(booster, "DropChance", dropChance);
+        }
+
+        [Fact]
+        public void LevelUpOffersBoostersOfTheLevelPoolThatSurviveAReload()
+        {
+            var pool = new[] { Booster("a"), Booster("b"), Booster("c"), Booster("d") };
+            levelBoosters.Boosters[1] = pool.ToList();
+            progression.Initialize();
+            var player = Pawn<Player>(Data(PawnType.Player), typeof(PawnState), typeof(PawnHealth), typeof(PlayerAttributes), typeof(PlayerBoosters));
+            Set(player.Health, "healthCurrent", 10);
+
+            player.Attributes.Experience = player.Attributes.ExperienceRequirementForNextLevel;
+
+            Assert.Equal(1, player.Attributes.Level);
+            var offered = player.Boosters.GetUpgradeBoosters();
+            Assert.Equal(3, offered.Distinct().Count());
+            Assert.Subset(pool.ToHashSet(), offered.ToHashSet());
+
+            // Experience waits while a choice is pending.
+            player.Attributes.Experience += 5;
+            Assert.Equal(player.Attributes.ExperienceRequirementForCurrentLevel, player.Attributes.Experience);
+
+            // An update drops one offered booster from the game: the reloaded save leaves it out.
+            saves.CheckSave(null);
+            levelBoosters.Boosters[1] = pool.Except(offered.Take(1)).ToList();
+            progression.Initialize();
+            saves.Reload();
+            var saved = saves.Player.GetUpgradeBoosters(player.Index);
+            Assert.Equal(offered.Skip(1), saved.Select(b => b.Booster));
+            Assert.All(saved, b => Assert.Equal(1, b.Level));
+        }
+
+        [Theory]
+        [InlineData(0, "")]
+        [InlineData(3, "low")]
+        [InlineData(5, "high")]
+        [InlineData(40, "high")]
+        public void LevelsOfferThePoolOfTheNearestLevelAtOrBelow(int level, string pool)
+        {
+            levelBoosters.Boosters[1] = new List<BoosterRecord> { Booster("low") };
+            levelBoosters.Boosters[5] = new List<BoosterRecord> { Booster("high") };
+            progression.Initialize();
+
+            var offered = progression.GetRandomLevelBoosters(null, level);
+
+            Assert.Equal(pool, string.Concat(offered.Select(b => b.Id)));
+        }
+
+        [Fact]
+        public void OffersSkipMaxedZeroChanceAndRepeatedBoosters()
+        {
+            var once = Booster("once");
+            var twice = Booster("twice", maxDuplicates: 2);
+            var unlimited = Booster("unlimited", maxDuplicates: 0);
+            var never = Booster("never", dropChance: 0f);
+            var fresh = Booster("fresh");
+            levelBoosters.Boosters[1] = new List<BoosterRecord> { once, twice, unlimited, never, fresh, fresh, null };
+            Set(progression, "boostersPerLevel", 10);
+            progression.Initialize();
+            var owned = new[] { once, twice, unlimited, unlimited, unlimited }
+                .GroupBy(b => b.Id).ToDictionary(g => g.Key, g => g.Select(b => (BoosterEntity)b.CreateEntity()).ToList());
+
+            var offered = progression.GetRandomLevelBoosters(owned, 1);
+
+            Assert.Equal(new[] { "fresh", "twice", "unlimited" }, offered.Select(b => b.Id).OrderBy(id => id));
+
+            Set(progression, "boostersPerLevel", 2);
+            Assert.Equal(2, progression.GetRandomLevelBoosters(owned, 1).Distinct().Count());
+        }
+
+        [Fact]
+        public void OffersFavourBoostersWithHigherDropChance()
+        {
+            levelBoosters.Boosters[1] = new List<BoosterRecord> { Booster("rare", dropChance: 10f), Booster("common") };
+            Set(progression, "boostersPerLevel", 1);
+            progression.Initialize();
+            UnityEngine.Random.InitState(11);
+
+            int rare = Enumerable.Range(0, 220).Count(_ => progression.GetRandomLevelBoosters(null, 1).Single().Id == "rare");
+
+            Assert.InRange(rare, 5, 40); // 1 in 11 expected: 20
+        }
+
+        [Fact]
+        public void BoostersAreFoundByIdOnlyWhenALevelOffersThem()
+        {
+            var first = Booster("shared");
+            levelBoosters.Boosters[2] = new List<BoosterRecord> { Booster("shared") };
+            levelBoosters.Boosters[1] = new List<BoosterRecord> { first };
+            progression.Initialize();
+
+            Assert.Same(first, progression.GetBooster("shared"));
+            Assert.Null(progression.GetBooster("gone"));
+            Assert.Null(progression.GetBooster(null));
+        }
+
+        #endregion
+
+        #region Pawn types
+
+        [Theory]
+        [InlineData(true, PawnType.None, PawnType.Player, true)]
+        [InlineData(false, PawnType.Enemy | PawnType.Boss, PawnType.Boss, true)]
+        [InlineData(false, PawnType.Enemy | PawnType.Boss, PawnType.Player, false)]
+        [InlineData(false, PawnType.None, PawnType.Enemy, false)]
+        public void GroundIgnoresOnlyThePawnTypesItNames(bool ignoreAll, PawnType ignored, PawnType pawnType, bool ignores)
+        {
+            var ground = new GameObject("Ground").AddComponent<PawnMoveCollisionIgnore>();
+            Set(ground, "ignoreAllPawns", ignoreAll);
+            Set(ground, "ignoredPawnTypes", ignored);
+            var pawn = new GameObject("Pawn").AddComponent<Pawn>();
+            pawn.SetData(Data(pawnType));
+
+            Assert.Equal(ignores, ground.Ignore(pawn));
+            Assert.Equal(ignoreAll, ground.Ignore(new GameObject("NoData").AddComponent<Pawn>()));
+            Assert.False(ground.Ignore(null));
+        }
+
+        #endregion
+    }
+}
