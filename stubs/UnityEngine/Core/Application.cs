@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -50,7 +51,7 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
         public static string dataPath => AppContext.BaseDirectory;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static bool hasQuit { get; private set; }
+        public static bool hasQuit { get; internal set; }
 
         public static string persistentDataPath
         {
@@ -63,9 +64,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>As the player does before it closes: every live behaviour gets OnApplicationQuit, then quitting is raised.</summary>
         public static void Quit()
         {
             hasQuit = true;
+            foreach (var behaviour in Lifecycle.Behaviours.ToArray())
+                if (behaviour.awoken && !behaviour.destroyed) Messages.Send(behaviour, "OnApplicationQuit");
             quitting?.Invoke();
         }
 

@@ -92,6 +92,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.Reset();
             Time.Reset();
             PlayerPrefs.DeleteAll();
+            Application.hasQuit = false;
             RenderingState.Reset();
             InputSystem.InputSystem.Reset();
             DG.Tweening.DOTween.Clear();
