@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Pawns.Player;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The jobs' tests: they share one boot of the game, as start/ boots it.</summary>
+    [CollectionDefinition(Game.Collection)]
+    public class GameCollection : ICollectionFixture<Game>
+    {
+    }
+
+    /// <summary>
+    /// One boot per test process (the game's static caches outlive the engine world), in a persistent data folder of
+    /// its own. Tests go from the main menu the way the player goes, and back to it the way the game does.
+    /// </summary>
+    public sealed class Game : IDisposable
+    {
+        public const string Collection = "Game";
+
+        public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>The exceptions and errors the game logged since the last <see cref="Clean"/>.</summary>
+        public readonly List<string> Logged = new List<string>();
+
+        public Game()
+        {
+            System.Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, DataPath);
+            Host.Reset();
+            Application.logMessageReceived += (message, stackTrace, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error || type == LogType.Assert) Logged.Add($"{type}: {message}\n{stackTrace}");
+            };
+            var failure = Boot.Run(Program.FrameBudget);
+            if (failure != null) throw new InvalidOperationException(failure);
+            // The boot's one error: the Steam client is not running, and the game plays on without it.
+            Logged.Clear();
+        }
+
+        public Player Player => LevelManager.I.CurrentLevel.MainPlayer;
+
+        public void Tick(int frames = 1, float deltaTime = 1f / 60f)
+        {
+            for (var i = 0; i < frames; i++) Host.Tick(deltaTime);
+        }
+
+        /// <summary>Runs frames until the condition holds, failing the test when it doesn't within the budget.</summary>
+        public void Until(Func<bool> condition, int maxFrames = 3000, string what = null)
+            => Assert.True(Host.TickUntil(condition, maxFrames), what ?? "the game never got there");
+
+        /// <summary>Asserts that the game logged no exception or error since the last call, and forgets what it logged.</summary>
+        public void Clean()
+        {
+            var logged = string.Join("\n", Logged);
+            Logged.Clear();
+            Assert.True(logged.Length == 0, logged);
+        }
+
+        /// <summary>Back to the main menu the way the game goes there: the scene restarts into the main menu.</summary>
+        public void ToMainMenu()
+        {
+            if (Boot.AtMainMenu() && !GameManager.I.GameStarted) return;
+            GameManager.I.Unpause();
+            GameManager.I.RestartScene(StartGameStateType.MainMenu);
+            Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
+        }
+
+        /// <summary>From the main menu into play, as the co-op screen does once all players are ready.</summary>
+        public Player Play()
+        {
+            ToMainMenu();
+            GameManager.I.StartGame(true);
+            Until(() => GameManager.I.GameStarted, what: "play never started");
+            return Player;
+        }
+
+        public void Dispose()
+        {
+            Host.Reset();
+            if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+        }
+    }
+}
