@@ -14,11 +14,11 @@ namespace UnityEngine
         /// <summary>The point of the shape nearest to position; position itself when it lies inside.</summary>
         public virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
 
-        /// <summary>No physics world exists: the ray hits nothing.</summary>
+        /// <summary>Whether the ray enters this collider's bounds within maxDistance (the same test as Physics.Raycast, this collider alone).</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            return false;
+            return enabled && gameObject.activeInHierarchy && Physics.Sweep(this, ray.origin, 0f, ray.direction, maxDistance, out hitInfo);
         }
 
         internal static float MaxAbs(float a, float b) => Mathf.Max(Mathf.Abs(a), Mathf.Abs(b));

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Physics and its query types (engine physics): no physics world exists, so every query hits nothing.
+// Stand-in for UnityEngine.Physics and its query types (engine physics): no physics world is solved; queries meet the live colliders' world bounds.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -31,6 +32,7 @@ namespace UnityEngine
     {
         internal Collider hitCollider;
         internal Vector3 hitPoint;
+        internal float hitDistance;
 
         public Collider collider => hitCollider;
         public Vector3 point => hitPoint;
@@ -52,11 +54,16 @@ namespace UnityEngine
 
         static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
 
+        /// <summary>What UseGlobal answers for triggers: whether queries meet trigger colliders.</summary>
+        public static bool queriesHitTriggers { get; set; } = true;
+
+        /// <summary>The nearest collider the ray enters within maxDistance; a ray that starts inside a collider does not hit it.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = default;
-            return false;
+            var hits = Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction);
+            hitInfo = hits.Length > 0 ? hits[0] : default;
+            return hits.Length > 0;
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
@@ -64,23 +71,88 @@ namespace UnityEngine
             => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Fill(Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction), results);
 
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
 
+        /// <summary>Every collider the swept sphere meets, nearest first; one it starts in is hit at distance 0.</summary>
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Array.Empty<RaycastHit>();
+            => Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction);
 
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Fill(Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction), results);
 
+        /// <summary>The colliders whose bounds the sphere touches.</summary>
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Array.Empty<Collider>();
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Live(layerMask, queryTriggerInteraction).Where(c => (c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Fill(OverlapSphere(position, radius, layerMask, queryTriggerInteraction), results);
+
+        /// <summary>The enabled colliders of active objects on the mask's layers, triggers as the query says.</summary>
+        static IEnumerable<Collider> Live(int layerMask, QueryTriggerInteraction triggers)
+        {
+            var hitTriggers = triggers == QueryTriggerInteraction.Collide || (triggers == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            return Lifecycle.Find(typeof(Collider), false).Cast<Collider>()
+                .Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (hitTriggers || !c.isTrigger));
+        }
+
+        static RaycastHit[] Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (var collider in Live(layerMask, triggers))
+                if (Sweep(collider, origin, radius, direction, maxDistance, out var hit))
+                    hits.Add(hit);
+            return hits.OrderBy(h => h.hitDistance).ToArray();
+        }
+
+        /// <summary>Copies as many of the found as the caller's buffer holds.</summary>
+        static int Fill<T>(T[] found, T[] results)
+        {
+            var count = Math.Min(found.Length, results.Length);
+            Array.Copy(found, results, count);
+            return count;
+        }
+
+        /// <summary>
+        /// Sweeps a sphere (a ray when radius is 0) against the collider's bounds grown by the radius (slab method). A ray
+        /// starting inside misses; a sphere starting inside hits at distance 0. The point is the bounds' point nearest the
+        /// sphere's centre where it stops.
+        /// </summary>
+        internal static bool Sweep(Collider collider, Vector3 origin, float radius, Vector3 direction, float maxDistance, out RaycastHit hit)
+        {
+            hit = default;
+            var bounds = collider.bounds;
+            var grown = new Bounds(bounds.center, bounds.size + Vector3.one * (2f * radius));
+            var d = direction.normalized;
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            if (!Slab(origin.x, d.x, grown.min.x, grown.max.x, ref near, ref far)
+                || !Slab(origin.y, d.y, grown.min.y, grown.max.y, ref near, ref far)
+                || !Slab(origin.z, d.z, grown.min.z, grown.max.z, ref near, ref far)
+                || near > far || far < 0f || near > maxDistance || (radius <= 0f && near < 0f))
+                return false;
+            hit.hitCollider = collider;
+            hit.hitDistance = Mathf.Max(0f, near);
+            hit.hitPoint = bounds.ClosestPoint(origin + d * hit.hitDistance);
+            return true;
+        }
+
+        /// <summary>Narrows [near, far] to where the ray lies between min and max on one axis.</summary>
+        static bool Slab(float origin, float direction, float min, float max, ref float near, ref float far)
+        {
+            if (Mathf.Abs(direction) < 1e-8f) return origin >= min && origin <= max;
+            float t1 = (min - origin) / direction, t2 = (max - origin) / direction;
+            near = Mathf.Max(near, Mathf.Min(t1, t2));
+            far = Mathf.Min(far, Mathf.Max(t1, t2));
+            return true;
+        }
 
         /// <summary>No contact is solved without a physics world: answers false with a zero direction and distance.</summary>
         public static bool ComputePenetration(Collider colliderA, Vector3 positionA, Quaternion rotationA, Collider colliderB, Vector3 positionB,
