@@ -1,10 +1,20 @@
-// Stand-in for UnityEngine.Rigidbody and joints (engine physics): they hold their values; no simulation moves them.
+// Stand-in for UnityEngine.Rigidbody and joints (engine physics): they hold their values; each fixed step moves a non-kinematic body by its velocity (no collisions solved).
 namespace UnityEngine
 {
     public class Rigidbody : Component
     {
         // The stand-in's bodies all weigh the engine's default mass.
         const float mass = 1f;
+
+        static Rigidbody() => Host.OnFixedUpdate += Step;
+
+        /// <summary>The fixed step's motion, after the scripts' FixedUpdate: each live non-kinematic body moves by its velocity.</summary>
+        static void Step()
+        {
+            foreach (Rigidbody body in Lifecycle.Find(typeof(Rigidbody), false))
+                if (!body.isKinematic && body.velocity != Vector3.zero)
+                    body.position += body.velocity * Time.fixedDeltaTime;
+        }
 
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
