@@ -1,5 +1,6 @@
-// Stand-in for the legacy UnityEngine.Input (engine input): the host has no keyboard, mouse or touch screen, so keys and buttons are up and there are no touches.
+// Stand-in for the legacy UnityEngine.Input (engine input): keys and mouse buttons are pressed and released by the host or a test; there is no touch screen.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -32,7 +33,8 @@ namespace UnityEngine
         RightAlt = 307,
         LeftAlt = 308,
         RightCommand = 309,
-        LeftCommand = 310
+        LeftCommand = 310,
+        Mouse0 = 323
     }
 
     public enum TouchPhase
@@ -54,10 +56,41 @@ namespace UnityEngine
     {
         public static int touchCount => 0;
 
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>(), released = new HashSet<KeyCode>();
+
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        /// <summary>True during the frame the key was pressed in (a press between frames counts for the next frame).</summary>
+        public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => released.Contains(key);
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+
+        /// <summary>The host's (or a test's) driving point, in place of a keyboard: the key goes down and stays held until Release.</summary>
+        public static void Press(KeyCode key)
+        {
+            if (held.Add(key)) pressed.Add(key);
+        }
+
+        public static void Release(KeyCode key)
+        {
+            if (held.Remove(key)) released.Add(key);
+        }
+
+        /// <summary>Mouse button 0 (left), 1 (right), 2 (middle), as GetMouseButton numbers them.</summary>
+        public static void PressMouseButton(int button) => Press(KeyCode.Mouse0 + button);
+        public static void ReleaseMouseButton(int button) => Release(KeyCode.Mouse0 + button);
+
+        /// <summary>At the end of each frame: presses and releases are no longer new.</summary>
+        internal static void EndFrame()
+        {
+            pressed.Clear();
+            released.Clear();
+        }
+
+        internal static void Reset()
+        {
+            held.Clear();
+            EndFrame();
+        }
 
         public static Touch GetTouch(int index)
         {
