@@ -24,7 +24,7 @@ namespace UnityEngine
             if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
         }
 
-        /// <summary>Runs one frame of deltaTime seconds (unscaled): Start, FixedUpdate, Update, coroutines, LateUpdate, then the frame's destroys.</summary>
+        /// <summary>Runs one frame of deltaTime seconds (unscaled): Start, FixedUpdate, Update, coroutines, LateUpdate, then the frame's destroys; keys pressed or released are new until the frame ends.</summary>
         public static void Tick(float deltaTime = 1f / 60f)
         {
             EnsureContext();
@@ -46,7 +46,7 @@ namespace UnityEngine
 
             foreach (var behaviour in Lifecycle.Behaviours.ToArray())
             {
-                if (behaviour.started || !behaviour.awoken || !behaviour.isActiveAndEnabled) continue;
+                if (behaviour.started || !behaviour.awoken || !behaviour.isActiveAndEnabled || Lifecycle.Doomed(behaviour)) continue;
                 behaviour.started = true;
                 Messages.Send(behaviour, "Start");
             }
@@ -68,6 +68,7 @@ namespace UnityEngine
             OnLateUpdate?.Invoke();
             Coroutines.Resume(Coroutines.IsEndOfFramePhase);
             Lifecycle.ProcessDestroys();
+            Input.EndFrame();
         }
 
         /// <summary>Runs frames until the condition holds; false if it still doesn't after maxFrames.</summary>
@@ -94,6 +95,7 @@ namespace UnityEngine
             PlayerPrefs.DeleteAll();
             Application.hasQuit = false;
             RenderingState.Reset();
+            Input.Reset();
             InputSystem.InputSystem.Reset();
             DG.Tweening.DOTween.Clear();
             Steamworks.SteamClientStandIn.LogOff();
@@ -102,7 +104,7 @@ namespace UnityEngine
         static void Send(string message)
         {
             foreach (var behaviour in Lifecycle.Behaviours.ToArray())
-                if (behaviour.started && behaviour.isActiveAndEnabled)
+                if (behaviour.started && behaviour.isActiveAndEnabled && !Lifecycle.Doomed(behaviour))
                     Messages.Send(behaviour, message);
         }
 

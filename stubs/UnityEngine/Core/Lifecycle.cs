@@ -12,6 +12,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         internal static readonly List<ScriptableObject> Assets = new List<ScriptableObject>();
         static readonly List<(Object target, float time)> pendingDestroys = new List<(Object, float)>();
+        static readonly HashSet<Object> doomed = new HashSet<Object>(ReferenceEqualityComparer.Instance);
 
         /// <summary>Set while Instantiate builds a clone, so Awake waits until all its fields are copied.</summary>
         internal static int suspendMessages;
@@ -122,6 +123,17 @@ namespace UnityEngine
         {
             if (target == null) return;
             pendingDestroys.Add((target, Time.time + delay));
+            if (delay <= 0f) doomed.Add(target);
+        }
+
+        /// <summary>Destroy without delay was called on the behaviour or an object above it: it gets no more Start or updates before it goes.</summary>
+        internal static bool Doomed(MonoBehaviour behaviour)
+        {
+            if (doomed.Count == 0) return false;
+            if (doomed.Contains(behaviour)) return true;
+            for (var t = behaviour.transform; t != null; t = t.parent)
+                if (doomed.Contains(t.gameObject)) return true;
+            return false;
         }
 
         /// <summary>Runs at the end of each frame: destroys what Destroy queued for this frame or earlier.</summary>
@@ -129,7 +141,11 @@ namespace UnityEngine
         {
             var due = pendingDestroys.Where(p => p.time <= Time.time).ToList();
             pendingDestroys.RemoveAll(p => p.time <= Time.time);
-            foreach (var (target, _) in due) DestroyNow(target);
+            foreach (var (target, _) in due)
+            {
+                doomed.Remove(target);
+                DestroyNow(target);
+            }
         }
 
         internal static void DestroyNow(Object target)
@@ -218,6 +234,7 @@ namespace UnityEngine
             foreach (var gameObject in GameObjects.Where(g => g.transform.parent == null).ToArray()) DestroyNow(gameObject);
             foreach (var asset in Assets.ToArray()) DestroyNow(asset);
             pendingDestroys.Clear();
+            doomed.Clear();
         }
     }
 }
