@@ -18,7 +18,7 @@ namespace UnityEngine
             if (original is ICloneableAsset cloneable) return cloneable.CloneAsset();
             if (original is ScriptableObject asset)
             {
-                var copy = (ScriptableObject)Activator.CreateInstance(asset.GetType(), true);
+                var copy = ScriptableObject.New(asset.GetType());
                 copy.name = asset.name + "(Clone)";
                 CopyFields(asset, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
                 Lifecycle.Assets.Add(copy);
