@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine.InputSystem devices and controls (InputSystem, InputDevice, Gamepad, Keyboard, Mouse, ...): devices the host plugs in and out; controls hold the values they are given.
+// Stand-in for UnityEngine.InputSystem devices and controls (InputSystem, InputDevice, Gamepad, Keyboard, Mouse, ...): a desktop's keyboard and mouse from the start, devices the host plugs in and out; controls hold the values they are given.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Utilities;
 
@@ -105,11 +106,14 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    /// <summary>The devices plugged in. The host adds and removes them; onDeviceChange tells listeners.</summary>
+    /// <summary>The devices plugged in: a keyboard and a mouse from the start, as on a PC. The host adds and removes them; onDeviceChange tells listeners.</summary>
     public static class InputSystem
     {
         static readonly List<InputDevice> added = new List<InputDevice>();
         static int lastDeviceId;
+
+        [ModuleInitializer]
+        internal static void Start() => Reset();
 
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
 
@@ -163,7 +167,7 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        /// <summary>For the host's fresh start (Host.Reset): no devices, no listeners, ids from 1 again.</summary>
+        /// <summary>For the host's fresh start (Host.Reset): no listeners, ids from 1 again, and a new keyboard and mouse only.</summary>
         internal static void Reset()
         {
             foreach (var device in added.ToArray())
@@ -174,6 +178,8 @@ namespace UnityEngine.InputSystem
             added.Clear();
             onDeviceChange = null;
             lastDeviceId = 0;
+            AddDevice<Keyboard>();
+            AddDevice<Mouse>();
         }
     }
 }
