@@ -1,4 +1,5 @@
-// Stand-in for Cinemachine 2.x CinemachineBrain and blends: picks the live virtual camera by priority and times the blend between cameras; nothing is rendered.
+// Stand-in for Cinemachine 2.x CinemachineBrain and blends: picks the live virtual camera by priority, times the blend between cameras and puts its
+// camera at the live camera's pose (blended); nothing is rendered.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -63,6 +64,7 @@ namespace Cinemachine
         public CinemachineBlenderSettings m_CustomBlends;
 
         CinemachineVirtualCameraBase live;
+        bool drivenByHand;
 
         /// <summary>The blend in progress, null when one camera is fully live.</summary>
         public CinemachineBlend ActiveBlend { get; private set; }
@@ -83,8 +85,23 @@ namespace Cinemachine
             }
         }
 
-        /// <summary>One brain update: advances the blend, switches to the camera now live (starting a blend if one is set), and updates it.</summary>
+        /// <summary>Once the game updates the brain itself (ManualUpdate), the brain leaves it to the game, as a brain set to manual update does.</summary>
+        private void LateUpdate()
+        {
+            if (!drivenByHand) UpdateBrain();
+        }
+
         public void ManualUpdate()
+        {
+            drivenByHand = true;
+            UpdateBrain();
+        }
+
+        /// <summary>
+        /// One brain update: advances the blend, switches to the camera now live (starting a blend if one is set), updates it
+        /// and puts this object (its camera) at its pose, blended from the outgoing camera's by the time spent in the blend.
+        /// </summary>
+        void UpdateBrain()
         {
             var deltaTime = Time.deltaTime;
             if (ActiveBlend != null)
@@ -110,7 +127,17 @@ namespace Cinemachine
                 live = next;
             }
 
-            if (live != null) live.UpdateCameraState(deltaTime);
+            if (live == null) return;
+            live.UpdateCameraState(deltaTime);
+            var (position, rotation) = live.State;
+            if (ActiveBlend != null && ActiveBlend.CamA != null)
+            {
+                var (fromPosition, fromRotation) = ActiveBlend.CamA.State;
+                var t = ActiveBlend.Duration > 0f ? Mathf.Clamp01(ActiveBlend.TimeInBlend / ActiveBlend.Duration) : 1f;
+                position = Vector3.Lerp(fromPosition, position, t);
+                rotation = Quaternion.Slerp(fromRotation, rotation, t);
+            }
+            transform.SetPositionAndRotation(position, rotation);
         }
     }
 }

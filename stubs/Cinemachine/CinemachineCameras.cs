@@ -1,4 +1,5 @@
-// Stand-in for Cinemachine 2.x virtual cameras (CinemachineVirtualCamera, CinemachineFreeLook) and their settings: components that hold their values.
+// Stand-in for Cinemachine 2.x virtual cameras (CinemachineVirtualCamera, CinemachineFreeLook) and their settings: components that hold their values
+// and give the brain their pose (a virtual camera its transform's, the free look its place on its orbit around its target).
 using System;
 using UnityEngine;
 
@@ -73,6 +74,9 @@ namespace Cinemachine
 
         /// <summary>What the brain does with this camera each update.</summary>
         internal virtual void UpdateCameraState(float deltaTime) { }
+
+        /// <summary>The pose this camera gives the brain's camera: its own transform's, unless it places itself.</summary>
+        internal virtual (Vector3 position, Quaternion rotation) State => (transform.position, transform.rotation);
     }
 
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
@@ -108,6 +112,26 @@ namespace Cinemachine
         {
             m_XAxis.Update(deltaTime);
             m_YAxis.Update(deltaTime);
+        }
+
+        /// <summary>
+        /// On its orbit around Follow (else LookAt), in that target's frame: m_XAxis degrees about the target's up (0 is
+        /// behind it), height and radius from the bottom rig (m_YAxis 0) through the middle (0.5) to the top (1), looking
+        /// at LookAt (else Follow). Without a target it stays at its transform.
+        /// </summary>
+        internal override (Vector3 position, Quaternion rotation) State
+        {
+            get
+            {
+                var follow = Follow != null ? Follow : LookAt;
+                if (follow == null) return base.State;
+                var y = Mathf.Clamp01(m_YAxis.Value);
+                var (from, to, t) = y < 0.5f ? (m_Orbits[2], m_Orbits[1], y * 2f) : (m_Orbits[1], m_Orbits[0], y * 2f - 1f);
+                var offset = new Vector3(0f, Mathf.Lerp(from.m_Height, to.m_Height, t), -Mathf.Lerp(from.m_Radius, to.m_Radius, t));
+                var position = follow.position + follow.rotation * (Quaternion.Euler(0f, m_XAxis.Value, 0f) * offset);
+                var target = LookAt != null ? LookAt.position : follow.position;
+                return (position, Quaternion.LookRotation(target - position, follow.rotation * Vector3.up));
+            }
         }
     }
 
