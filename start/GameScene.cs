@@ -196,7 +196,10 @@ namespace Start
                 var virtualCamera = Component<PlayerVirtualCamera>(new GameObject(type.ToString()));
                 virtualCamera.transform.SetParent(rig.transform, false);
                 Set(virtualCamera, "type", type);
-                Set(virtualCamera, "virtualCamera", Deserialize(virtualCamera.gameObject.AddComponent(cameraType)));
+                var camera = (CinemachineVirtualCameraBase)Deserialize(virtualCamera.gameObject.AddComponent(cameraType));
+                // The free look orbits the rig's follow target, which the controller moves with the player.
+                if (type == PlayerCameraType.FreeLook) camera.Follow = camera.LookAt = (Transform)Get(rig, "target");
+                Set(virtualCamera, "virtualCamera", camera);
                 cameras.Add(virtualCamera);
             }
             Set(rig, "virtualCameras", cameras.ToArray());
