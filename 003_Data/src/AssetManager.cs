@@ -112,7 +112,8 @@ public class AssetManager : MonoBehaviour
     /// <summary>
     /// With cast true the asset itself is loaded as T; otherwise a GameObject prefab is loaded and
     /// its T component is returned. Dynamic keys join the current level set and are released by the
-    /// per-level cleanup.
+    /// per-level cleanup. A T that is not a component (a ScriptableObject, Sprite or GameObject) is
+    /// always loaded as itself, as with cast true.
     /// </summary>
     public static void LoadAsset<T>(string address, Action<T> callback, bool cast = false, bool @dynamic = true) where T : Object
     {
@@ -122,6 +123,7 @@ public class AssetManager : MonoBehaviour
             return;
         }
 
+        cast |= !typeof(Component).IsAssignableFrom(typeof(T));
         if (@dynamic)
         {
             currentLevelAssets.Add(address);
@@ -208,6 +210,7 @@ public class AssetManager : MonoBehaviour
             return;
         }
 
+        cast |= !typeof(Component).IsAssignableFrom(typeof(T));
         if (@dynamic) currentLevelAssets.Add(assetReference.AssetGUID);
 
         if (loadedAssets.ContainsKey(assetReference.AssetGUID))
