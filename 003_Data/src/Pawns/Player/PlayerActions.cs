@@ -50,14 +50,22 @@ namespace Pawns.Player
         private float _castingAvailableTime;
 
         /// <summary>
-        /// Static and read without a null check in the sort, so it must be filled before the first
-        /// frame with two or more nearby interactions.
+        /// Per-type priority of nearby interactions, lower first, in the order Available lists the
+        /// types it treats apart.
         /// </summary>
-        private static Dictionary<Type, int> _actionSortingOrder;
+        private static Dictionary<Type, int> _actionSortingOrder = new()
+        {
+            { typeof(Construction), 0 },
+            { typeof(RotatableHandle), 1 },
+            { typeof(Pickup), 2 },
+            { typeof(Mountable), 3 },
+            { typeof(Refinery), 4 }
+        };
         /// <summary>
-        /// Also static and read without a null check when a selectable is selected.
+        /// Selectables that stay with the pawn once selected (the pawn is then WithAttachment): the
+        /// carried object and the mount.
         /// </summary>
-        private static List<Type> _attachables;
+        private static List<Type> _attachables = new() { typeof(MovableObject), typeof(Mountable) };
         
         public bool UsingTool { get; set; }
         public bool AcceptingCombo { get; set; }
