@@ -77,7 +77,7 @@ public class MountableMovement : MountableComponent
 		groundLayerMask = (int)layers.ground;
 
 		SetSurfaceRadius(mountable.Level.LevelSurfaceRadius);
-		SetSurfaceGravity(mountable.Level.LevelSurfaceRadius);
+		SetSurfaceGravity(mountable.Level.LevelSurfaceGravity);
 		SetSurfaceClippingThreshold(mountable.Level.LevelSurfaceClippingThreshold);
 
 		rigidbody.position = transform.position;

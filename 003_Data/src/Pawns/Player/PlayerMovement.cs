@@ -50,7 +50,7 @@ namespace Pawns.Player
 
             UpdateSprintSpeed();
 
-            if (_moveInput == Vector2.zero || Pawn.State.Frozen || Pawn.State.Teleporting || Pawn.State.Paused)
+            if (_moveInput == Vector2.zero || Pawn.State.Frozen || Pawn.State.Teleporting)
             {
                 return;
             }
