@@ -73,7 +73,7 @@ namespace Start
         public static bool AtMainMenu()
             => GameManager.I && GameManager.I.GameLoaded && GameUI.I && GameUI.I.CurrentScreen && GameUI.I.CurrentScreen.Type == GameScreenType.MainMenu;
 
-        /// <summary>Registers the game scene, the level scene and the prefabs the boot loads by address.</summary>
+        /// <summary>Registers the game scene, each level's scene and the prefabs the boot loads by address.</summary>
         public static void Register()
         {
             // Prefabs are templates kept under an inactive holder, so they never run, and their clones do.
@@ -87,7 +87,7 @@ namespace Start
             // makes active again once a level is in.
             SceneManager.Register(GameSceneName, BuildGameScene);
             Addressables.RegisterScene("GameScene", GameSceneName);
-            SceneManager.Register(LevelKey, BuildLevelScene);
+            foreach (var (key, number, title) in Levels) SceneManager.Register(key, () => BuildLevelScene(key, number, title));
         }
 
         /// <summary>The first scene: its LoadingScene, with the version text it fills.</summary>

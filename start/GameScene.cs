@@ -45,8 +45,7 @@ namespace Start
             Set(assetManager, "curveData", Asset<CurveData>());
 
             var debugData = Asset<DebugData>();
-            Set(debugData, "remoteLevelJSON", "{\"remoteLevels\":[{\"k\":\"" + LevelKey + "\",\"p\":\"" + LevelKey + "\"}]}");
-            Set(debugData, "manualLevelJSON", "{\"manualLevels\":[{\"k\":\"" + LevelKey + "\",\"n\":1}]}");
+            LevelList(debugData);
             Set(Add("DebugManager", typeof(DebugManager)).GetComponent<DebugManager>(), "debugProfile", debugData);
 
             Add("GameManager", typeof(GameManager));
@@ -116,17 +115,18 @@ namespace Start
             Set(overlay, "buttonPrefab", controlsOverlayButton);
         }
 
-        /// <summary>The level's scene, loaded under its level's key: the level with its planet, environment and shark.</summary>
-        static void BuildLevelScene()
+        /// <summary>A level's scene, loaded under its level's key: the level with its planet, skybox, environment and shark.</summary>
+        static void BuildLevelScene(string key, int number, string title)
         {
-            var gameObject = new GameObject(LevelKey);
+            var gameObject = new GameObject(key);
             gameObject.SetActive(false);
             var level = Component<Level>(gameObject);
-            var planet = Asset<LevelPlanetData>("LevelPlanetDataLevel0");
-            Set(planet, "levelIndex", 1);
-            Set(planet, "planetIndex", 1);
-            Set(planet, "title", "Planet 1");
+            var planet = Asset<LevelPlanetData>($"LevelPlanetDataLevel{number - 1}");
+            Set(planet, "levelIndex", number);
+            Set(planet, "planetIndex", number);
+            Set(planet, "title", title);
             Set(level, "planetData", planet);
+            Set(level, "skybox", Asset<SkyboxData>());
             Set(level, "environmentData", Asset<EnvironmentData>());
             Set(level, "SharkAssetReference", new AssetReferenceT<GameObject>(SharkKey));
             gameObject.SetActive(true);
@@ -142,11 +142,10 @@ namespace Start
                 .GetComponent<UI.Screens.MainMenuScreen.ControlsOverlayButton>(), "myText", "holdProgressImage", "holdProgressOuterImage", "canvasGroup", "localize");
             var data = Asset<AssetData>();
             Set(data, "playerLevelProgression", Asset<Data.PlayerLevelProgression>());
-            Set(data, "levelIndexes", new[] { 1 });
+            PlanetLevels(data);
             Set(data, "loadingSprite", Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
             Set(data, "playerSkinTextures", new Texture[] { new Texture2D(1, 1) });
             Set(data, "cameraLayers", new LayerMask[] { 1 << 20, 1 << 21, 1 << 22, 1 << 23 });
-            Set(data, "planetConnectedLevels", new List<PlanetConnectedLevels> { new PlanetConnectedLevels(1, new List<int> { 1 }) });
             foreach (var sheet in new[] { "KeyboardSprites", "UniversalControllerSprites", "XboxControllerSprites", "PlayStationControllerSprites", "SwitchControllerSprites" })
                 Set(data, sheet, Asset<TMP_SpriteAsset>(sheet));
             var playerData = Asset<PawnData>("Player");
