@@ -176,6 +176,7 @@ namespace Start
             Wire(player, "skylight", "audioListener", "playerPetFollowPoint");
             CameraRig(player, prefab.GetComponent<PlayerInput>());
             PlayerCanvas((UI.PerPlayerUI.PlayerCanvas)Get(player, "playerCanvas"));
+            PlayerParts(player);
             prefab.GetComponent<PlayerInput>().actions = InputActions();
             Link(prefab.GetComponent<PlayerControls>(), "input", "multiplayerEventSystem", "inputSystemUIInputModule");
             prefab.GetComponent<UnityEngine.InputSystem.UI.InputSystemUIInputModule>().actionsAsset = prefab.GetComponent<PlayerInput>().actions;
@@ -190,7 +191,8 @@ namespace Start
             Wire(rig, "uiCamera", "target", "brain");
             input.camera = Component<Camera>(((CinemachineBrain)Get(rig, "brain")).gameObject);
             var cameras = new List<PlayerVirtualCamera>();
-            foreach (var (type, cameraType) in new[] { (PlayerCameraType.MainMenu, typeof(CinemachineVirtualCamera)), (PlayerCameraType.FreeLook, typeof(CinemachineFreeLook)) })
+            foreach (var (type, cameraType) in new[] { (PlayerCameraType.MainMenu, typeof(CinemachineVirtualCamera)), (PlayerCameraType.FreeLook, typeof(CinemachineFreeLook)),
+                         (PlayerCameraType.LevelMap, typeof(CinemachineVirtualCamera)), (PlayerCameraType.Fishing, typeof(CinemachineVirtualCamera)) })
             {
                 var virtualCamera = Component<PlayerVirtualCamera>(new GameObject(type.ToString()));
                 virtualCamera.transform.SetParent(rig.transform, false);
@@ -254,6 +256,7 @@ namespace Start
         {
             var mainMenu = Screen<UI.Screens.MainMenuScreen.MainMenuScreen>(GameScreenType.MainMenu, "preview", "contentCanvasGroup", "defaultSelectable",
                 "exitButton", "continueButtonContent", "startNewGameButtonContent", "exitPopUp");
+            ExitPopUp(mainMenu);
             Set(mainMenu, "skyboxData", Asset<SkyboxData>());
             ((RectTransform)((Preview)Get(mainMenu, "preview")).transform).sizeDelta = new Vector2(512, 512);
             previewScene = Wire(Prefab("PreviewScene", typeof(PreviewScene)).GetComponent<PreviewScene>(), "camera");
@@ -271,6 +274,7 @@ namespace Start
                 foreach (var part in (Transform[])Get(previewObject, "transforms")) part.SetParent(previewObject.transform, false);
                 Addressables.Register(preview, previewObject.gameObject);
             }
+            SelectActionTypePreview();
         }
 
         /// <summary>A screen prefab registered under its type's name, with its animator and the named parts.</summary>

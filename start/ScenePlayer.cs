@@ -1,7 +1,12 @@
 // The player's data that play reads (camera blends and cameras, canvas parts, the exit pop-up), the level list with each level's scene, and the input maps' actions.
 using System.Collections.Generic;
 using System.Linq;
+using Cinemachine;
+using UI.Indicators;
+using UI.PerPlayerUI;
+using UI.Screens.MainMenuScreen;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Start
 {
@@ -34,6 +39,47 @@ namespace Start
             var numbers = Levels.Where(level => level.number > 0).Select(level => level.number).ToArray();
             Set(data, "levelIndexes", numbers);
             Set(data, "planetConnectedLevels", numbers.Select(number => new PlanetConnectedLevels(number, new List<int> { number })).ToList());
+        }
+
+        /// <summary>
+        /// The player's parts play reads: the camera brain's blend from the menu camera into play, the post-processing
+        /// camera the level map switches off, and the canvas's indicators of the other players, the level-up particles its
+        /// content fades and the UI particles.
+        /// </summary>
+        static void PlayerParts(Player player)
+        {
+            var rig = (PlayerCameraController)Get(player, "cameraController");
+            var brain = (CinemachineBrain)Get(rig, "brain");
+            brain.m_CustomBlends = Asset<CinemachineBlenderSettings>("PlayerCameraBlends");
+            brain.m_CustomBlends.m_CustomBlends = new[]
+            {
+                new CinemachineBlenderSettings.CustomBlend
+                {
+                    m_From = nameof(PlayerCameraType.MainMenu), m_To = nameof(PlayerCameraType.FreeLook), m_Blend = new CinemachineBlendDefinition(1f),
+                },
+            };
+            Set(rig, "uberCamera", Component<UberCamera>(brain.gameObject));
+
+            var canvas = (PlayerCanvas)Get(player, "playerCanvas");
+            var indicators = Wire((IndicatorsManager)Get(canvas, "indicatorsManager"), "container");
+            Set(indicators, "indicatorPrefab", Prefab("Indicator", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+            Wire(canvas, "hidableContent.levelUpParticleSystem");
+            var particle = Wire((PlayerUIParticle)Get(canvas, "playerUIParticle"), "particleHolder", "canvasRect");
+            Set(particle, "uiCamera", Get(rig, "uiCamera"));
+            Set(particle, "particlePrefab", Prefab("UIParticle", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+        }
+
+        /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons.</summary>
+        static void ExitPopUp(MainMenuScreen mainMenu)
+        {
+            var popUp = Wire((ExitPopUp)Get(mainMenu, "exitPopUp"), "acceptIconText", "declineIconText", "exitButton", "cancelButton");
+            Set(popUp, "mainMenuScreen", mainMenu);
+        }
+
+        /// <summary>The preview the action-type screen animates.</summary>
+        static void SelectActionTypePreview()
+        {
+            Component<Animator>(prefabs.Find("SelectActionTypePreview").gameObject);
         }
     }
 }
