@@ -238,6 +238,7 @@ namespace Start
                 var name = (string)field.GetValue(null);
                 (name.StartsWith("UI") || name == "Navigate" || name == "Submit" || name == "Cancel" ? ui : player).AddAction(name);
             }
+            MapActions(maps[2], maps[3]);
             return actions;
         }
 

@@ -6,6 +6,7 @@ using UI.Indicators;
 using UI.PerPlayerUI;
 using UI.Screens.MainMenuScreen;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 namespace Start
@@ -80,6 +81,16 @@ namespace Start
         static void SelectActionTypePreview()
         {
             Component<Animator>(prefabs.Find("SelectActionTypePreview").gameObject);
+        }
+
+        /// <summary>The actions the fishing mini-game and the redeem pop-up listen for, in their own maps.</summary>
+        static void MapActions(InputActionMap fishing, InputActionMap redeem)
+        {
+            foreach (var name in new[] { InputManagement.InputActions.UIUp, InputManagement.InputActions.UIDown, InputManagement.InputActions.UILeft,
+                         InputManagement.InputActions.UIRight, InputManagement.InputActions.Cancel })
+                fishing.AddAction(name);
+            foreach (var name in new[] { InputManagement.InputActions.UIButtonDown, InputManagement.InputActions.UIButtonRight })
+                redeem.AddAction(name);
         }
     }
 }
