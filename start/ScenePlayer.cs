@@ -1,0 +1,96 @@
+// The player's data that play reads (camera blends and cameras, canvas parts, the exit pop-up), the level list with each level's scene, and the input maps' actions.
+using System.Collections.Generic;
+using System.Linq;
+using Cinemachine;
+using UI.Indicators;
+using UI.PerPlayerUI;
+using UI.Screens.MainMenuScreen;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+namespace Start
+{
+    public static partial class Boot
+    {
+        public const string SecondLevelKey = "Level_2";
+        public const string CreditsLevelKey = "Credits";
+
+        /// <summary>
+        /// The level list: each level's key (its scene's name too), its one-based number and its planet's title. The
+        /// credits level has the number MainMenuScreen.CreditsButton asks for (its creditsLevelIndex, -2000).
+        /// </summary>
+        public static readonly (string key, int number, string title)[] Levels =
+        {
+            (LevelKey, 1, "Planet 1"),
+            (SecondLevelKey, 2, "Planet 2"),
+            (CreditsLevelKey, -2000, "Credits"),
+        };
+
+        /// <summary>The debug profile's level lists: every level's scene under its key, numbered as in Levels.</summary>
+        static void LevelList(DebugData debugData)
+        {
+            Set(debugData, "remoteLevelJSON", JsonUtility.ToJson(new RemoteLevels { remoteLevels = Levels.Select(level => new RemoteLevel { k = level.key, p = level.key }).ToArray() }));
+            Set(debugData, "manualLevelJSON", JsonUtility.ToJson(new ManualLevels { manualLevels = Levels.Select(level => new ManualLevel { k = level.key, n = level.number }).ToArray() }));
+        }
+
+        /// <summary>The main levels in AssetData, each on its own planet.</summary>
+        static void PlanetLevels(AssetData data)
+        {
+            var numbers = Levels.Where(level => level.number > 0).Select(level => level.number).ToArray();
+            Set(data, "levelIndexes", numbers);
+            Set(data, "planetConnectedLevels", numbers.Select(number => new PlanetConnectedLevels(number, new List<int> { number })).ToList());
+        }
+
+        /// <summary>
+        /// The player's parts play reads: the camera brain's blend from the menu camera into play, the post-processing
+        /// camera the level map switches off, and the canvas's indicators of the other players, the level-up particles its
+        /// content fades and the UI particles.
+        /// </summary>
+        static void PlayerParts(Player player)
+        {
+            var rig = (PlayerCameraController)Get(player, "cameraController");
+            var brain = (CinemachineBrain)Get(rig, "brain");
+            brain.m_CustomBlends = Asset<CinemachineBlenderSettings>("PlayerCameraBlends");
+            brain.m_CustomBlends.m_CustomBlends = new[]
+            {
+                new CinemachineBlenderSettings.CustomBlend
+                {
+                    m_From = nameof(PlayerCameraType.MainMenu), m_To = nameof(PlayerCameraType.FreeLook), m_Blend = new CinemachineBlendDefinition(1f),
+                },
+            };
+            Set(rig, "uberCamera", Component<UberCamera>(brain.gameObject));
+
+            var canvas = (PlayerCanvas)Get(player, "playerCanvas");
+            var indicators = Wire((IndicatorsManager)Get(canvas, "indicatorsManager"), "container");
+            Set(indicators, "indicatorPrefab", Prefab("Indicator", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+            Wire(canvas, "hidableContent.levelUpParticleSystem");
+            var particle = Wire((PlayerUIParticle)Get(canvas, "playerUIParticle"), "particleHolder", "canvasRect");
+            Set(particle, "uiCamera", Get(rig, "uiCamera"));
+            Set(particle, "particlePrefab", Prefab("UIParticle", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+        }
+
+        /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons.</summary>
+        static void ExitPopUp(MainMenuScreen mainMenu)
+        {
+            var popUp = Wire((ExitPopUp)Get(mainMenu, "exitPopUp"), "acceptIconText", "declineIconText", "exitButton", "cancelButton");
+            Set(popUp, "mainMenuScreen", mainMenu);
+        }
+
+        /// <summary>The preview the action-type screen animates.</summary>
+        static void SelectActionTypePreview()
+        {
+            Component<Animator>(prefabs.Find("SelectActionTypePreview").gameObject);
+        }
+
+        /// <summary>The actions the fishing mini-game and the redeem pop-up listen for, in their own maps.</summary>
+        static void MapActions(InputActionMap fishing, InputActionMap redeem)
+        {
+            foreach (var name in new[] { InputManagement.InputActions.UIUp, InputManagement.InputActions.UIDown, InputManagement.InputActions.UILeft,
+                         InputManagement.InputActions.UIRight, InputManagement.InputActions.Cancel })
+                fishing.AddAction(name);
+            foreach (var name in new[] { InputManagement.InputActions.UIButtonDown, InputManagement.InputActions.UIButtonRight })
+                redeem.AddAction(name);
+        }
+    }
+}
