@@ -88,6 +88,7 @@ namespace Start
             abilityStart._clips.Add(new AudioClip { name = "AbilityStart" });
             Set(Part<AbilitySoundCaster>(), "abilityStart", abilityStart);
             Set(soundManager, "components", parts);
+            SceneSounds(soundManager);
         }
 
         /// <summary>The UI canvas: its panels, the loading screen, and the gameplay screen placed in the scene.</summary>
