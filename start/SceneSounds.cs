@@ -1,14 +1,18 @@
-// The game scene's sounds and music: one blank clip a sound, silent music.
+// The game scene's sounds and music, and the level's playlist and ambience: one blank clip a sound, silent music.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace Start
 {
     public static partial class Boot
     {
+        public const string LevelPlaylistKey = "Sound/Music/PlaylistLevel0.asset";
+        public const string LevelAmbienceKey = "Sound/Ambience/LevelAmbienceSetLevel0.asset";
+
         /// <summary>The sounds the game plays by index, with the clips the highest index its callers pass needs.</summary>
         static readonly Dictionary<string, int> indexedSounds = new Dictionary<string, int>
         {
@@ -103,6 +107,24 @@ namespace Start
             Set(sequencer, "playlist", playlist);
             Set(sequencer, "outputs", Sources(gameObject.transform, "Stem", 3));
             return sequencer;
+        }
+
+        /// <summary>The level planet's music playlist and ambience set, registered by address as the assets themselves.</summary>
+        static void LevelSounds(LevelPlanetData planet)
+        {
+            var playlist = Asset<MusicData>("PlaylistLevel0");
+            playlist.tracks = new[] { Clip("LevelMusic", 60f) };
+            Addressables.Register(LevelPlaylistKey, playlist);
+            Set(planet, "musicDataReference", new AssetReference(LevelPlaylistKey));
+
+            var profile = Asset<LevelAmbienceProfile>("LevelAmbienceProfileLevel0");
+            Set(profile, "_curves", new[] { new AnimationCurve(new Keyframe(0f, 1f)) });
+            var ambience = Asset<LevelAmbienceSet>("LevelAmbienceSetLevel0");
+            Set(ambience, "setting", AudioStateControl.Setting.PlanetSurface);
+            Set(ambience, "_profile", profile);
+            Set(ambience, "_mainlandClips", new List<AudioClip> { Clip("LevelAmbience", 60f) });
+            Addressables.Register(LevelAmbienceKey, ambience);
+            Set(planet, "ambienceReference", new AssetReference(LevelAmbienceKey));
         }
     }
 }
