@@ -98,6 +98,8 @@ namespace Start
             Wire((ResourcePanel)Get(gameUI, "resourcePanel"), "rect", "canvasGroup", "inventoryPanel", "mapPanel", "controlsText", "openLevelMapText",
                 "_horizontalLayoutData._layoutParent", "_horizontalLayoutData._slideInPivot", "_horizontalLayoutData._particlePivot");
             Wire((UI.Elements.TutorialPanel)Get(gameUI, "tutorialPanel"), "panelCanvasGroup", "contentCanvasGroup", "rect", "hintLabelTextMeshPro");
+            // The tutorial panel waits inactive until a tutorial level's manager starts it up.
+            ((Component)Get(gameUI, "tutorialPanel")).gameObject.SetActive(false);
             var loadingScreen = (LoadingScreen)Get(gameUI, "loadingScreen");
             Component<CanvasGroup>(loadingScreen.gameObject);
             Wire(loadingScreen, "loadingBar", "versionText");
@@ -126,6 +128,7 @@ namespace Start
             Set(planet, "levelIndex", number);
             Set(planet, "planetIndex", number);
             Set(planet, "title", title);
+            LevelSounds(planet);
             Set(level, "planetData", planet);
             Set(level, "skybox", Asset<SkyboxData>());
             Set(level, "environmentData", Asset<EnvironmentData>());

@@ -60,6 +60,10 @@ namespace Start
                 },
             };
             Set(rig, "uberCamera", Component<UberCamera>(brain.gameObject));
+            // The shaders the camera's post-processing materials are made from, loaded as blank assets like all art here.
+            var resources = Asset<UberResources>();
+            foreach (var shader in new[] { "_ssaoShader", "_bloomShader", "_postProcessShader" })
+                Set(resources, shader, (Shader)System.Activator.CreateInstance(typeof(Shader), true));
 
             var canvas = (PlayerCanvas)Get(player, "playerCanvas");
             var indicators = Wire((IndicatorsManager)Get(canvas, "indicatorsManager"), "container");
