@@ -97,6 +97,7 @@ namespace Start
             ControlsOverlay((UI.PerPlayerUI.ControlsOverlay)Get(gameUI, "controlsOverlay"));
             Wire((ResourcePanel)Get(gameUI, "resourcePanel"), "rect", "canvasGroup", "inventoryPanel", "mapPanel", "controlsText", "openLevelMapText",
                 "_horizontalLayoutData._layoutParent", "_horizontalLayoutData._slideInPivot", "_horizontalLayoutData._particlePivot");
+            ResourcePanelElements((ResourcePanel)Get(gameUI, "resourcePanel"));
             Wire((UI.Elements.TutorialPanel)Get(gameUI, "tutorialPanel"), "panelCanvasGroup", "contentCanvasGroup", "rect", "hintLabelTextMeshPro");
             var loadingScreen = (LoadingScreen)Get(gameUI, "loadingScreen");
             Component<CanvasGroup>(loadingScreen.gameObject);
@@ -161,6 +162,7 @@ namespace Start
             Addressables.Register(PlayerSkinKey, SkinPrefab());
             Addressables.Register(SharkKey, Prefab("Shark", typeof(Shark)));
             Screens();
+            ResourceAssets(data);
             return data;
         }
 

@@ -1,0 +1,72 @@
+// The assets play loads by address and through AssetData: the plainest data each job needs, and no art.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+namespace Start
+{
+    public static partial class Boot
+    {
+        /// <summary>A 1x1 sprite registered under its address, and a reference to it.</summary>
+        static AssetReferenceT<Sprite> BlankSprite(string address)
+        {
+            var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            sprite.name = address;
+            Addressables.Register(address, sprite);
+            return new AssetReferenceT<Sprite>(address);
+        }
+
+        /// <summary>
+        /// One ResourceData per ResourceType at "LevelResources/ResourceData{Type}.asset", with its icon, its map and
+        /// overlay sprite sheets, the gib it drops and its sounds; AssetData's UI data for each.
+        /// </summary>
+        static void ResourceAssets(AssetData data)
+        {
+            var pickup = new AssetReference("ResourcePickup");
+            Addressables.Register(pickup, Prefab("ResourcePickup", typeof(PickupObject)));
+            var sound = Asset<ResourceSound>();
+            foreach (var slot in new[] { "breakSound", "lastBreakSound", "gibSound", "gibStackSound" })
+            {
+                var soundData = Asset<SoundData>(slot);
+                soundData._clips.Add(new AudioClip { name = slot });
+                Set(sound, slot, soundData);
+            }
+            var uiDatas = new List<AssetData.ResourceUIData>();
+            foreach (ResourceType type in Enum.GetValues(typeof(ResourceType)))
+            {
+                var resource = Asset<ResourceData>($"ResourceData{type}");
+                Set(resource, "type", type);
+                Set(resource, "spriteAsset", type.ToString());
+                Set(resource, "spriteReference", BlankSprite($"LevelResources/{type}.png"));
+                Set(resource, "pickupReference", pickup);
+                Set(resource, "assignedSound", sound);
+                Addressables.Register($"LevelResources/ResourceData{type}.asset", resource);
+                foreach (var sheet in new[] { $"{type}", $"{type}Overlay" })
+                    Addressables.Register($"SpriteAssets/LevelResources/{sheet}.asset", Asset<TMP_SpriteAsset>(sheet));
+                uiDatas.Add(new AssetData.ResourceUIData(resource));
+            }
+            Set(data, "resourceUIDatas", uiDatas.ToArray());
+        }
+
+        /// <summary>The resource panel's slots, one per count it can show, each with its icon, label and pivot.</summary>
+        static void ResourcePanelElements(ResourcePanel panel)
+        {
+            var layoutParent = (RectTransform)Get(Get(panel, "_horizontalLayoutData"), "_layoutParent");
+            var elements = new ResourcePanelElement[6];
+            var pivots = new RectTransform[elements.Length];
+            for (var i = 0; i < elements.Length; i++)
+            {
+                elements[i] = Component<ResourcePanelElement>(new GameObject($"Resource{i}", typeof(RectTransform)));
+                elements[i].transform.SetParent(layoutParent, false);
+                Link(Wire(elements[i], "_resourceIcon", "_resourceText"), "_rectTransform");
+                pivots[i] = (RectTransform)new GameObject($"Pivot{i}", typeof(RectTransform)).transform;
+                pivots[i].SetParent(layoutParent, false);
+                pivots[i].anchoredPosition = new Vector2(100 * i, 0);
+            }
+            Set(panel, "_resourcePanelElements", elements);
+            Set(panel, "_horizontalLayoutData._layoutPivots", pivots);
+        }
+    }
+}
