@@ -153,6 +153,7 @@ namespace Start
             var playerData = Asset<PawnData>("Player");
             Set(playerData, "pawnName", "Player");
             Set(playerData, "movementDatas.ground", Asset<MovementData>("Ground"));
+            PlayerAssets(playerData);
             Set(data, "playerData", playerData);
             Set(data, "playerPrefab", PlayerPrefab());
             object skin = new AssetData.PlayerSkinData();

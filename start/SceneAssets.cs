@@ -1,6 +1,7 @@
 // The assets play loads by address and through AssetData: the plainest data each job needs, and no art.
 using System;
 using System.Collections.Generic;
+using Pawns.Attributes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -67,6 +68,41 @@ namespace Start
             }
             Set(panel, "_resourcePanelElements", elements);
             Set(panel, "_horizontalLayoutData._layoutPivots", pivots);
+        }
+
+        /// <summary>
+        /// The player's pawn data: gang and type Player, a base damage (10: a swing with any tool gathers a unit), its
+        /// skin and its water movement.
+        /// </summary>
+        static void PlayerAssets(PawnData player)
+        {
+            Set(player, "type", PawnType.Player);
+            Set(player, "gang", Gang.Player);
+            Set(player, "pawnSkinPrefabReference", new AssetReference(PlayerSkinKey));
+            Set(player, "movementDatas.water", Asset<MovementData>("Water"));
+            player.BaseAttributes.Damage = new BaseAttribute(10f);
+        }
+
+        /// <summary>
+        /// The player's default tools, a level 0 axe, sword and pickaxe, each at "{Type}s/ToolData{Type}0.asset" with
+        /// its icon and its prefab (the tool, its animator, handle and end).
+        /// </summary>
+        static void PlayerTools(PawnData player)
+        {
+            var tools = new List<ToolData>();
+            foreach (var type in PlayerInventory.toolRotation)
+            {
+                var tool = Asset<ToolData>($"ToolData{type}0");
+                Set(tool, "type", type);
+                Set(tool, "spriteReference", BlankSprite($"Tools/{type}.png"));
+                var prefab = Link(Prefab($"Tool{type}", typeof(Tool)).GetComponent<Tool>(), "animator");
+                Wire(prefab, "handle", "end.value");
+                Set(tool, "_toolPrefabReference", new AssetReference(prefab.name));
+                Addressables.Register(prefab.name, prefab.gameObject);
+                Addressables.Register($"{type}s/{tool.name}.asset", tool);
+                tools.Add(tool);
+            }
+            Set(player, "toolsDefault", tools.ToArray());
         }
     }
 }
