@@ -143,6 +143,7 @@ namespace Start
                 .GetComponent<UI.Screens.MainMenuScreen.ControlsOverlayButton>(), "myText", "holdProgressImage", "holdProgressOuterImage", "canvasGroup", "localize");
             var data = Asset<AssetData>();
             Set(data, "playerLevelProgression", Asset<Data.PlayerLevelProgression>());
+            LevelBoosters(data.PlayerLevelProgression);
             Set(data, "levelIndexes", new[] { 1 });
             Set(data, "loadingSprite", Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
             Set(data, "playerSkinTextures", new Texture[] { new Texture2D(1, 1) });

@@ -1,6 +1,8 @@
 // The assets play loads by address and through AssetData: the plainest data each job needs, and no art.
 using System;
 using System.Collections.Generic;
+using Data.Repositories.BoosterRepository.Boosters;
+using Data.Repositories.EffectRepository.Effects.Records;
 using Pawns.Attributes;
 using TMPro;
 using UnityEngine;
@@ -103,6 +105,33 @@ namespace Start
                 tools.Add(tool);
             }
             Set(player, "toolsDefault", tools.ToArray());
+        }
+
+        /// <summary>
+        /// The boosters a level-up offers from level 1 on: three that raise the player's health, each at
+        /// "BoosterRecords/{id}.asset" with its effect at "EffectRecords/{id}Effect.asset".
+        /// </summary>
+        static void LevelBoosters(Data.PlayerLevelProgression progression)
+        {
+            var levelBoosters = Asset<PlayerLevelBoostersRecord>("PlayerLevelBoosters");
+            var pool = new List<BoosterRecord>();
+            foreach (var (rarityName, color, health) in new[] { ("Common", Color.white, 10), ("Rare", new Color(0f, 0.5f, 1f), 20), ("Epic", new Color(0.6f, 0f, 1f), 30) })
+            {
+                var effect = Asset<AttributeModifiersEffectRecord>($"Health{health}Effect");
+                Set(effect, "attributeModifiers", new[] { new AttributeModifier(AttributeModifierType.Health, Core.ValueType.Flat, health) });
+                Addressables.Register($"EffectRecords/{effect.Id}.asset", effect);
+                var rarity = Asset<BoosterRarityRecord>(rarityName);
+                Set(rarity, "Color", color);
+                var booster = Asset<EffectBoosterRecord>($"Health{health}");
+                Set(booster, "EffectRecord", effect);
+                Set(booster, "Rarity", rarity);
+                Set(booster, "Title", booster.Id);
+                Set(booster, "Sprite", BlankSprite($"BoosterRecords/{booster.Id}.png"));
+                Addressables.Register($"BoosterRecords/{booster.Id}.asset", booster);
+                pool.Add(booster);
+            }
+            levelBoosters.Boosters.Add(1, pool);
+            Set(progression, "levelBoosters", levelBoosters);
         }
     }
 }
