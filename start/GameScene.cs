@@ -55,7 +55,7 @@ namespace Start
             Add("SaveDataCache", typeof(SaveDataCache));
             Add("PlaytimeCounter", typeof(PlaytimeCounter));
             Add("SteamManager", typeof(SteamManager));
-            Add("AchievementManager", typeof(AchievementManager));
+            Achievements(Add("AchievementManager", typeof(AchievementManager)).GetComponent<AchievementManager>());
             Add("InputManager", typeof(InputManager));
             Add("EnvironmentManager", typeof(EnvironmentManager));
             Add("SettingsManager", typeof(SettingsManager));

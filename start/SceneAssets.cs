@@ -4,9 +4,12 @@ using System.Collections.Generic;
 using Data.Repositories.BoosterRepository.Boosters;
 using Data.Repositories.EffectRepository.Effects.Records;
 using Pawns.Attributes;
+using Rennotra.Achievements;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using VALLALIO.Achievements;
+using VALLALIO.Achievements.Updaters;
 
 namespace Start
 {
@@ -132,6 +135,34 @@ namespace Start
             }
             levelBoosters.Boosters.Add(1, pool);
             Set(progression, "levelBoosters", levelBoosters);
+        }
+
+        /// <summary>
+        /// The achievements and their updaters, run on each save once Steam's stats are in: "GatherWood" unlocks
+        /// with the first wood gathered, and the stat "ResourcesGathered" counts every resource gathered.
+        /// </summary>
+        static void Achievements(AchievementManager manager)
+        {
+            SteamAchievementRecord Record(string id, float maxValue, bool stat, AchievementUpdater updater)
+            {
+                var record = Asset<SteamAchievementRecord>(id);
+                record.Id = id;
+                record.MaxValue = maxValue;
+                Set(record, "stat", stat);
+                Set(record, "statId", stat ? id : "");
+                Set(updater, "record", record);
+                return record;
+            }
+            var wood = Component<ResourceGatheredTotalAchievementUpdater>(manager.gameObject);
+            Set(wood, "type", ResourceType.Wood);
+            var data = Asset<AchievementData>();
+            Set(data, "Records", new AchievementRecord[]
+            {
+                Record("GatherWood", 1, false, wood),
+                Record("ResourcesGathered", 1000000, true, Component<AllResourcesGatheredTotalAchievementUpdater>(manager.gameObject)),
+            });
+            Set(manager, "data", data);
+            Set(manager, "updaters", manager.GetComponents<AchievementUpdater>());
         }
     }
 }
