@@ -54,7 +54,7 @@ namespace Start
             Add("SaveDataCache", typeof(SaveDataCache));
             Add("PlaytimeCounter", typeof(PlaytimeCounter));
             Add("SteamManager", typeof(SteamManager));
-            Add("AchievementManager", typeof(AchievementManager));
+            Achievements(Add("AchievementManager", typeof(AchievementManager)).GetComponent<AchievementManager>());
             Add("InputManager", typeof(InputManager));
             Add("EnvironmentManager", typeof(EnvironmentManager));
             Add("SettingsManager", typeof(SettingsManager));
@@ -97,6 +97,7 @@ namespace Start
             ControlsOverlay((UI.PerPlayerUI.ControlsOverlay)Get(gameUI, "controlsOverlay"));
             Wire((ResourcePanel)Get(gameUI, "resourcePanel"), "rect", "canvasGroup", "inventoryPanel", "mapPanel", "controlsText", "openLevelMapText",
                 "_horizontalLayoutData._layoutParent", "_horizontalLayoutData._slideInPivot", "_horizontalLayoutData._particlePivot");
+            ResourcePanelElements((ResourcePanel)Get(gameUI, "resourcePanel"));
             Wire((UI.Elements.TutorialPanel)Get(gameUI, "tutorialPanel"), "panelCanvasGroup", "contentCanvasGroup", "rect", "hintLabelTextMeshPro");
             // The tutorial panel waits inactive until a tutorial level's manager starts it up.
             ((Component)Get(gameUI, "tutorialPanel")).gameObject.SetActive(false);
@@ -146,6 +147,7 @@ namespace Start
                 .GetComponent<UI.Screens.MainMenuScreen.ControlsOverlayButton>(), "myText", "holdProgressImage", "holdProgressOuterImage", "canvasGroup", "localize");
             var data = Asset<AssetData>();
             Set(data, "playerLevelProgression", Asset<Data.PlayerLevelProgression>());
+            LevelBoosters(data.PlayerLevelProgression);
             PlanetLevels(data);
             Set(data, "loadingSprite", Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
             Set(data, "playerSkinTextures", new Texture[] { new Texture2D(1, 1) });
@@ -155,6 +157,8 @@ namespace Start
             var playerData = Asset<PawnData>("Player");
             Set(playerData, "pawnName", "Player");
             Set(playerData, "movementDatas.ground", Asset<MovementData>("Ground"));
+            PlayerAssets(playerData);
+            PlayerTools(playerData);
             Set(data, "playerData", playerData);
             Set(data, "playerPrefab", PlayerPrefab());
             object skin = new AssetData.PlayerSkinData();
@@ -164,6 +168,7 @@ namespace Start
             Addressables.Register(PlayerSkinKey, SkinPrefab());
             Addressables.Register(SharkKey, Prefab("Shark", typeof(Shark)));
             Screens();
+            ResourceAssets(data);
             return data;
         }
 

@@ -1,0 +1,168 @@
+// The assets play loads by address and through AssetData: the plainest data each job needs, and no art.
+using System;
+using System.Collections.Generic;
+using Data.Repositories.BoosterRepository.Boosters;
+using Data.Repositories.EffectRepository.Effects.Records;
+using Pawns.Attributes;
+using Rennotra.Achievements;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using VALLALIO.Achievements;
+using VALLALIO.Achievements.Updaters;
+
+namespace Start
+{
+    public static partial class Boot
+    {
+        /// <summary>A 1x1 sprite registered under its address, and a reference to it.</summary>
+        static AssetReferenceT<Sprite> BlankSprite(string address)
+        {
+            var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            sprite.name = address;
+            Addressables.Register(address, sprite);
+            return new AssetReferenceT<Sprite>(address);
+        }
+
+        /// <summary>
+        /// One ResourceData per ResourceType at "LevelResources/ResourceData{Type}.asset", with its icon, its map and
+        /// overlay sprite sheets, the gib it drops and its sounds; AssetData's UI data for each.
+        /// </summary>
+        static void ResourceAssets(AssetData data)
+        {
+            var pickup = new AssetReference("ResourcePickup");
+            Addressables.Register(pickup, Prefab("ResourcePickup", typeof(PickupObject)));
+            var sound = Asset<ResourceSound>();
+            foreach (var slot in new[] { "breakSound", "lastBreakSound", "gibSound", "gibStackSound" })
+            {
+                var soundData = Asset<SoundData>(slot);
+                soundData._clips.Add(new AudioClip { name = slot });
+                Set(sound, slot, soundData);
+            }
+            var uiDatas = new List<AssetData.ResourceUIData>();
+            foreach (ResourceType type in Enum.GetValues(typeof(ResourceType)))
+            {
+                var resource = Asset<ResourceData>($"ResourceData{type}");
+                Set(resource, "type", type);
+                Set(resource, "spriteAsset", type.ToString());
+                Set(resource, "spriteReference", BlankSprite($"LevelResources/{type}.png"));
+                Set(resource, "pickupReference", pickup);
+                Set(resource, "assignedSound", sound);
+                Addressables.Register($"LevelResources/ResourceData{type}.asset", resource);
+                foreach (var sheet in new[] { $"{type}", $"{type}Overlay" })
+                    Addressables.Register($"SpriteAssets/LevelResources/{sheet}.asset", Asset<TMP_SpriteAsset>(sheet));
+                uiDatas.Add(new AssetData.ResourceUIData(resource));
+            }
+            Set(data, "resourceUIDatas", uiDatas.ToArray());
+        }
+
+        /// <summary>The resource panel's slots, one per count it can show, each with its icon, label and pivot.</summary>
+        static void ResourcePanelElements(ResourcePanel panel)
+        {
+            var layoutParent = (RectTransform)Get(Get(panel, "_horizontalLayoutData"), "_layoutParent");
+            var elements = new ResourcePanelElement[6];
+            var pivots = new RectTransform[elements.Length];
+            for (var i = 0; i < elements.Length; i++)
+            {
+                elements[i] = Component<ResourcePanelElement>(new GameObject($"Resource{i}", typeof(RectTransform)));
+                elements[i].transform.SetParent(layoutParent, false);
+                Link(Wire(elements[i], "_resourceIcon", "_resourceText"), "_rectTransform");
+                pivots[i] = (RectTransform)new GameObject($"Pivot{i}", typeof(RectTransform)).transform;
+                pivots[i].SetParent(layoutParent, false);
+                pivots[i].anchoredPosition = new Vector2(100 * i, 0);
+            }
+            Set(panel, "_resourcePanelElements", elements);
+            Set(panel, "_horizontalLayoutData._layoutPivots", pivots);
+        }
+
+        /// <summary>
+        /// The player's pawn data: gang and type Player, a base damage (10: a swing with any tool gathers a unit), its
+        /// skin and its water movement.
+        /// </summary>
+        static void PlayerAssets(PawnData player)
+        {
+            Set(player, "type", PawnType.Player);
+            Set(player, "gang", Gang.Player);
+            Set(player, "pawnSkinPrefabReference", new AssetReference(PlayerSkinKey));
+            Set(player, "movementDatas.water", Asset<MovementData>("Water"));
+            player.BaseAttributes.Damage = new BaseAttribute(10f);
+        }
+
+        /// <summary>
+        /// The player's default tools, a level 0 axe, sword and pickaxe, each at "{Type}s/ToolData{Type}0.asset" with
+        /// its icon and its prefab (the tool, its animator, handle and end).
+        /// </summary>
+        static void PlayerTools(PawnData player)
+        {
+            var tools = new List<ToolData>();
+            foreach (var type in PlayerInventory.toolRotation)
+            {
+                var tool = Asset<ToolData>($"ToolData{type}0");
+                Set(tool, "type", type);
+                Set(tool, "spriteReference", BlankSprite($"Tools/{type}.png"));
+                var prefab = Link(Prefab($"Tool{type}", typeof(Tool)).GetComponent<Tool>(), "animator");
+                Wire(prefab, "handle", "end.value");
+                Set(tool, "_toolPrefabReference", new AssetReference(prefab.name));
+                Addressables.Register(prefab.name, prefab.gameObject);
+                Addressables.Register($"{type}s/{tool.name}.asset", tool);
+                tools.Add(tool);
+            }
+            Set(player, "toolsDefault", tools.ToArray());
+        }
+
+        /// <summary>
+        /// The boosters a level-up offers from level 1 on: three that raise the player's health, each at
+        /// "BoosterRecords/{id}.asset" with its effect at "EffectRecords/{id}Effect.asset".
+        /// </summary>
+        static void LevelBoosters(Data.PlayerLevelProgression progression)
+        {
+            var levelBoosters = Asset<PlayerLevelBoostersRecord>("PlayerLevelBoosters");
+            var pool = new List<BoosterRecord>();
+            foreach (var (rarityName, color, health) in new[] { ("Common", Color.white, 10), ("Rare", new Color(0f, 0.5f, 1f), 20), ("Epic", new Color(0.6f, 0f, 1f), 30) })
+            {
+                var effect = Asset<AttributeModifiersEffectRecord>($"Health{health}Effect");
+                Set(effect, "attributeModifiers", new[] { new AttributeModifier(AttributeModifierType.Health, Core.ValueType.Flat, health) });
+                Addressables.Register($"EffectRecords/{effect.Id}.asset", effect);
+                var rarity = Asset<BoosterRarityRecord>(rarityName);
+                Set(rarity, "Color", color);
+                var booster = Asset<EffectBoosterRecord>($"Health{health}");
+                Set(booster, "EffectRecord", effect);
+                Set(booster, "Rarity", rarity);
+                Set(booster, "Title", booster.Id);
+                Set(booster, "Sprite", BlankSprite($"BoosterRecords/{booster.Id}.png"));
+                Addressables.Register($"BoosterRecords/{booster.Id}.asset", booster);
+                pool.Add(booster);
+            }
+            levelBoosters.Boosters.Add(1, pool);
+            Set(progression, "levelBoosters", levelBoosters);
+        }
+
+        /// <summary>
+        /// The achievements and their updaters, run on each save once Steam's stats are in: "GatherWood" unlocks
+        /// with the first wood gathered, and the stat "ResourcesGathered" counts every resource gathered.
+        /// </summary>
+        static void Achievements(AchievementManager manager)
+        {
+            SteamAchievementRecord Record(string id, float maxValue, bool stat, AchievementUpdater updater)
+            {
+                var record = Asset<SteamAchievementRecord>(id);
+                record.Id = id;
+                record.MaxValue = maxValue;
+                Set(record, "stat", stat);
+                Set(record, "statId", stat ? id : "");
+                Set(updater, "record", record);
+                return record;
+            }
+            var wood = Component<ResourceGatheredTotalAchievementUpdater>(manager.gameObject);
+            Set(wood, "type", ResourceType.Wood);
+            var data = Asset<AchievementData>();
+            Set(data, "Records", new AchievementRecord[]
+            {
+                Record("GatherWood", 1, false, wood),
+                Record("ResourcesGathered", 1000000, true, Component<AllResourcesGatheredTotalAchievementUpdater>(manager.gameObject)),
+            });
+            Set(manager, "data", data);
+            Set(manager, "updaters", manager.GetComponents<AchievementUpdater>());
+        }
+    }
+}
