@@ -59,6 +59,7 @@ namespace Start
             Add("InputManager", typeof(InputManager));
             Add("EnvironmentManager", typeof(EnvironmentManager));
             Add("SettingsManager", typeof(SettingsManager));
+            Add("ProgressTracker", typeof(ProgressTracker));
             BuildSoundManager(Add("SoundManager", typeof(SoundManager)).GetComponent<SoundManager>());
             BuildGameUI(Add("GameUI", typeof(RectTransform), typeof(GameUI)).GetComponent<GameUI>());
 
@@ -122,10 +123,7 @@ namespace Start
             var gameObject = new GameObject(LevelKey);
             gameObject.SetActive(false);
             var level = Component<Level>(gameObject);
-            var planet = Asset<LevelPlanetData>("LevelPlanetDataLevel0");
-            Set(planet, "levelIndex", 1);
-            Set(planet, "planetIndex", 1);
-            Set(planet, "title", "Planet 1");
+            var planet = LevelPlanet();
             Set(level, "planetData", planet);
             Set(level, "environmentData", Asset<EnvironmentData>());
             Set(level, "SharkAssetReference", new AssetReferenceT<GameObject>(SharkKey));
@@ -161,6 +159,7 @@ namespace Start
             Addressables.Register(PlayerSkinKey, SkinPrefab());
             Addressables.Register(SharkKey, Prefab("Shark", typeof(Shark)));
             Screens();
+            MenuAssets(data);
             return data;
         }
 
@@ -260,7 +259,7 @@ namespace Start
             previewScene = Wire(Prefab("PreviewScene", typeof(PreviewScene)).GetComponent<PreviewScene>(), "camera");
             Screen<UI.Screens.CoopScreen.CoopScreen>(GameScreenType.Coop);
             Screen<UI.Screens.MainMenuScreen.SettingsScreen>(GameScreenType.Settings);
-            Screen<SaveSlotScreen>(GameScreenType.SaveSlot, "selectedProfileTitle", "screenContent", "popupContent");
+            SaveSlots(Screen<SaveSlotScreen>(GameScreenType.SaveSlot, "selectedProfileTitle", "screenContent", "popupContent"));
             Screen<SelectActionTypeScreen>(GameScreenType.SelectActionType, "automaticPreview", "manualPreview", "manualSelectable", "automaticSelectable",
                 "manualDescriptionParams", "controlsSprite", "buttonAnimator");
             var portal = Screen<PortalScreen>(GameScreenType.PortalScreen, "rectTransform", "destinationScrollRect", "sunPreview", "sunPreviewObject");

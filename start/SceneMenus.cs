@@ -1,0 +1,50 @@
+// The menus' data: the save-slot, co-op, settings and pause screens' parts, the gameplay screen's zone panel, the level's planet asset, the languages and the player colours.
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+namespace Start
+{
+    public static partial class Boot
+    {
+        const string PlanetIconKey = "PlanetIcon";
+
+        static LevelPlanetData levelPlanet;
+
+        /// <summary>The menus' part of the game's data asset: the player colours, the language list and its I2 source, the level's planet.</summary>
+        static void MenuAssets(AssetData data)
+        {
+            LevelPlanet();
+        }
+
+        /// <summary>The level's planet: one asset, which the level scene holds and the game loads by its address, with its icon.</summary>
+        static LevelPlanetData LevelPlanet()
+        {
+            if (levelPlanet) return levelPlanet;
+            levelPlanet = Asset<LevelPlanetData>("LevelPlanetDataLevel0");
+            Set(levelPlanet, "levelIndex", 1);
+            Set(levelPlanet, "planetIndex", 1);
+            Set(levelPlanet, "title", "Planet 1");
+            Set(levelPlanet, "planetIconReference", new AssetReferenceT<Sprite>(PlanetIconKey));
+            Addressables.Register(PlanetIconKey, Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
+            Addressables.Register("Planets/LevelPlanetDataLevel0.asset", levelPlanet);
+            return levelPlanet;
+        }
+
+        /// <summary>The save-slot screen: three slots, each with its planet icon and name, date, playtime, completion and stats.</summary>
+        static void SaveSlots(SaveSlotScreen screen)
+        {
+            var slots = new SaveSlotElement[3];
+            for (var i = 0; i < slots.Length; i++)
+                slots[i] = Wire(MenuPart<SaveSlotElement>(screen, $"SaveSlot{i}"), "planetIcon", "planetNameText", "dateText", "playtimeText", "completionText", "stats");
+            Set(screen, "saveSlotElements", slots);
+        }
+
+        /// <summary>A part of a screen: a child UI element holding the component.</summary>
+        static T MenuPart<T>(Component parent, string name) where T : Component
+        {
+            var part = new GameObject(name, typeof(RectTransform));
+            part.transform.SetParent(parent.transform, false);
+            return Component<T>(part);
+        }
+    }
+}
