@@ -1,6 +1,8 @@
 // The menus' data: the save-slot, co-op, settings and pause screens' parts, the gameplay screen's zone panel, the level's planet asset, the languages and the player colours.
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 namespace Start
 {
@@ -8,11 +10,15 @@ namespace Start
     {
         const string PlanetIconKey = "PlanetIcon";
 
+        /// <summary>The co-op screen's join button: the host (or a test) raises it with the device that pressed it.</summary>
+        public static InputAction JoinAction { get; private set; }
+
         static LevelPlanetData levelPlanet;
 
         /// <summary>The menus' part of the game's data asset: the player colours, the language list and its I2 source, the level's planet.</summary>
         static void MenuAssets(AssetData data)
         {
+            Set(data, "playerColors", new[] { Color.red, Color.cyan, Color.green, Color.yellow });
             LevelPlanet();
         }
 
@@ -37,6 +43,26 @@ namespace Start
             for (var i = 0; i < slots.Length; i++)
                 slots[i] = Wire(MenuPart<SaveSlotElement>(screen, $"SaveSlot{i}"), "planetIcon", "planetNameText", "dateText", "playtimeText", "completionText", "stats");
             Set(screen, "saveSlotElements", slots);
+        }
+
+        /// <summary>The co-op screen: a slot per input user, each with its panels, title curve and skin buttons, and the join action.</summary>
+        static void CoopSlots(UI.Screens.CoopScreen.CoopScreen screen)
+        {
+            // One slot per input user the input manager takes (its maxUserCount).
+            var slots = new CoopScreenPlayer[4];
+            for (var i = 0; i < slots.Length; i++)
+            {
+                var slot = slots[i] = Wire(MenuPart<CoopScreenPlayer>(screen, $"Player{i}"), "playerArrowImage", "playerTitleText", "infoPanel", "infoPanelImage",
+                    "infoPanelTitleText", "characterPanel", "characterTitleText", "characterLockIcon", "characterPreview", "previousButton", "nextButton",
+                    "controllerPanel", "controllerCanvasGroup", "controllerTitleText");
+                Set(slot, "characterTitlePopCurve", new AnimationCurve(new Keyframe(0f, 1f)));
+                ((RectTransform)((Component)Get(slot, "characterPreview")).transform).sizeDelta = new Vector2(256, 256);
+                foreach (var button in new[] { "previousButton", "nextButton" })
+                    Set(Get(slot, button), "m_TargetGraphic", Component<Image>(((Component)Get(slot, button)).gameObject));
+            }
+            Set(screen, "players", slots);
+            JoinAction = Asset<InputActionAsset>("JoinActions").AddActionMap("Join").AddAction("Join");
+            Set(screen, "joinAction", InputActionReference.Create(JoinAction));
         }
 
         /// <summary>A part of a screen: a child UI element holding the component.</summary>
