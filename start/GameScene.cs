@@ -258,7 +258,7 @@ namespace Start
             ((RectTransform)((Preview)Get(mainMenu, "preview")).transform).sizeDelta = new Vector2(512, 512);
             previewScene = Wire(Prefab("PreviewScene", typeof(PreviewScene)).GetComponent<PreviewScene>(), "camera");
             CoopSlots(Screen<UI.Screens.CoopScreen.CoopScreen>(GameScreenType.Coop));
-            Screen<UI.Screens.MainMenuScreen.SettingsScreen>(GameScreenType.Settings);
+            SettingsPages(Screen<UI.Screens.MainMenuScreen.SettingsScreen>(GameScreenType.Settings));
             SaveSlots(Screen<SaveSlotScreen>(GameScreenType.SaveSlot, "selectedProfileTitle", "screenContent", "popupContent"));
             Screen<SelectActionTypeScreen>(GameScreenType.SelectActionType, "automaticPreview", "manualPreview", "manualSelectable", "automaticSelectable",
                 "manualDescriptionParams", "controlsSprite", "buttonAnimator");

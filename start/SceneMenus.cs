@@ -1,4 +1,7 @@
 // The menus' data: the save-slot, co-op, settings and pause screens' parts, the gameplay screen's zone panel, the level's planet asset, the languages and the player colours.
+using I2.Loc;
+using UI.Elements.Selectable;
+using UI.Screens.MainMenuScreen;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.InputSystem;
@@ -15,10 +18,38 @@ namespace Start
 
         static LevelPlanetData levelPlanet;
 
+        /// <summary>The settings' two languages, in the order of their list, and the control hints' titles in each.</summary>
+        static readonly string[] languageNames = { "English", "German" };
+        static readonly string[][] languageTerms =
+        {
+            new[] { "select", "Select", "Auswählen" },
+            new[] { "back", "Back", "Zurück" },
+            new[] { "delete", "Delete", "Löschen" },
+            new[] { "(hold) delete", "(Hold) Delete", "(Halten) Löschen" },
+            new[] { "tabs", "Tabs", "Reiter" },
+            new[] { "redeem", "Redeem", "Einlösen" },
+            new[] { "(hold) reset", "(Hold) Reset", "(Halten) Zurücksetzen" },
+            new[] { "navigate", "Navigate", "Navigieren" },
+            new[] { "start new game", "Start new game", "Neues Spiel" },
+        };
+        static LanguageSourceData languageSource;
+
         /// <summary>The menus' part of the game's data asset: the player colours, the language list and its I2 source, the level's planet.</summary>
         static void MenuAssets(AssetData data)
         {
             Set(data, "playerColors", new[] { Color.red, Color.cyan, Color.green, Color.yellow });
+            var languageInfo = new LanguageInfoData[languageNames.Length];
+            for (var i = 0; i < languageNames.Length; i++) Set(languageInfo[i] = new LanguageInfoData(), "title", languageNames[i]);
+            Set(data, "languageInfoData", languageInfo);
+            if (languageSource == null)
+            {
+                // The I2 source the engine loads with the game: its languages and the translations of the terms.
+                languageSource = new LanguageSourceData();
+                foreach (var language in languageNames) languageSource.AddLanguage(language, null);
+                foreach (var term in languageTerms)
+                    for (var i = 0; i < languageNames.Length; i++) languageSource.AddTerm(term[0]).SetTranslation(i, term[i + 1]);
+            }
+            LocalizationManager.AddSource(languageSource);
             LevelPlanet();
         }
 
@@ -63,6 +94,30 @@ namespace Start
             Set(screen, "players", slots);
             JoinAction = Asset<InputActionAsset>("JoinActions").AddActionMap("Join").AddAction("Join");
             Set(screen, "joinAction", InputActionReference.Create(JoinAction));
+        }
+
+        /// <summary>The settings screen: a tab per page, each page with its controls and their value texts.</summary>
+        static void SettingsPages(SettingsScreen screen)
+        {
+            var controls = MenuPart<SettingsControlsModule>(screen, "Controls");
+            var audio = Wire(MenuPart<SettingsAudioModule>(screen, "Audio"), "masterVolume", "masterVolumeText", "sfxVolume", "sfxVolumeText", "musicVolume",
+                "musicVolumeText", "environmentVolume", "environmentVolumeText");
+            var graphics = Wire(MenuPart<SettingsGraphicsModule>(screen, "Graphics"), "resolution", "graphicsPreset", "windowModeToggle", "ssaoToggle", "bloomToggle",
+                "chromaticAbberationToggle", "colorGradeToggle", "vignettaToggle", "lensDistortionToggle", "vSyncToggle", "frameRateSlider", "frameRateLocalizer",
+                "frameRateText");
+            var general = Wire(MenuPart<SettingsGeneralModule>(screen, "General"), "languages", "languageText", "cameraSensitivity", "cameraSensitivityText",
+                "invertYAxis", "invertXAxis", "cameraShake", "manualSwitchTool", "showPlayerIndicators", "manualActions", "mouseCameraToggle", "horizontalSplitScreen");
+            foreach (var (module, options) in new (Component, string)[] { (graphics, "resolution"), (graphics, "graphicsPreset"), (general, "languages") })
+                Wire((SelectableOptions)Get(module, options), "valueText");
+            var tabs = new (SettingsTabType, SettingsModule)[] { (SettingsTabType.Controls, controls), (SettingsTabType.Audio, audio), (SettingsTabType.Graphics, graphics), (SettingsTabType.General, general) };
+            var settingsTabs = new SettingsScreen.SettingsTab[tabs.Length];
+            for (var i = 0; i < tabs.Length; i++)
+            {
+                settingsTabs[i] = new SettingsScreen.SettingsTab();
+                Set(settingsTabs[i], "type", tabs[i].Item1);
+                Set(settingsTabs[i], "module", tabs[i].Item2);
+            }
+            Set(screen, "tabs", settingsTabs);
         }
 
         /// <summary>A part of a screen: a child UI element holding the component.</summary>
