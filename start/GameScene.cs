@@ -99,6 +99,7 @@ namespace Start
             Wire((ResourcePanel)Get(gameUI, "resourcePanel"), "rect", "canvasGroup", "inventoryPanel", "mapPanel", "controlsText", "openLevelMapText",
                 "_horizontalLayoutData._layoutParent", "_horizontalLayoutData._slideInPivot", "_horizontalLayoutData._particlePivot");
             Wire((UI.Elements.TutorialPanel)Get(gameUI, "tutorialPanel"), "panelCanvasGroup", "contentCanvasGroup", "rect", "hintLabelTextMeshPro");
+            IdleTutorialPanel((UI.Elements.TutorialPanel)Get(gameUI, "tutorialPanel"));
             var loadingScreen = (LoadingScreen)Get(gameUI, "loadingScreen");
             Component<CanvasGroup>(loadingScreen.gameObject);
             Wire(loadingScreen, "loadingBar", "versionText");
@@ -106,6 +107,7 @@ namespace Start
             var gameplay = new GameObject("GameplayScreen", typeof(RectTransform));
             gameplay.transform.SetParent((Transform)Get(gameUI, "screenHolder"), false);
             Set(Component<GameplayScreen>(gameplay), "type", GameScreenType.Gameplay);
+            GameplayZonePanel(gameplay.GetComponent<GameplayScreen>());
             Set(gameUI, "previewScenePrefab", previewScene);
             Set(gameUI, "initialScreens", new GameScreen[] { gameplay.GetComponent<GameplayScreen>() });
         }
@@ -260,6 +262,7 @@ namespace Start
             CoopSlots(Screen<UI.Screens.CoopScreen.CoopScreen>(GameScreenType.Coop));
             SettingsPages(Screen<UI.Screens.MainMenuScreen.SettingsScreen>(GameScreenType.Settings));
             SaveSlots(Screen<SaveSlotScreen>(GameScreenType.SaveSlot, "selectedProfileTitle", "screenContent", "popupContent"));
+            PauseScreen();
             Screen<SelectActionTypeScreen>(GameScreenType.SelectActionType, "automaticPreview", "manualPreview", "manualSelectable", "automaticSelectable",
                 "manualDescriptionParams", "controlsSprite", "buttonAnimator");
             var portal = Screen<PortalScreen>(GameScreenType.PortalScreen, "rectTransform", "destinationScrollRect", "sunPreview", "sunPreviewObject");

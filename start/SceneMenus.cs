@@ -67,6 +67,17 @@ namespace Start
             return levelPlanet;
         }
 
+        /// <summary>The tutorial panel waits inactive until a tutorial initializes it (which activates it).</summary>
+        static void IdleTutorialPanel(UI.Elements.TutorialPanel panel) => panel.gameObject.SetActive(false);
+
+        /// <summary>The gameplay screen leaves the players on their gameplay map; its zone panel waits hidden for a dungeon.</summary>
+        static void GameplayZonePanel(GameplayScreen screen)
+        {
+            Set(screen, "switchToUIControls", false);
+            Wire(screen, "zonePanel");
+            ((Component)Get(screen, "zonePanel")).gameObject.SetActive(false);
+        }
+
         /// <summary>The save-slot screen: three slots, each with its planet icon and name, date, playtime, completion and stats.</summary>
         static void SaveSlots(SaveSlotScreen screen)
         {
@@ -119,6 +130,10 @@ namespace Start
             }
             Set(screen, "tabs", settingsTabs);
         }
+
+        /// <summary>The pause screen, with the element selected first and the planet's progress text.</summary>
+        static void PauseScreen()
+            => Screen<UI.Screens.PauseScreen.PauseScreen>(GameScreenType.Pause, "defaultSelectable", "progressText");
 
         /// <summary>A part of a screen: a child UI element holding the component.</summary>
         static T MenuPart<T>(Component parent, string name) where T : Component
