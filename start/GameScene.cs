@@ -139,7 +139,8 @@ namespace Start
         static AssetData AssetData()
         {
             controlsOverlayButton = Wire(Prefab("ControlsOverlayButton", typeof(RectTransform), typeof(UI.Screens.MainMenuScreen.ControlsOverlayButton))
-                .GetComponent<UI.Screens.MainMenuScreen.ControlsOverlayButton>(), "myText", "holdProgressImage", "holdProgressOuterImage", "canvasGroup", "localize");
+                .GetComponent<UI.Screens.MainMenuScreen.ControlsOverlayButton>(), "myText", "holdProgressImage", "holdProgressOuterImage", "canvasGroup");
+            OverlayButtonText(controlsOverlayButton);
             var data = Asset<AssetData>();
             Set(data, "playerLevelProgression", Asset<Data.PlayerLevelProgression>());
             Set(data, "levelIndexes", new[] { 1 });

@@ -67,6 +67,10 @@ namespace Start
             return levelPlanet;
         }
 
+        /// <summary>The control hint's Localize sits on the text it fills.</summary>
+        static void OverlayButtonText(ControlsOverlayButton button)
+            => Set(button, "localize", Component<Localize>(button.MyText.gameObject));
+
         /// <summary>The tutorial panel waits inactive until a tutorial initializes it (which activates it).</summary>
         static void IdleTutorialPanel(UI.Elements.TutorialPanel panel) => panel.gameObject.SetActive(false);
 
