@@ -58,6 +58,7 @@ namespace Start
             Add("InputManager", typeof(InputManager));
             Add("EnvironmentManager", typeof(EnvironmentManager));
             Add("SettingsManager", typeof(SettingsManager));
+            Add("ProgressTracker", typeof(ProgressTracker));
             BuildSoundManager(Add("SoundManager", typeof(SoundManager)).GetComponent<SoundManager>());
             BuildGameUI(Add("GameUI", typeof(RectTransform), typeof(GameUI)).GetComponent<GameUI>());
 
@@ -99,8 +100,7 @@ namespace Start
                 "_horizontalLayoutData._layoutParent", "_horizontalLayoutData._slideInPivot", "_horizontalLayoutData._particlePivot");
             ResourcePanelElements((ResourcePanel)Get(gameUI, "resourcePanel"));
             Wire((UI.Elements.TutorialPanel)Get(gameUI, "tutorialPanel"), "panelCanvasGroup", "contentCanvasGroup", "rect", "hintLabelTextMeshPro");
-            // The tutorial panel waits inactive until a tutorial level's manager starts it up.
-            ((Component)Get(gameUI, "tutorialPanel")).gameObject.SetActive(false);
+            IdleTutorialPanel((UI.Elements.TutorialPanel)Get(gameUI, "tutorialPanel"));
             var loadingScreen = (LoadingScreen)Get(gameUI, "loadingScreen");
             Component<CanvasGroup>(loadingScreen.gameObject);
             Wire(loadingScreen, "loadingBar", "versionText");
@@ -108,6 +108,7 @@ namespace Start
             var gameplay = new GameObject("GameplayScreen", typeof(RectTransform));
             gameplay.transform.SetParent((Transform)Get(gameUI, "screenHolder"), false);
             Set(Component<GameplayScreen>(gameplay), "type", GameScreenType.Gameplay);
+            GameplayZonePanel(gameplay.GetComponent<GameplayScreen>());
             Set(gameUI, "previewScenePrefab", previewScene);
             Set(gameUI, "initialScreens", new GameScreen[] { gameplay.GetComponent<GameplayScreen>() });
         }
@@ -125,11 +126,7 @@ namespace Start
             var gameObject = new GameObject(key);
             gameObject.SetActive(false);
             var level = Component<Level>(gameObject);
-            var planet = Asset<LevelPlanetData>($"LevelPlanetDataLevel{number - 1}");
-            Set(planet, "levelIndex", number);
-            Set(planet, "planetIndex", number);
-            Set(planet, "title", title);
-            LevelSounds(planet);
+            var planet = LevelPlanet(number, title);
             Set(level, "planetData", planet);
             Set(level, "skybox", Asset<SkyboxData>());
             Set(level, "environmentData", Asset<EnvironmentData>());
@@ -144,7 +141,8 @@ namespace Start
         static AssetData AssetData()
         {
             controlsOverlayButton = Wire(Prefab("ControlsOverlayButton", typeof(RectTransform), typeof(UI.Screens.MainMenuScreen.ControlsOverlayButton))
-                .GetComponent<UI.Screens.MainMenuScreen.ControlsOverlayButton>(), "myText", "holdProgressImage", "holdProgressOuterImage", "canvasGroup", "localize");
+                .GetComponent<UI.Screens.MainMenuScreen.ControlsOverlayButton>(), "myText", "holdProgressImage", "holdProgressOuterImage", "canvasGroup");
+            OverlayButtonText(controlsOverlayButton);
             var data = Asset<AssetData>();
             Set(data, "playerLevelProgression", Asset<Data.PlayerLevelProgression>());
             LevelBoosters(data.PlayerLevelProgression);
@@ -169,6 +167,7 @@ namespace Start
             Addressables.Register(SharkKey, Prefab("Shark", typeof(Shark)));
             Screens();
             ResourceAssets(data);
+            MenuAssets(data);
             return data;
         }
 
@@ -273,9 +272,10 @@ namespace Start
             Set(mainMenu, "skyboxData", Asset<SkyboxData>());
             ((RectTransform)((Preview)Get(mainMenu, "preview")).transform).sizeDelta = new Vector2(512, 512);
             previewScene = Wire(Prefab("PreviewScene", typeof(PreviewScene)).GetComponent<PreviewScene>(), "camera");
-            Screen<UI.Screens.CoopScreen.CoopScreen>(GameScreenType.Coop);
-            Screen<UI.Screens.MainMenuScreen.SettingsScreen>(GameScreenType.Settings);
-            Screen<SaveSlotScreen>(GameScreenType.SaveSlot, "selectedProfileTitle", "screenContent", "popupContent");
+            CoopSlots(Screen<UI.Screens.CoopScreen.CoopScreen>(GameScreenType.Coop));
+            SettingsPages(Screen<UI.Screens.MainMenuScreen.SettingsScreen>(GameScreenType.Settings));
+            SaveSlots(Screen<SaveSlotScreen>(GameScreenType.SaveSlot, "selectedProfileTitle", "screenContent", "popupContent"));
+            PauseScreen();
             Screen<SelectActionTypeScreen>(GameScreenType.SelectActionType, "automaticPreview", "manualPreview", "manualSelectable", "automaticSelectable",
                 "manualDescriptionParams", "controlsSprite", "buttonAnimator");
             var portal = Screen<PortalScreen>(GameScreenType.PortalScreen, "rectTransform", "destinationScrollRect", "sunPreview", "sunPreviewObject");

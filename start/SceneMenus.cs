@@ -1,0 +1,151 @@
+// The menus' data: the save-slot, co-op, settings and pause screens' parts, the gameplay screen's zone panel, the level's planet asset, the languages and the player colours.
+using I2.Loc;
+using UI.Elements.Selectable;
+using UI.Screens.MainMenuScreen;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+namespace Start
+{
+    public static partial class Boot
+    {
+        const string PlanetIconKey = "PlanetIcon";
+
+        /// <summary>The co-op screen's join button: the host (or a test) raises it with the device that pressed it.</summary>
+        public static InputAction JoinAction { get; private set; }
+
+        static readonly System.Collections.Generic.Dictionary<int, LevelPlanetData> levelPlanets = new System.Collections.Generic.Dictionary<int, LevelPlanetData>();
+
+        /// <summary>The settings' two languages, in the order of their list, and the control hints' titles in each.</summary>
+        static readonly string[] languageNames = { "English", "German" };
+        static readonly string[][] languageTerms =
+        {
+            new[] { "select", "Select", "Auswählen" },
+            new[] { "back", "Back", "Zurück" },
+            new[] { "delete", "Delete", "Löschen" },
+            new[] { "(hold) delete", "(Hold) Delete", "(Halten) Löschen" },
+            new[] { "tabs", "Tabs", "Reiter" },
+            new[] { "redeem", "Redeem", "Einlösen" },
+            new[] { "(hold) reset", "(Hold) Reset", "(Halten) Zurücksetzen" },
+            new[] { "navigate", "Navigate", "Navigieren" },
+            new[] { "start new game", "Start new game", "Neues Spiel" },
+        };
+        static LanguageSourceData languageSource;
+
+        /// <summary>The menus' part of the game's data asset: the player colours, the language list and its I2 source, the level's planet.</summary>
+        static void MenuAssets(AssetData data)
+        {
+            Set(data, "playerColors", new[] { Color.red, Color.cyan, Color.green, Color.yellow });
+            var languageInfo = new LanguageInfoData[languageNames.Length];
+            for (var i = 0; i < languageNames.Length; i++) Set(languageInfo[i] = new LanguageInfoData(), "title", languageNames[i]);
+            Set(data, "languageInfoData", languageInfo);
+            if (languageSource == null)
+            {
+                // The I2 source the engine loads with the game: its languages and the translations of the terms.
+                languageSource = new LanguageSourceData();
+                foreach (var language in languageNames) languageSource.AddLanguage(language, null);
+                foreach (var term in languageTerms)
+                    for (var i = 0; i < languageNames.Length; i++) languageSource.AddTerm(term[0]).SetTranslation(i, term[i + 1]);
+            }
+            LocalizationManager.AddSource(languageSource);
+            foreach (var (_, number, title) in Levels) LevelPlanet(number, title);
+        }
+
+        /// <summary>A level's planet, built once: the level scene holds it, and it is registered at its address with its icon.</summary>
+        static LevelPlanetData LevelPlanet(int number, string title)
+        {
+            if (levelPlanets.TryGetValue(number, out var planet)) return planet;
+            planet = levelPlanets[number] = Asset<LevelPlanetData>($"LevelPlanetDataLevel{number - 1}");
+            Set(planet, "levelIndex", number);
+            Set(planet, "planetIndex", number);
+            Set(planet, "title", title);
+            Set(planet, "planetIconReference", new AssetReferenceT<Sprite>(PlanetIconKey));
+            LevelSounds(planet);
+            Addressables.Register(PlanetIconKey, Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
+            Addressables.Register($"Planets/{planet.name}.asset", planet);
+            return planet;
+        }
+
+        /// <summary>The control hint's Localize sits on the text it fills.</summary>
+        static void OverlayButtonText(ControlsOverlayButton button)
+            => Set(button, "localize", Component<Localize>(button.MyText.gameObject));
+
+        /// <summary>The tutorial panel waits inactive until a tutorial initializes it (which activates it).</summary>
+        static void IdleTutorialPanel(UI.Elements.TutorialPanel panel) => panel.gameObject.SetActive(false);
+
+        /// <summary>The gameplay screen leaves the players on their gameplay map; its zone panel waits hidden for a dungeon.</summary>
+        static void GameplayZonePanel(GameplayScreen screen)
+        {
+            Set(screen, "switchToUIControls", false);
+            Wire(screen, "zonePanel");
+            ((Component)Get(screen, "zonePanel")).gameObject.SetActive(false);
+        }
+
+        /// <summary>The save-slot screen: three slots, each with its planet icon and name, date, playtime, completion and stats.</summary>
+        static void SaveSlots(SaveSlotScreen screen)
+        {
+            var slots = new SaveSlotElement[3];
+            for (var i = 0; i < slots.Length; i++)
+                slots[i] = Wire(MenuPart<SaveSlotElement>(screen, $"SaveSlot{i}"), "planetIcon", "planetNameText", "dateText", "playtimeText", "completionText", "stats");
+            Set(screen, "saveSlotElements", slots);
+        }
+
+        /// <summary>The co-op screen: a slot per input user, each with its panels, title curve and skin buttons, and the join action.</summary>
+        static void CoopSlots(UI.Screens.CoopScreen.CoopScreen screen)
+        {
+            // One slot per input user the input manager takes (its maxUserCount).
+            var slots = new CoopScreenPlayer[4];
+            for (var i = 0; i < slots.Length; i++)
+            {
+                var slot = slots[i] = Wire(MenuPart<CoopScreenPlayer>(screen, $"Player{i}"), "playerArrowImage", "playerTitleText", "infoPanel", "infoPanelImage",
+                    "infoPanelTitleText", "characterPanel", "characterTitleText", "characterLockIcon", "characterPreview", "previousButton", "nextButton",
+                    "controllerPanel", "controllerCanvasGroup", "controllerTitleText");
+                Set(slot, "characterTitlePopCurve", new AnimationCurve(new Keyframe(0f, 1f)));
+                ((RectTransform)((Component)Get(slot, "characterPreview")).transform).sizeDelta = new Vector2(256, 256);
+                foreach (var button in new[] { "previousButton", "nextButton" })
+                    Set(Get(slot, button), "m_TargetGraphic", Component<Image>(((Component)Get(slot, button)).gameObject));
+            }
+            Set(screen, "players", slots);
+            JoinAction = Asset<InputActionAsset>("JoinActions").AddActionMap("Join").AddAction("Join");
+            Set(screen, "joinAction", InputActionReference.Create(JoinAction));
+        }
+
+        /// <summary>The settings screen: a tab per page, each page with its controls and their value texts.</summary>
+        static void SettingsPages(SettingsScreen screen)
+        {
+            var controls = MenuPart<SettingsControlsModule>(screen, "Controls");
+            var audio = Wire(MenuPart<SettingsAudioModule>(screen, "Audio"), "masterVolume", "masterVolumeText", "sfxVolume", "sfxVolumeText", "musicVolume",
+                "musicVolumeText", "environmentVolume", "environmentVolumeText");
+            var graphics = Wire(MenuPart<SettingsGraphicsModule>(screen, "Graphics"), "resolution", "graphicsPreset", "windowModeToggle", "ssaoToggle", "bloomToggle",
+                "chromaticAbberationToggle", "colorGradeToggle", "vignettaToggle", "lensDistortionToggle", "vSyncToggle", "frameRateSlider", "frameRateLocalizer",
+                "frameRateText");
+            var general = Wire(MenuPart<SettingsGeneralModule>(screen, "General"), "languages", "languageText", "cameraSensitivity", "cameraSensitivityText",
+                "invertYAxis", "invertXAxis", "cameraShake", "manualSwitchTool", "showPlayerIndicators", "manualActions", "mouseCameraToggle", "horizontalSplitScreen");
+            foreach (var (module, options) in new (Component, string)[] { (graphics, "resolution"), (graphics, "graphicsPreset"), (general, "languages") })
+                Wire((SelectableOptions)Get(module, options), "valueText");
+            var tabs = new (SettingsTabType, SettingsModule)[] { (SettingsTabType.Controls, controls), (SettingsTabType.Audio, audio), (SettingsTabType.Graphics, graphics), (SettingsTabType.General, general) };
+            var settingsTabs = new SettingsScreen.SettingsTab[tabs.Length];
+            for (var i = 0; i < tabs.Length; i++)
+            {
+                settingsTabs[i] = new SettingsScreen.SettingsTab();
+                Set(settingsTabs[i], "type", tabs[i].Item1);
+                Set(settingsTabs[i], "module", tabs[i].Item2);
+            }
+            Set(screen, "tabs", settingsTabs);
+        }
+
+        /// <summary>The pause screen, with the element selected first and the planet's progress text.</summary>
+        static void PauseScreen()
+            => Screen<UI.Screens.PauseScreen.PauseScreen>(GameScreenType.Pause, "defaultSelectable", "progressText");
+
+        /// <summary>A part of a screen: a child UI element holding the component.</summary>
+        static T MenuPart<T>(Component parent, string name) where T : Component
+        {
+            var part = new GameObject(name, typeof(RectTransform));
+            part.transform.SetParent(parent.transform, false);
+            return Component<T>(part);
+        }
+    }
+}
