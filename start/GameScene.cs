@@ -129,6 +129,7 @@ namespace Start
             Set(level, "planetData", planet);
             Set(level, "environmentData", Asset<EnvironmentData>());
             Set(level, "SharkAssetReference", new AssetReferenceT<GameObject>(SharkKey));
+            Set(level, "levelMapPrefab", levelMapPrefab);
             gameObject.SetActive(true);
         }
 
@@ -161,6 +162,7 @@ namespace Start
             Addressables.Register(PlayerSkinKey, SkinPrefab());
             Addressables.Register(SharkKey, Prefab("Shark", typeof(Shark)));
             Screens();
+            ScenePrefabs(data);
             return data;
         }
 
