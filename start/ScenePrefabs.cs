@@ -1,35 +1,54 @@
-// The prefabs and records that AssetData names, and the level's map: the plainest each job needs, no art.
+// The prefabs, records, screens and pop-ups that AssetData, the player and the game name: the plainest each job needs, no art.
 using System;
 using System.Collections.Generic;
 using Data;
 using Data.Repositories.EffectRepository.Effects.Records;
 using Data.Repositories.EffectUIRepository;
+using DG.Tweening;
+using I2.Loc;
 using Pawns.Attributes;
 using TMPro;
+using UI.Elements;
+using UI.PerPlayerUI;
+using UI.PerPlayerUI.BoosterCardScreen;
+using UI.PerPlayerUI.FishingMinigame;
 using UI.World;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.UI;
+using VALLALIO.UI.Elements;
 using World.LevelMap;
 
 namespace Start
 {
     public static partial class Boot
     {
+        public const string RedeemSkinKey = "RedeemSkin";
+        public const string RedeemCode = "REDEEM";
         public const string BuffEffectId = "Buff";
 
         static LevelMap levelMapPrefab;
+        static InfoPopup infoPopupUI;
 
-        /// <summary>What AssetData names beyond the boot's data: layers, billboards, info pop-ups, effects, planets and the level map.</summary>
+        /// <summary>
+        /// What AssetData names beyond the boot's data (layers, billboards, info pop-ups, effects, planets), the player's
+        /// screens and pop-ups the game opens by name, the player canvas's buff bar and the level map.
+        /// </summary>
         static void ScenePrefabs(AssetData data)
         {
+            infoPopupUI = InfoPopupPrefab("InfoPopupUI", InfoPopup.AnimationType.UI);
             Layers(data);
             Billboards(data);
             Set(data, "infoPopupWorld", InfoPopupPrefab("InfoPopupWorld", InfoPopup.AnimationType.World));
             Set(data, "infoPopupWorldDamageDefault", InfoPopupPrefab("InfoPopupWorldDamageDefault", InfoPopup.AnimationType.World));
-            Effects(data);
+            var buff = Effects(data);
             Planets(data);
             levelMapPrefab = LevelMapPrefab();
             MapCamera(data.PlayerPrefab);
+            RedeemSkin(data);
+            PlayerScreens(buff);
+            PopUps();
+            PlayerBuffs((PlayerBuffUI)Get(Get(data.PlayerPrefab, "playerCanvas"), "playerBuffs"), buff);
         }
 
         /// <summary>
@@ -69,7 +88,11 @@ namespace Start
             Billboard<VehicleBillboardController>(BillboardUIPrefab<VehicleUI>("travelTitleText", "travelCostText"));
             Billboard<MountableBillboardController>(BillboardUIPrefab<MountableUI>("localization"));
             Billboard<KrakenLegBillboardController>(BillboardUIPrefab<KrakenLegUI>("animator", "healthBarFill"));
-            Billboard<MultiplayerInteractableBillboardController>(BillboardUIPrefab<MultiplayerInteractableUI>("canvasGroup", "interactionText", "waitText"));
+            // One indicator of each kind for each of the four users the input manager allows.
+            var interactable = BillboardUIPrefab<MultiplayerInteractableUI>("canvasGroup", "interactionText", "waitText");
+            foreach (var indicators in new[] { "checkmarks", "playerIndicators", "indicatorBackgrounds", "indicatorGenericBackgrounds" })
+                Parts<GameObject>(interactable, indicators, 4);
+            Billboard<MultiplayerInteractableBillboardController>(interactable);
             Billboard<PickupBillboardController>(BillboardUIPrefab<PickupUI>("interactionText"));
         }
 
@@ -189,6 +212,163 @@ namespace Start
             Set(rig, "virtualCameras", cameras.ToArray());
         }
 
+        /// <summary>
+        /// The secret skin a redeem code unlocks (the player's skin under its own address), listed among the skins, and the
+        /// settings screen's redeem pop-up with the catalog that names it.
+        /// </summary>
+        static void RedeemSkin(AssetData data)
+        {
+            Addressables.Register(RedeemSkinKey, prefabs.Find("PlayerSkin").gameObject);
+            object skin = new AssetData.PlayerSkinData();
+            Set(skin, "AssetReference", new AssetReferenceT<GameObject>(RedeemSkinKey));
+            Set(skin, "Secret", true);
+            Set(data, "PlayerSkins", new List<AssetData.PlayerSkinData>(data.PlayerSkins) { (AssetData.PlayerSkinData)skin }.ToArray());
+
+            var settings = prefabs.Find(nameof(GameScreenType.Settings)).GetComponent<UI.Screens.MainMenuScreen.SettingsScreen>();
+            var popup = (RedeemPopUp)Get(Wire(settings, "redeemPopUp"), "redeemPopUp");
+            popup.gameObject.SetActive(false);
+            Wire(popup, "redeemSkinCode", "codeText", "incorrectCodeText", "incorrectCode", "acceptKeyCodeText", "declineKeyCodeText", "okKeyCodeText",
+                "inputContent", "redeemedContent");
+            Component<TMP_SelectionCaret>(((Component)Get(popup, "codeText")).gameObject);
+            Set(popup, "uiOverlay", new Material((Shader)null) { name = "UIOverlay" });
+            var catalog = Asset<SkinRedeemCatalogRecord>();
+            catalog.redeemOptions.Add(new SkinRedeemCatalogRecord.RedeemEntry { code = RedeemCode, skinReference = new AssetReferenceT<GameObject>(RedeemSkinKey) });
+            Set(Get(popup, "redeemSkinCode"), "catalog", catalog);
+        }
+
+        /// <summary>The player's screens, each under the PlayerScreenType name the game opens it by, with the parts it looks up.</summary>
+        static void PlayerScreens(EffectRecord buff)
+        {
+            var refinery = PlayerScreenPrefab<RefineryResourceScreen>(PlayerScreenType.RefineryResourceScreen, "title", "refineryIcon", "acceptButton", "exitButton",
+                "acceptButtonControls", "exitButtonControls", "requirementInfoRect", "rewardTitleText", "rewardAmountText", "slider", "leftSliderControlText",
+                "rightSliderControlText", "fxAnimator");
+            foreach (var element in Parts<RequirementElement>(refinery, "requirementElements", 3)) Wire(element, "titleText", "valueText");
+            Set(refinery, "requirementInfoHeights", new[] { 100f, 200f, 300f });
+            Set(refinery, "notEnoughResources", InfoPopupPart(refinery));
+
+            foreach (var card in Parts<SelectableBoosterCard>(PlayerScreenPrefab<SelectBoosterScreen>(PlayerScreenType.SelectBoosterScreen, "description",
+                         "descriptionParam", "moveControlText", "selectControlText", "closeControlText"), "boosterCards", 3))
+                Wire(card, "rarity", "title", "icon");
+            foreach (var card in Parts<BoosterCard>(PlayerScreenPrefab<BoosterCardScreen>(PlayerScreenType.BoosterCardScreen, "description", "descriptionParam",
+                         "moveControlText", "discardControlText", "closeControlText"), "boosterCards", 3))
+                Wire(card, "rarity", "title", "icon", "emptyBackground", "selectionOutline", "discardAnimator", "animatorEventHandler");
+
+            FishingMiniGame();
+            FishShop(buff);
+            PlayerScreenPrefab<LevelMapScreen>(PlayerScreenType.LevelMapScreen, "navigateText", "closeText", "zoomText");
+        }
+
+        /// <summary>The fishing minigame: its keys (one arrow sprite set for each direction), the pop-ups, effects and feedback.</summary>
+        static void FishingMiniGame()
+        {
+            var fishing = PlayerScreenPrefab<FishingScreen>(PlayerScreenType.FishingMiniGame, "gameLayoutAnimator", "effects", "fillPercentage", "arrowKey", "catchPopUp",
+                "infoPopUp", "infoLayout", "arrowText", "exitText", "collector", "scoreText", "feedback");
+            Set(fishing, "keySounds", new SoundData[2]);
+            Set(fishing, "startPosition", new Vector3(300, 0, 0));
+            Set(fishing, "endPosition", new Vector3(-100, 0, 0));
+            Wire((CatchPopUp)Get(fishing, "catchPopUp"), "titleText", "weightText", "rewardText", "acceptInputIcon", "icon", "resourceIcon", "animator");
+            Wire((FishingInfoPopUp)Get(fishing, "infoPopUp"), "restartText", "exitText");
+            var effects = Wire((FishingMinigameEffects)Get(fishing, "effects"), "effectPosition");
+            foreach (var particle in new[] { "perfectParticle", "goodParticle", "badParticle" })
+                Set(effects, particle, Prefab(particle, typeof(FishingEffect)).GetComponent<FishingEffect>());
+            var feedback = Wire((FishingFeedbackInfo)Get(fishing, "feedback"), "textPerfect", "textGood", "textBad");
+            foreach (var (text, kind) in new[] { ("textPerfect", "perfect"), ("textGood", "good"), ("textBad", "bad") })
+            {
+                Set(feedback, $"{kind}Localize", Component<Localize>(((Component)Get(feedback, text)).gameObject));
+                Set(feedback, $"{kind}Keys", new[] { kind });
+            }
+            foreach (var key in Parts<FishingKey>(fishing, "fishingKeys", 6))
+            {
+                Wire(key, "keyIcon", "glow");
+                Set(key, "scaleInAnimation", KeyAnimation(key, DOTweenAnimation.AnimationType.Scale, Vector3.one));
+                Set(key, "scalePopAnimation", KeyAnimation(key, DOTweenAnimation.AnimationType.Scale, Vector3.one * 1.2f));
+                Set(key, "fadeAnimations", new[] { KeyAnimation(key, DOTweenAnimation.AnimationType.Fade, Vector3.zero) });
+                var arrows = (List<ArrowSprite>)Get(key, "arrowSprites");
+                foreach (var direction in new[] { "UIDown", "UIUp", "UILeft", "UIRight" })
+                {
+                    var arrow = new ArrowSprite();
+                    Set(arrow, "key", direction);
+                    foreach (var sprite in new[] { "baseIcon", "pressedIcon", "glowSprite" }) Set(arrow, sprite, BlankSprite());
+                    arrows.Add(arrow);
+                }
+                foreach (var curve in new[] { "baseMovementCurve", "failMovementCurve" }) Set(key, curve, AnimationCurve.Linear(0, 0, 1, 1));
+            }
+        }
+
+        /// <summary>A fishing key's tween (a scale of the key, a fade of its icon), played when the key asks, not on its own.</summary>
+        static DOTweenAnimation KeyAnimation(FishingKey key, DOTweenAnimation.AnimationType type, Vector3 end)
+        {
+            var animation = key.gameObject.AddComponent<DOTweenAnimation>();
+            animation.animationType = type;
+            if (type == DOTweenAnimation.AnimationType.Fade) animation.target = (Component)Get(key, "keyIcon");
+            animation.endValueV3 = end;
+            animation.duration = 0.25f;
+            animation.autoPlay = false;
+            return animation;
+        }
+
+        /// <summary>The fish shop: a button selling the buff and one selling the secret skin, the descriptions and its preview.</summary>
+        static void FishShop(EffectRecord buff)
+        {
+            var shop = PlayerScreenPrefab<FishShopScreen>(PlayerScreenType.FishShopScreen, "defaultSelectable", "fishShopSkinButtons", "effectDescription", "effectTitleText",
+                "effectDescriptionText", "effectDescriptionTextParams", "costText", "timeText", "moveText", "exitText", "buttonImage", "characterDescription",
+                "characterPreview", "skinDescriptionTextParams", "progressBar", "progressBarParent");
+            foreach (var button in Parts<FishShopEffectButton>(shop, "fishShopEffectButtons", 1))
+            {
+                Set(button, "effect", buff);
+                Wire(button, "costText", "icon");
+                ButtonState(button);
+            }
+            var skinButton = Wire((Component)Get(shop, "fishShopSkinButtons"), "costText", "checkMark");
+            Set(skinButton, "skin", new AssetReferenceT<GameObject>(RedeemSkinKey));
+            ButtonState(skinButton);
+            ((RectTransform)((Component)Get(shop, "characterPreview")).transform).sizeDelta = new Vector2(512, 512);
+            Set(shop, "notEnoughResource", InfoPopupPart(shop));
+        }
+
+        /// <summary>A shop button's look: the image on the button, whose sprite follows its state.</summary>
+        static void ButtonState(Component button)
+        {
+            var state = new FishShopButtonState();
+            Set(state, "image", Component<Image>(button.gameObject));
+            Set(button, "buttonVisualState", new[] { state });
+        }
+
+        /// <summary>A player screen prefab registered under its type's name, with the named parts.</summary>
+        static T PlayerScreenPrefab<T>(PlayerScreenType type, params string[] parts) where T : PlayerScreen
+        {
+            var screen = UIPrefab<T>(type.ToString());
+            Set(screen, "type", type);
+            Wire(screen, parts);
+            Addressables.Register(type.ToString(), screen.gameObject);
+            return screen;
+        }
+
+        /// <summary>The pop-ups the game queues, each a plain pop-up on its canvas under its PopUpType name.</summary>
+        static void PopUps()
+        {
+            foreach (var type in new[] { PopUpType.TicketOfferExt, PopUpType.CrateOffer })
+            {
+                var popUp = Link(UIPrefab<PopUp>(type.ToString()), "canvas");
+                Set(popUp, "type", type);
+                Addressables.Register(type.ToString(), popUp.gameObject);
+            }
+        }
+
+        /// <summary>The player canvas's buff bar: three slots, showing the buff.</summary>
+        static void PlayerBuffs(PlayerBuffUI buffBar, EffectRecord buff)
+        {
+            foreach (var slot in Parts<BuffUI>(buffBar, "buffs", 3))
+            {
+                Wire(slot, "icon", "timerText");
+                Set(slot, "graphics", new Graphic[] { (Graphic)Get(slot, "icon") });
+            }
+            Set(buffBar, "effects", new[] { buff });
+        }
+
+        /// <summary>A UI pop-up inside a screen: a clone of the UI info pop-up under it.</summary>
+        static InfoPopup InfoPopupPart(Component owner) => UnityEngine.Object.Instantiate(infoPopupUI, owner.transform);
+
         /// <summary>A prefab of a UI element: the component on a rect.</summary>
         static T UIPrefab<T>(string name) where T : Component => Prefab(name, typeof(RectTransform), typeof(T)).GetComponent<T>();
 
@@ -198,6 +378,20 @@ namespace Start
             var child = new GameObject(field, typeof(RectTransform));
             child.transform.SetParent(owner.transform, false);
             Set(owner, field, Component<TextMeshProUGUI>(child));
+        }
+
+        /// <summary>Fills an array field with count plain elements of its element type, each a child of the owner.</summary>
+        static T[] Parts<T>(Component owner, string field, int count) where T : class
+        {
+            var parts = new T[count];
+            for (var i = 0; i < count; i++)
+            {
+                var child = new GameObject($"{field}{i}", typeof(RectTransform));
+                child.transform.SetParent(owner.transform, false);
+                parts[i] = typeof(T) == typeof(GameObject) ? child as T : Deserialize(child.AddComponent(typeof(T))) as T;
+            }
+            Set(owner, field, parts);
+            return parts;
         }
 
         /// <summary>A 1x1 sprite.</summary>
