@@ -1,4 +1,4 @@
-// The prefabs, records, screens and pop-ups that AssetData, the player and the game name: the plainest each job needs, no art.
+// The prefabs, records, screens and pop-ups that AssetData, the player and the game name, and the debug panel's scene: the plainest each job needs, no art.
 using System;
 using System.Collections.Generic;
 using Data;
@@ -15,6 +15,7 @@ using UI.PerPlayerUI.FishingMinigame;
 using UI.World;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using VALLALIO.UI.Elements;
 using World.LevelMap;
@@ -23,6 +24,7 @@ namespace Start
 {
     public static partial class Boot
     {
+        public const string DebugPanelScene = "DebugPanel";
         public const string RedeemSkinKey = "RedeemSkin";
         public const string RedeemCode = "REDEEM";
         public const string BuffEffectId = "Buff";
@@ -32,7 +34,7 @@ namespace Start
 
         /// <summary>
         /// What AssetData names beyond the boot's data (layers, billboards, info pop-ups, effects, planets), the player's
-        /// screens and pop-ups the game opens by name, the player canvas's buff bar and the level map.
+        /// screens and pop-ups the game opens by name, the player canvas's buff bar, the level map and the debug panel's scene.
         /// </summary>
         static void ScenePrefabs(AssetData data)
         {
@@ -49,6 +51,7 @@ namespace Start
             PlayerScreens(buff);
             PopUps();
             PlayerBuffs((PlayerBuffUI)Get(Get(data.PlayerPrefab, "playerCanvas"), "playerBuffs"), buff);
+            SceneManager.Register(DebugPanelScene, BuildDebugPanelScene);
         }
 
         /// <summary>
@@ -364,6 +367,20 @@ namespace Start
                 Set(slot, "graphics", new Graphic[] { (Graphic)Get(slot, "icon") });
             }
             Set(buffBar, "effects", new[] { buff });
+        }
+
+        /// <summary>The scene DebugManager loads in debug mode: the panel on its canvas, with the labels, toggles and info pop-up it drives.</summary>
+        static void BuildDebugPanelScene()
+        {
+            var gameObject = new GameObject(DebugPanelScene, typeof(RectTransform));
+            gameObject.SetActive(false);
+            var panel = Link(Component<DebugPanel>(gameObject), "canvas");
+            Wire(panel, "panel", "infoPanelRect", "defaultSelectable", "currentLevelIndexLabel", "currentLevelNameLabel", "fpsText", "gameVersionText",
+                "levelByIndexText", "fpsToggleOnImage", "godModeToggleOnImage", "instantConstructToggleOnImage", "fastForwardToggleOnImage");
+            Set(panel, "infoPopupPrefab", infoPopupUI);
+            Set(panel, "infoPopupAlphaCurve", new AnimationCurve(new Keyframe(0, 1)));
+            Set(panel, "infoPopupPositionCurve", new AnimationCurve(new Keyframe(0, 0)));
+            gameObject.SetActive(true);
         }
 
         /// <summary>A UI pop-up inside a screen: a clone of the UI info pop-up under it.</summary>
