@@ -131,6 +131,7 @@ namespace Start
             Set(level, "skybox", Asset<SkyboxData>());
             Set(level, "environmentData", Asset<EnvironmentData>());
             Set(level, "SharkAssetReference", new AssetReferenceT<GameObject>(SharkKey));
+            Set(level, "levelMapPrefab", levelMapPrefab);
             gameObject.SetActive(true);
         }
 
@@ -168,6 +169,7 @@ namespace Start
             Screens();
             ResourceAssets(data);
             MenuAssets(data);
+            ScenePrefabs(data);
             return data;
         }
 

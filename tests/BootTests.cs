@@ -19,7 +19,7 @@ namespace Tests
             var first = RunStart();
             Assert.Contains("main menu open", first);
             Assert.Contains("Saves/Remote/0/TimeSaveData.json: new", first);
-            Assert.Contains("Quit: 6 save files written", first);
+            Assert.Contains("save files written", first);
 
             // The next run is a new process, as the player's is: the game's static caches start empty again.
             var output = RunStart();

@@ -33,12 +33,12 @@ namespace Tests
             Host.Reset();
             Application.logMessageReceived += (message, stackTrace, type) =>
             {
+                // The one error each game scene logs: the Steam client is not running, and the game plays on without it.
+                if (message.Contains("SteamAPI_Init() failed")) return;
                 if (type == LogType.Exception || type == LogType.Error || type == LogType.Assert) Logged.Add($"{type}: {message}\n{stackTrace}");
             };
             var failure = Boot.Run(Program.FrameBudget);
             if (failure != null) throw new InvalidOperationException(failure);
-            // The boot's one error: the Steam client is not running, and the game plays on without it.
-            Logged.Clear();
         }
 
         public Player Player => LevelManager.I.CurrentLevel.MainPlayer;
