@@ -1,5 +1,7 @@
 using System.Linq;
+using Data;
 using Data.Repositories.BoosterRepository.Boosters;
+using Data.Repositories.EffectRepository.Effects.Entities;
 using Data.Repositories.EffectRepository.Effects.Records;
 using Start;
 using Steamworks;
@@ -57,6 +59,39 @@ namespace Tests
             game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "no play after the restart");
             Assert.Equal(health + raise, game.Player.Health.HealthFull);
             Assert.Equal(level + 1, game.Player.Attributes.Level);
+            game.Clean();
+        }
+
+        [Fact]
+        public void ABuffRaisesHealthWhileItLastsAndShowsInTheBuffBarAndAnImmunityRefusesItsDebuff()
+        {
+            game.Logged.Clear();
+            var player = Play();
+            int health = player.Health.HealthFull;
+            EffectEntity buff = null;
+            AssetManager.I.Assets.EffectRepository.Get(Boot.BuffEffectId, entity => player.Effects.Add(buff = entity));
+            game.Until(() => buff != null, 60, "the buff record never loaded");
+
+            var record = (AttributeModifiersEffectRecord)buff.Record;
+            Assert.Equal(health + (int)record.AttributeModifiers.Single().Value.min, player.Health.HealthFull);
+            var slot = player.PlayerCanvas.PlayerBuffs.GetParticleTarget(Boot.BuffEffectId);
+            Assert.True(slot.EffectSet && slot.ID == Boot.BuffEffectId, "the buff bar doesn't show the buff");
+            game.Tick((int)(record.LifeTime.Value / 0.5f) - 2, 0.5f);
+            Assert.NotEqual(health, player.Health.HealthFull);
+            game.Tick(4, 0.5f);
+            Assert.Equal(health, player.Health.HealthFull);
+            Assert.False(slot.EffectSet);
+
+            // Immune to fire: the fire debuff is refused, poison still takes hold.
+            var immunity = Boot.Asset<ImmunityEffectRecord>("FireImmunity");
+            Boot.Set(immunity, "ImmunityType", PawnDebuffType.Fire);
+            var immune = immunity.CreateEntity();
+            player.Effects.Add(immune);
+            player.Effects.AddDefaultDebuff(PawnDebuffType.Fire);
+            player.Effects.AddDefaultDebuff(PawnDebuffType.Poison);
+            game.Tick(2);
+            Assert.Equal(new[] { PawnDebuffType.Poison }, player.Effects.Get<DebuffEffectRecord>().Select(debuff => debuff.DebuffType));
+            player.Effects.Remove(immune);
             game.Clean();
         }
     }
