@@ -94,5 +94,44 @@ namespace Tests
             player.Effects.Remove(immune);
             game.Clean();
         }
+
+        static int Gathered() => System.Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Sum(type => SaveManager.I.Resources.GetTotal(type));
+
+        [Fact]
+        public void WithSteamGatheringRaisesTheStatAndUnlocksTheAchievementWithoutItNothingIsSent()
+        {
+            game.Logged.Clear();
+            Play();
+            int gathered = Gathered();
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
+            SaveManager.I.CheckSave(null);
+            game.Tick(5);
+            Assert.False(AchievementManager.I.Initialized);
+            Assert.Equal(gathered + 3, Gathered());
+            Assert.False(SteamUserStats.GetStat("ResourcesGathered", out float _));
+
+            try
+            {
+                // Steam starts with the game scene: the scene restarts the way the game restarts it.
+                SteamClientStandIn.LogOn(76561198000000000, 480);
+                GameManager.I.RestartScene();
+                game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted && AchievementManager.I.Initialized, what: "no achievements after the restart");
+                Assert.True(SteamUserStats.GetAchievement("GatherWood", out bool achieved) && !achieved);
+
+                SaveManager.I.Resources.AddResource(ResourceType.Wood, 2);
+                SaveManager.I.CheckSave(null);
+                game.Until(() => SteamUserStats.GetAchievement("GatherWood", out achieved) && achieved, 120, "the achievement never unlocked");
+                Assert.True(SteamUserStats.GetStat("ResourcesGathered", out float stat));
+                Assert.Equal(gathered + 5, stat);
+            }
+            finally
+            {
+                SteamClientStandIn.LogOff();
+                GameManager.I.RestartScene(StartGameStateType.MainMenu);
+                game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
+            }
+            Assert.False(AchievementManager.I.Initialized);
+            game.Clean();
+        }
     }
 }
