@@ -1,4 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
+using Data.Repositories.AbilityRepository.Abilities;
+using Pawns;
+using Pawns.Behaviours;
+using Pawns.Attributes;
+using UnityEngine.Events;
 using Data;
 using Data.Repositories.BoosterRepository.Boosters;
 using Data.Repositories.EffectRepository.Effects.Entities;
@@ -133,5 +139,111 @@ namespace Tests
             Assert.False(AchievementManager.I.Initialized);
             game.Clean();
         }
+
+        #region Combat
+
+        /// <summary>
+        /// Level content, as a level scene holds it: an NPC body prefab (the player's plain skin), its data with its
+        /// loot (wood) and ability, and a spawner in reach of the player that spawns one at a time.
+        /// </summary>
+        static (PawnSpawner spawner, NPCData data) NpcSpawner(Player player, string name, int health, int wood, AbilityRecord ability)
+        {
+            var holder = new GameObject(name + "Prefabs");
+            holder.SetActive(false);
+            holder.transform.SetParent(player.Level.transform, false);
+            var npc = new GameObject(name).AddComponent<NPC>();
+            npc.transform.SetParent(holder.transform, false);
+            Boot.Set(npc, "billboard", new Optional<Transform>(null, false));
+            Boot.Set(npc, "pawnUIOverride", new Optional<AssetReference>(null, false));
+            Boot.Set(npc, "levelElements", new LevelElement[0]);
+            Boot.Link(npc, "attributes", "effects", "health", "combat", "state", "rigidbody", "collider");
+            npc.gameObject.AddComponent<NPCActions>();
+            npc.gameObject.AddComponent<NPCMovement>();
+            npc.gameObject.AddComponent<NPCInventory>();
+            Boot.Link(npc, "actions", "movement", "inventory");
+            Boot.Set(npc, "components", npc.GetComponentsInChildren<PawnComponent>(true));
+            Addressables.Register(name, npc.gameObject);
+
+            ResourceData woodData = null;
+            AssetManager.LoadAsset<ResourceData>("LevelResources/ResourceDataWood.asset", loaded => woodData = loaded, true);
+            Host.TickUntil(() => woodData, 10);
+            var product = Boot.Asset<ProductData>(name + "Wood");
+            Boot.Set(product, "resourceData", woodData);
+            Addressables.Register($"{AssetData.GetType(product.name)}/{product.name}.asset", product);
+            Addressables.Register($"AbilityRecords/{ability.Id}.asset", ability);
+
+            var data = Boot.Asset<NPCData>(name);
+            Boot.Set(data, "pawnName", name);
+            Boot.Set(data, "type", PawnType.Enemy);
+            Boot.Set(data, "gang", Gang.Enemy);
+            Boot.Set(data, "pawnPrefabReference", new AssetReference(name));
+            Boot.Set(data, "pawnSkinPrefabReference", new AssetReference(Boot.PlayerSkinKey));
+            Boot.Set(data, "movementDatas.ground", Boot.Asset<MovementData>("Ground"));
+            data.BaseAttributes.Health = new BaseAttribute(health);
+            data.BaseAttributes.Damage = new BaseAttribute(1f);
+            Boot.Set(data, "lootDrops", new Optional<PawnLootDrops[]>(new[]
+            {
+                new PawnLootDrops { lootDrops = new[] { new PawnLootDrop(product.name, new RangeF(wood, wood)) } },
+            }));
+            data.Abilities.Add(ability);
+            Boot.Set(data, "initialAbilityCastingCooldown", 0f);
+            var behaviour = Boot.Asset<NPCBehaviourData>(name + "Behaviour");
+            Boot.Set(behaviour, "combat", false);
+            Boot.Set(data, "behaviourData", behaviour);
+
+            var wave = new PawnSpawner.WaveData(null);
+            Boot.Set(wave, "pawnDatas", new PawnData[] { data });
+            Boot.Set(wave, "spawnPoints", new[] { player.transform });
+            Boot.Set(wave, "pawns", new RangeI(1, 1));
+            Boot.Set(wave, "onAllSpawned", new UnityEvent());
+            Boot.Set(wave, "onWaveStarted", new UnityEvent());
+            var spawner = new GameObject(name + "Spawner").AddComponent<PawnSpawner>();
+            spawner.transform.SetParent(player.Level.transform, false);
+            spawner.transform.position = player.transform.position;
+            Boot.Set(spawner, "waves", new[] { wave });
+            foreach (var e in new[] { "onAllWavesComplete", "onAllWavesCompleted", "onResetToInitialState" }) Boot.Set(spawner, e, new UnityEvent());
+            spawner.Initialize(player.Level);
+            return (spawner, data);
+        }
+
+        [Fact]
+        public void ThePlayersHitsKillASpawnedNpcForItsLootAndItRespawnsItsHitHurtsAndItsAbilityRuns()
+        {
+            game.Logged.Clear();
+            var player = Play();
+            var ability = Boot.Asset<DefaultAbilityRecord>("NpcRage");
+            Boot.Set(ability, "instantModifiers", new List<AttributeModifier> { new AttributeModifier(AttributeModifierType.Damage, Core.ValueType.Flat, 4f) });
+            var (spawner, data) = NpcSpawner(player, "Grunt", 25, 3, ability);
+            NPC Spawned() => player.Level.GetComponentsInChildren<NPC>().FirstOrDefault(npc => npc.Data == data && npc.State.Alive && npc.SkinSet);
+            game.Until(() => Spawned(), 300, "the spawner spawned no NPC");
+            var first = Spawned();
+
+            // Its ability record loads.
+            game.Until(() => first.Combat.Abilities.Count == 1, 60, "the NPC's ability never loaded");
+            Assert.Equal(ability.Id, first.Combat.Abilities[0].Id);
+
+            // Its hit takes its damage off the player's health; its ability runs, locking it and raising its damage.
+            int health = player.Health.HealthCurrent;
+            first.Combat.Attack(player.Skin, AttackType.Melee);
+            Assert.Equal(health - 1, player.Health.HealthCurrent);
+            Assert.True(first.Combat.HasAvailableAbility(out var ready));
+            first.Combat.UseAbility(ready);
+            game.Tick(2);
+            Assert.True(first.Combat.AbilityInProgress && first.Locked, "the ability isn't running");
+            first.Combat.Attack(player.Skin, AttackType.Melee);
+            Assert.Equal(health - 1 - 5, player.Health.HealthCurrent);
+
+            // The player's hits (its damage each) kill it: its loot is banked.
+            int wood = SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood), hits = 0;
+            while (first.State.Alive && hits++ < 10) player.Combat.Attack(first.Skin, AttackType.Melee);
+            Assert.Equal(Mathf.CeilToInt(25f / player.Attributes.Damage.Value), hits);
+            game.Tick(5);
+            Assert.Equal(wood + 3, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+
+            game.Until(() => Spawned() && Spawned() != first || Spawned() == first && first.State.Alive, 300, "the spawner never respawned the NPC");
+            game.Clean();
+        }
+
+        #endregion
     }
 }
