@@ -1,19 +1,19 @@
 using System.Collections.Generic;
 using System.Linq;
-using Data.Repositories.AbilityRepository.Abilities;
-using Pawns;
-using Pawns.Behaviours;
-using Pawns.Attributes;
-using UnityEngine.Events;
 using Data;
+using Data.Repositories.AbilityRepository.Abilities;
 using Data.Repositories.BoosterRepository.Boosters;
 using Data.Repositories.EffectRepository.Effects.Entities;
 using Data.Repositories.EffectRepository.Effects.Records;
+using Pawns;
+using Pawns.Attributes;
+using Pawns.Behaviours;
 using Start;
 using Steamworks;
 using UI.PerPlayerUI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using VALLALIO.Achievements;
 using Xunit;
@@ -142,12 +142,28 @@ namespace Tests
 
         #region Combat
 
-        /// <summary>
-        /// Level content, as a level scene holds it: an NPC body prefab (the player's plain skin), its data with its
-        /// loot (wood) and ability, and a spawner in reach of the player that spawns one at a time.
-        /// </summary>
-        static (PawnSpawner spawner, NPCData data) NpcSpawner(Player player, string name, int health, int wood, AbilityRecord ability)
+        /// <summary>A loot product of the shipped resource data of this type, loadable under the key NPC loot names.</summary>
+        static string Product(ResourceType type)
         {
+            ResourceData resource = null;
+            AssetManager.LoadAsset<ResourceData>($"LevelResources/ResourceData{type}.asset", loaded => resource = loaded, true);
+            Host.TickUntil(() => resource, 10);
+            var product = Boot.Asset<ProductData>(type + "Loot" + System.Guid.NewGuid().ToString("N"));
+            Boot.Set(product, "resourceData", resource);
+            Addressables.Register($"{AssetData.GetType(product.name)}/{product.name}.asset", product);
+            return product.name;
+        }
+
+        static PawnLootDrops Outcome(params (string key, float min, float max)[] drops) =>
+            new PawnLootDrops { lootDrops = drops.Select(d => new PawnLootDrop(d.key, new RangeF(d.min, d.max))).ToArray() };
+
+        /// <summary>
+        /// Level content, as a level scene holds it: an NPC body prefab (on the player's plain skin), its data with its
+        /// loot and abilities, and a spawner at the player that spawns one at a time, again after each death.
+        /// </summary>
+        static NPCData NpcSpawner(Player player, int health, Optional<PawnLootDrops[]> loot, params AbilityRecord[] abilities)
+        {
+            string name = "Npc" + System.Guid.NewGuid().ToString("N");
             var holder = new GameObject(name + "Prefabs");
             holder.SetActive(false);
             holder.transform.SetParent(player.Level.transform, false);
@@ -164,14 +180,6 @@ namespace Tests
             Boot.Set(npc, "components", npc.GetComponentsInChildren<PawnComponent>(true));
             Addressables.Register(name, npc.gameObject);
 
-            ResourceData woodData = null;
-            AssetManager.LoadAsset<ResourceData>("LevelResources/ResourceDataWood.asset", loaded => woodData = loaded, true);
-            Host.TickUntil(() => woodData, 10);
-            var product = Boot.Asset<ProductData>(name + "Wood");
-            Boot.Set(product, "resourceData", woodData);
-            Addressables.Register($"{AssetData.GetType(product.name)}/{product.name}.asset", product);
-            Addressables.Register($"AbilityRecords/{ability.Id}.asset", ability);
-
             var data = Boot.Asset<NPCData>(name);
             Boot.Set(data, "pawnName", name);
             Boot.Set(data, "type", PawnType.Enemy);
@@ -179,13 +187,15 @@ namespace Tests
             Boot.Set(data, "pawnPrefabReference", new AssetReference(name));
             Boot.Set(data, "pawnSkinPrefabReference", new AssetReference(Boot.PlayerSkinKey));
             Boot.Set(data, "movementDatas.ground", Boot.Asset<MovementData>("Ground"));
+            Boot.Set(data, "experienceForKilling", new RangeI(0, 0));
             data.BaseAttributes.Health = new BaseAttribute(health);
             data.BaseAttributes.Damage = new BaseAttribute(1f);
-            Boot.Set(data, "lootDrops", new Optional<PawnLootDrops[]>(new[]
+            Boot.Set(data, "lootDrops", loot);
+            foreach (var ability in abilities)
             {
-                new PawnLootDrops { lootDrops = new[] { new PawnLootDrop(product.name, new RangeF(wood, wood)) } },
-            }));
-            data.Abilities.Add(ability);
+                Addressables.Register($"AbilityRecords/{ability.Id}.asset", ability);
+                data.Abilities.Add(ability);
+            }
             Boot.Set(data, "initialAbilityCastingCooldown", 0f);
             var behaviour = Boot.Asset<NPCBehaviourData>(name + "Behaviour");
             Boot.Set(behaviour, "combat", false);
@@ -203,8 +213,27 @@ namespace Tests
             Boot.Set(spawner, "waves", new[] { wave });
             foreach (var e in new[] { "onAllWavesComplete", "onAllWavesCompleted", "onResetToInitialState" }) Boot.Set(spawner, e, new UnityEvent());
             spawner.Initialize(player.Level);
-            return (spawner, data);
+            return data;
         }
+
+        /// <summary>The live NPC of this data the spawner spawned, once it stands in the level (waiting for it).</summary>
+        NPC Spawned(Player player, NPCData data)
+        {
+            NPC Find() => player.Level.GetComponentsInChildren<NPC>().FirstOrDefault(npc => npc.Data == data && npc.State.Alive && npc.SkinSet);
+            game.Until(() => Find(), 300, "the spawner spawned no NPC");
+            return Find();
+        }
+
+        /// <summary>The player's hits land on the spawned NPC until it dies; returns the hits it took.</summary>
+        int Kill(Player player, NPC npc)
+        {
+            int hits = 0;
+            while (npc.State.Alive && hits++ < 100) player.Combat.Attack(npc.Skin, AttackType.Melee);
+            game.Tick(3);
+            return hits;
+        }
+
+        static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
 
         [Fact]
         public void ThePlayersHitsKillASpawnedNpcForItsLootAndItRespawnsItsHitHurtsAndItsAbilityRuns()
@@ -213,34 +242,113 @@ namespace Tests
             var player = Play();
             var ability = Boot.Asset<DefaultAbilityRecord>("NpcRage");
             Boot.Set(ability, "instantModifiers", new List<AttributeModifier> { new AttributeModifier(AttributeModifierType.Damage, Core.ValueType.Flat, 4f) });
-            var (spawner, data) = NpcSpawner(player, "Grunt", 25, 3, ability);
-            NPC Spawned() => player.Level.GetComponentsInChildren<NPC>().FirstOrDefault(npc => npc.Data == data && npc.State.Alive && npc.SkinSet);
-            game.Until(() => Spawned(), 300, "the spawner spawned no NPC");
-            var first = Spawned();
+            var data = NpcSpawner(player, 25, new Optional<PawnLootDrops[]>(new[] { Outcome((Product(ResourceType.Wood), 3, 3)) }), ability);
+            var npc = Spawned(player, data);
 
             // Its ability record loads.
-            game.Until(() => first.Combat.Abilities.Count == 1, 60, "the NPC's ability never loaded");
-            Assert.Equal(ability.Id, first.Combat.Abilities[0].Id);
+            game.Until(() => npc.Combat.Abilities.Count == 1, 60, "the NPC's ability never loaded");
+            Assert.Equal(ability.Id, npc.Combat.Abilities[0].Id);
 
             // Its hit takes its damage off the player's health; its ability runs, locking it and raising its damage.
             int health = player.Health.HealthCurrent;
-            first.Combat.Attack(player.Skin, AttackType.Melee);
+            npc.Combat.Attack(player.Skin, AttackType.Melee);
             Assert.Equal(health - 1, player.Health.HealthCurrent);
-            Assert.True(first.Combat.HasAvailableAbility(out var ready));
-            first.Combat.UseAbility(ready);
+            Assert.True(npc.Combat.HasAvailableAbility(out var ready));
+            npc.Combat.UseAbility(ready);
             game.Tick(2);
-            Assert.True(first.Combat.AbilityInProgress && first.Locked, "the ability isn't running");
-            first.Combat.Attack(player.Skin, AttackType.Melee);
+            Assert.True(npc.Combat.AbilityInProgress && npc.Locked, "the ability isn't running");
+            npc.Combat.Attack(player.Skin, AttackType.Melee);
             Assert.Equal(health - 1 - 5, player.Health.HealthCurrent);
 
-            // The player's hits (its damage each) kill it: its loot is banked.
-            int wood = SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood), hits = 0;
-            while (first.State.Alive && hits++ < 10) player.Combat.Attack(first.Skin, AttackType.Melee);
-            Assert.Equal(Mathf.CeilToInt(25f / player.Attributes.Damage.Value), hits);
-            game.Tick(5);
-            Assert.Equal(wood + 3, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            // The player's hits (its damage each) kill it: its loot is banked, and the spawner spawns it again.
+            int wood = Amount(ResourceType.Wood);
+            Assert.Equal(Mathf.CeilToInt(25f / player.Attributes.Damage.Value), Kill(player, npc));
+            Assert.Equal(wood + 3, Amount(ResourceType.Wood));
+            Assert.True(Spawned(player, data).State.Alive);
+            game.Clean();
+        }
 
-            game.Until(() => Spawned() && Spawned() != first || Spawned() == first && first.State.Alive, 300, "the spawner never respawned the NPC");
+        [Fact]
+        public void EachKillBanksOneLootOutcomeWithAmountsInItsRanges()
+        {
+            game.Logged.Clear();
+            var player = Play();
+            string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock), plank = Product(ResourceType.Plank);
+            var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { Outcome((wood, 2, 5), (rock, 3, 3)), Outcome((plank, 1, 2)) }));
+            int woodRolls = 0, plankRolls = 0;
+            var woodAmounts = new HashSet<int>();
+            UnityEngine.Random.InitState(7);
+
+            for (int i = 0; i < 24; i++)
+            {
+                int woodBefore = Amount(ResourceType.Wood), rockBefore = Amount(ResourceType.Rock), plankBefore = Amount(ResourceType.Plank);
+                Kill(player, Spawned(player, data));
+                int woodGot = Amount(ResourceType.Wood) - woodBefore, rockGot = Amount(ResourceType.Rock) - rockBefore, plankGot = Amount(ResourceType.Plank) - plankBefore;
+
+                if (plankGot == 0)
+                {
+                    woodRolls++;
+                    Assert.InRange(woodGot, 2, 5);
+                    woodAmounts.Add(woodGot);
+                    Assert.Equal(3, rockGot);
+                }
+                else
+                {
+                    plankRolls++;
+                    Assert.InRange(plankGot, 1, 2);
+                    Assert.Equal(0, woodGot + rockGot);
+                }
+            }
+
+            Assert.True(woodRolls > 0 && plankRolls > 0, $"wood outcome {woodRolls}, plank outcome {plankRolls}");
+            Assert.True(woodAmounts.Count > 1, "amounts are rolled, not fixed");
+            game.Clean();
+        }
+
+        [Fact]
+        public void BountiesRaiseTheKillersDropsAndAddTheirOwn()
+        {
+            game.Logged.Clear();
+            var player = Play();
+            string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock);
+            var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { Outcome((wood, 2, 2)) }));
+            foreach (var (key, type, value) in new[] { (wood, Core.ValueType.Flat, 1f), (wood, Core.ValueType.Percentage, 100f), (rock, Core.ValueType.Flat, 2f) })
+            {
+                var bounty = Boot.Asset<BountyEffectRecord>("Bounty" + key + type);
+                Boot.Set(bounty, "LifeTime", new Optional<float>(0f, false));
+                Boot.Set(bounty, "productDataResourceKey", key);
+                Boot.Set(bounty, "valueType", type);
+                Boot.Set(bounty, "value", value);
+                player.Effects.Add(bounty.CreateEntity());
+            }
+            int woodBefore = Amount(ResourceType.Wood), rockBefore = Amount(ResourceType.Rock);
+
+            Kill(player, Spawned(player, data));
+
+            // Flat first, then the percentage: (2 + 1) * 2, given once; the rock bounty alone drops 0 + 2.
+            Assert.Equal(woodBefore + 6, Amount(ResourceType.Wood));
+            Assert.Equal(rockBefore + 2, Amount(ResourceType.Rock));
+            game.Clean();
+        }
+
+        [Fact]
+        public void SomeKillsBankNothing()
+        {
+            game.Logged.Clear();
+            var player = Play();
+            foreach (var (enabled, type) in new[]
+                     {
+                         (false, ResourceType.Wood),    // loot switched off for this NPC
+                         (true, ResourceType.None),     // the only outcome is an empty entry: nothing drops
+                         (true, ResourceType.EventCoin), // event coins are not banked as resources
+                     })
+            {
+                var outcome = type == ResourceType.None ? null : Outcome((Product(type), 4, 4));
+                var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { outcome }, enabled));
+                int before = Amount(type);
+                Kill(player, Spawned(player, data));
+                Assert.Equal(before, Amount(type));
+            }
             game.Clean();
         }
 

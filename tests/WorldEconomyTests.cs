@@ -5,14 +5,11 @@ using System.Reflection;
 using Data;
 using Data.Repositories.BoosterRepository.Boosters;
 using Data.Repositories.BoosterRepository.Entities;
-using Data.Repositories.EffectRepository;
-using Data.Repositories.EffectRepository.Effects.Records;
 using Pawns;
 using Pawns.Attributes;
 using Pawns.Player;
 using Rennotra.ProcessManagement;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using VALLALIO.Data;
 using World;
 using Xunit;
@@ -20,8 +17,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Rules of the world, pawn and economy data: refinery tiers and upgrades, NPC loot, level-up
-    /// booster offers, pawn-type collision filters.
+    /// Rules of the world, pawn and economy data: refinery tiers and upgrades, level-up booster
+    /// offers, pawn-type collision filters. (NPC loot: PawnTests, killing through combat.)
     /// </summary>
     public class WorldEconomyTests : EngineTest
     {
@@ -71,13 +68,6 @@ namespace Tests
             pawn.SetData(data);
             foreach (var component in pawn.GetComponentsInChildren<PawnComponent>().OrderBy(c => c.ExecutionOrder))
                 component.Initialize(pawn);
-            return pawn;
-        }
-
-        static T WithSkin<T>(T pawn) where T : Pawn
-        {
-            var skin = new GameObject(pawn.name + "Skin").AddComponent<PawnSkin>();
-            pawn.Skin = Set(skin, "centerPoint", skin.transform);
             return pawn;
         }
 
@@ -164,114 +154,6 @@ namespace Tests
             saves.Game.RaiseRefineryUpgradeProgress(RefineryType.Wood);
             data.ApplySpeedModifiers();
             Assert.Equal(0.1f, data.RefiningDuration, 3);
-        }
-
-        #endregion
-
-        #region Loot
-
-        /// <summary>A resource product loadable under the key NPC loot names (AssetData.GetProductData).</summary>
-        static string Product(ResourceType type)
-        {
-            var resource = Set(ScriptableObject.CreateInstance<ResourceData>(), "type", type);
-            var product = Set(ScriptableObject.CreateInstance<ProductData>(), "resourceData", resource);
-            string key = type + Guid.NewGuid().ToString("N");
-            Addressables.Register($"{AssetData.GetType(key)}/{key}.asset", product);
-            return key;
-        }
-
-        (NPC npc, Player killer) Kill(bool enabled, params PawnLootDrops[] outcomes)
-        {
-            var npcData = ScriptableObject.CreateInstance<NPCData>();
-            Set(npcData, "lootDrops", new Optional<PawnLootDrops[]>(outcomes, enabled));
-            var npc = WithSkin(Pawn<NPC>(npcData, typeof(PawnState)));
-            var killer = WithSkin(Pawn<Player>(Data(PawnType.Player), typeof(PawnState), typeof(PawnEffects)));
-            return (npc, killer);
-        }
-
-        /// <summary>
-        /// NPC.Death's loot step for a live killing player: Death itself also tears down the whole
-        /// pawn (skin, combat, level), which needs a fully spawned NPC.
-        /// </summary>
-        static void RollLoot(NPC npc, Player killer)
-        {
-            typeof(NPC).GetMethod("HandleLootDrops", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(npc, new object[] { killer });
-            Host.Tick();
-        }
-
-        static PawnLootDrops Outcome(params (string key, float min, float max)[] drops) =>
-            new PawnLootDrops { lootDrops = drops.Select(d => new PawnLootDrop(d.key, new RangeF(d.min, d.max))).ToArray() };
-
-        int Amount(ResourceType type) => saves.Resources.GetResourceAmount(type);
-
-        [Fact]
-        public void KillingAnNpcBanksOneOutcomeWithAmountsInItsRanges()
-        {
-            string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock), plank = Product(ResourceType.Plank);
-            var (npc, killer) = Kill(true, Outcome((wood, 2, 5), (rock, 3, 3)), Outcome((plank, 1, 2)));
-            int woodRolls = 0, plankRolls = 0;
-            var woodAmounts = new HashSet<int>();
-            UnityEngine.Random.InitState(7);
-
-            for (int i = 0; i < 40; i++)
-            {
-                int woodBefore = Amount(ResourceType.Wood), rockBefore = Amount(ResourceType.Rock), plankBefore = Amount(ResourceType.Plank);
-                RollLoot(npc, killer);
-                int woodGot = Amount(ResourceType.Wood) - woodBefore, rockGot = Amount(ResourceType.Rock) - rockBefore, plankGot = Amount(ResourceType.Plank) - plankBefore;
-
-                if (plankGot == 0)
-                {
-                    woodRolls++;
-                    Assert.InRange(woodGot, 2, 5);
-                    woodAmounts.Add(woodGot);
-                    Assert.Equal(3, rockGot);
-                }
-                else
-                {
-                    plankRolls++;
-                    Assert.InRange(plankGot, 1, 2);
-                    Assert.Equal(0, woodGot + rockGot);
-                }
-            }
-
-            Assert.True(woodRolls > 0 && plankRolls > 0, $"wood outcome {woodRolls}, plank outcome {plankRolls}");
-            Assert.True(woodAmounts.Count > 1, "amounts are rolled, not fixed");
-        }
-
-        [Fact]
-        public void BountiesRaiseTheKillersDropsAndAddTheirOwn()
-        {
-            string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock);
-            var (npc, killer) = Kill(true, Outcome((wood, 2, 2)));
-            foreach (var (key, type, value) in new[] { (wood, Core.ValueType.Flat, 1f), (wood, Core.ValueType.Percentage, 100f), (rock, Core.ValueType.Flat, 2f) })
-            {
-                var bounty = ScriptableObject.CreateInstance<BountyEffectRecord>();
-                bounty.name = "Bounty" + key + type;
-                Set(bounty, "LifeTime", new Optional<float>(0f, false));
-                Set(bounty, "productDataResourceKey", key);
-                Set(bounty, "valueType", type);
-                killer.Effects.Add(Set(bounty, "value", value).CreateEntity());
-            }
-
-            RollLoot(npc, killer);
-
-            // Flat first, then the percentage: (2 + 1) * 2, given once; the rock bounty alone drops 0 + 2.
-            Assert.Equal(6, Amount(ResourceType.Wood));
-            Assert.Equal(2, Amount(ResourceType.Rock));
-        }
-
-        [Theory]
-        [InlineData(false, ResourceType.Wood)]     // loot switched off for this NPC
-        [InlineData(true, ResourceType.None)]      // the only outcome is an empty entry: nothing drops
-        [InlineData(true, ResourceType.EventCoin)] // event coins are not banked as resources
-        public void SomeKillsBankNothing(bool enabled, ResourceType type)
-        {
-            var outcome = type == ResourceType.None ? null : Outcome((Product(type), 4, 4));
-            var (npc, killer) = Kill(enabled, outcome);
-
-            RollLoot(npc, killer);
-
-            Assert.Equal(0, Amount(type));
         }
 
         #endregion
