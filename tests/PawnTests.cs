@@ -159,9 +159,9 @@ namespace Tests
 
         /// <summary>
         /// Level content, as a level scene holds it: an NPC body prefab (on the player's plain skin), its data with its
-        /// loot and abilities, and a spawner at the player that spawns one at a time, again after each death.
+        /// loot and ability, and a spawner at the player that spawns one at a time, again after each death.
         /// </summary>
-        static NPCData NpcSpawner(Player player, int health, Optional<PawnLootDrops[]> loot, params AbilityRecord[] abilities)
+        static NPCData NpcSpawner(Player player, int health, Optional<PawnLootDrops[]> loot, AbilityRecord ability = null, Gang gang = Gang.Enemy, PawnType type = PawnType.Enemy)
         {
             string name = "Npc" + System.Guid.NewGuid().ToString("N");
             var holder = new GameObject(name + "Prefabs");
@@ -182,8 +182,8 @@ namespace Tests
 
             var data = Boot.Asset<NPCData>(name);
             Boot.Set(data, "pawnName", name);
-            Boot.Set(data, "type", PawnType.Enemy);
-            Boot.Set(data, "gang", Gang.Enemy);
+            Boot.Set(data, "type", type);
+            Boot.Set(data, "gang", gang);
             Boot.Set(data, "pawnPrefabReference", new AssetReference(name));
             Boot.Set(data, "pawnSkinPrefabReference", new AssetReference(Boot.PlayerSkinKey));
             Boot.Set(data, "movementDatas.ground", Boot.Asset<MovementData>("Ground"));
@@ -191,7 +191,7 @@ namespace Tests
             data.BaseAttributes.Health = new BaseAttribute(health);
             data.BaseAttributes.Damage = new BaseAttribute(1f);
             Boot.Set(data, "lootDrops", loot);
-            foreach (var ability in abilities)
+            if (ability)
             {
                 Addressables.Register($"AbilityRecords/{ability.Id}.asset", ability);
                 data.Abilities.Add(ability);
@@ -349,6 +349,55 @@ namespace Tests
                 Kill(player, Spawned(player, data));
                 Assert.Equal(before, Amount(type));
             }
+            game.Clean();
+        }
+
+        static Optional<PawnLootDrops[]> NoLoot => new Optional<PawnLootDrops[]>(new PawnLootDrops[0], false);
+
+        [Fact]
+        public void HitsSpareTheAttackersGangAndFriends()
+        {
+            game.Logged.Clear();
+            var player = Play();
+            foreach (var (gang, type) in new[] { (Gang.Player, PawnType.Enemy), (Gang.Enemy, PawnType.Friend) })
+            {
+                var npc = Spawned(player, NpcSpawner(player, 5, NoLoot, gang: gang, type: type));
+                player.Combat.Attack(npc.Skin, AttackType.Melee);
+                Assert.True(npc.State.Alive && npc.Health.HealthCurrent == 5, $"{gang} {type} was hurt");
+            }
+            game.Clean();
+        }
+
+        [Fact]
+        public void ADeathCostsALevelAndDropsTheOffersElseABooster()
+        {
+            game.Logged.Clear();
+            var player = Play();
+            var data = NpcSpawner(player, 100, NoLoot);
+            void LevelUp() => player.Attributes.Experience = player.Attributes.ExperienceRequirementForNextLevel;
+            void Die()
+            {
+                var npc = Spawned(player, data);
+                while (player.State.Alive) npc.Combat.Attack(player.Skin, AttackType.Melee);
+                game.Until(() => player.State.Alive, 600, "the player never respawned");
+            }
+            LevelUp();
+            player.Boosters.AddUpgradeBooster(player.Boosters.GetUpgradeBoosters()[0]);
+            int level = player.Attributes.Level, boosters = player.Boosters.Values.Count;
+
+            // Offers pending: the death drops them and keeps the boosters.
+            LevelUp();
+            Assert.True(player.Boosters.HasUpgradeBoosters);
+            Die();
+            Assert.Equal(level, player.Attributes.Level);
+            Assert.False(player.Boosters.HasUpgradeBoosters);
+            Assert.Equal(boosters, player.Boosters.Values.Count);
+            Assert.Equal(player.Health.HealthFull, player.Health.HealthCurrent);
+
+            // None pending: a booster is lost.
+            Die();
+            Assert.Equal(level - 1, player.Attributes.Level);
+            Assert.Equal(boosters - 1, player.Boosters.Values.Count);
             game.Clean();
         }
 
