@@ -224,7 +224,11 @@ namespace Tests
             return Find();
         }
 
-        /// <summary>The player's hits land on the spawned NPC until it dies; returns the hits it took.</summary>
+        /// <summary>
+        /// The player's hits land on the NPC until it dies (returns how many): PawnCombat.Attack, what the tool's swing
+        /// calls where its sweep meets a target. The sweep itself doesn't run here: it follows the skin animator's
+        /// swing state, and with no animator controller in the scene data no state is ever entered.
+        /// </summary>
         int Kill(Player player, NPC npc)
         {
             int hits = 0;
