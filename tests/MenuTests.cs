@@ -1,4 +1,12 @@
+using System.IO;
+using System.Linq;
+using InputManagement;
 using Start;
+using TMPro;
+using UI.Screens.MainMenuScreen;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -11,6 +19,41 @@ namespace Tests
 
         public MenuTests(Game game) => this.game = game;
 
+        static GameUI UI => GameUI.I;
+
+        /// <summary>Raises an input action of the main user's player, from the keyboard.</summary>
+        static void Press(string action, InputActionPhase phase = InputActionPhase.Performed, InputDevice device = null)
+            => Assert.True(InputManager.I.MainUser.Player.Input.actions.FindAction(action).Raise(phase, device ?? Keyboard.current), action);
+
+        bool On(GameScreenType type) => UI.CurrentScreen && UI.CurrentScreen.Type == type && UI.CurrentScreen.Opened && !UI.CurrentScreen.Toggling;
+
+        void OpenSaveSlots()
+        {
+            UI.MainMenuScreen.StartGameButton();
+            game.Until(() => On(GameScreenType.SaveSlot), what: "no save-slot screen");
+        }
+
+        /// <summary>From the main menu into play as the player goes: Start game, the current slot, then ready on the co-op screen.</summary>
+        void PlayFromMenu()
+        {
+            OpenSaveSlots();
+            UI.SaveSlotScreen.UseSaveSlot(UI.SaveSlotScreen.SelectedSaveSlotElement);
+            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen");
+            // The keyboard user is joined from the start: its select readies it.
+            Press("UIButtonRight");
+            game.Until(() => GameManager.I.GameStarted, what: "play never started");
+        }
+
+        /// <summary>In play: Menu pauses, and the pause screen's Exit goes back to the main menu.</summary>
+        void PauseAndExit()
+        {
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+            Assert.Equal(0f, Time.timeScale);
+            UI.PauseScreen.ExitToMainMenu();
+            game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting && !GameManager.I.GameStarted, what: "no main menu after Exit");
+        }
+
         [Fact]
         public void BootShowsTheMainMenuWithTheKeyboardPlayer()
         {
@@ -18,6 +61,42 @@ namespace Tests
             Assert.True(Boot.AtMainMenu());
             Assert.Equal(Boot.LevelKey, LevelManager.I.CurrentLevel.Data.Key);
             Assert.Same(LevelManager.I.CurrentLevel.MainPlayer, InputManagement.InputManager.I.MainUser.Player);
+            game.Clean();
+        }
+
+        [Fact]
+        public void MenusLeadToTheSlotsSettingsQuitPopUpPauseAndCredits()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            var menu = UI.MainMenuScreen;
+
+            menu.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
+
+            menu.QuitButton();
+            var popUp = menu.GetComponentInChildren<ExitPopUp>(true);
+            Assert.True(popUp.gameObject.activeSelf);
+            Press("UIButtonDown", InputActionPhase.Started);
+            Press("UIButtonDown", InputActionPhase.Canceled);
+            Assert.False(popUp.gameObject.activeSelf);
+            Assert.True(Boot.AtMainMenu());
+
+            OpenSaveSlots();
+            Press("UIButtonDown", InputActionPhase.Started);
+            game.Until(() => On(GameScreenType.MainMenu), what: "the slots' back didn't return");
+
+            PlayFromMenu();
+            Assert.Equal(1f, Time.timeScale);
+            PauseAndExit();
+
+            menu = UI.MainMenuScreen;
+            menu.CreditsButton();
+            game.Until(() => GameManager.I.GameStarted && LevelManager.I.CurrentLevel.Data.Key == Boot.CreditsLevelKey, what: "no credits level");
+            PauseAndExit();
+            Assert.Equal(Boot.LevelKey, LevelManager.I.CurrentLevel.Data.Key);
             game.Clean();
         }
     }
