@@ -99,5 +99,56 @@ namespace Tests
             Assert.Equal(Boot.LevelKey, LevelManager.I.CurrentLevel.Data.Key);
             game.Clean();
         }
+
+        [Fact]
+        public void PlayIsWrittenToItsSlotAnotherSlotStartsEmptyAndDeletingASlotRemovesItsFolder()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            var slot = SaveManager.I.Settings.SaveSlotIndex;
+            var wood = SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood);
+            var playtime = Mathf.Max(0f, SaveManager.I.Time.TotalPlaytime);
+
+            PlayFromMenu();
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 7);
+            game.Tick(120);
+            PauseAndExit();
+
+            // The slot's files hold the play, and the slot screen shows it filled.
+            var folder = $"{SaveManager.I.RemoteDirectory}/{slot}";
+            Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(folder, ResourceSave.FileName), out ResourceSave resources));
+            Assert.Equal(wood + 7, resources.GetResourceAmount(ResourceType.Wood));
+            Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(folder, TimeSave.FileName), out TimeSave time));
+            Assert.InRange(time.TotalPlaytime, playtime + 2f, playtime + 10f);
+            OpenSaveSlots();
+            var filled = UI.SaveSlotScreen.SelectedSaveSlotElement;
+            Assert.Equal(slot, filled.Index);
+            Assert.False(filled.IsEmpty);
+            Assert.Equal(PlaytimeCounter.I.GetText(), filled.GetComponentsInChildren<TMP_Text>(true).First(text => text.name == "playtimeText").text);
+
+            // Another slot, never played: a press selects it, the next uses it, and play restarts on its empty saves.
+            var empty = UI.SaveSlotScreen.GetComponentsInChildren<SaveSlotElement>(true).First(element => element.Index != slot && element.IsEmpty);
+            empty.OnPointerDown(null);
+            empty.OnPointerDown(null);
+            game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "no play on the other slot");
+            Assert.Equal(empty.Index, SaveManager.I.Settings.SaveSlotIndex);
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            Assert.True(SaveManager.I.Time.TotalPlaytime < 1f);
+
+            // Deleting the first slot: Delete opens the pop-up, holding Delete removes the slot's folder.
+            PauseAndExit();
+            OpenSaveSlots();
+            filled = UI.SaveSlotScreen.GetComponentsInChildren<SaveSlotElement>(true).First(element => element.Index == slot);
+            filled.OnPointerDown(null);
+            Assert.Same(filled, UI.SaveSlotScreen.SelectedSaveSlotElement);
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Tick(15);
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Until(() => filled.IsEmpty, 120, "holding Delete didn't delete the slot");
+            Press("UIButtonUp", InputActionPhase.Canceled);
+            Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, folder)));
+            Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{empty.Index}")));
+            game.Clean();
+        }
     }
 }
