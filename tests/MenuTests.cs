@@ -1,4 +1,5 @@
 using System.IO;
+using Cinemachine;
 using System.Linq;
 using InputManagement;
 using Start;
@@ -148,6 +149,62 @@ namespace Tests
             Press("UIButtonUp", InputActionPhase.Canceled);
             Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, folder)));
             Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{empty.Index}")));
+            game.Clean();
+        }
+
+        /// <summary>A control of the settings screen, named after its field.</summary>
+        static T Control<T>(string name) where T : Component
+            => UI.SettingsScreen.GetComponentsInChildren<T>(true).First(control => control.name == name);
+
+        static CinemachineFreeLook FreeLook => LevelManager.I.CurrentLevel.MainPlayer.CameraController.GetComponentInChildren<CinemachineFreeLook>(true);
+
+        [Fact]
+        public void SettingsReachTheMixerFrameRateAndCameraAndTheNextStartReadsThemBack()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            var saved = SaveManager.I.Settings;
+            var volume = saved.MasterVolume > 0.5f ? 0.25f : 0.75f;
+            var rateIndex = saved.FrameRate == 120 ? 1 : 3;
+            var frameRate = new[] { 30, 60, 90, 120 }[rateIndex];
+            var sensitivity = Mathf.InverseLerp(30f, 100f, saved.CameraSensitivity.x) > 0.5f ? 0.2f : 0.8f;
+
+            UI.MainMenuScreen.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.SelectTab(SettingsTabType.Audio);
+            Control<Slider>("masterVolume").value = volume;
+            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
+            Control<Slider>("frameRateSlider").value = rateIndex;
+            UI.SettingsScreen.SelectTab(SettingsTabType.General);
+            Control<Slider>("cameraSensitivity").value = sensitivity;
+
+            void AssertApplied()
+            {
+                Assert.Equal(Mathf.Lerp(-80f, 0f, volume), SoundManager.I.Settings.GetParameter(Sound.MASTER), 3);
+                Assert.Equal(frameRate, Application.targetFrameRate);
+                Assert.Equal(Mathf.Lerp(30f, 100f, sensitivity), FreeLook.m_XAxis.m_MaxSpeed, 3);
+                Assert.Equal(Mathf.Lerp(0.3f, 1f, sensitivity), FreeLook.m_YAxis.m_MaxSpeed, 3);
+            }
+            AssertApplied();
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
+
+            // The next start: the scene restarts, its new SaveManager loads the settings file, and its settings
+            // manager, new player camera and settings screen take them. The engine's frame rate cap and the sound
+            // manager's mixer outlive the scene: they are put back first, so the start must set them again.
+            Application.targetFrameRate = -1;
+            SoundManager.I.Settings.AdjustMaster(1f);
+            GameManager.I.RestartScene(StartGameStateType.MainMenu);
+            game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
+            Assert.NotSame(saved, SaveManager.I.Settings);
+            AssertApplied();
+            UI.MainMenuScreen.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            Assert.Equal(volume, Control<Slider>("masterVolume").value, 3);
+            Assert.Equal(rateIndex, Control<Slider>("frameRateSlider").value);
+            Assert.Equal(sensitivity, Control<Slider>("cameraSensitivity").value, 3);
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
             game.Clean();
         }
     }
