@@ -207,5 +207,54 @@ namespace Tests
             game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
             game.Clean();
         }
+
+        [Fact]
+        public void AGamepadJoinsSplitsTheScreenPlaysAlongAndLeaving()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            OpenSaveSlots();
+            UI.SaveSlotScreen.UseSaveSlot(UI.SaveSlotScreen.SelectedSaveSlotElement);
+            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen");
+
+            var pad = InputSystem.AddDevice<Gamepad>();
+            try
+            {
+                Boot.JoinAction.Raise(InputActionPhase.Performed, pad);
+                Assert.True(InputManager.I.TryGetUser(1, out var second));
+                Assert.Equal(new InputDevice[] { pad }, second.Devices);
+                var first = InputManager.I.MainUser.Player;
+                game.Tick();
+                Rect left = first.Input.camera.rect, right = second.Player.Input.camera.rect;
+                Assert.Equal(0.5f, left.width * left.height, 3);
+                Assert.Equal(0.5f, right.width * right.height, 3);
+                Assert.NotEqual(left, right);
+
+                Press("UIButtonRight");
+                Assert.False(GameManager.I.GameStarting);
+                Assert.True(second.Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, pad));
+                game.Until(() => GameManager.I.GameStarted, what: "play never started");
+                Assert.Equal(2, LevelManager.I.CurrentLevel.PlayerCount);
+
+                // In play, the pause screen's player settings lead back to the co-op screen, where the pad's back leaves.
+                Press("Menu");
+                game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+                UI.PauseScreen.PlayerSettingsButton();
+                game.Until(() => On(GameScreenType.Coop), what: "no co-op screen from the pause screen");
+                Assert.True(second.Player.Input.actions.FindAction("UIButtonDown").Raise(InputActionPhase.Performed, pad));
+                game.Tick();
+                Assert.False(InputManager.I.TryGetUser(1, out _));
+                Assert.Equal(1, LevelManager.I.CurrentLevel.PlayerCount);
+                Assert.Equal(new Rect(0, 0, 1, 1), first.Input.camera.rect);
+                Press("UIButtonRight");
+                game.Until(() => On(GameScreenType.Gameplay), what: "no way back to play");
+            }
+            finally
+            {
+                InputSystem.RemoveDevice(pad);
+            }
+            game.ToMainMenu();
+            game.Clean();
+        }
     }
 }
