@@ -256,5 +256,124 @@ namespace Tests
             game.ToMainMenu();
             game.Clean();
         }
+
+        /// <summary>The rules the slot screen's deletion rests on: the pop-up's back keeps the slot; deleting the slot in
+        /// use also empties the saves held in memory, and using it again starts it over instead of carrying on.</summary>
+        [Fact]
+        public void DeletingTheSlotInUseEmptiesItInMemoryAndUsingItStartsOver()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            var slot = SaveManager.I.Settings.SaveSlotIndex;
+            var folder = Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{slot}");
+            PlayFromMenu();
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
+            PauseAndExit();
+            OpenSaveSlots();
+            var element = UI.SaveSlotScreen.SelectedSaveSlotElement;
+            Assert.Equal(slot, element.Index);
+
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Tick(15);
+            Press("UIButtonDown", InputActionPhase.Started);
+            game.Tick(15);
+            Assert.False(element.IsEmpty);
+            Assert.True(SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood) >= 3);
+
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Tick(15);
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Until(() => element.IsEmpty, 120, "holding Delete didn't delete the slot");
+            Press("UIButtonUp", InputActionPhase.Canceled);
+            Assert.False(Directory.Exists(folder));
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+
+            UI.SaveSlotScreen.UseSaveSlot(element);
+            game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "the deleted slot didn't start over");
+            Assert.Equal(slot, SaveManager.I.Settings.SaveSlotIndex);
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            game.ToMainMenu();
+            game.Clean();
+        }
+
+        /// <summary>The pause screen's rules co-op rests on: while paused the host holds every device and Back resumes at
+        /// the earlier speed with each device back with its player; a pad unplugged while paused takes its player out.</summary>
+        [Fact]
+        public void PauseLendsEveryDeviceToTheHostAndAPadUnpluggedMeanwhileLeaves()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            OpenSaveSlots();
+            UI.SaveSlotScreen.UseSaveSlot(UI.SaveSlotScreen.SelectedSaveSlotElement);
+            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen");
+            var pad = InputSystem.AddDevice<Gamepad>();
+            try
+            {
+                Boot.JoinAction.Raise(InputActionPhase.Performed, pad);
+                Assert.True(InputManager.I.TryGetUser(1, out var second));
+                Press("UIButtonRight");
+                second.Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, pad);
+                game.Until(() => GameManager.I.GameStarted, what: "play never started");
+                var host = InputManager.I.MainUser;
+
+                Press("Menu");
+                game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+                Assert.Contains(pad, host.Devices);
+                Assert.Empty(second.Devices);
+                Press("UIButtonDown");
+                Assert.Equal(1f, Time.timeScale);
+                Assert.DoesNotContain(pad, host.Devices);
+                Assert.Equal(new InputDevice[] { pad }, second.Devices);
+
+                Press("Menu");
+                game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+                InputSystem.RemoveDevice(pad);
+                Press("UIButtonDown");
+                game.Tick();
+                Assert.False(InputManager.I.TryGetUser(1, out _));
+                Assert.Equal(1, LevelManager.I.CurrentLevel.PlayerCount);
+                Assert.Equal(new Rect(0, 0, 1, 1), host.Player.Input.camera.rect);
+            }
+            finally
+            {
+                if (pad.added) InputSystem.RemoveDevice(pad);
+            }
+            game.ToMainMenu();
+            game.Clean();
+        }
+
+        /// <summary>The settings screen's rules: opened from the pause screen its Back returns there; holding reset puts the
+        /// open tab back to its defaults, applied and saved.</summary>
+        [Fact]
+        public void SettingsFromPauseGoBackToPauseAndHoldingResetRestoresTheTabsDefaults()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            PlayFromMenu();
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+            UI.PauseScreen.OpenSettings();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.SelectTab(SettingsTabType.Audio);
+            var volume = Control<Slider>("masterVolume");
+            volume.value = 0.3f;
+            Assert.Equal(0.3f, SaveManager.I.Settings.MasterVolume, 3);
+
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Until(() => volume.value == 1f, 120, "holding reset didn't reset the tab");
+            Press("UIButtonUp", InputActionPhase.Canceled);
+            Assert.Equal(1f, SaveManager.I.Settings.MasterVolume);
+            Assert.Equal(0f, SoundManager.I.Settings.GetParameter(Sound.MASTER), 3);
+
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.Pause), what: "settings' Back didn't return to the pause screen");
+            Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.Settings.FileInfo, out SettingsSave written));
+            Assert.Equal(1f, written.MasterVolume);
+            Assert.Equal(0f, Time.timeScale);
+            UI.PauseScreen.BackToGame();
+            Assert.Equal(1f, Time.timeScale);
+            game.ToMainMenu();
+            game.Clean();
+        }
     }
 }
