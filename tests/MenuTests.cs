@@ -1,6 +1,6 @@
 using System.IO;
-using Cinemachine;
 using System.Linq;
+using Cinemachine;
 using InputManagement;
 using Start;
 using TMPro;
@@ -23,8 +23,8 @@ namespace Tests
         static GameUI UI => GameUI.I;
 
         /// <summary>Raises an input action of the main user's player, from the keyboard.</summary>
-        static void Press(string action, InputActionPhase phase = InputActionPhase.Performed, InputDevice device = null)
-            => Assert.True(InputManager.I.MainUser.Player.Input.actions.FindAction(action).Raise(phase, device ?? Keyboard.current), action);
+        static void Press(string action, InputActionPhase phase = InputActionPhase.Performed)
+            => Assert.True(InputManager.I.MainUser.Player.Input.actions.FindAction(action).Raise(phase, Keyboard.current), action);
 
         bool On(GameScreenType type) => UI.CurrentScreen && UI.CurrentScreen.Type == type && UI.CurrentScreen.Opened && !UI.CurrentScreen.Toggling;
 
@@ -34,12 +34,18 @@ namespace Tests
             game.Until(() => On(GameScreenType.SaveSlot), what: "no save-slot screen");
         }
 
-        /// <summary>From the main menu into play as the player goes: Start game, the current slot, then ready on the co-op screen.</summary>
-        void PlayFromMenu()
+        /// <summary>Start game, then the slot in use: the co-op screen.</summary>
+        void OpenCoop()
         {
             OpenSaveSlots();
             UI.SaveSlotScreen.UseSaveSlot(UI.SaveSlotScreen.SelectedSaveSlotElement);
             game.Until(() => On(GameScreenType.Coop), what: "no co-op screen");
+        }
+
+        /// <summary>From the main menu into play as the player goes: Start game, the slot in use, then ready on the co-op screen.</summary>
+        void PlayFromMenu()
+        {
+            OpenCoop();
             // The keyboard user is joined from the start: its select readies it.
             Press("UIButtonRight");
             game.Until(() => GameManager.I.GameStarted, what: "play never started");
@@ -213,9 +219,7 @@ namespace Tests
         {
             game.Logged.Clear();
             game.ToMainMenu();
-            OpenSaveSlots();
-            UI.SaveSlotScreen.UseSaveSlot(UI.SaveSlotScreen.SelectedSaveSlotElement);
-            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen");
+            OpenCoop();
 
             var pad = InputSystem.AddDevice<Gamepad>();
             try
@@ -303,9 +307,7 @@ namespace Tests
         {
             game.Logged.Clear();
             game.ToMainMenu();
-            OpenSaveSlots();
-            UI.SaveSlotScreen.UseSaveSlot(UI.SaveSlotScreen.SelectedSaveSlotElement);
-            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen");
+            OpenCoop();
             var pad = InputSystem.AddDevice<Gamepad>();
             try
             {
