@@ -1,4 +1,13 @@
+using System.IO;
+using System.Linq;
+using Cinemachine;
+using InputManagement;
 using Start;
+using TMPro;
+using UI.Screens.MainMenuScreen;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -11,6 +20,47 @@ namespace Tests
 
         public MenuTests(Game game) => this.game = game;
 
+        static GameUI UI => GameUI.I;
+
+        /// <summary>Raises an input action of the main user's player, from the keyboard.</summary>
+        static void Press(string action, InputActionPhase phase = InputActionPhase.Performed)
+            => Assert.True(InputManager.I.MainUser.Player.Input.actions.FindAction(action).Raise(phase, Keyboard.current), action);
+
+        bool On(GameScreenType type) => UI.CurrentScreen && UI.CurrentScreen.Type == type && UI.CurrentScreen.Opened && !UI.CurrentScreen.Toggling;
+
+        void OpenSaveSlots()
+        {
+            UI.MainMenuScreen.StartGameButton();
+            game.Until(() => On(GameScreenType.SaveSlot), what: "no save-slot screen");
+        }
+
+        /// <summary>Start game, then the slot in use: the co-op screen.</summary>
+        void OpenCoop()
+        {
+            OpenSaveSlots();
+            UI.SaveSlotScreen.UseSaveSlot(UI.SaveSlotScreen.SelectedSaveSlotElement);
+            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen");
+        }
+
+        /// <summary>From the main menu into play as the player goes: Start game, the slot in use, then ready on the co-op screen.</summary>
+        void PlayFromMenu()
+        {
+            OpenCoop();
+            // The keyboard user is joined from the start: its select readies it.
+            Press("UIButtonRight");
+            game.Until(() => GameManager.I.GameStarted, what: "play never started");
+        }
+
+        /// <summary>In play: Menu pauses, and the pause screen's Exit goes back to the main menu.</summary>
+        void PauseAndExit()
+        {
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+            Assert.Equal(0f, Time.timeScale);
+            UI.PauseScreen.ExitToMainMenu();
+            game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting && !GameManager.I.GameStarted, what: "no main menu after Exit");
+        }
+
         [Fact]
         public void BootShowsTheMainMenuWithTheKeyboardPlayer()
         {
@@ -18,6 +68,313 @@ namespace Tests
             Assert.True(Boot.AtMainMenu());
             Assert.Equal(Boot.LevelKey, LevelManager.I.CurrentLevel.Data.Key);
             Assert.Same(LevelManager.I.CurrentLevel.MainPlayer, InputManagement.InputManager.I.MainUser.Player);
+            game.Clean();
+        }
+
+        [Fact]
+        public void MenusLeadToTheSlotsSettingsQuitPopUpPauseAndCredits()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            var menu = UI.MainMenuScreen;
+
+            menu.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
+
+            menu.QuitButton();
+            var popUp = menu.GetComponentInChildren<ExitPopUp>(true);
+            Assert.True(popUp.gameObject.activeSelf);
+            Press("UIButtonDown", InputActionPhase.Started);
+            Press("UIButtonDown", InputActionPhase.Canceled);
+            Assert.False(popUp.gameObject.activeSelf);
+            Assert.True(Boot.AtMainMenu());
+
+            OpenSaveSlots();
+            Press("UIButtonDown", InputActionPhase.Started);
+            game.Until(() => On(GameScreenType.MainMenu), what: "the slots' back didn't return");
+
+            PlayFromMenu();
+            Assert.Equal(1f, Time.timeScale);
+            PauseAndExit();
+
+            menu = UI.MainMenuScreen;
+            menu.CreditsButton();
+            game.Until(() => GameManager.I.GameStarted && LevelManager.I.CurrentLevel.Data.Key == Boot.CreditsLevelKey, what: "no credits level");
+            PauseAndExit();
+            Assert.Equal(Boot.LevelKey, LevelManager.I.CurrentLevel.Data.Key);
+            game.Clean();
+        }
+
+        [Fact]
+        public void PlayIsWrittenToItsSlotAnotherSlotStartsEmptyAndDeletingASlotRemovesItsFolder()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            var slot = SaveManager.I.Settings.SaveSlotIndex;
+            var wood = SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood);
+            var playtime = Mathf.Max(0f, SaveManager.I.Time.TotalPlaytime);
+
+            PlayFromMenu();
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 7);
+            game.Tick(120);
+            PauseAndExit();
+
+            // The slot's files hold the play, and the slot screen shows it filled.
+            var folder = $"{SaveManager.I.RemoteDirectory}/{slot}";
+            Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(folder, ResourceSave.FileName), out ResourceSave resources));
+            Assert.Equal(wood + 7, resources.GetResourceAmount(ResourceType.Wood));
+            Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(folder, TimeSave.FileName), out TimeSave time));
+            Assert.InRange(time.TotalPlaytime, playtime + 2f, playtime + 10f);
+            OpenSaveSlots();
+            var filled = UI.SaveSlotScreen.SelectedSaveSlotElement;
+            Assert.Equal(slot, filled.Index);
+            Assert.False(filled.IsEmpty);
+            Assert.Equal(PlaytimeCounter.I.GetText(), filled.GetComponentsInChildren<TMP_Text>(true).First(text => text.name == "playtimeText").text);
+
+            // Another slot, never played: a press selects it, the next uses it, and play restarts on its empty saves.
+            var empty = UI.SaveSlotScreen.GetComponentsInChildren<SaveSlotElement>(true).First(element => element.Index != slot && element.IsEmpty);
+            empty.OnPointerDown(null);
+            empty.OnPointerDown(null);
+            game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "no play on the other slot");
+            Assert.Equal(empty.Index, SaveManager.I.Settings.SaveSlotIndex);
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            Assert.True(SaveManager.I.Time.TotalPlaytime < 1f);
+
+            // Deleting the first slot: Delete opens the pop-up, holding Delete removes the slot's folder.
+            PauseAndExit();
+            OpenSaveSlots();
+            filled = UI.SaveSlotScreen.GetComponentsInChildren<SaveSlotElement>(true).First(element => element.Index == slot);
+            filled.OnPointerDown(null);
+            Assert.Same(filled, UI.SaveSlotScreen.SelectedSaveSlotElement);
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Tick(15);
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Until(() => filled.IsEmpty, 120, "holding Delete didn't delete the slot");
+            Press("UIButtonUp", InputActionPhase.Canceled);
+            Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, folder)));
+            Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{empty.Index}")));
+            game.Clean();
+        }
+
+        /// <summary>A control of the settings screen, named after its field.</summary>
+        static T Control<T>(string name) where T : Component
+            => UI.SettingsScreen.GetComponentsInChildren<T>(true).First(control => control.name == name);
+
+        static CinemachineFreeLook FreeLook => LevelManager.I.CurrentLevel.MainPlayer.CameraController.GetComponentInChildren<CinemachineFreeLook>(true);
+
+        [Fact]
+        public void SettingsReachTheMixerFrameRateAndCameraAndTheNextStartReadsThemBack()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            var saved = SaveManager.I.Settings;
+            var volume = saved.MasterVolume > 0.5f ? 0.25f : 0.75f;
+            var rateIndex = saved.FrameRate == 120 ? 1 : 3;
+            var frameRate = new[] { 30, 60, 90, 120 }[rateIndex];
+            var sensitivity = Mathf.InverseLerp(30f, 100f, saved.CameraSensitivity.x) > 0.5f ? 0.2f : 0.8f;
+
+            UI.MainMenuScreen.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.SelectTab(SettingsTabType.Audio);
+            Control<Slider>("masterVolume").value = volume;
+            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
+            Control<Slider>("frameRateSlider").value = rateIndex;
+            UI.SettingsScreen.SelectTab(SettingsTabType.General);
+            Control<Slider>("cameraSensitivity").value = sensitivity;
+
+            void AssertApplied()
+            {
+                Assert.Equal(Mathf.Lerp(-80f, 0f, volume), SoundManager.I.Settings.GetParameter(Sound.MASTER), 3);
+                Assert.Equal(frameRate, Application.targetFrameRate);
+                Assert.Equal(Mathf.Lerp(30f, 100f, sensitivity), FreeLook.m_XAxis.m_MaxSpeed, 3);
+                Assert.Equal(Mathf.Lerp(0.3f, 1f, sensitivity), FreeLook.m_YAxis.m_MaxSpeed, 3);
+            }
+            AssertApplied();
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
+
+            // The next start: the scene restarts, its new SaveManager loads the settings file, and its settings
+            // manager, new player camera and settings screen take them. The engine's frame rate cap and the sound
+            // manager's mixer outlive the scene: they are put back first, so the start must set them again.
+            Application.targetFrameRate = -1;
+            SoundManager.I.Settings.AdjustMaster(1f);
+            GameManager.I.RestartScene(StartGameStateType.MainMenu);
+            game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
+            Assert.NotSame(saved, SaveManager.I.Settings);
+            AssertApplied();
+            UI.MainMenuScreen.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            Assert.Equal(volume, Control<Slider>("masterVolume").value, 3);
+            Assert.Equal(rateIndex, Control<Slider>("frameRateSlider").value);
+            Assert.Equal(sensitivity, Control<Slider>("cameraSensitivity").value, 3);
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
+            game.Clean();
+        }
+
+        [Fact]
+        public void AGamepadJoinsSplitsTheScreenPlaysAlongAndLeaving()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            OpenCoop();
+
+            var pad = InputSystem.AddDevice<Gamepad>();
+            try
+            {
+                Boot.JoinAction.Raise(InputActionPhase.Performed, pad);
+                Assert.True(InputManager.I.TryGetUser(1, out var second));
+                Assert.Equal(new InputDevice[] { pad }, second.Devices);
+                var first = InputManager.I.MainUser.Player;
+                game.Tick();
+                Rect left = first.Input.camera.rect, right = second.Player.Input.camera.rect;
+                Assert.Equal(0.5f, left.width * left.height, 3);
+                Assert.Equal(0.5f, right.width * right.height, 3);
+                Assert.NotEqual(left, right);
+
+                Press("UIButtonRight");
+                Assert.False(GameManager.I.GameStarting);
+                Assert.True(second.Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, pad));
+                game.Until(() => GameManager.I.GameStarted, what: "play never started");
+                Assert.Equal(2, LevelManager.I.CurrentLevel.PlayerCount);
+
+                // In play, the pause screen's player settings lead back to the co-op screen, where the pad's back leaves.
+                Press("Menu");
+                game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+                UI.PauseScreen.PlayerSettingsButton();
+                game.Until(() => On(GameScreenType.Coop), what: "no co-op screen from the pause screen");
+                Assert.True(second.Player.Input.actions.FindAction("UIButtonDown").Raise(InputActionPhase.Performed, pad));
+                game.Tick();
+                Assert.False(InputManager.I.TryGetUser(1, out _));
+                Assert.Equal(1, LevelManager.I.CurrentLevel.PlayerCount);
+                Assert.Equal(new Rect(0, 0, 1, 1), first.Input.camera.rect);
+                Press("UIButtonRight");
+                game.Until(() => On(GameScreenType.Gameplay), what: "no way back to play");
+            }
+            finally
+            {
+                InputSystem.RemoveDevice(pad);
+            }
+            game.ToMainMenu();
+            game.Clean();
+        }
+
+        /// <summary>The rules the slot screen's deletion rests on: the pop-up's back keeps the slot; deleting the slot in
+        /// use also empties the saves held in memory, and using it again starts it over instead of carrying on.</summary>
+        [Fact]
+        public void DeletingTheSlotInUseEmptiesItInMemoryAndUsingItStartsOver()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            var slot = SaveManager.I.Settings.SaveSlotIndex;
+            var folder = Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{slot}");
+            PlayFromMenu();
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
+            PauseAndExit();
+            OpenSaveSlots();
+            var element = UI.SaveSlotScreen.SelectedSaveSlotElement;
+            Assert.Equal(slot, element.Index);
+
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Tick(15);
+            Press("UIButtonDown", InputActionPhase.Started);
+            game.Tick(15);
+            Assert.False(element.IsEmpty);
+            Assert.True(SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood) >= 3);
+
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Tick(15);
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Until(() => element.IsEmpty, 120, "holding Delete didn't delete the slot");
+            Press("UIButtonUp", InputActionPhase.Canceled);
+            Assert.False(Directory.Exists(folder));
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+
+            UI.SaveSlotScreen.UseSaveSlot(element);
+            game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "the deleted slot didn't start over");
+            Assert.Equal(slot, SaveManager.I.Settings.SaveSlotIndex);
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            game.ToMainMenu();
+            game.Clean();
+        }
+
+        /// <summary>The pause screen's rules co-op rests on: while paused the host holds every device and Back resumes at
+        /// the earlier speed with each device back with its player; a pad unplugged while paused takes its player out.</summary>
+        [Fact]
+        public void PauseLendsEveryDeviceToTheHostAndAPadUnpluggedMeanwhileLeaves()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            OpenCoop();
+            var pad = InputSystem.AddDevice<Gamepad>();
+            try
+            {
+                Boot.JoinAction.Raise(InputActionPhase.Performed, pad);
+                Assert.True(InputManager.I.TryGetUser(1, out var second));
+                Press("UIButtonRight");
+                second.Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, pad);
+                game.Until(() => GameManager.I.GameStarted, what: "play never started");
+                var host = InputManager.I.MainUser;
+
+                Press("Menu");
+                game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+                Assert.Contains(pad, host.Devices);
+                Assert.Empty(second.Devices);
+                Press("UIButtonDown");
+                Assert.Equal(1f, Time.timeScale);
+                Assert.DoesNotContain(pad, host.Devices);
+                Assert.Equal(new InputDevice[] { pad }, second.Devices);
+
+                Press("Menu");
+                game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+                InputSystem.RemoveDevice(pad);
+                Press("UIButtonDown");
+                game.Tick();
+                Assert.False(InputManager.I.TryGetUser(1, out _));
+                Assert.Equal(1, LevelManager.I.CurrentLevel.PlayerCount);
+                Assert.Equal(new Rect(0, 0, 1, 1), host.Player.Input.camera.rect);
+            }
+            finally
+            {
+                if (pad.added) InputSystem.RemoveDevice(pad);
+            }
+            game.ToMainMenu();
+            game.Clean();
+        }
+
+        /// <summary>The settings screen's rules: opened from the pause screen its Back returns there; holding reset puts the
+        /// open tab back to its defaults, applied and saved.</summary>
+        [Fact]
+        public void SettingsFromPauseGoBackToPauseAndHoldingResetRestoresTheTabsDefaults()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            PlayFromMenu();
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+            UI.PauseScreen.OpenSettings();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.SelectTab(SettingsTabType.Audio);
+            var volume = Control<Slider>("masterVolume");
+            volume.value = 0.3f;
+            Assert.Equal(0.3f, SaveManager.I.Settings.MasterVolume, 3);
+
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Until(() => volume.value == 1f, 120, "holding reset didn't reset the tab");
+            Press("UIButtonUp", InputActionPhase.Canceled);
+            Assert.Equal(1f, SaveManager.I.Settings.MasterVolume);
+            Assert.Equal(0f, SoundManager.I.Settings.GetParameter(Sound.MASTER), 3);
+
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.Pause), what: "settings' Back didn't return to the pause screen");
+            Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.Settings.FileInfo, out SettingsSave written));
+            Assert.Equal(1f, written.MasterVolume);
+            Assert.Equal(0f, Time.timeScale);
+            UI.PauseScreen.BackToGame();
+            Assert.Equal(1f, Time.timeScale);
+            game.ToMainMenu();
             game.Clean();
         }
     }
