@@ -111,6 +111,7 @@ namespace Start
             GameplayZonePanel(gameplay.GetComponent<GameplayScreen>());
             Set(gameUI, "previewScenePrefab", previewScene);
             Set(gameUI, "initialScreens", new GameScreen[] { gameplay.GetComponent<GameplayScreen>() });
+            LeaderboardScreen(gameUI);
         }
 
         /// <summary>A controls overlay: its two button rows and the button it fills them with.</summary>

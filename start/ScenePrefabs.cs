@@ -200,12 +200,17 @@ namespace Start
             return map;
         }
 
-        /// <summary>The player's map camera (with the transposer the map zooms), unless its rig already has one.</summary>
+        /// <summary>The player's map camera with the transposer the map zooms: the rig's own map camera gets it, or a new one is added.</summary>
         static void MapCamera(Player player)
         {
             var rig = (PlayerCameraController)Get(player, "cameraController");
             var cameras = new List<PlayerVirtualCamera>((PlayerVirtualCamera[])Get(rig, "virtualCameras"));
-            if (cameras.Exists(camera => camera.Type == PlayerCameraType.LevelMap)) return;
+            var rigCamera = cameras.Find(camera => camera.Type == PlayerCameraType.LevelMap);
+            if (rigCamera)
+            {
+                if (!rigCamera.GetComponent<Cinemachine.CinemachineTransposer>()) Component<Cinemachine.CinemachineTransposer>(rigCamera.gameObject);
+                return;
+            }
             var mapCamera = Component<PlayerVirtualCamera>(new GameObject(nameof(PlayerCameraType.LevelMap)));
             mapCamera.transform.SetParent(rig.transform, false);
             Set(mapCamera, "type", PlayerCameraType.LevelMap);
