@@ -37,6 +37,8 @@ namespace Tests
             GameUI.I.ClickFeedback();
             Assert.False(outputs.Buttons.isPlaying);
             game.Tick(6);
+            GameUI.I.ClickFeedback(SoundManager.ButtonType.Suspend);
+            Assert.False(outputs.Buttons.isPlaying);
             GameUI.I.ClickFeedback(SoundManager.ButtonType.Select);
             Assert.True(outputs.Buttons.isPlaying);
 
@@ -185,8 +187,13 @@ namespace Tests
         public void LeaderboardScreenClosesBackToGameplay()
         {
             game.Logged.Clear();
-            game.Play();
+            game.ToMainMenu();
             var board = (LeaderboardScreen)GameUI.I.Screens[GameScreenType.Null];
+            // Closing it while it isn't open leaves the current screen (here the main menu) alone.
+            board.CloseButton();
+            Assert.Equal(GameScreenType.MainMenu, GameUI.I.CurrentScreen.Type);
+
+            game.Play();
             board.Setup(default);
             GameUI.I.OpenScreen(GameScreenType.Null);
             game.Until(() => board.Opened && !board.Toggling, 60, "the leaderboard never opened");
