@@ -28,7 +28,7 @@ namespace Tests
             game.Until(() => outputs.MenuMusic.isPlaying, 60, "no menu music");
             Assert.Equal("MenuMusic", outputs.MenuMusic.clip.name);
 
-            // The first click after loading is swallowed; then a click plays at once, and one within 0.1 s of it doesn't.
+            // The first click after loading is swallowed; a later one plays at once, one within 0.1 s of it and a suspended one don't.
             GameUI.I.ClickFeedback();
             game.Tick(10);
             GameUI.I.ClickFeedback();
@@ -51,7 +51,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StartingPlayBlendsTheSkyFadesInThePanelLightsAndFollowsThePlayer()
+        public void SkyLightCameraPanelAndMapMarkerFollowTheirInputs()
         {
             game.Logged.Clear();
             game.ToMainMenu();
