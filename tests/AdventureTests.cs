@@ -1,5 +1,7 @@
 using System.Linq;
+using Data.Repositories.FishRepository;
 using Data.Tutorial;
+using UI.PerPlayerUI.FishingMinigame;
 using Start;
 using TMPro;
 using UnityEngine;
@@ -7,6 +9,7 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using World.Tutorial;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Tests
@@ -28,9 +31,74 @@ namespace Tests
             game.Tick();
         }
 
-        /// <summary>Raises an action of the player's map as its device does.</summary>
+        /// <summary>Into play, the players on their gameplay map as the co-op screen leaves them once ready.</summary>
+        Player Play()
+        {
+            var player = game.Play();
+            foreach (var each in LevelManager.I.CurrentLevel.Players)
+                if (each.User.TryGetTarget(out InputManagement.InputUser user)) user.SetActionMap("Player");
+            return player;
+        }
+
+        /// <summary>Raises an action of the player's active map as its device does.</summary>
         static void Raise(Player player, string action, InputActionPhase phase = InputActionPhase.Performed)
-            => player.Input.actions.FindAction(action).Raise(phase, Keyboard.current);
+            => Assert.True(player.Input.currentActionMap.FindAction(action).Raise(phase, Keyboard.current), action);
+
+        /// <summary>A level element placed in the current level at the player, on the interactable layer, as the level holds it.</summary>
+        static T Place<T>(Player player, string name, float radius = 1f) where T : LevelElement
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            gameObject.transform.SetParent(LevelManager.I.CurrentLevel.transform, false);
+            gameObject.transform.position = player.transform.position;
+            gameObject.layer = 6;
+            Boot.Component<SphereCollider>(gameObject).radius = radius;
+            return Boot.Component<T>(gameObject);
+        }
+
+        /// <summary>A generic billboard over placed content, as fishing spots and shops carry it.</summary>
+        static void Billboard(Component content)
+        {
+            Boot.Set(content, "billboard", new Optional<Transform>(new GameObject("Billboard").transform));
+            Boot.Set(content, "genericBillboardController", Object.Instantiate(AssetManager.I.Assets.GenericBillboardController, content.transform));
+        }
+
+        /// <summary>The fishing rod a spot hands over: a rod prefab (line, hook, pivot) and its tool data at its address.</summary>
+        static ToolData FishingRod()
+        {
+            var holder = new GameObject("RodPrefab");
+            holder.SetActive(false);
+            Object.DontDestroyOnLoad(holder);
+            var rod = Boot.Component<FishingRodTool>(new GameObject("ToolFishingRod"));
+            rod.transform.SetParent(holder.transform, false);
+            Boot.Wire(Boot.Link(rod, "animator"), "handle", "end.value", "lineRenderer", "pivot", "hookStartPosition", "hookTransform");
+            Boot.Set(rod, "throwAnimationCurve", AnimationCurve.Linear(0, 0, 1, 1));
+            Boot.Set(rod, "baseGradient", new Gradient());
+            Boot.Set(rod, "hiddenGradient", new Gradient());
+            Addressables.Register(rod.name, rod.gameObject);
+            var data = Boot.Asset<ToolData>("ToolDataFishingRod0");
+            Boot.Set(data, "type", ToolType.FishingRod);
+            Boot.Set(data, "_toolPrefabReference", new AssetReference(rod.name));
+            return data;
+        }
+
+        /// <summary>Plays the fishing minigame's keys as they reach the mark: the right arrow to win, a wrong one to lose.</summary>
+        void Reel(FishingScreen screen, bool win, System.Func<bool> until)
+        {
+            var pressed = new System.Collections.Generic.HashSet<FishingKey>();
+            var arrows = new[] { "UIDown", "UIUp", "UILeft", "UIRight" };
+            game.Until(() =>
+            {
+                pressed.RemoveWhere(key => !key.Active);
+                var next = screen.GetComponentsInChildren<FishingKey>().Where(key => key.Active && !pressed.Contains(key)).OrderBy(key => key.LocalPosition.x).FirstOrDefault();
+                if (next && Mathf.Abs(next.LocalPosition.x) < 40)
+                {
+                    pressed.Add(next);
+                    Raise(screen.Player, arrows.First(arrow => next.CorrectInput(arrow) == win));
+                }
+                return until();
+            }, 1200, win ? "no catch" : "no miss");
+        }
 
         /// <summary>
         /// Plays a level scene of the test's own, as the game's level override loads it: the level built on the current
@@ -52,7 +120,81 @@ namespace Tests
                 gameObject.SetActive(true);
             });
             LevelManager.SetLevelOverride(key);
-            return game.Play();
+            return Play();
+        }
+
+        [Fact]
+        public void FishingWinPaysFishOilAndALossNothing()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var fish = Boot.Asset<FishingRecord>("TestFish");
+            Boot.Set(fish, "keyDelay", new RangeF(0.5f));
+            Boot.Set(fish, "keySpeed", 200f);
+            Boot.Set(fish, "weight", new RangeI(200, 200));
+            Boot.Set(fish, "amount", 5);
+            Boot.Set(fish, "randomizerWeight", 1);
+            Boot.Set(fish, "perfectValue", 50);
+            Boot.Set(fish, "fishGibReference", new AssetReference("ResourcePickup"));
+            Addressables.Register("FishRecords/TestFish.asset", fish);
+            var spot = Place<InteractableFishingSpot>(player, "FishingSpot");
+            Boot.Wire(spot, "cameraPosition", "lookPosition", "standPosition", "lineEndPosition");
+            spot.transform.Find("lookPosition").localPosition = Vector3.forward;
+            Billboard(spot);
+            Boot.Set(spot, "fishRecords", new[] { fish });
+            Boot.Set(spot, "fishingRod", FishingRod());
+            spot.gameObject.SetActive(true);
+            spot.Initialize(LevelManager.I.CurrentLevel);
+            game.Tick(2);
+
+            var oil = SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil);
+            Raise(player, "ButtonRight");
+            var screen = player.PlayerCanvas.Screens;
+            game.Until(() => screen.FishingScreen && screen.FishingScreen.Opened, 300, "the minigame never opened");
+            var info = screen.FishingScreen.GetComponentsInChildren<FishingInfoPopUp>(true).First();
+            Reel(screen.FishingScreen, false, () => info.gameObject.activeSelf);
+            Assert.Equal(oil, SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil));
+
+            // Out of the minigame, and back to the spot for another go.
+            Raise(player, "UIButtonDown");
+            game.Until(() => !screen.FishingScreen.Opened && player.Input.currentActionMap.name == "Player", 300, "the minigame never closed");
+            game.Tick(30);
+            Raise(player, "ButtonRight");
+            game.Until(() => screen.FishingScreen.Opened, 300, "the minigame never opened again");
+            Reel(screen.FishingScreen, true, () => SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil) != oil);
+            Assert.Equal(oil + 200 * 5 / 100, SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil));
+            game.Clean();
+        }
+
+        [Fact]
+        public void FishShopSellsForFishOilAndRefusesWithTooLittle()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var shop = Place<InteractableFishingShop>(player, "FishShop");
+            Billboard(shop);
+            shop.gameObject.SetActive(true);
+            shop.Initialize(LevelManager.I.CurrentLevel);
+            game.Tick(2);
+            var resources = SaveManager.I.Resources;
+            resources.AddResource(ResourceType.FishOil, 99 - resources.GetResourceAmount(ResourceType.FishOil));
+
+            Raise(player, "ButtonRight");
+            var screens = player.PlayerCanvas.Screens;
+            game.Until(() => screens.FishShopScreen && screens.FishShopScreen.Opened, 300, "the shop never opened");
+            var buff = screens.FishShopScreen.GetComponentsInChildren<UI.PerPlayerUI.FishShopEffectButton>()[0];
+            player.Controls.SelectionController.SetSelectedObject(buff);
+            game.Tick();
+            screens.FishShopScreen.BuyButton();
+            game.Tick(2);
+            Assert.Equal(99, resources.GetResourceAmount(ResourceType.FishOil));
+            Assert.False(player.Effects.HasSpecificEffect(Boot.BuffEffectId));
+
+            resources.AddResource(ResourceType.FishOil, 1);
+            screens.FishShopScreen.BuyButton();
+            game.Until(() => player.Effects.HasSpecificEffect(Boot.BuffEffectId), 60, "no buff bought");
+            Assert.Equal(0, resources.GetResourceAmount(ResourceType.FishOil));
+            game.Clean();
         }
 
         [Fact]
