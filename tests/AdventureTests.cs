@@ -198,6 +198,38 @@ namespace Tests
         }
 
         [Fact]
+        public void PortalScreenListsThePlanetsAndAPickChangesTheLevel()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var portal = Place<Portal>(player, "Portal");
+            Boot.Set(portal, "targetLevelIndex", 2);
+            Boot.Set(portal, "screenToShow", new Optional<GameScreenType>(GameScreenType.PortalScreen));
+            Boot.Set(portal, "interactable", new Optional<GameObject>(new GameObject("Interactable")));
+            portal.gameObject.SetActive(true);
+            portal.Initialize(LevelManager.I.CurrentLevel);
+            try
+            {
+                portal.Teleport();
+                var screen = GameUI.I.PortalScreen;
+                game.Until(() => screen.Opened, 300, "no portal screen");
+                var planets = screen.GetComponentsInChildren<PortalScreenPlanet>();
+                Assert.Equal(AssetManager.I.Assets.MainLevelPlanetData.Skip(1).Select(planet => planet.LevelIndex), planets.Select(planet => planet.LevelPlanetData.LevelIndex));
+                player.Controls.SelectionController.SetSelectedObject(planets.Single(planet => planet.LevelPlanetData.LevelIndex == 2));
+                Raise(player, "UIButtonRight");
+                game.Until(() => LevelManager.I.CurrentLevel && LevelManager.I.CurrentLevel.Data.Key == Boot.SecondLevelKey && GameManager.I.GameStarted, 600, "the level never changed");
+                Assert.Equal(1, SaveManager.I.Game.CurrentLevel);
+                game.Clean();
+            }
+            finally
+            {
+                // Back to the first level for the other tests.
+                GameManager.I.ChangeLevel(0);
+                game.Until(() => LevelManager.I.CurrentLevel && LevelManager.I.CurrentLevel.Data.Key == Boot.LevelKey && GameManager.I.GameStarted && !GameManager.Restarting, 600);
+            }
+        }
+
+        [Fact]
         public void TutorialStepCompletesShowsTheNextHintAndSavesTheIndex()
         {
             game.Logged.Clear();
