@@ -198,6 +198,45 @@ namespace Tests
         }
 
         [Fact]
+        public void VehicleTripChargesItsCostAndMovesTheVehicle()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var vehicle = Place<Vehicle>(player, "Vehicle");
+            var travel = Boot.Asset<VehicleTravelData>();
+            Boot.Set(travel.TravelCost, "type", ResourceType.Coin);
+            Boot.Set(travel.TravelCost, "amount", 7);
+            Boot.Set(vehicle, "travelData", travel);
+            // The route: from the vehicle five degrees round the planet, its points in the level.
+            var start = vehicle.transform.position;
+            var end = Quaternion.AngleAxis(5f, Vector3.right) * start;
+            Boot.Set(vehicle, "wayPoints", new[] { start, end }.Select(point =>
+            {
+                var wayPoint = new GameObject("WayPoint").transform;
+                wayPoint.SetParent(LevelManager.I.CurrentLevel.transform, false);
+                wayPoint.position = point;
+                return wayPoint;
+            }).ToArray());
+            Boot.Set(vehicle, "billboard", new Optional<Transform>(new GameObject("Billboard").transform));
+            Boot.Set(vehicle, "interactableGameObject", new GameObject("Interactable"));
+            Boot.Set(vehicle, "interactionInactiveCollider", vehicle.GetComponent<SphereCollider>());
+            Boot.Set(vehicle, "interactionActiveCollider", Boot.Component<SphereCollider>(vehicle.gameObject));
+            Boot.Set(vehicle, "onMoveStarted", new UnityEngine.Events.UnityEvent());
+            Boot.Set(vehicle, "onDestinationReached", new UnityEngine.Events.UnityEvent());
+            vehicle.gameObject.SetActive(true);
+            vehicle.Initialize(LevelManager.I.CurrentLevel);
+            game.Tick(2);
+            var resources = SaveManager.I.Resources;
+            resources.AddResource(ResourceType.Coin, 10);
+            var coins = resources.GetResourceAmount(ResourceType.Coin);
+
+            Raise(player, "ButtonRight");
+            game.Until(() => Vector3.Distance(vehicle.transform.position, end) < 0.01f, 600, "the vehicle never arrived");
+            Assert.Equal(coins - 7, resources.GetResourceAmount(ResourceType.Coin));
+            game.Clean();
+        }
+
+        [Fact]
         public void PortalScreenListsThePlanetsAndAPickChangesTheLevel()
         {
             var player = Play();
