@@ -268,6 +268,71 @@ namespace Tests
             }
         }
 
+        /// <summary>The kraken arena as a level holds it: the kraken's head and two legs, each leg with its parts and colliders.</summary>
+        static World.Kraken.Kraken KrakenArena(Player player)
+        {
+            var arena = new GameObject("KrakenArena");
+            arena.SetActive(false);
+            arena.transform.SetParent(LevelManager.I.CurrentLevel.transform, false);
+            arena.transform.position = player.transform.position;
+            var kraken = Boot.Component<World.Kraken.Kraken>(arena);
+            Boot.Set(kraken, "krakenData", Boot.Asset<Data.Kraken.KrakenData>());
+            Boot.Wire(kraken, "krakenHead", "headAnimator", "headAnimatorEventHandler", "krakenLegPivot", "poisonEffect");
+            Boot.Set(kraken, "headCollider", Boot.Component<SphereCollider>(kraken.transform.Find("krakenHead").gameObject));
+            foreach (var kind in new[] { "onActivate", "onDeactivate", "onDeath", "onDied" }) Boot.Set(kraken, kind, new UnityEngine.Events.UnityEvent());
+            // The arena's water, which the kraken's poison tints.
+            var tile = new GameObject("PoisonTile");
+            tile.transform.SetParent(kraken.transform, false);
+            var water = Boot.Wire(Boot.Component<GroundTile>(tile), "surfaceMeshRenderer");
+            water.SurfaceMeshRenderer.sharedMaterial = new Material((Shader)null);
+            Boot.Set(kraken, "poisonTiles", new[] { water });
+            Boot.Set(kraken, "krakenLegs", Enumerable.Range(0, 2).Select(i =>
+            {
+                var leg = Boot.Component<World.Kraken.KrakenLeg>(new GameObject($"Leg{i}"));
+                leg.transform.SetParent(kraken.transform, false);
+                var data = Boot.Asset<Data.Kraken.KrakenLegData>();
+                Boot.Set(data, "health", 20f);
+                Boot.Set(leg, "krakenLegData", data);
+                Boot.Wire(leg, "legTipGib", "billboard", "krakenLegFull", "krakenLegCut", "animator", "animatorEventHandler");
+                Boot.Set(leg, "baseCollider", Boot.Component<BoxCollider>(leg.gameObject));
+                Boot.Set(leg, "attackableColliders", new Collider[] { Boot.Component<BoxCollider>(leg.transform.Find("krakenLegFull").gameObject) });
+                foreach (var kind in new[] { "onActivate", "onDeactivate", "onCut", "onDeath" }) Boot.Set(leg, kind, new UnityEngine.Events.UnityEvent());
+                return leg;
+            }).ToArray());
+            arena.SetActive(true);
+            water.Initialize(LevelManager.I.CurrentLevel);
+            kraken.Initialize(LevelManager.I.CurrentLevel);
+            return kraken;
+        }
+
+        [Fact]
+        public void KrakenFightStartsLegsAreCutTheKillIsSavedAndDeathResetsIt()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var kraken = KrakenArena(player);
+            var legs = kraken.GetComponentsInChildren<World.Kraken.KrakenLeg>();
+
+            // Entering the arena starts the fight; the last player's death ends it.
+            kraken.Activate();
+            Assert.True(kraken.Activated && legs.All(leg => leg.Activated));
+            player.Combat.Kill();
+            Assert.False(kraken.Activated);
+            game.Until(() => player.State.Alive && GameManager.I.GameStarted, 1200, "no respawn");
+
+            kraken.Activate();
+            var hit = player.Attributes.Damage.Value;
+            legs[0].Damage(hit, AttackType.Melee, player);
+            Assert.Equal(legs[0].HealthFull - hit, legs[0].HealthCurrent);
+            legs[0].Damage(hit, AttackType.Melee, player);
+            Assert.False(legs[0].Alive);
+            Assert.True(kraken.Alive);
+            legs[1].Damage(legs[1].HealthFull, AttackType.Melee, player);
+            Assert.False(kraken.Alive);
+            Assert.True(SaveManager.I.CurrentLevel.KrakenKilled);
+            game.Clean();
+        }
+
         [Fact]
         public void TutorialStepCompletesShowsTheNextHintAndSavesTheIndex()
         {
