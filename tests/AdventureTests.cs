@@ -197,6 +197,54 @@ namespace Tests
             game.Clean();
         }
 
+        /// <summary>A mount's skin prefab: its body, animator and the points the rider and billboard use.</summary>
+        static MountableSkin MountSkin()
+        {
+            var holder = new GameObject("MountPrefab");
+            holder.SetActive(false);
+            Object.DontDestroyOnLoad(holder);
+            var skin = Boot.Component<MountableSkin>(new GameObject("MountSkin"));
+            skin.transform.SetParent(holder.transform, false);
+            Boot.Link(skin, "rigidbody", "collider", "animator", "animatorEventHandler");
+            return Boot.Wire(skin, "centerPoint", "billboardPoint", "pawnPoint");
+        }
+
+        [Fact]
+        public void MountIsMountedAndDismountedAndItsPlaceSaved()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var mount = Place<Mountable>(player, "Mount");
+            var data = Boot.Asset<MountableData>();
+            Boot.Set(data, "mountableName", "Mount");
+            Boot.Set(data, "skinPrefab", MountSkin());
+            Boot.Set(data, "movementDatas.ground", Boot.Asset<MovementData>("MountGround"));
+            Boot.Set(mount, "mountableData", data);
+            Boot.Link(mount, "movement", "rigidbody", "collider");
+            Boot.Set(mount, "components", new MountableComponent[] { mount.Movement });
+            Boot.Set(mount, "billboard", new Optional<Transform>(new GameObject("Billboard").transform));
+            Boot.Set(mount, "interactionInactiveCollider", mount.GetComponent<SphereCollider>());
+            Boot.Set(mount, "interactionActiveCollider", Boot.Component<SphereCollider>(mount.gameObject));
+            Boot.Set(mount, "onActivate", new UnityEngine.Events.UnityEvent());
+            Boot.Set(mount, "onDeactivate", new UnityEngine.Events.UnityEvent());
+            mount.gameObject.SetActive(true);
+            mount.Initialize(LevelManager.I.CurrentLevel);
+            game.Tick(2);
+
+            Raise(player, "ButtonRight");
+            Assert.True(mount.Active);
+            Assert.Same(mount, player.CurrentMountable);
+            var start = mount.transform.position;
+            player.Input.currentActionMap.FindAction("Move").Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Tick(30);
+            Raise(player, "ButtonRight");
+            Assert.False(mount.Active);
+            Assert.Null(player.CurrentMountable);
+            Assert.NotEqual(start, mount.transform.position);
+            Assert.Equal(mount.transform.position, SaveManager.I.CurrentLevel.GetMountableSaveData(mount.Index).Position);
+            game.Clean();
+        }
+
         [Fact]
         public void VehicleTripChargesItsCostAndMovesTheVehicle()
         {
