@@ -227,9 +227,20 @@ namespace Tests
             Boot.Set(mount, "interactionActiveCollider", Boot.Component<SphereCollider>(mount.gameObject));
             Boot.Set(mount, "onActivate", new UnityEngine.Events.UnityEvent());
             Boot.Set(mount, "onDeactivate", new UnityEngine.Events.UnityEvent());
+            // A planet whose gravity is not its radius: the mount falls by its planet's gravity.
+            var level = LevelManager.I.CurrentLevel;
+            level.SetSurfaceGravity(level.LevelSurfaceRadius / 10f);
             mount.gameObject.SetActive(true);
-            mount.Initialize(LevelManager.I.CurrentLevel);
-            game.Tick(2);
+            mount.Initialize(level);
+            var fall = new System.Collections.Generic.List<float> { mount.Movement.LocalVelocity.y };
+            game.Until(() =>
+            {
+                if (mount.Movement.LocalVelocity.y != fall[^1]) fall.Add(mount.Movement.LocalVelocity.y);
+                return fall.Count == 3;
+            }, 30, "the mount never fell");
+            // A fixed step adds gravity x 10 x the step downward (less, off the mount's own up).
+            Assert.InRange(fall[2] - fall[1], -level.LevelSurfaceGravity * 10f * Time.fixedDeltaTime - 0.001f, -0.001f);
+            level.SetSurfaceGravity(level.PlanetData.Gravity);
 
             Raise(player, "ButtonRight");
             Assert.True(mount.Active);
@@ -246,7 +257,7 @@ namespace Tests
         }
 
         [Fact]
-        public void VehicleTripChargesItsCostAndMovesTheVehicle()
+        public void VehicleTripChargesItsCostAndMovesTheVehicleAndRefusesWithTooFewCoins()
         {
             var player = Play();
             game.Logged.Clear();
@@ -274,13 +285,18 @@ namespace Tests
             vehicle.gameObject.SetActive(true);
             vehicle.Initialize(LevelManager.I.CurrentLevel);
             game.Tick(2);
+            // With one coin too few the vehicle stays.
             var resources = SaveManager.I.Resources;
-            resources.AddResource(ResourceType.Coin, 10);
-            var coins = resources.GetResourceAmount(ResourceType.Coin);
+            resources.AddResource(ResourceType.Coin, 6 - resources.GetResourceAmount(ResourceType.Coin));
+            Raise(player, "ButtonRight");
+            game.Tick(30);
+            Assert.Equal(start, vehicle.transform.position);
+            Assert.Equal(6, resources.GetResourceAmount(ResourceType.Coin));
 
+            resources.AddResource(ResourceType.Coin, 10);
             Raise(player, "ButtonRight");
             game.Until(() => Vector3.Distance(vehicle.transform.position, end) < 0.01f, 600, "the vehicle never arrived");
-            Assert.Equal(coins - 7, resources.GetResourceAmount(ResourceType.Coin));
+            Assert.Equal(16 - 7, resources.GetResourceAmount(ResourceType.Coin));
             game.Clean();
         }
 
