@@ -45,14 +45,14 @@ namespace Tests
             => Assert.True(player.Input.currentActionMap.FindAction(action).Raise(phase, Keyboard.current), action);
 
         /// <summary>A level element placed in the current level at the player, on the interactable layer, as the level holds it.</summary>
-        static T Place<T>(Player player, string name, float radius = 1f) where T : LevelElement
+        static T Place<T>(Player player, string name) where T : LevelElement
         {
             var gameObject = new GameObject(name);
             gameObject.SetActive(false);
             gameObject.transform.SetParent(LevelManager.I.CurrentLevel.transform, false);
             gameObject.transform.position = player.transform.position;
-            gameObject.layer = 6;
-            Boot.Component<SphereCollider>(gameObject).radius = radius;
+            gameObject.SetLayer(AssetManager.I.Assets.Layers.interactable);
+            Boot.Component<SphereCollider>(gameObject).radius = 1f;
             return Boot.Component<T>(gameObject);
         }
 
