@@ -1,0 +1,488 @@
+using System.Linq;
+using Data.Repositories.FishRepository;
+using Data.Tutorial;
+using UI.PerPlayerUI.FishingMinigame;
+using Start;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using World.Tutorial;
+using Object = UnityEngine.Object;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The adventure jobs: fishing, travel, the kraken, the tutorial and the debug panel.</summary>
+    [Collection(Game.Collection)]
+    public class AdventureTests
+    {
+        readonly Game game;
+
+        public AdventureTests(Game game) => this.game = game;
+
+        /// <summary>Presses a legacy key for one frame.</summary>
+        void Key(KeyCode key)
+        {
+            UnityEngine.Input.Press(key);
+            game.Tick();
+            UnityEngine.Input.Release(key);
+            game.Tick();
+        }
+
+        /// <summary>Into play, the players on their gameplay map as the co-op screen leaves them once ready.</summary>
+        Player Play()
+        {
+            var player = game.Play();
+            foreach (var each in LevelManager.I.CurrentLevel.Players)
+                if (each.User.TryGetTarget(out InputManagement.InputUser user)) user.SetActionMap("Player");
+            return player;
+        }
+
+        /// <summary>Raises an action of the player's active map as its device does.</summary>
+        static void Raise(Player player, string action, InputActionPhase phase = InputActionPhase.Performed)
+            => Assert.True(player.Input.currentActionMap.FindAction(action).Raise(phase, Keyboard.current), action);
+
+        /// <summary>A level element placed in the current level at the player, on the interactable layer, as the level holds it.</summary>
+        static T Place<T>(Player player, string name) where T : LevelElement
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            gameObject.transform.SetParent(LevelManager.I.CurrentLevel.transform, false);
+            gameObject.transform.position = player.transform.position;
+            gameObject.SetLayer(AssetManager.I.Assets.Layers.interactable);
+            Boot.Component<SphereCollider>(gameObject).radius = 1f;
+            return Boot.Component<T>(gameObject);
+        }
+
+        /// <summary>A generic billboard over placed content, as fishing spots and shops carry it.</summary>
+        static void Billboard(Component content)
+        {
+            Boot.Set(content, "billboard", new Optional<Transform>(new GameObject("Billboard").transform));
+            Boot.Set(content, "genericBillboardController", Object.Instantiate(AssetManager.I.Assets.GenericBillboardController, content.transform));
+        }
+
+        /// <summary>The fishing rod a spot hands over: a rod prefab (line, hook, pivot) and its tool data at its address.</summary>
+        static ToolData FishingRod()
+        {
+            var holder = new GameObject("RodPrefab");
+            holder.SetActive(false);
+            Object.DontDestroyOnLoad(holder);
+            var rod = Boot.Component<FishingRodTool>(new GameObject("ToolFishingRod"));
+            rod.transform.SetParent(holder.transform, false);
+            Boot.Wire(Boot.Link(rod, "animator"), "handle", "end.value", "lineRenderer", "pivot", "hookStartPosition", "hookTransform");
+            Boot.Set(rod, "throwAnimationCurve", AnimationCurve.Linear(0, 0, 1, 1));
+            Boot.Set(rod, "baseGradient", new Gradient());
+            Boot.Set(rod, "hiddenGradient", new Gradient());
+            Addressables.Register(rod.name, rod.gameObject);
+            var data = Boot.Asset<ToolData>("ToolDataFishingRod0");
+            Boot.Set(data, "type", ToolType.FishingRod);
+            Boot.Set(data, "_toolPrefabReference", new AssetReference(rod.name));
+            return data;
+        }
+
+        /// <summary>Plays the fishing minigame's keys as they reach the mark: the right arrow to win, a wrong one to lose.</summary>
+        void Reel(FishingScreen screen, bool win, System.Func<bool> until)
+        {
+            var pressed = new System.Collections.Generic.HashSet<FishingKey>();
+            var arrows = new[] { "UIDown", "UIUp", "UILeft", "UIRight" };
+            game.Until(() =>
+            {
+                pressed.RemoveWhere(key => !key.Active);
+                var next = screen.GetComponentsInChildren<FishingKey>().Where(key => key.Active && !pressed.Contains(key)).OrderBy(key => key.LocalPosition.x).FirstOrDefault();
+                if (next && Mathf.Abs(next.LocalPosition.x) < 40)
+                {
+                    pressed.Add(next);
+                    Raise(screen.Player, arrows.First(arrow => next.CorrectInput(arrow) == win));
+                }
+                return until();
+            }, 1200, win ? "no catch" : "no miss");
+        }
+
+        /// <summary>
+        /// Plays a level scene of the test's own, as the game's level override loads it: the level built on the current
+        /// level's planet, with the given content as its preloaded level elements.
+        /// </summary>
+        Player PlayLevel<T>(string key, System.Func<GameObject, LevelElement[]> content) where T : Level
+        {
+            var planet = game.Play().Level.PlanetData;
+            SceneManager.Register(key, () =>
+            {
+                var gameObject = new GameObject(key);
+                gameObject.SetActive(false);
+                var level = Boot.Component<T>(gameObject);
+                Boot.Set(level, "planetData", planet);
+                Boot.Set(level, "skybox", Boot.Asset<SkyboxData>());
+                Boot.Set(level, "environmentData", Boot.Asset<EnvironmentData>());
+                Boot.Set(level, "SharkAssetReference", new AssetReferenceT<GameObject>(Boot.SharkKey));
+                Boot.Set(level, "preloadedLevelElements", content(gameObject));
+                gameObject.SetActive(true);
+            });
+            LevelManager.SetLevelOverride(key);
+            return Play();
+        }
+
+        [Fact]
+        public void FishingWinPaysFishOilAndALossNothing()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var fish = Boot.Asset<FishingRecord>("TestFish");
+            Boot.Set(fish, "keyDelay", new RangeF(0.5f));
+            Boot.Set(fish, "keySpeed", 200f);
+            Boot.Set(fish, "weight", new RangeI(200, 200));
+            Boot.Set(fish, "amount", 5);
+            Boot.Set(fish, "randomizerWeight", 1);
+            Boot.Set(fish, "perfectValue", 50);
+            Boot.Set(fish, "fishGibReference", new AssetReference("ResourcePickup"));
+            Addressables.Register("FishRecords/TestFish.asset", fish);
+            var spot = Place<InteractableFishingSpot>(player, "FishingSpot");
+            Boot.Wire(spot, "cameraPosition", "lookPosition", "standPosition", "lineEndPosition");
+            spot.transform.Find("lookPosition").localPosition = Vector3.forward;
+            Billboard(spot);
+            Boot.Set(spot, "fishRecords", new[] { fish });
+            Boot.Set(spot, "fishingRod", FishingRod());
+            spot.gameObject.SetActive(true);
+            spot.Initialize(LevelManager.I.CurrentLevel);
+            game.Tick(2);
+
+            var oil = SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil);
+            Raise(player, "ButtonRight");
+            var screen = player.PlayerCanvas.Screens;
+            game.Until(() => screen.FishingScreen && screen.FishingScreen.Opened, 300, "the minigame never opened");
+            var info = screen.FishingScreen.GetComponentsInChildren<FishingInfoPopUp>(true).First();
+            Reel(screen.FishingScreen, false, () => info.gameObject.activeSelf);
+            Assert.Equal(oil, SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil));
+
+            // Out of the minigame, and back to the spot for another go.
+            Raise(player, "UIButtonDown");
+            game.Until(() => !screen.FishingScreen.Opened && player.Input.currentActionMap.name == "Player", 300, "the minigame never closed");
+            game.Tick(30);
+            Raise(player, "ButtonRight");
+            game.Until(() => screen.FishingScreen.Opened, 300, "the minigame never opened again");
+            Reel(screen.FishingScreen, true, () => SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil) != oil);
+            Assert.Equal(oil + 200 * 5 / 100, SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil));
+            game.Clean();
+        }
+
+        [Fact]
+        public void FishShopSellsForFishOilAndRefusesWithTooLittle()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var shop = Place<InteractableFishingShop>(player, "FishShop");
+            Billboard(shop);
+            shop.gameObject.SetActive(true);
+            shop.Initialize(LevelManager.I.CurrentLevel);
+            game.Tick(2);
+            var resources = SaveManager.I.Resources;
+            resources.AddResource(ResourceType.FishOil, 99 - resources.GetResourceAmount(ResourceType.FishOil));
+
+            Raise(player, "ButtonRight");
+            var screens = player.PlayerCanvas.Screens;
+            game.Until(() => screens.FishShopScreen && screens.FishShopScreen.Opened, 300, "the shop never opened");
+            var buff = screens.FishShopScreen.GetComponentsInChildren<UI.PerPlayerUI.FishShopEffectButton>()[0];
+            player.Controls.SelectionController.SetSelectedObject(buff);
+            game.Tick();
+            screens.FishShopScreen.BuyButton();
+            game.Tick(2);
+            Assert.Equal(99, resources.GetResourceAmount(ResourceType.FishOil));
+            Assert.False(player.Effects.HasSpecificEffect(Boot.BuffEffectId));
+
+            resources.AddResource(ResourceType.FishOil, 1);
+            screens.FishShopScreen.BuyButton();
+            game.Until(() => player.Effects.HasSpecificEffect(Boot.BuffEffectId), 60, "no buff bought");
+            Assert.Equal(0, resources.GetResourceAmount(ResourceType.FishOil));
+            game.Clean();
+        }
+
+        /// <summary>A mount's skin prefab: its body, animator and the points the rider and billboard use.</summary>
+        static MountableSkin MountSkin()
+        {
+            var holder = new GameObject("MountPrefab");
+            holder.SetActive(false);
+            Object.DontDestroyOnLoad(holder);
+            var skin = Boot.Component<MountableSkin>(new GameObject("MountSkin"));
+            skin.transform.SetParent(holder.transform, false);
+            Boot.Link(skin, "rigidbody", "collider", "animator", "animatorEventHandler");
+            return Boot.Wire(skin, "centerPoint", "billboardPoint", "pawnPoint");
+        }
+
+        [Fact]
+        public void MountIsMountedAndDismountedAndItsPlaceSaved()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var mount = Place<Mountable>(player, "Mount");
+            var data = Boot.Asset<MountableData>();
+            Boot.Set(data, "mountableName", "Mount");
+            Boot.Set(data, "skinPrefab", MountSkin());
+            Boot.Set(data, "movementDatas.ground", Boot.Asset<MovementData>("MountGround"));
+            Boot.Set(mount, "mountableData", data);
+            Boot.Link(mount, "movement", "rigidbody", "collider");
+            Boot.Set(mount, "components", new MountableComponent[] { mount.Movement });
+            Boot.Set(mount, "billboard", new Optional<Transform>(new GameObject("Billboard").transform));
+            Boot.Set(mount, "interactionInactiveCollider", mount.GetComponent<SphereCollider>());
+            Boot.Set(mount, "interactionActiveCollider", Boot.Component<SphereCollider>(mount.gameObject));
+            Boot.Set(mount, "onActivate", new UnityEngine.Events.UnityEvent());
+            Boot.Set(mount, "onDeactivate", new UnityEngine.Events.UnityEvent());
+            // A planet whose gravity is not its radius: the mount falls by its planet's gravity.
+            var level = LevelManager.I.CurrentLevel;
+            level.SetSurfaceGravity(level.LevelSurfaceRadius / 10f);
+            mount.gameObject.SetActive(true);
+            mount.Initialize(level);
+            var fall = new System.Collections.Generic.List<float> { mount.Movement.LocalVelocity.y };
+            game.Until(() =>
+            {
+                if (mount.Movement.LocalVelocity.y != fall[^1]) fall.Add(mount.Movement.LocalVelocity.y);
+                return fall.Count == 3;
+            }, 30, "the mount never fell");
+            // A fixed step adds gravity x 10 x the step downward (less, off the mount's own up).
+            Assert.InRange(fall[2] - fall[1], -level.LevelSurfaceGravity * 10f * Time.fixedDeltaTime - 0.001f, -0.001f);
+            level.SetSurfaceGravity(level.PlanetData.Gravity);
+
+            Raise(player, "ButtonRight");
+            Assert.True(mount.Active);
+            Assert.Same(mount, player.CurrentMountable);
+            var start = mount.transform.position;
+            player.Input.currentActionMap.FindAction("Move").Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Tick(30);
+            Raise(player, "ButtonRight");
+            Assert.False(mount.Active);
+            Assert.Null(player.CurrentMountable);
+            Assert.NotEqual(start, mount.transform.position);
+            Assert.Equal(mount.transform.position, SaveManager.I.CurrentLevel.GetMountableSaveData(mount.Index).Position);
+            game.Clean();
+        }
+
+        [Fact]
+        public void VehicleTripChargesItsCostAndMovesTheVehicleAndRefusesWithTooFewCoins()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var vehicle = Place<Vehicle>(player, "Vehicle");
+            var travel = Boot.Asset<VehicleTravelData>();
+            Boot.Set(travel.TravelCost, "type", ResourceType.Coin);
+            Boot.Set(travel.TravelCost, "amount", 7);
+            Boot.Set(vehicle, "travelData", travel);
+            // The route: from the vehicle five degrees round the planet, its points in the level.
+            var start = vehicle.transform.position;
+            var end = Quaternion.AngleAxis(5f, Vector3.right) * start;
+            Boot.Set(vehicle, "wayPoints", new[] { start, end }.Select(point =>
+            {
+                var wayPoint = new GameObject("WayPoint").transform;
+                wayPoint.SetParent(LevelManager.I.CurrentLevel.transform, false);
+                wayPoint.position = point;
+                return wayPoint;
+            }).ToArray());
+            Boot.Set(vehicle, "billboard", new Optional<Transform>(new GameObject("Billboard").transform));
+            Boot.Set(vehicle, "interactableGameObject", new GameObject("Interactable"));
+            Boot.Set(vehicle, "interactionInactiveCollider", vehicle.GetComponent<SphereCollider>());
+            Boot.Set(vehicle, "interactionActiveCollider", Boot.Component<SphereCollider>(vehicle.gameObject));
+            Boot.Set(vehicle, "onMoveStarted", new UnityEngine.Events.UnityEvent());
+            Boot.Set(vehicle, "onDestinationReached", new UnityEngine.Events.UnityEvent());
+            vehicle.gameObject.SetActive(true);
+            vehicle.Initialize(LevelManager.I.CurrentLevel);
+            game.Tick(2);
+            // With one coin too few the vehicle stays.
+            var resources = SaveManager.I.Resources;
+            resources.AddResource(ResourceType.Coin, 6 - resources.GetResourceAmount(ResourceType.Coin));
+            Raise(player, "ButtonRight");
+            game.Tick(30);
+            Assert.Equal(start, vehicle.transform.position);
+            Assert.Equal(6, resources.GetResourceAmount(ResourceType.Coin));
+
+            resources.AddResource(ResourceType.Coin, 10);
+            Raise(player, "ButtonRight");
+            game.Until(() => Vector3.Distance(vehicle.transform.position, end) < 0.01f, 600, "the vehicle never arrived");
+            Assert.Equal(16 - 7, resources.GetResourceAmount(ResourceType.Coin));
+            game.Clean();
+        }
+
+        [Fact]
+        public void PortalScreenListsThePlanetsAndAPickChangesTheLevel()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var portal = Place<Portal>(player, "Portal");
+            Boot.Set(portal, "targetLevelIndex", 2);
+            Boot.Set(portal, "screenToShow", new Optional<GameScreenType>(GameScreenType.PortalScreen));
+            Boot.Set(portal, "interactable", new Optional<GameObject>(new GameObject("Interactable")));
+            portal.gameObject.SetActive(true);
+            portal.Initialize(LevelManager.I.CurrentLevel);
+            try
+            {
+                portal.Teleport();
+                var screen = GameUI.I.PortalScreen;
+                game.Until(() => screen.Opened, 300, "no portal screen");
+                var planets = screen.GetComponentsInChildren<PortalScreenPlanet>();
+                Assert.Equal(AssetManager.I.Assets.MainLevelPlanetData.Skip(1).Select(planet => planet.LevelIndex), planets.Select(planet => planet.LevelPlanetData.LevelIndex));
+                player.Controls.SelectionController.SetSelectedObject(planets.Single(planet => planet.LevelPlanetData.LevelIndex == 2));
+                Raise(player, "UIButtonRight");
+                game.Until(() => LevelManager.I.CurrentLevel && LevelManager.I.CurrentLevel.Data.Key == Boot.SecondLevelKey && GameManager.I.GameStarted, 600, "the level never changed");
+                Assert.Equal(1, SaveManager.I.Game.CurrentLevel);
+                game.Clean();
+            }
+            finally
+            {
+                // Back to the first level for the other tests.
+                GameManager.I.ChangeLevel(0);
+                game.Until(() => LevelManager.I.CurrentLevel && LevelManager.I.CurrentLevel.Data.Key == Boot.LevelKey && GameManager.I.GameStarted && !GameManager.Restarting, 600);
+            }
+        }
+
+        /// <summary>The kraken arena as a level holds it: the kraken's head and two legs, each leg with its parts and colliders.</summary>
+        static World.Kraken.Kraken KrakenArena(Player player)
+        {
+            var arena = new GameObject("KrakenArena");
+            arena.SetActive(false);
+            arena.transform.SetParent(LevelManager.I.CurrentLevel.transform, false);
+            arena.transform.position = player.transform.position;
+            var kraken = Boot.Component<World.Kraken.Kraken>(arena);
+            Boot.Set(kraken, "krakenData", Boot.Asset<Data.Kraken.KrakenData>());
+            Boot.Wire(kraken, "krakenHead", "headAnimator", "headAnimatorEventHandler", "krakenLegPivot", "poisonEffect");
+            Boot.Set(kraken, "headCollider", Boot.Component<SphereCollider>(kraken.transform.Find("krakenHead").gameObject));
+            foreach (var kind in new[] { "onActivate", "onDeactivate", "onDeath", "onDied" }) Boot.Set(kraken, kind, new UnityEngine.Events.UnityEvent());
+            // The arena's water, which the kraken's poison tints.
+            var tile = new GameObject("PoisonTile");
+            tile.transform.SetParent(kraken.transform, false);
+            var water = Boot.Wire(Boot.Component<GroundTile>(tile), "surfaceMeshRenderer");
+            water.SurfaceMeshRenderer.sharedMaterial = new Material((Shader)null);
+            Boot.Set(kraken, "poisonTiles", new[] { water });
+            Boot.Set(kraken, "krakenLegs", Enumerable.Range(0, 2).Select(i =>
+            {
+                var leg = Boot.Component<World.Kraken.KrakenLeg>(new GameObject($"Leg{i}"));
+                leg.transform.SetParent(kraken.transform, false);
+                var data = Boot.Asset<Data.Kraken.KrakenLegData>();
+                Boot.Set(data, "health", 20f);
+                Boot.Set(leg, "krakenLegData", data);
+                Boot.Wire(leg, "legTipGib", "billboard", "krakenLegFull", "krakenLegCut", "animator", "animatorEventHandler");
+                Boot.Set(leg, "baseCollider", Boot.Component<BoxCollider>(leg.gameObject));
+                Boot.Set(leg, "attackableColliders", new Collider[] { Boot.Component<BoxCollider>(leg.transform.Find("krakenLegFull").gameObject) });
+                foreach (var kind in new[] { "onActivate", "onDeactivate", "onCut", "onDeath" }) Boot.Set(leg, kind, new UnityEngine.Events.UnityEvent());
+                return leg;
+            }).ToArray());
+            arena.SetActive(true);
+            water.Initialize(LevelManager.I.CurrentLevel);
+            kraken.Initialize(LevelManager.I.CurrentLevel);
+            return kraken;
+        }
+
+        [Fact]
+        public void KrakenFightStartsLegsAreCutTheKillIsSavedAndDeathResetsIt()
+        {
+            var player = Play();
+            game.Logged.Clear();
+            var kraken = KrakenArena(player);
+            var legs = kraken.GetComponentsInChildren<World.Kraken.KrakenLeg>();
+
+            // Entering the arena starts the fight; the last player's death ends it.
+            kraken.Activate();
+            Assert.True(kraken.Activated && legs.All(leg => leg.Activated));
+            player.Combat.Kill();
+            Assert.False(kraken.Activated);
+            game.Until(() => player.State.Alive && GameManager.I.GameStarted, 1200, "no respawn");
+
+            kraken.Activate();
+            var hit = player.Attributes.Damage.Value;
+            legs[0].Damage(hit, AttackType.Melee, player);
+            Assert.Equal(legs[0].HealthFull - hit, legs[0].HealthCurrent);
+            legs[0].Damage(hit, AttackType.Melee, player);
+            Assert.False(legs[0].Alive);
+            Assert.True(kraken.Alive);
+            legs[1].Damage(legs[1].HealthFull, AttackType.Melee, player);
+            Assert.False(kraken.Alive);
+            Assert.True(SaveManager.I.CurrentLevel.KrakenKilled);
+            game.Clean();
+        }
+
+        [Fact]
+        public void TutorialStepCompletesShowsTheNextHintAndSavesTheIndex()
+        {
+            game.Logged.Clear();
+            var steps = new[] { "Move with the stick", "Run with the trigger" }.Select(hint =>
+            {
+                var step = Boot.Asset<TutorialStepData>(hint);
+                Boot.Set(step, "descriptionType", DescriptionType.Direct);
+                Boot.Set(step, "directDescription", hint);
+                return step;
+            }).ToArray();
+            var player = PlayLevel<TutorialLevel>("TutorialTest", level =>
+            {
+                var data = Boot.Asset<TutorialData>();
+                Boot.Set(data, "stepDatas", steps);
+                var manager = Boot.Component<TutorialManager>(new GameObject("TutorialManager"));
+                Boot.Set(manager, "data", data);
+                Boot.Set(level.GetComponent<TutorialLevel>(), "tutorialManager", manager);
+                var trackers = steps.Select(step =>
+                {
+                    var tracker = Boot.Component<TutorialMoveStepTracker>(new GameObject(step.name));
+                    Boot.Set(tracker, "data", step);
+                    return (LevelElement)tracker;
+                }).ToArray();
+                foreach (var element in trackers.Prepend(manager)) element.transform.SetParent(level.transform, false);
+                return trackers.Prepend(manager).ToArray();
+            });
+            Assert.IsType<TutorialLevel>(LevelManager.I.CurrentLevel);
+            var start = SaveManager.I.Game.TutorialStepIndex;
+            var hint = GameUI.I.TutorialPanel.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.name == "hintLabelTextMeshPro");
+            game.Until(() => hint.text == steps[start].DirectDescription, 120, "the first hint never showed");
+
+            // A first tutorial asks for the action type first: the player takes the one the screen selects.
+            if (GameUI.I.CurrentScreen is SelectActionTypeScreen select)
+            {
+                game.Until(() => select.SelectedActionTypeElement, 120, "no action type selected");
+                select.UseActionType(select.SelectedActionTypeElement);
+                game.Until(() => GameUI.I.CurrentScreen.Type == GameScreenType.Gameplay, 120, "still choosing the action type");
+            }
+            Raise(player, "Move");
+            game.Until(() => SaveManager.I.Game.TutorialStepIndex == start + 1, 60, "the step never completed");
+            game.Until(() => hint.text == steps[start + 1].DirectDescription, 120, "the next hint never showed");
+            // Back to the main menu, the game writes the marked saves.
+            game.ToMainMenu();
+            Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(GameSave.FileDirectory, GameSave.FileName), out GameSave saved));
+            Assert.Equal(start + 1, saved.TutorialStepIndex);
+            game.Clean();
+        }
+
+        [Fact]
+        public void DebugPanelOpensAddsResourcesAndHoldsHealthInGodMode()
+        {
+            var player = game.Play();
+            game.Logged.Clear();
+            // The debug profile of a debug build: the panel's scene loads.
+            Boot.Set(DebugManager.I.Profile, "debugMode", true);
+            try
+            {
+                DebugManager.I.Initialize();
+                game.Until(() => DebugPanel.I, 60, "no debug panel");
+
+                Key(KeyCode.T);
+                Assert.True(DebugPanel.isPanelOpened);
+                Assert.Equal(0f, Time.timeScale);
+                Key(KeyCode.T);
+                Assert.False(DebugPanel.isPanelOpened);
+
+                var wood = SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood);
+                Key(KeyCode.Equals);
+                Assert.Equal(wood + 100000, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+
+                var lethal = player.Health.HealthFull + 5;
+                Key(KeyCode.Keypad2);
+                player.Combat.Damage(lethal, AttackType.None);
+                game.Tick();
+                Assert.True(DebugPanel.godModeEnabled);
+                Assert.Equal(int.MaxValue, player.Health.HealthCurrent);
+                Key(KeyCode.Keypad2);
+                Assert.Equal(player.Health.HealthFull, player.Health.HealthCurrent);
+            }
+            finally
+            {
+                DebugPanel.godModeEnabled = false;
+                Boot.Set(DebugManager.I.Profile, "debugMode", false);
+            }
+            game.Clean();
+        }
+    }
+}
