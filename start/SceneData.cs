@@ -114,7 +114,7 @@ namespace Start
             return target;
         }
 
-        static T Component<T>(GameObject gameObject) where T : Component
+        public static T Component<T>(GameObject gameObject) where T : Component
         {
             return Deserialize(gameObject.AddComponent<T>());
         }

@@ -1,9 +1,15 @@
+using System;
 using System.Linq;
 using Pawns.Player;
 using Start;
+using TMPro;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
 using UnityEngine.InputSystem;
+using VALLALIO.Data;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
@@ -68,5 +74,157 @@ namespace Tests
             Assert.True(player.CameraController.FreeLookValueX > yaw, $"yaw {yaw} -> {player.CameraController.FreeLookValueX}");
             game.Clean();
         }
+
+        [Fact]
+        public void WalkingUpToATeleportAndSelectingItMovesThePlayerToItsExit()
+        {
+            var player = Playing();
+            var ahead = Ahead(player, 2.5f);
+            var far = ahead + player.transform.right * 12f;
+            var entrance = Teleport(ahead, Teleport(far, null));
+
+            WalkUntil(player, () => player.Actions.Interactions.Contains(entrance));
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
+
+            // The jump comes while the transition covers the screen, about half a second later.
+            game.Until(() => Vector3.Distance(far + Vector3.forward, player.transform.position) < 0.01f, 60, "the player never reached the exit");
+            game.Clean();
+        }
+
+        [Fact]
+        public void TwoInteractablesInReachSortAndTheFirstIsSelected()
+        {
+            var player = Playing();
+            var ahead = Ahead(player, 2.5f);
+            var far = ahead + player.transform.right * 12f;
+            // The teleport is found first; the construction sorts before it.
+            var teleport = Teleport(ahead, Teleport(far, null));
+            var construction = Construction(ahead, true, new ResourceInfo(ResourceType.Wood, 1));
+
+            WalkUntil(player, () => player.Actions.Interactions.Contains(construction));
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
+            game.Tick(60);
+
+            // The construction was selected: the player stays, where the teleport would have moved it.
+            Assert.Contains(teleport, player.Actions.Interactions);
+            Assert.True(Vector3.Distance(ahead, player.transform.position) < 1f, $"player at {player.transform.position}, teleport at {ahead}");
+            game.Clean();
+        }
+
+        [Fact]
+        public void ResourcesPutIntoAConstructionBuildItAndItUnlocksTheNext()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            var need = wood + 3;
+            var construction = Construction(Ahead(player, 2.5f), true, new ResourceInfo(ResourceType.Wood, need));
+            var next = Construction(Ahead(player, 6f), false, new ResourceInfo(ResourceType.Wood, 1));
+            ((UnityEventDelayed)Boot.Get(construction, "onComplete")).action.AddPersistentListener(next.Unlock);
+            Assert.False(next.gameObject.activeSelf);
+
+            // Too few: what the player holds goes in, and the construction waits for the rest.
+            WalkUntil(player, () => player.Actions.Interactions.Contains(construction));
+            game.Until(() => Amount(ResourceType.Wood) == 0 && construction.CurrentResources[ResourceType.Wood].confirmedAmount == wood, 300, "the wood never went in");
+            game.Tick(30);
+            Assert.Equal(0, construction.CurrentStage);
+            Assert.False(next.Unlocked);
+
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 5);
+            game.Until(() => construction.CurrentStage == 1, 300, "the stage never completed");
+            Assert.Equal(5 - 3, Amount(ResourceType.Wood));
+
+            // The build animation's last event, as its clip calls it.
+            construction.AnimatorEventHandler.CallCustomEvent("ConstructionCompleted");
+            game.Tick(5);
+            Assert.True(construction.Completed);
+            Assert.True(next.Unlocked && next.gameObject.activeSelf);
+            game.Clean();
+        }
+
+        #region Level content
+
+        static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
+
+        static int elementIndex = 1000;
+
+        static AnimationCurve Curve() => new AnimationCurve(new Keyframe(0f, 1f));
+
+        /// <summary>
+        /// A construction of one stage asking the given resources: its interactable (reach, pivot and indicator), the
+        /// animator and event handler its build animation calls; initialized and set up as the level does at load.
+        /// </summary>
+        static Construction Construction(Vector3 position, bool unlocked, params ResourceInfo[] stage)
+        {
+            var gameObject = Content("Construction", position);
+            var construction = Boot.Component<Construction>(gameObject);
+            Boot.Set(construction, "elementIndex", ++elementIndex);
+            Boot.Set(construction, "unlockedInitially", unlocked);
+            Boot.Set(construction, "stageRequirements", new[] { new ResourceCollection { resources = stage, OnComplete = new UnityEvent(), OnCompleted = new UnityEvent() } });
+            Boot.Link(Boot.Link(construction, "animator", "animatorEventHandler").AnimatorEventHandler, "animator");
+            var interactable = (Interactable)Boot.Get(Boot.Wire(construction, "interactable"), "interactable");
+            Boot.Wire(interactable, "pivot", "indicator");
+            Boot.Set(interactable, "collider", Boot.Component<SphereCollider>(interactable.gameObject));
+            foreach (var curve in new[] { "showCurve", "hideCurve", "activationCurve", "deactivationCurve" }) Boot.Set(interactable, curve, Curve());
+            return Place(construction);
+        }
+
+        /// <summary>Wakes level content and initializes it as the level does its elements at load, then sets it up.</summary>
+        static T Place<T>(T element) where T : LevelElement
+        {
+            element.gameObject.SetLayerRecursive(AssetManager.I.Assets.Layers.interactable);
+            element.gameObject.SetActive(true);
+            element.Initialize(LevelManager.I.CurrentLevel);
+            (element as ISetup)?.Setup();
+            return element;
+        }
+
+        /// <summary>A point on the ground the given distance ahead of the player, in the camera's view.</summary>
+        static Vector3 Ahead(Player player, float distance)
+        {
+            var up = player.transform.up;
+            return player.transform.position + Vector3.ProjectOnPlane(player.Input.camera.transform.forward, up).normalized * distance;
+        }
+
+        /// <summary>Holds forward until the condition holds.</summary>
+        void WalkUntil(Player player, System.Func<bool> reached)
+        {
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Until(reached, 600, "never walked into reach");
+            Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
+            game.Tick(2);
+        }
+
+        /// <summary>An inactive object of the level scene at a place, on the interactable layer, for content to be built on.</summary>
+        static GameObject Content(string name, Vector3 position)
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            gameObject.transform.SetParent(LevelManager.I.CurrentLevel.transform, true);
+            gameObject.transform.position = position;
+            gameObject.SetLayer(AssetManager.I.Assets.Layers.interactable);
+            return gameObject;
+        }
+
+        /// <summary>A teleport: its reach, its exit point a unit ahead (world forward), and the teleport it leads to.</summary>
+        static InteractableTeleport Teleport(Vector3 position, InteractableTeleport destination)
+        {
+            var gameObject = Content("Teleport", position);
+            gameObject.AddComponent<SphereCollider>().radius = 0.5f;
+            var exitPoint = new GameObject("ExitPoint").transform;
+            exitPoint.SetParent(gameObject.transform, false);
+            exitPoint.position = position + Vector3.forward;
+            var teleport = gameObject.AddComponent<InteractableTeleport>();
+            Boot.Set(teleport, "destinationTeleport", destination);
+            Boot.Set(teleport, "exitPoint", exitPoint);
+            Boot.Set(teleport, "onInteraction", new Optional<UnityEventDelayed>(new UnityEventDelayed()));
+            Boot.Set(teleport, "billboard", new Optional<Transform>(null, false));
+            Boot.Set(teleport, "genericUIOverride", new Optional<UnityEngine.AddressableAssets.AssetReference>(null, false));
+            gameObject.SetActive(true);
+            return teleport;
+        }
+
+        #endregion
     }
 }
