@@ -43,6 +43,7 @@ namespace Start
             Billboards(data);
             Set(data, "infoPopupWorld", InfoPopupPrefab("InfoPopupWorld", InfoPopup.AnimationType.World));
             Set(data, "infoPopupWorldDamageDefault", InfoPopupPrefab("InfoPopupWorldDamageDefault", InfoPopup.AnimationType.World));
+            SceneWorld(data);
             var buff = Effects(data);
             Planets(data);
             levelMapPrefab = LevelMapPrefab();

@@ -102,13 +102,13 @@ namespace Tests
             var teleport = Teleport(ahead, Teleport(far, null));
             var construction = Construction(ahead, true, new ResourceInfo(ResourceType.Wood, 1));
 
-            WalkUntil(player, () => player.Actions.Interactions.Contains(construction));
+            WalkUntil(player, () => player.PositionReached(ahead, 0.5f * 0.5f, out _));
             Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
             Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
             game.Tick(60);
 
             // The construction was selected: the player stays, where the teleport would have moved it.
-            Assert.Contains(teleport, player.Actions.Interactions);
+            Assert.Contains(construction, player.Actions.Interactions);
             Assert.True(Vector3.Distance(ahead, player.transform.position) < 1f, $"player at {player.transform.position}, teleport at {ahead}");
             game.Clean();
         }
@@ -143,6 +143,52 @@ namespace Tests
             game.Clean();
         }
 
+        [Fact]
+        public void AnAxeSwungAtATreeInReachGathersItsWoodAndTheTreeRegrows()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            const float health = 4f, woodPerDamage = 1.5f;
+            var tree = Tree(Ahead(player, 2f), 0, health, woodPerDamage);
+
+            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
+            Swing(player);
+            game.Until(() => Amount(ResourceType.Wood) > wood, 300, "no wood gathered");
+            game.Tick();
+
+            // One hit of the player's damage (10) takes the whole tree: its health times the wood per damage.
+            var gathered = wood + (int)(health * woodPerDamage);
+            Assert.Equal(gathered, Amount(ResourceType.Wood));
+            Assert.Equal(0f, tree.HealthCurrent);
+            var slot = GameUI.I.ResourcePanel.GetComponentsInChildren<ResourcePanelElement>().Single(e => e.ResourceType == ResourceType.Wood);
+            Assert.Equal(gathered.ToString(), slot.GetComponentInChildren<TextMeshProUGUI>().text);
+
+            // It regrows and is gathered again.
+            game.Until(() => Amount(ResourceType.Wood) > gathered, 600, "the tree never regrew");
+            Assert.Equal(gathered + (int)(health * woodPerDamage), Amount(ResourceType.Wood));
+            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
+            game.Clean();
+        }
+
+        [Fact]
+        public void AnAxeOfTooLowALevelGathersNothing()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            var tree = Tree(Ahead(player, 2f), 1, 4f, 1f);
+
+            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
+            Swing(player);
+            game.Tick(120);
+            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
+
+            // The swings reached it: it shows the hint that a better axe is needed, and keeps its wood.
+            Assert.NotNull(tree.GetComponentInChildren<InfoPopup>(true));
+            Assert.Equal(wood, Amount(ResourceType.Wood));
+            Assert.Equal(4f, tree.HealthCurrent);
+            game.Clean();
+        }
+
         #region Level content
 
         static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
@@ -170,6 +216,59 @@ namespace Tests
             return Place(construction);
         }
 
+        /// <summary>
+        /// Swings the equipped tool: ButtonLeft held. The skin's animator (whose controller would enter the swing's
+        /// state on its action layer) plays a swing state there, as the stand-in animator has no controller.
+        /// </summary>
+        static void Swing(Player player)
+        {
+            player.Skin.Animator.Play("Swing", 1, 0f);
+            Raise(player, "ButtonLeft", InputActionPhase.Performed, Keyboard.current);
+        }
+
+        /// <summary>
+        /// A tree: its content with a tall collider on the attackable layer, and its own resource data (wood, gathered
+        /// with an axe of the given level, with the given health and wood per damage, regrowing at once).
+        /// </summary>
+        T Tree<T>(Vector3 position, int toolLevel, float health, float woodPerDamage) where T : Resource
+        {
+            ResourceData wood = null;
+            AssetData.LoadResourceData(ResourceType.Wood, data => wood = data);
+            game.Until(() => wood, 10, "no wood resource data");
+            var data = Boot.Asset<ResourceData>("Tree");
+            foreach (var field in new[] { "type", "key", "spriteAsset", "spriteReference", "pickupReference", "assignedSound" })
+                Boot.Set(data, field, Boot.Get(wood, field));
+            Boot.Set(data, "toolType", ToolType.Axe);
+            Boot.Set(data, "requiredToolLevel", toolLevel);
+            Boot.Set(data, "health", new RangeF(health, health));
+            Boot.Set(data, "resourcesPerDamage", new RangeF(woodPerDamage, woodPerDamage));
+            Boot.Set(data, "regenerationRate", new RangeF(0.01f, 0.01f));
+
+            // The axe it asks for, which the tree names in the hint it shows a player with a weaker one.
+            var axe = Boot.Asset<ToolData>($"ToolDataAxe{toolLevel}");
+            Boot.Set(axe, "type", ToolType.Axe);
+            Boot.Set(axe, "level", toolLevel);
+            Boot.Set(axe, "spriteAssetReference", new AssetReferenceT<TMP_SpriteAsset>($"SpriteAssets/Tools/{axe.name}.asset"));
+            Addressables.Register($"SpriteAssets/Tools/{axe.name}.asset", Boot.Asset<TMP_SpriteAsset>(axe.name));
+            if (toolLevel > 0) Addressables.Register($"Axes/{axe.name}.asset", axe);
+
+            var gameObject = Content("Tree", position);
+            var tree = Boot.Component<T>(gameObject);
+            Boot.Set(tree, "elementIndex", ++elementIndex);
+            Boot.Set(tree, "resourceData", data);
+            Boot.Set(tree, "savable", true);
+            var content = (Transform)Boot.Get(Boot.Wire(tree, "content"), "content");
+            var collider = Boot.Component<BoxCollider>(content.gameObject);
+            collider.center = new Vector3(0f, 2f, 0f);
+            collider.size = new Vector3(1f, 6f, 1f);
+            Boot.Set(tree, "collider", collider);
+            Place(tree);
+            gameObject.SetLayerRecursive(AssetManager.I.Assets.Layers.attackable);
+            return tree;
+        }
+
+        Resource Tree(Vector3 position, int toolLevel, float health, float woodPerDamage) => Tree<Resource>(position, toolLevel, health, woodPerDamage);
+
         /// <summary>Wakes level content and initializes it as the level does its elements at load, then sets it up.</summary>
         static T Place<T>(T element) where T : LevelElement
         {
@@ -196,13 +295,14 @@ namespace Tests
             game.Tick(2);
         }
 
-        /// <summary>An inactive object of the level scene at a place, on the interactable layer, for content to be built on.</summary>
+        /// <summary>An inactive object of the level scene at a place on the ground, on the interactable layer, for content to be built on.</summary>
         static GameObject Content(string name, Vector3 position)
         {
             var gameObject = new GameObject(name);
             gameObject.SetActive(false);
             gameObject.transform.SetParent(LevelManager.I.CurrentLevel.transform, true);
-            gameObject.transform.position = position;
+            // Standing on the ground as the player does.
+            gameObject.transform.SetPositionAndRotation(position, LevelManager.I.CurrentLevel.MainPlayer.transform.rotation);
             gameObject.SetLayer(AssetManager.I.Assets.Layers.interactable);
             return gameObject;
         }
