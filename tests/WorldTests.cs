@@ -58,15 +58,16 @@ namespace Tests
         {
             var player = Playing();
             var start = player.transform.position;
+            var view = Ahead(player, 1f) - start;
             var yaw = player.CameraController.FreeLookValueX;
 
             Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
             game.Tick(30);
             Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
 
-            var moved = player.transform.position - start;
+            var moved = Vector3.ProjectOnPlane(player.transform.position - start, player.transform.up);
             Assert.True(moved.magnitude > 0.5f, $"moved {moved}");
-            Assert.True(Vector3.Dot(moved, player.Input.camera.transform.forward) > 0, $"moved {moved} against the view");
+            Assert.True(Vector3.Dot(moved.normalized, view) > 0.9f, $"moved {moved} on the ground, the view {view}");
 
             Raise(player, "LookToggle", InputActionPhase.Performed, Mouse.current);
             Raise(player, "Look", InputActionPhase.Performed, Mouse.current, new Vector2(1, 0));
@@ -80,15 +81,17 @@ namespace Tests
         {
             var player = Playing();
             var ahead = Ahead(player, 2.5f);
-            var far = ahead + player.transform.right * 12f;
-            var entrance = Teleport(ahead, Teleport(far, null));
+            // Its other end is behind the player; the exit a unit in front of that end.
+            var behind = Ahead(player, -4f);
+            var entrance = Teleport(ahead, Teleport(behind, null));
 
             WalkUntil(player, () => player.Actions.Interactions.Contains(entrance));
             Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
             Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
 
             // The jump comes while the transition covers the screen, about half a second later.
-            game.Until(() => Vector3.Distance(far + Vector3.forward, player.transform.position) < 0.01f, 60, "the player never reached the exit");
+            var exit = behind + player.transform.forward;
+            game.Until(() => Vector3.Distance(exit, player.transform.position) < 0.05f, 60, $"the player never reached the exit {exit}");
             game.Clean();
         }
 
@@ -109,7 +112,7 @@ namespace Tests
 
             // The construction was selected: the player stays, where the teleport would have moved it.
             Assert.Contains(construction, player.Actions.Interactions);
-            Assert.True(Vector3.Distance(ahead, player.transform.position) < 1f, $"player at {player.transform.position}, teleport at {ahead}");
+            Assert.True(player.PositionReached(ahead, 1f, out _), $"player at {player.transform.position}, teleport at {ahead}");
             game.Clean();
         }
 
@@ -189,6 +192,42 @@ namespace Tests
             game.Clean();
         }
 
+        [Fact]
+        public void ARefineryOpenedWithButtonRightTakesTheInputAndGivesItsOutputOverTime()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            var planks = Amount(ResourceType.Plank);
+            // It asks two more wood than the player holds.
+            var refinery = Refinery(Ahead(player, 2.5f), wood + 2, 1f);
+            var screen = player.PlayerCanvas.Screens;
+
+            WalkUntil(player, () => player.Actions.Interactions.Contains(refinery));
+            game.Until(() => refinery.GetAllBillboardEntities().OfType<RefineryUI>().Any(), 30, "its billboard never loaded");
+
+            // Too little: the screen opens, accepting takes nothing.
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => screen.RefineryResourceScreen && screen.RefineryResourceScreen.Opened, 60, "its screen never opened");
+            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick(120);
+            Assert.Equal(wood, Amount(ResourceType.Wood));
+            Assert.True(screen.RefineryResourceScreen.Opened);
+            Raise(player, "UIButtonDown", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => !screen.IsAnyScreenOpened(), 60, "its screen never closed");
+
+            // Enough: the wood is taken, and a plank comes once the refining time has passed.
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 2);
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => screen.RefineryResourceScreen.Opened, 60, "its screen never opened again");
+            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick();
+            Assert.Equal(0, Amount(ResourceType.Wood));
+            Assert.Equal(planks, Amount(ResourceType.Plank));
+            game.Until(() => Amount(ResourceType.Plank) > planks, 300, "no plank came");
+            Assert.Equal(planks + 1, Amount(ResourceType.Plank));
+            game.Clean();
+        }
+
         #region Level content
 
         static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
@@ -232,9 +271,7 @@ namespace Tests
         /// </summary>
         T Tree<T>(Vector3 position, int toolLevel, float health, float woodPerDamage) where T : Resource
         {
-            ResourceData wood = null;
-            AssetData.LoadResourceData(ResourceType.Wood, data => wood = data);
-            game.Until(() => wood, 10, "no wood resource data");
+            var wood = Shipped(ResourceType.Wood);
             var data = Boot.Asset<ResourceData>("Tree");
             foreach (var field in new[] { "type", "key", "spriteAsset", "spriteReference", "pickupReference", "assignedSound" })
                 Boot.Set(data, field, Boot.Get(wood, field));
@@ -269,6 +306,54 @@ namespace Tests
 
         Resource Tree(Vector3 position, int toolLevel, float health, float woodPerDamage) => Tree<Resource>(position, toolLevel, health, woodPerDamage);
 
+        /// <summary>The game's resource data of a type, as loaded from its address.</summary>
+        ResourceData Shipped(ResourceType type)
+        {
+            ResourceData resource = null;
+            AssetData.LoadResourceData(type, data => resource = data);
+            game.Until(() => resource, 10, $"no {type} resource data");
+            return resource;
+        }
+
+        /// <summary>
+        /// A wood refinery: its data (one tier asking the given wood for one plank, refined in the given seconds on its own
+        /// timer; the plank's product at its address), its interactable, inactive and active reach, billboard point, and
+        /// its animator (whose controller would be in its Refine state: the stand-in plays it).
+        /// </summary>
+        Refinery Refinery(Vector3 position, int woodAsked, float seconds)
+        {
+            var product = Boot.Asset<ProductData>("PlankProduct");
+            Boot.Set(product, "resourceData", Shipped(ResourceType.Plank));
+            Addressables.Register($"{AssetData.GetType(product.name)}/{product.name}.asset", product);
+            var data = Boot.Asset<RefineryData>("WoodRefinery");
+            Boot.Set(data, "key", data.name);
+            Boot.Set(data, "refineryType", RefineryType.Wood);
+            Boot.Set(data, "refiningDuration", seconds);
+            Boot.Set(data, "refiningQueue", true);
+            Boot.Set(data, "upgradeData", Boot.Asset<RefineryUpgradeData>());
+            var stage = new ResourceCollection { resources = new[] { new ResourceInfo(ResourceType.Wood, woodAsked) }, OnComplete = new UnityEvent(), OnCompleted = new UnityEvent() };
+            Boot.Set(data, "refineryTiers", new RefineryData.TierTable(new[] { new ResourceCollections { resourceCollections = new[] { stage } } },
+                new[] { new RefineryData.ProductTier(new[] { new ProductInfo { productKey = product.name, amount = 1 } }, new ProductInfo[0]) }));
+
+            var refinery = Boot.Component<Refinery>(Content("Refinery", position));
+            Boot.Set(refinery, "elementIndex", ++elementIndex);
+            Boot.Set(refinery, "refineryData", data);
+            Boot.Set(refinery, "independentSequence", true);
+            Boot.Wire(Boot.Link(refinery, "animator"), "interactable");
+            refinery.Animator.Play("Refine", 0, 0f);
+            foreach (var (collider, radius) in new[] { ("interactionInactiveCollider", 1f), ("interactionActiveCollider", 1.5f) })
+            {
+                var sphere = Boot.Component<SphereCollider>(new GameObject(collider));
+                sphere.transform.SetParent(refinery.transform, false);
+                sphere.radius = radius;
+                Boot.Set(refinery, collider, sphere);
+            }
+            var billboard = new GameObject("Billboard").transform;
+            billboard.SetParent(refinery.transform, false);
+            Boot.Set(refinery, "billboard", new Optional<Transform>(billboard));
+            return Place(refinery);
+        }
+
         /// <summary>Wakes level content and initializes it as the level does its elements at load, then sets it up.</summary>
         static T Place<T>(T element) where T : LevelElement
         {
@@ -283,7 +368,7 @@ namespace Tests
         static Vector3 Ahead(Player player, float distance)
         {
             var up = player.transform.up;
-            return player.transform.position + Vector3.ProjectOnPlane(player.Input.camera.transform.forward, up).normalized * distance;
+            return player.transform.position + Vector3.ProjectOnPlane(player.CameraController.Rotation * Vector3.forward, up).normalized * distance;
         }
 
         /// <summary>Holds forward until the condition holds.</summary>
@@ -307,14 +392,14 @@ namespace Tests
             return gameObject;
         }
 
-        /// <summary>A teleport: its reach, its exit point a unit ahead (world forward), and the teleport it leads to.</summary>
+        /// <summary>A teleport: its reach, its exit point a unit in front of it, and the teleport it leads to.</summary>
         static InteractableTeleport Teleport(Vector3 position, InteractableTeleport destination)
         {
             var gameObject = Content("Teleport", position);
             gameObject.AddComponent<SphereCollider>().radius = 0.5f;
             var exitPoint = new GameObject("ExitPoint").transform;
             exitPoint.SetParent(gameObject.transform, false);
-            exitPoint.position = position + Vector3.forward;
+            exitPoint.localPosition = Vector3.forward;
             var teleport = gameObject.AddComponent<InteractableTeleport>();
             Boot.Set(teleport, "destinationTeleport", destination);
             Boot.Set(teleport, "exitPoint", exitPoint);
