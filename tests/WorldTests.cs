@@ -82,16 +82,18 @@ namespace Tests
             var player = Playing();
             var ahead = Ahead(player, 2.5f);
             // Its other end is behind the player; the exit a unit in front of that end.
-            var behind = Ahead(player, -4f);
-            var entrance = Teleport(ahead, Teleport(behind, null));
+            var other = Teleport(Ahead(player, -4f), null);
+            var entrance = Teleport(ahead, other);
+            var exit = other.transform.Find("ExitPoint").position;
 
-            WalkUntil(player, () => player.Actions.Interactions.Contains(entrance));
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Until(() => player.Actions.Interactions.Contains(entrance), 600, "never walked into reach");
             Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
             Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
+            Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
 
             // The jump comes while the transition covers the screen, about half a second later.
-            var exit = behind + player.transform.forward;
-            game.Until(() => Vector3.Distance(exit, player.transform.position) < 0.05f, 60, $"the player never reached the exit {exit}");
+            game.Until(() => Vector3.Distance(exit, player.transform.position) < 0.05f, 60, $"the player never reached the exit {exit}: at {player.transform.position}");
             game.Clean();
         }
 
@@ -228,6 +230,34 @@ namespace Tests
             game.Clean();
         }
 
+        [Fact]
+        public void GatheringAndBuildingProgressOutlastsAReload()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            int treeIndex = ++elementIndex, constructionIndex = ++elementIndex;
+            var tree = Tree(Ahead(player, 2f), 0, 4f, 1f, 600f, treeIndex);
+            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
+            Swing(player);
+            game.Until(() => tree.HealthCurrent == 0f, 300, "the tree was never gathered");
+            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
+            var construction = Construction(player.transform.position, true, new ResourceInfo(ResourceType.Wood, wood + 10), constructionIndex);
+            game.Until(() => Amount(ResourceType.Wood) == 0 && construction.CurrentResources[ResourceType.Wood].confirmedAmount == wood + 4, 300, "the wood never went in");
+
+            // Walking away leaves the construction with what went in; back to the main menu and into play, the level
+            // loads its content again from the save.
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, -1));
+            game.Until(() => !player.Actions.Interactions.Contains(construction), 300, "never walked away");
+            Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
+            player = Playing();
+            tree = Tree(Ahead(player, 20f), 0, 4f, 1f, 600f, treeIndex);
+            construction = Construction(Ahead(player, 30f), true, new ResourceInfo(ResourceType.Wood, wood + 10), constructionIndex);
+            Assert.Equal(0f, tree.HealthCurrent);
+            Assert.Equal(wood + 4, construction.CurrentResources[ResourceType.Wood].confirmedAmount);
+            Assert.Equal(0, construction.CurrentStage);
+            game.Clean();
+        }
+
         #region Level content
 
         static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
@@ -240,13 +270,13 @@ namespace Tests
         /// A construction of one stage asking the given resources: its interactable (reach, pivot and indicator), the
         /// animator and event handler its build animation calls; initialized and set up as the level does at load.
         /// </summary>
-        static Construction Construction(Vector3 position, bool unlocked, params ResourceInfo[] stage)
+        static Construction Construction(Vector3 position, bool unlocked, ResourceInfo stage, int index = 0)
         {
             var gameObject = Content("Construction", position);
             var construction = Boot.Component<Construction>(gameObject);
-            Boot.Set(construction, "elementIndex", ++elementIndex);
+            Boot.Set(construction, "elementIndex", index > 0 ? index : ++elementIndex);
             Boot.Set(construction, "unlockedInitially", unlocked);
-            Boot.Set(construction, "stageRequirements", new[] { new ResourceCollection { resources = stage, OnComplete = new UnityEvent(), OnCompleted = new UnityEvent() } });
+            Boot.Set(construction, "stageRequirements", new[] { new ResourceCollection { resources = new[] { stage }, OnComplete = new UnityEvent(), OnCompleted = new UnityEvent() } });
             Boot.Link(Boot.Link(construction, "animator", "animatorEventHandler").AnimatorEventHandler, "animator");
             var interactable = (Interactable)Boot.Get(Boot.Wire(construction, "interactable"), "interactable");
             Boot.Wire(interactable, "pivot", "indicator");
@@ -267,9 +297,9 @@ namespace Tests
 
         /// <summary>
         /// A tree: its content with a tall collider on the attackable layer, and its own resource data (wood, gathered
-        /// with an axe of the given level, with the given health and wood per damage, regrowing at once).
+        /// with an axe of the given level, with the given health and wood per damage, regrowing in the given seconds).
         /// </summary>
-        T Tree<T>(Vector3 position, int toolLevel, float health, float woodPerDamage) where T : Resource
+        Resource Tree(Vector3 position, int toolLevel, float health, float woodPerDamage, float regrowSeconds = 0.01f, int index = 0)
         {
             var wood = Shipped(ResourceType.Wood);
             var data = Boot.Asset<ResourceData>("Tree");
@@ -279,7 +309,7 @@ namespace Tests
             Boot.Set(data, "requiredToolLevel", toolLevel);
             Boot.Set(data, "health", new RangeF(health, health));
             Boot.Set(data, "resourcesPerDamage", new RangeF(woodPerDamage, woodPerDamage));
-            Boot.Set(data, "regenerationRate", new RangeF(0.01f, 0.01f));
+            Boot.Set(data, "regenerationRate", new RangeF(regrowSeconds, regrowSeconds));
 
             // The axe it asks for, which the tree names in the hint it shows a player with a weaker one.
             var axe = Boot.Asset<ToolData>($"ToolDataAxe{toolLevel}");
@@ -290,8 +320,8 @@ namespace Tests
             if (toolLevel > 0) Addressables.Register($"Axes/{axe.name}.asset", axe);
 
             var gameObject = Content("Tree", position);
-            var tree = Boot.Component<T>(gameObject);
-            Boot.Set(tree, "elementIndex", ++elementIndex);
+            var tree = Boot.Component<Resource>(gameObject);
+            Boot.Set(tree, "elementIndex", index > 0 ? index : ++elementIndex);
             Boot.Set(tree, "resourceData", data);
             Boot.Set(tree, "savable", true);
             var content = (Transform)Boot.Get(Boot.Wire(tree, "content"), "content");
@@ -303,8 +333,6 @@ namespace Tests
             gameObject.SetLayerRecursive(AssetManager.I.Assets.Layers.attackable);
             return tree;
         }
-
-        Resource Tree(Vector3 position, int toolLevel, float health, float woodPerDamage) => Tree<Resource>(position, toolLevel, health, woodPerDamage);
 
         /// <summary>The game's resource data of a type, as loaded from its address.</summary>
         ResourceData Shipped(ResourceType type)
