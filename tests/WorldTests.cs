@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Pawns.Player;
 using Start;
@@ -9,7 +8,6 @@ using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using VALLALIO.Data;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Tests
 {
