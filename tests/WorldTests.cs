@@ -156,7 +156,7 @@ namespace Tests
 
             WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
             Swing(player);
-            game.Until(() => Amount(ResourceType.Wood) > wood, 300, "no wood gathered");
+            game.Until(() => Amount(ResourceType.Wood) > wood, 300, $"no wood gathered: the tree at {player.Skin.transform.InverseTransformPoint(tree.transform.position)} from the player");
             game.Tick();
 
             // One hit of the player's damage (10) takes the whole tree: its health times the wood per damage.
@@ -294,7 +294,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// A tree: its content with a tall collider on the attackable layer, and its own resource data (wood, gathered
+        /// A tree: its content with a crown-high collider on the attackable layer, and its own resource data (wood, gathered
         /// with an axe of the given level, with the given health and wood per damage, regrowing in the given seconds).
         /// </summary>
         Resource Tree(Vector3 position, int toolLevel, float health, float woodPerDamage, float regrowSeconds = 0.01f, int index = 0)
@@ -323,9 +323,9 @@ namespace Tests
             Boot.Set(tree, "resourceData", data);
             Boot.Set(tree, "savable", true);
             var content = (Transform)Boot.Get(Boot.Wire(tree, "content"), "content");
-            var collider = Boot.Component<BoxCollider>(content.gameObject);
+            var collider = Boot.Component<SphereCollider>(content.gameObject);
             collider.center = new Vector3(0f, 2f, 0f);
-            collider.size = new Vector3(1f, 6f, 1f);
+            collider.radius = 0.6f;
             Boot.Set(tree, "collider", collider);
             Place(tree);
             gameObject.SetLayerRecursive(AssetManager.I.Assets.Layers.attackable);
