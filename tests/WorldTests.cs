@@ -422,16 +422,14 @@ namespace Tests
         static InteractableTeleport Teleport(Vector3 position, InteractableTeleport destination)
         {
             var gameObject = Content("Teleport", position);
-            gameObject.AddComponent<SphereCollider>().radius = 0.5f;
+            Boot.Component<SphereCollider>(gameObject).radius = 0.5f;
             var exitPoint = new GameObject("ExitPoint").transform;
             exitPoint.SetParent(gameObject.transform, false);
             exitPoint.localPosition = Vector3.forward;
-            var teleport = gameObject.AddComponent<InteractableTeleport>();
+            var teleport = Boot.Component<InteractableTeleport>(gameObject);
             Boot.Set(teleport, "destinationTeleport", destination);
             Boot.Set(teleport, "exitPoint", exitPoint);
             Boot.Set(teleport, "onInteraction", new Optional<UnityEventDelayed>(new UnityEventDelayed()));
-            Boot.Set(teleport, "billboard", new Optional<Transform>(null, false));
-            Boot.Set(teleport, "genericUIOverride", new Optional<UnityEngine.AddressableAssets.AssetReference>(null, false));
             gameObject.SetActive(true);
             return teleport;
         }
