@@ -256,6 +256,25 @@ namespace Tests
             game.Clean();
         }
 
+        [Fact]
+        public void AMovableObjectSelectedStaysWithThePlayerUntilSelectedAgain()
+        {
+            var player = Playing();
+            var crate = Crate(Ahead(player, 2.5f));
+
+            WalkUntil(player, () => player.PositionReached(crate.transform.position, 0.5f * 0.5f, out _));
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick(30);
+            Assert.Same(crate, player.Attachment);
+            Assert.True(crate.Moving);
+
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick();
+            Assert.Null(player.Attachment);
+            Assert.False(crate.Active);
+            game.Clean();
+        }
+
         #region Level content
 
         static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
@@ -378,6 +397,32 @@ namespace Tests
             billboard.SetParent(refinery.transform, false);
             Boot.Set(refinery, "billboard", new Optional<Transform>(billboard));
             return Place(refinery);
+        }
+
+        /// <summary>
+        /// A movable crate: its body (collider and rigidbody; no ground holds it up in the stand-in's physics, so it has no
+        /// gravity), graphics, billboard point, its inactive and active reach, and the lift it makes when picked up.
+        /// </summary>
+        static MovableObject Crate(Vector3 position)
+        {
+            var gameObject = Content("Crate", position);
+            var body = Boot.Link(Boot.Component<PhysicsObject>(gameObject), "rigidbody");
+            Boot.Set(body, "collider", Boot.Component<BoxCollider>(gameObject));
+            Boot.Set(body, "gravityMultiplier", 0f);
+            var crate = Boot.Component<MovableObject>(gameObject);
+            Boot.Set(crate, "elementIndex", ++elementIndex);
+            Boot.Set(crate, "physicsObject", body);
+            Boot.Set(crate, "pickupAnimationCurve", new AnimationCurve(new Keyframe(0f, 0f)));
+            Boot.Wire(crate, "graphics", "billboard");
+            foreach (var (collider, radius) in new[] { ("interactionInactiveCollider", 1f), ("interactionActiveCollider", 1.5f) })
+            {
+                var sphere = Boot.Component<SphereCollider>(new GameObject(collider));
+                sphere.transform.SetParent(crate.transform, false);
+                sphere.radius = radius;
+                Boot.Set(crate, collider, sphere);
+            }
+            Place(body);
+            return Place(crate);
         }
 
         /// <summary>Wakes level content and initializes it as the level does its elements at load, then sets it up.</summary>
