@@ -1,0 +1,484 @@
+using System.Linq;
+using Pawns.Player;
+using Start;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
+using UnityEngine.InputSystem;
+using VALLALIO.Data;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The world as the player goes through it: moving and looking, teleports, gathering, construction and refineries,
+    /// with the level content placed in the level scene as a level scene holds it.
+    /// </summary>
+    [Collection(Game.Collection)]
+    public class WorldTests
+    {
+        readonly Game game;
+
+        public WorldTests(Game game) => this.game = game;
+
+        static InputAction Action(Player player, string name) => player.Input.actions.FindAction(name);
+
+        static void Raise(Player player, string name, InputActionPhase phase, InputControl device, object value = null)
+            => Assert.True(Action(player, name).Raise(phase, device, value), $"{name} is not enabled");
+
+        /// <summary>
+        /// From the main menu into play the way the player goes: start game, the save slot in use, ready on the co-op
+        /// screen; returns once the player's controls are on.
+        /// </summary>
+        Player Playing()
+        {
+            game.ToMainMenu();
+            game.Logged.Clear();
+            GameUI.I.MainMenuScreen.StartGameButton();
+            var slots = GameUI.I.SaveSlotScreen;
+            game.Until(() => slots.Opened && !slots.Toggling, what: "no save slot screen");
+            slots.UseSaveSlot(slots.SelectedSaveSlotElement);
+            var player = game.Player;
+            game.Until(() => GameUI.I.CurrentScreen.Type == GameScreenType.Coop, what: "no co-op screen");
+            // Join, then ready (a player already joined is ready at the first press).
+            game.Tick();
+            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick();
+            Action(player, "UIButtonRight").Raise(InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => GameManager.I.GameStarted && player.Controls.Enabled && GameUI.I.CurrentScreen.Type == GameScreenType.Gameplay,
+                what: "play never started");
+            return player;
+        }
+
+        [Fact]
+        public void ForwardInputMovesThePlayerAndLookTurnsTheCamera()
+        {
+            var player = Playing();
+            var start = player.transform.position;
+            var view = Ahead(player, 1f) - start;
+            var yaw = player.CameraController.FreeLookValueX;
+
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Tick(30);
+            Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
+
+            var moved = Vector3.ProjectOnPlane(player.transform.position - start, player.transform.up);
+            Assert.True(moved.magnitude > 0.5f, $"moved {moved}");
+            Assert.True(Vector3.Dot(moved.normalized, view) > 0.9f, $"moved {moved} on the ground, the view {view}");
+
+            Raise(player, "LookToggle", InputActionPhase.Performed, Mouse.current);
+            Raise(player, "Look", InputActionPhase.Performed, Mouse.current, new Vector2(1, 0));
+            game.Tick(10);
+            Assert.True(player.CameraController.FreeLookValueX > yaw, $"yaw {yaw} -> {player.CameraController.FreeLookValueX}");
+            game.Clean();
+        }
+
+        [Fact]
+        public void WalkingUpToATeleportAndSelectingItMovesThePlayerToItsExit()
+        {
+            var player = Playing();
+            var ahead = Ahead(player, 2.5f);
+            // Its other end is behind the player; the exit a unit in front of that end.
+            var other = Teleport(Ahead(player, -4f), null);
+            var entrance = Teleport(ahead, other);
+            var exit = other.transform.Find("ExitPoint").position;
+
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Until(() => player.Actions.Interactions.Contains(entrance), 600, "never walked into reach");
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
+            Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
+
+            // The jump comes while the transition covers the screen, about half a second later.
+            game.Until(() => Vector3.Distance(exit, player.transform.position) < 0.05f, 60, $"the player never reached the exit {exit}: at {player.transform.position}");
+            game.Clean();
+        }
+
+        [Fact]
+        public void TwoInteractablesInReachSortAndTheFirstIsSelected()
+        {
+            var player = Playing();
+            var ahead = Ahead(player, 2.5f);
+            var far = ahead + player.transform.right * 12f;
+            // The teleport is found first; the construction sorts before it.
+            var teleport = Teleport(ahead, Teleport(far, null));
+            var construction = Construction(ahead, true, new ResourceInfo(ResourceType.Wood, 1));
+
+            WalkUntil(player, () => player.PositionReached(ahead, 0.5f * 0.5f, out _));
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
+            game.Tick(60);
+
+            // The construction was selected: the player stays, where the teleport would have moved it.
+            Assert.Contains(construction, player.Actions.Interactions);
+            Assert.True(player.PositionReached(ahead, 1f, out _), $"player at {player.transform.position}, teleport at {ahead}");
+            game.Clean();
+        }
+
+        [Fact]
+        public void ResourcesPutIntoAConstructionBuildItAndItUnlocksTheNext()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            var need = wood + 3;
+            var construction = Construction(Ahead(player, 2.5f), true, new ResourceInfo(ResourceType.Wood, need));
+            var next = Construction(Ahead(player, 6f), false, new ResourceInfo(ResourceType.Wood, 1));
+            ((UnityEventDelayed)Boot.Get(construction, "onComplete")).action.AddPersistentListener(next.Unlock);
+            Assert.False(next.gameObject.activeSelf);
+
+            // Too few: what the player holds goes in, and the construction waits for the rest.
+            WalkUntil(player, () => player.Actions.Interactions.Contains(construction));
+            game.Until(() => Amount(ResourceType.Wood) == 0 && construction.CurrentResources[ResourceType.Wood].confirmedAmount == wood, 300, "the wood never went in");
+            game.Tick(30);
+            Assert.Equal(0, construction.CurrentStage);
+            Assert.False(next.Unlocked);
+
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 5);
+            game.Until(() => construction.CurrentStage == 1, 300, "the stage never completed");
+            Assert.Equal(5 - 3, Amount(ResourceType.Wood));
+
+            // The build animation's last event, as its clip calls it.
+            construction.AnimatorEventHandler.CallCustomEvent("ConstructionCompleted");
+            game.Tick(5);
+            Assert.True(construction.Completed);
+            Assert.True(next.Unlocked && next.gameObject.activeSelf);
+            game.Clean();
+        }
+
+        [Fact]
+        public void AnAxeSwungAtATreeInReachGathersItsWoodAndTheTreeRegrows()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            const float health = 4f, woodPerDamage = 1.5f;
+            var tree = Tree(Ahead(player, 2f), 0, health, woodPerDamage);
+
+            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
+            Swing(player);
+            game.Until(() => Amount(ResourceType.Wood) > wood, 300, $"no wood gathered: the tree at {player.Skin.transform.InverseTransformPoint(tree.transform.position)} from the player");
+            game.Tick();
+
+            // One hit of the player's damage (10) takes the whole tree: its health times the wood per damage.
+            var gathered = wood + (int)(health * woodPerDamage);
+            Assert.Equal(gathered, Amount(ResourceType.Wood));
+            Assert.Equal(0f, tree.HealthCurrent);
+            var slot = GameUI.I.ResourcePanel.GetComponentsInChildren<ResourcePanelElement>().Single(e => e.ResourceType == ResourceType.Wood);
+            Assert.Equal(gathered.ToString(), slot.GetComponentInChildren<TextMeshProUGUI>().text);
+
+            // It regrows and is gathered again.
+            game.Until(() => Amount(ResourceType.Wood) > gathered, 600, "the tree never regrew");
+            Assert.Equal(gathered + (int)(health * woodPerDamage), Amount(ResourceType.Wood));
+            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
+            game.Clean();
+        }
+
+        [Fact]
+        public void AnAxeOfTooLowALevelGathersNothing()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            var tree = Tree(Ahead(player, 2f), 1, 4f, 1f);
+
+            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
+            Swing(player);
+            game.Tick(120);
+            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
+
+            // The swings reached it: it shows the hint that a better axe is needed, and keeps its wood.
+            Assert.NotNull(tree.GetComponentInChildren<InfoPopup>(true));
+            Assert.Equal(wood, Amount(ResourceType.Wood));
+            Assert.Equal(4f, tree.HealthCurrent);
+            game.Clean();
+        }
+
+        [Fact]
+        public void ARefineryOpenedWithButtonRightTakesTheInputAndGivesItsOutputOverTime()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            var planks = Amount(ResourceType.Plank);
+            // It asks two more wood than the player holds.
+            var refinery = Refinery(Ahead(player, 2.5f), wood + 2, 1f);
+            var screen = player.PlayerCanvas.Screens;
+
+            WalkUntil(player, () => player.Actions.Interactions.Contains(refinery));
+            game.Until(() => refinery.GetAllBillboardEntities().OfType<RefineryUI>().Any(), 30, "its billboard never loaded");
+
+            // Too little: the screen opens, accepting takes nothing.
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => screen.RefineryResourceScreen && screen.RefineryResourceScreen.Opened, 60, "its screen never opened");
+            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick(120);
+            Assert.Equal(wood, Amount(ResourceType.Wood));
+            Assert.True(screen.RefineryResourceScreen.Opened);
+            Raise(player, "UIButtonDown", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => !screen.IsAnyScreenOpened(), 60, "its screen never closed");
+
+            // Enough: the wood is taken, and a plank comes once the refining time has passed.
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 2);
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => screen.RefineryResourceScreen.Opened, 60, "its screen never opened again");
+            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick();
+            Assert.Equal(0, Amount(ResourceType.Wood));
+            Assert.Equal(planks, Amount(ResourceType.Plank));
+            game.Until(() => Amount(ResourceType.Plank) > planks, 300, "no plank came");
+            Assert.Equal(planks + 1, Amount(ResourceType.Plank));
+            game.Clean();
+        }
+
+        [Fact]
+        public void GatheringAndBuildingProgressOutlastsAReload()
+        {
+            var player = Playing();
+            var wood = Amount(ResourceType.Wood);
+            int treeIndex = ++elementIndex, constructionIndex = ++elementIndex;
+            var tree = Tree(Ahead(player, 2f), 0, 4f, 1f, 600f, treeIndex);
+            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
+            Swing(player);
+            game.Until(() => tree.HealthCurrent == 0f, 300, "the tree was never gathered");
+            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
+            var construction = Construction(player.transform.position, true, new ResourceInfo(ResourceType.Wood, wood + 10), constructionIndex);
+            game.Until(() => Amount(ResourceType.Wood) == 0 && construction.CurrentResources[ResourceType.Wood].confirmedAmount == wood + 4, 300, "the wood never went in");
+
+            // Walking away leaves the construction with what went in; back to the main menu and into play, the level
+            // loads its content again from the save.
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, -1));
+            game.Until(() => !player.Actions.Interactions.Contains(construction), 300, "never walked away");
+            Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
+            player = Playing();
+            tree = Tree(Ahead(player, 20f), 0, 4f, 1f, 600f, treeIndex);
+            construction = Construction(Ahead(player, 30f), true, new ResourceInfo(ResourceType.Wood, wood + 10), constructionIndex);
+            Assert.Equal(0f, tree.HealthCurrent);
+            Assert.Equal(wood + 4, construction.CurrentResources[ResourceType.Wood].confirmedAmount);
+            Assert.Equal(0, construction.CurrentStage);
+            game.Clean();
+        }
+
+        [Fact]
+        public void AMovableObjectSelectedStaysWithThePlayerUntilSelectedAgain()
+        {
+            var player = Playing();
+            var crate = Crate(Ahead(player, 2.5f));
+
+            WalkUntil(player, () => player.PositionReached(crate.transform.position, 0.5f * 0.5f, out _));
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick(30);
+            Assert.Same(crate, player.Attachment);
+            Assert.True(crate.Moving);
+
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick();
+            Assert.Null(player.Attachment);
+            Assert.False(crate.Active);
+            game.Clean();
+        }
+
+        #region Level content
+
+        static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
+
+        static int elementIndex = 1000;
+
+        static AnimationCurve Curve() => new AnimationCurve(new Keyframe(0f, 1f));
+
+        /// <summary>
+        /// A construction of one stage asking the given resources: its interactable (reach, pivot and indicator), the
+        /// animator and event handler its build animation calls; initialized and set up as the level does at load.
+        /// </summary>
+        static Construction Construction(Vector3 position, bool unlocked, ResourceInfo stage, int index = 0)
+        {
+            var gameObject = Content("Construction", position);
+            var construction = Boot.Component<Construction>(gameObject);
+            Boot.Set(construction, "elementIndex", index > 0 ? index : ++elementIndex);
+            Boot.Set(construction, "unlockedInitially", unlocked);
+            Boot.Set(construction, "stageRequirements", new[] { new ResourceCollection { resources = new[] { stage }, OnComplete = new UnityEvent(), OnCompleted = new UnityEvent() } });
+            Boot.Link(Boot.Link(construction, "animator", "animatorEventHandler").AnimatorEventHandler, "animator");
+            var interactable = (Interactable)Boot.Get(Boot.Wire(construction, "interactable"), "interactable");
+            Boot.Wire(interactable, "pivot", "indicator");
+            Boot.Set(interactable, "collider", Boot.Component<SphereCollider>(interactable.gameObject));
+            foreach (var curve in new[] { "showCurve", "hideCurve", "activationCurve", "deactivationCurve" }) Boot.Set(interactable, curve, Curve());
+            return Place(construction);
+        }
+
+        /// <summary>
+        /// Swings the equipped tool: ButtonLeft held. The skin's animator (whose controller would enter the swing's
+        /// state on its action layer) plays a swing state there, as the stand-in animator has no controller.
+        /// </summary>
+        static void Swing(Player player)
+        {
+            player.Skin.Animator.Play("Swing", 1, 0f);
+            Raise(player, "ButtonLeft", InputActionPhase.Performed, Keyboard.current);
+        }
+
+        /// <summary>
+        /// A tree: its content with a crown-high collider on the attackable layer, and its own resource data (wood, gathered
+        /// with an axe of the given level, with the given health and wood per damage, regrowing in the given seconds).
+        /// </summary>
+        Resource Tree(Vector3 position, int toolLevel, float health, float woodPerDamage, float regrowSeconds = 0.01f, int index = 0)
+        {
+            var wood = Shipped(ResourceType.Wood);
+            var data = Boot.Asset<ResourceData>("Tree");
+            foreach (var field in new[] { "type", "key", "spriteAsset", "spriteReference", "pickupReference", "assignedSound" })
+                Boot.Set(data, field, Boot.Get(wood, field));
+            Boot.Set(data, "toolType", ToolType.Axe);
+            Boot.Set(data, "requiredToolLevel", toolLevel);
+            Boot.Set(data, "health", new RangeF(health, health));
+            Boot.Set(data, "resourcesPerDamage", new RangeF(woodPerDamage, woodPerDamage));
+            Boot.Set(data, "regenerationRate", new RangeF(regrowSeconds, regrowSeconds));
+
+            // The axe it asks for, which the tree names in the hint it shows a player with a weaker one.
+            var axe = Boot.Asset<ToolData>($"ToolDataAxe{toolLevel}");
+            Boot.Set(axe, "type", ToolType.Axe);
+            Boot.Set(axe, "level", toolLevel);
+            Boot.Set(axe, "spriteAssetReference", new AssetReferenceT<TMP_SpriteAsset>($"SpriteAssets/Tools/{axe.name}.asset"));
+            Addressables.Register($"SpriteAssets/Tools/{axe.name}.asset", Boot.Asset<TMP_SpriteAsset>(axe.name));
+            if (toolLevel > 0) Addressables.Register($"Axes/{axe.name}.asset", axe);
+
+            var gameObject = Content("Tree", position);
+            var tree = Boot.Component<Resource>(gameObject);
+            Boot.Set(tree, "elementIndex", index > 0 ? index : ++elementIndex);
+            Boot.Set(tree, "resourceData", data);
+            Boot.Set(tree, "savable", true);
+            var content = (Transform)Boot.Get(Boot.Wire(tree, "content"), "content");
+            var collider = Boot.Component<SphereCollider>(content.gameObject);
+            collider.center = new Vector3(0f, 2f, 0f);
+            collider.radius = 0.6f;
+            Boot.Set(tree, "collider", collider);
+            Place(tree);
+            gameObject.SetLayerRecursive(AssetManager.I.Assets.Layers.attackable);
+            return tree;
+        }
+
+        /// <summary>The game's resource data of a type, as loaded from its address.</summary>
+        ResourceData Shipped(ResourceType type)
+        {
+            ResourceData resource = null;
+            AssetData.LoadResourceData(type, data => resource = data);
+            game.Until(() => resource, 10, $"no {type} resource data");
+            return resource;
+        }
+
+        /// <summary>
+        /// A wood refinery: its data (one tier asking the given wood for one plank, refined in the given seconds on its own
+        /// timer; the plank's product at its address), its interactable, inactive and active reach, billboard point, and
+        /// its animator (whose controller would be in its Refine state: the stand-in plays it).
+        /// </summary>
+        Refinery Refinery(Vector3 position, int woodAsked, float seconds)
+        {
+            var product = Boot.Asset<ProductData>("PlankProduct");
+            Boot.Set(product, "resourceData", Shipped(ResourceType.Plank));
+            Addressables.Register($"{AssetData.GetType(product.name)}/{product.name}.asset", product);
+            var data = Boot.Asset<RefineryData>("WoodRefinery");
+            Boot.Set(data, "key", data.name);
+            Boot.Set(data, "refineryType", RefineryType.Wood);
+            Boot.Set(data, "refiningDuration", seconds);
+            Boot.Set(data, "refiningQueue", true);
+            Boot.Set(data, "upgradeData", Boot.Asset<RefineryUpgradeData>());
+            var stage = new ResourceCollection { resources = new[] { new ResourceInfo(ResourceType.Wood, woodAsked) }, OnComplete = new UnityEvent(), OnCompleted = new UnityEvent() };
+            Boot.Set(data, "refineryTiers", new RefineryData.TierTable(new[] { new ResourceCollections { resourceCollections = new[] { stage } } },
+                new[] { new RefineryData.ProductTier(new[] { new ProductInfo { productKey = product.name, amount = 1 } }, new ProductInfo[0]) }));
+
+            var refinery = Boot.Component<Refinery>(Content("Refinery", position));
+            Boot.Set(refinery, "elementIndex", ++elementIndex);
+            Boot.Set(refinery, "refineryData", data);
+            Boot.Set(refinery, "independentSequence", true);
+            Boot.Wire(Boot.Link(refinery, "animator"), "interactable");
+            refinery.Animator.Play("Refine", 0, 0f);
+            foreach (var (collider, radius) in new[] { ("interactionInactiveCollider", 1f), ("interactionActiveCollider", 1.5f) })
+            {
+                var sphere = Boot.Component<SphereCollider>(new GameObject(collider));
+                sphere.transform.SetParent(refinery.transform, false);
+                sphere.radius = radius;
+                Boot.Set(refinery, collider, sphere);
+            }
+            var billboard = new GameObject("Billboard").transform;
+            billboard.SetParent(refinery.transform, false);
+            Boot.Set(refinery, "billboard", new Optional<Transform>(billboard));
+            return Place(refinery);
+        }
+
+        /// <summary>
+        /// A movable crate: its body (collider and rigidbody; no ground holds it up in the stand-in's physics, so it has no
+        /// gravity), graphics, billboard point, its inactive and active reach, and the lift it makes when picked up.
+        /// </summary>
+        static MovableObject Crate(Vector3 position)
+        {
+            var gameObject = Content("Crate", position);
+            var body = Boot.Link(Boot.Component<PhysicsObject>(gameObject), "rigidbody");
+            Boot.Set(body, "collider", Boot.Component<BoxCollider>(gameObject));
+            Boot.Set(body, "gravityMultiplier", 0f);
+            var crate = Boot.Component<MovableObject>(gameObject);
+            Boot.Set(crate, "elementIndex", ++elementIndex);
+            Boot.Set(crate, "physicsObject", body);
+            Boot.Set(crate, "pickupAnimationCurve", new AnimationCurve(new Keyframe(0f, 0f)));
+            Boot.Wire(crate, "graphics", "billboard");
+            foreach (var (collider, radius) in new[] { ("interactionInactiveCollider", 1f), ("interactionActiveCollider", 1.5f) })
+            {
+                var sphere = Boot.Component<SphereCollider>(new GameObject(collider));
+                sphere.transform.SetParent(crate.transform, false);
+                sphere.radius = radius;
+                Boot.Set(crate, collider, sphere);
+            }
+            Place(body);
+            return Place(crate);
+        }
+
+        /// <summary>Wakes level content and initializes it as the level does its elements at load, then sets it up.</summary>
+        static T Place<T>(T element) where T : LevelElement
+        {
+            element.gameObject.SetLayerRecursive(AssetManager.I.Assets.Layers.interactable);
+            element.gameObject.SetActive(true);
+            element.Initialize(LevelManager.I.CurrentLevel);
+            (element as ISetup)?.Setup();
+            return element;
+        }
+
+        /// <summary>A point on the ground the given distance ahead of the player, in the camera's view.</summary>
+        static Vector3 Ahead(Player player, float distance)
+        {
+            var up = player.transform.up;
+            return player.transform.position + Vector3.ProjectOnPlane(player.CameraController.Rotation * Vector3.forward, up).normalized * distance;
+        }
+
+        /// <summary>Holds forward until the condition holds.</summary>
+        void WalkUntil(Player player, System.Func<bool> reached)
+        {
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Until(reached, 600, "never walked into reach");
+            Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
+            game.Tick(2);
+        }
+
+        /// <summary>An inactive object of the level scene at a place on the ground, on the interactable layer, for content to be built on.</summary>
+        static GameObject Content(string name, Vector3 position)
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            gameObject.transform.SetParent(LevelManager.I.CurrentLevel.transform, true);
+            // Standing on the ground as the player does.
+            gameObject.transform.SetPositionAndRotation(position, LevelManager.I.CurrentLevel.MainPlayer.transform.rotation);
+            gameObject.SetLayer(AssetManager.I.Assets.Layers.interactable);
+            return gameObject;
+        }
+
+        /// <summary>A teleport: its reach, its exit point a unit in front of it, and the teleport it leads to.</summary>
+        static InteractableTeleport Teleport(Vector3 position, InteractableTeleport destination)
+        {
+            var gameObject = Content("Teleport", position);
+            Boot.Component<SphereCollider>(gameObject).radius = 0.5f;
+            var exitPoint = new GameObject("ExitPoint").transform;
+            exitPoint.SetParent(gameObject.transform, false);
+            exitPoint.localPosition = Vector3.forward;
+            var teleport = Boot.Component<InteractableTeleport>(gameObject);
+            Boot.Set(teleport, "destinationTeleport", destination);
+            Boot.Set(teleport, "exitPoint", exitPoint);
+            Boot.Set(teleport, "onInteraction", new Optional<UnityEventDelayed>(new UnityEventDelayed()));
+            gameObject.SetActive(true);
+            return teleport;
+        }
+
+        #endregion
+    }
+}
