@@ -31,15 +31,6 @@ namespace Tests
             game.Tick();
         }
 
-        /// <summary>Into play, the players on their gameplay map as the co-op screen leaves them once ready.</summary>
-        Player Play()
-        {
-            var player = game.Play();
-            foreach (var each in LevelManager.I.CurrentLevel.Players)
-                if (each.User.TryGetTarget(out InputManagement.InputUser user)) user.SetActionMap("Player");
-            return player;
-        }
-
         /// <summary>Raises an action of the player's active map as its device does.</summary>
         static void Raise(Player player, string action, InputActionPhase phase = InputActionPhase.Performed)
             => Assert.True(player.Input.currentActionMap.FindAction(action).Raise(phase, Keyboard.current), action);
@@ -120,13 +111,13 @@ namespace Tests
                 gameObject.SetActive(true);
             });
             LevelManager.SetLevelOverride(key);
-            return Play();
+            return game.Play();
         }
 
         [Fact]
         public void FishingWinPaysFishOilAndALossNothing()
         {
-            var player = Play();
+            var player = game.Play();
             game.Logged.Clear();
             var fish = Boot.Asset<FishingRecord>("TestFish");
             Boot.Set(fish, "keyDelay", new RangeF(0.5f));
@@ -169,7 +160,7 @@ namespace Tests
         [Fact]
         public void FishShopSellsForFishOilAndRefusesWithTooLittle()
         {
-            var player = Play();
+            var player = game.Play();
             game.Logged.Clear();
             var shop = Place<InteractableFishingShop>(player, "FishShop");
             Billboard(shop);
@@ -212,7 +203,7 @@ namespace Tests
         [Fact]
         public void MountIsMountedAndDismountedAndItsPlaceSaved()
         {
-            var player = Play();
+            var player = game.Play();
             game.Logged.Clear();
             var mount = Place<Mountable>(player, "Mount");
             var data = Boot.Asset<MountableData>();
@@ -259,7 +250,7 @@ namespace Tests
         [Fact]
         public void VehicleTripChargesItsCostAndMovesTheVehicleAndRefusesWithTooFewCoins()
         {
-            var player = Play();
+            var player = game.Play();
             game.Logged.Clear();
             var vehicle = Place<Vehicle>(player, "Vehicle");
             var travel = Boot.Asset<VehicleTravelData>();
@@ -303,7 +294,7 @@ namespace Tests
         [Fact]
         public void PortalScreenListsThePlanetsAndAPickChangesTheLevel()
         {
-            var player = Play();
+            var player = game.Play();
             game.Logged.Clear();
             var portal = Place<Portal>(player, "Portal");
             Boot.Set(portal, "targetLevelIndex", 2);
@@ -372,7 +363,7 @@ namespace Tests
         [Fact]
         public void KrakenFightStartsLegsAreCutTheKillIsSavedAndDeathResetsIt()
         {
-            var player = Play();
+            var player = game.Play();
             game.Logged.Clear();
             var kraken = KrakenArena(player);
             var legs = kraken.GetComponentsInChildren<World.Kraken.KrakenLeg>();

@@ -4,6 +4,7 @@ using System.IO;
 using Pawns.Player;
 using Start;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Tests
@@ -69,11 +70,23 @@ namespace Tests
             Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
         }
 
-        /// <summary>From the main menu into play, as the co-op screen does once all players are ready.</summary>
+        /// <summary>
+        /// From the main menu into play the way the player goes: Start game, the save slot in use, then ready on the co-op
+        /// screen; returns once the player's controls are on.
+        /// </summary>
         public Player Play()
         {
             ToMainMenu();
-            GameManager.I.StartGame(true);
+            // What the restart logged, tearing down an earlier test's scene, belongs to that test.
+            Logged.Clear();
+            GameUI.I.MainMenuScreen.StartGameButton();
+            var slots = GameUI.I.SaveSlotScreen;
+            Until(() => slots.Opened && !slots.Toggling, what: "no save-slot screen");
+            slots.UseSaveSlot(slots.SelectedSaveSlotElement);
+            Until(() => GameUI.I.CurrentScreen.Type == GameScreenType.Coop && GameUI.I.CurrentScreen.Opened && !GameUI.I.CurrentScreen.Toggling,
+                what: "no co-op screen");
+            // The keyboard user is joined from the start: its select readies it.
+            Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, Keyboard.current);
             Until(() => GameManager.I.GameStarted, what: "play never started");
             return Player;
         }

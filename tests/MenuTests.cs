@@ -42,15 +42,6 @@ namespace Tests
             game.Until(() => On(GameScreenType.Coop), what: "no co-op screen");
         }
 
-        /// <summary>From the main menu into play as the player goes: Start game, the slot in use, then ready on the co-op screen.</summary>
-        void PlayFromMenu()
-        {
-            OpenCoop();
-            // The keyboard user is joined from the start: its select readies it.
-            Press("UIButtonRight");
-            game.Until(() => GameManager.I.GameStarted, what: "play never started");
-        }
-
         /// <summary>In play: Menu pauses, and the pause screen's Exit goes back to the main menu.</summary>
         void PauseAndExit()
         {
@@ -95,7 +86,8 @@ namespace Tests
             Press("UIButtonDown", InputActionPhase.Started);
             game.Until(() => On(GameScreenType.MainMenu), what: "the slots' back didn't return");
 
-            PlayFromMenu();
+            game.Clean();
+            game.Play();
             Assert.Equal(1f, Time.timeScale);
             PauseAndExit();
 
@@ -116,7 +108,7 @@ namespace Tests
             var wood = SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood);
             var playtime = Mathf.Max(0f, SaveManager.I.Time.TotalPlaytime);
 
-            PlayFromMenu();
+            game.Play();
             SaveManager.I.Resources.AddResource(ResourceType.Wood, 7);
             game.Tick(120);
             PauseAndExit();
@@ -228,7 +220,8 @@ namespace Tests
                 Assert.True(InputManager.I.TryGetUser(1, out var second));
                 Assert.Equal(new InputDevice[] { pad }, second.Devices);
                 var first = InputManager.I.MainUser.Player;
-                game.Tick();
+                // A few frames, as a person takes: the joined player's skin preview loads.
+                game.Tick(5);
                 Rect left = first.Input.camera.rect, right = second.Player.Input.camera.rect;
                 Assert.Equal(0.5f, left.width * left.height, 3);
                 Assert.Equal(0.5f, right.width * right.height, 3);
@@ -270,7 +263,7 @@ namespace Tests
             game.ToMainMenu();
             var slot = SaveManager.I.Settings.SaveSlotIndex;
             var folder = Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{slot}");
-            PlayFromMenu();
+            game.Play();
             SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
             PauseAndExit();
             OpenSaveSlots();
@@ -313,6 +306,7 @@ namespace Tests
             {
                 Boot.JoinAction.Raise(InputActionPhase.Performed, pad);
                 Assert.True(InputManager.I.TryGetUser(1, out var second));
+                game.Tick(5);
                 Press("UIButtonRight");
                 second.Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, pad);
                 game.Until(() => GameManager.I.GameStarted, what: "play never started");
@@ -349,9 +343,7 @@ namespace Tests
         [Fact]
         public void SettingsFromPauseGoBackToPauseAndHoldingResetRestoresTheTabsDefaults()
         {
-            game.Logged.Clear();
-            game.ToMainMenu();
-            PlayFromMenu();
+            game.Play();
             Press("Menu");
             game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
             UI.PauseScreen.OpenSettings();

@@ -28,14 +28,6 @@ namespace Tests
 
         public PawnTests(Game game) => this.game = game;
 
-        /// <summary>Into play as the co-op screen goes there: its players' input back on the gameplay map.</summary>
-        Player Play()
-        {
-            var player = game.Play();
-            InputManagement.InputManager.I.MainUser.SetActionMap("Player");
-            return player;
-        }
-
         static void Press(Player player, string action, InputActionPhase phase = InputActionPhase.Performed)
             => player.Input.actions.FindAction(action).Raise(phase, Keyboard.current);
 
@@ -43,7 +35,7 @@ namespace Tests
         public void LevelUpOffersCardsAndThePickedCardRaisesHealthAcrossAReload()
         {
             game.Logged.Clear();
-            var player = Play();
+            var player = game.Play();
             int level = player.Attributes.Level, health = player.Health.HealthFull;
 
             player.Attributes.Experience = player.Attributes.ExperienceRequirementForNextLevel;
@@ -72,7 +64,7 @@ namespace Tests
         public void ABuffRaisesHealthWhileItLastsAndShowsInTheBuffBarAndAnImmunityRefusesItsDebuff()
         {
             game.Logged.Clear();
-            var player = Play();
+            var player = game.Play();
             int health = player.Health.HealthFull;
             EffectEntity buff = null;
             AssetManager.I.Assets.EffectRepository.Get(Boot.BuffEffectId, entity => player.Effects.Add(buff = entity));
@@ -107,7 +99,7 @@ namespace Tests
         public void WithSteamGatheringRaisesTheStatAndUnlocksTheAchievementWithoutItNothingIsSent()
         {
             game.Logged.Clear();
-            Play();
+            game.Play();
             int gathered = Gathered();
             SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
             SaveManager.I.CheckSave(null);
@@ -243,7 +235,7 @@ namespace Tests
         public void ThePlayersHitsKillASpawnedNpcForItsLootAndItRespawnsItsHitHurtsAndItsAbilityRuns()
         {
             game.Logged.Clear();
-            var player = Play();
+            var player = game.Play();
             var ability = Boot.Asset<DefaultAbilityRecord>("NpcRage");
             Boot.Set(ability, "instantModifiers", new List<AttributeModifier> { new AttributeModifier(AttributeModifierType.Damage, Core.ValueType.Flat, 4f) });
             var data = NpcSpawner(player, 25, new Optional<PawnLootDrops[]>(new[] { Outcome((Product(ResourceType.Wood), 3, 3)) }), ability);
@@ -276,7 +268,7 @@ namespace Tests
         public void EachKillBanksOneLootOutcomeWithAmountsInItsRanges()
         {
             game.Logged.Clear();
-            var player = Play();
+            var player = game.Play();
             string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock), plank = Product(ResourceType.Plank);
             var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { Outcome((wood, 2, 5), (rock, 3, 3)), Outcome((plank, 1, 2)) }));
             int woodRolls = 0, plankRolls = 0;
@@ -313,7 +305,7 @@ namespace Tests
         public void BountiesRaiseTheKillersDropsAndAddTheirOwn()
         {
             game.Logged.Clear();
-            var player = Play();
+            var player = game.Play();
             string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock);
             var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { Outcome((wood, 2, 2)) }));
             foreach (var (key, type, value) in new[] { (wood, Core.ValueType.Flat, 1f), (wood, Core.ValueType.Percentage, 100f), (rock, Core.ValueType.Flat, 2f) })
@@ -339,7 +331,7 @@ namespace Tests
         public void SomeKillsBankNothing()
         {
             game.Logged.Clear();
-            var player = Play();
+            var player = game.Play();
             foreach (var (enabled, type) in new[]
                      {
                          (false, ResourceType.Wood),    // loot switched off for this NPC
@@ -362,7 +354,7 @@ namespace Tests
         public void HitsSpareTheAttackersGangAndFriends()
         {
             game.Logged.Clear();
-            var player = Play();
+            var player = game.Play();
             foreach (var (gang, type) in new[] { (Gang.Player, PawnType.Enemy), (Gang.Enemy, PawnType.Friend) })
             {
                 var npc = Spawned(player, NpcSpawner(player, 5, NoLoot, gang: gang, type: type));
@@ -376,7 +368,7 @@ namespace Tests
         public void ADeathCostsALevelAndDropsTheOffersElseABooster()
         {
             game.Logged.Clear();
-            var player = Play();
+            var player = game.Play();
             var data = NpcSpawner(player, 100, NoLoot);
             void LevelUp() => player.Attributes.Experience = player.Attributes.ExperienceRequirementForNextLevel;
             void Die()

@@ -27,34 +27,10 @@ namespace Tests
         static void Raise(Player player, string name, InputActionPhase phase, InputControl device, object value = null)
             => Assert.True(Action(player, name).Raise(phase, device, value), $"{name} is not enabled");
 
-        /// <summary>
-        /// From the main menu into play the way the player goes: start game, the save slot in use, ready on the co-op
-        /// screen; returns once the player's controls are on.
-        /// </summary>
-        Player Playing()
-        {
-            game.ToMainMenu();
-            game.Logged.Clear();
-            GameUI.I.MainMenuScreen.StartGameButton();
-            var slots = GameUI.I.SaveSlotScreen;
-            game.Until(() => slots.Opened && !slots.Toggling, what: "no save slot screen");
-            slots.UseSaveSlot(slots.SelectedSaveSlotElement);
-            var player = game.Player;
-            game.Until(() => GameUI.I.CurrentScreen.Type == GameScreenType.Coop, what: "no co-op screen");
-            // Join, then ready (a player already joined is ready at the first press).
-            game.Tick();
-            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
-            game.Tick();
-            Action(player, "UIButtonRight").Raise(InputActionPhase.Performed, Keyboard.current);
-            game.Until(() => GameManager.I.GameStarted && player.Controls.Enabled && GameUI.I.CurrentScreen.Type == GameScreenType.Gameplay,
-                what: "play never started");
-            return player;
-        }
-
         [Fact]
         public void ForwardInputMovesThePlayerAndLookTurnsTheCamera()
         {
-            var player = Playing();
+            var player = game.Play();
             var start = player.transform.position;
             var view = Ahead(player, 1f) - start;
             var yaw = player.CameraController.FreeLookValueX;
@@ -77,7 +53,7 @@ namespace Tests
         [Fact]
         public void WalkingUpToATeleportAndSelectingItMovesThePlayerToItsExit()
         {
-            var player = Playing();
+            var player = game.Play();
             var ahead = Ahead(player, 2.5f);
             // Its other end is behind the player; the exit a unit in front of that end.
             var other = Teleport(Ahead(player, -4f), null);
@@ -98,7 +74,7 @@ namespace Tests
         [Fact]
         public void TwoInteractablesInReachSortAndTheFirstIsSelected()
         {
-            var player = Playing();
+            var player = game.Play();
             var ahead = Ahead(player, 2.5f);
             var far = ahead + player.transform.right * 12f;
             // The teleport is found first; the construction sorts before it.
@@ -119,7 +95,7 @@ namespace Tests
         [Fact]
         public void ResourcesPutIntoAConstructionBuildItAndItUnlocksTheNext()
         {
-            var player = Playing();
+            var player = game.Play();
             var wood = Amount(ResourceType.Wood);
             var need = wood + 3;
             var construction = Construction(Ahead(player, 2.5f), true, new ResourceInfo(ResourceType.Wood, need));
@@ -149,7 +125,7 @@ namespace Tests
         [Fact]
         public void AnAxeSwungAtATreeInReachGathersItsWoodAndTheTreeRegrows()
         {
-            var player = Playing();
+            var player = game.Play();
             var wood = Amount(ResourceType.Wood);
             const float health = 4f, woodPerDamage = 1.5f;
             var tree = Tree(Ahead(player, 2f), 0, health, woodPerDamage);
@@ -176,7 +152,7 @@ namespace Tests
         [Fact]
         public void AnAxeOfTooLowALevelGathersNothing()
         {
-            var player = Playing();
+            var player = game.Play();
             var wood = Amount(ResourceType.Wood);
             var tree = Tree(Ahead(player, 2f), 1, 4f, 1f);
 
@@ -195,7 +171,7 @@ namespace Tests
         [Fact]
         public void ARefineryOpenedWithButtonRightTakesTheInputAndGivesItsOutputOverTime()
         {
-            var player = Playing();
+            var player = game.Play();
             var wood = Amount(ResourceType.Wood);
             var planks = Amount(ResourceType.Plank);
             // It asks two more wood than the player holds.
@@ -231,7 +207,7 @@ namespace Tests
         [Fact]
         public void GatheringAndBuildingProgressOutlastsAReload()
         {
-            var player = Playing();
+            var player = game.Play();
             var wood = Amount(ResourceType.Wood);
             int treeIndex = ++elementIndex, constructionIndex = ++elementIndex;
             var tree = Tree(Ahead(player, 2f), 0, 4f, 1f, 600f, treeIndex);
@@ -247,7 +223,7 @@ namespace Tests
             Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, -1));
             game.Until(() => !player.Actions.Interactions.Contains(construction), 300, "never walked away");
             Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
-            player = Playing();
+            player = game.Play();
             tree = Tree(Ahead(player, 20f), 0, 4f, 1f, 600f, treeIndex);
             construction = Construction(Ahead(player, 30f), true, new ResourceInfo(ResourceType.Wood, wood + 10), constructionIndex);
             Assert.Equal(0f, tree.HealthCurrent);
@@ -259,7 +235,7 @@ namespace Tests
         [Fact]
         public void AMovableObjectSelectedStaysWithThePlayerUntilSelectedAgain()
         {
-            var player = Playing();
+            var player = game.Play();
             var crate = Crate(Ahead(player, 2.5f));
 
             WalkUntil(player, () => player.PositionReached(crate.transform.position, 0.5f * 0.5f, out _));
