@@ -179,6 +179,9 @@ namespace Tests
             slot.NextCharacterButton();
             Assert.Equal(Boot.PlayerSkinKey, slot.SkinAssetReference.AssetGUID);
             game.Tick(30);
+            // Ready: play starts and the co-op screen closes, as the player leaves it.
+            InputManagement.InputManager.I.MainUser.Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => GameManager.I.GameStarted, what: "play never started");
             game.ToMainMenu();
             game.Clean();
         }
