@@ -323,13 +323,16 @@ namespace Tests
             }
         }
 
-        /// <summary>The kraken arena as a level holds it: the kraken's head and two legs, each leg with its parts and colliders.</summary>
+        /// <summary>
+        /// The kraken arena as a level holds it: the kraken's head and two legs, each leg with its parts and colliders
+        /// (its body on the attackable layer), the legs 1.5 and 4 units ahead of the player.
+        /// </summary>
         static World.Kraken.Kraken KrakenArena(Player player)
         {
             var arena = new GameObject("KrakenArena");
             arena.SetActive(false);
             arena.transform.SetParent(LevelManager.I.CurrentLevel.transform, false);
-            arena.transform.position = player.transform.position;
+            arena.transform.SetPositionAndRotation(player.transform.position, player.Skin.transform.rotation);
             var kraken = Boot.Component<World.Kraken.Kraken>(arena);
             Boot.Set(kraken, "krakenData", Boot.Asset<Data.Kraken.KrakenData>());
             Boot.Wire(kraken, "krakenHead", "headAnimator", "headAnimatorEventHandler", "krakenLegPivot", "poisonEffect");
@@ -341,16 +344,25 @@ namespace Tests
             var water = Boot.Wire(Boot.Component<GroundTile>(tile), "surfaceMeshRenderer");
             water.SurfaceMeshRenderer.sharedMaterial = new Material((Shader)null);
             Boot.Set(kraken, "poisonTiles", new[] { water });
+            // The tile its attacks aim at.
+            var target = new World.Kraken.Kraken.TargetTile();
+            Boot.Set(target, "groundTile", water);
+            Boot.Set(kraken, "targetTiles", new[] { target });
             Boot.Set(kraken, "krakenLegs", Enumerable.Range(0, 2).Select(i =>
             {
                 var leg = Boot.Component<World.Kraken.KrakenLeg>(new GameObject($"Leg{i}"));
                 leg.transform.SetParent(kraken.transform, false);
+                leg.transform.localPosition = Vector3.forward * (1.5f + 2.5f * i);
                 var data = Boot.Asset<Data.Kraken.KrakenLegData>();
                 Boot.Set(data, "health", 20f);
                 Boot.Set(leg, "krakenLegData", data);
-                Boot.Wire(leg, "legTipGib", "billboard", "krakenLegFull", "krakenLegCut", "animator", "animatorEventHandler");
+                Boot.Wire(leg, "legTipGib", "billboard", "krakenLegFull", "krakenLegCut", "animator", "animatorEventHandler", "tileDetector");
                 Boot.Set(leg, "baseCollider", Boot.Component<BoxCollider>(leg.gameObject));
-                Boot.Set(leg, "attackableColliders", new Collider[] { Boot.Component<BoxCollider>(leg.transform.Find("krakenLegFull").gameObject) });
+                var body = Boot.Component<BoxCollider>(leg.transform.Find("krakenLegFull").gameObject);
+                body.center = Vector3.up;
+                body.size = new Vector3(1f, 2f, 1f);
+                body.gameObject.SetLayer(AssetManager.I.Assets.Layers.attackable);
+                Boot.Set(leg, "attackableColliders", new Collider[] { body });
                 foreach (var kind in new[] { "onActivate", "onDeactivate", "onCut", "onDeath" }) Boot.Set(leg, kind, new UnityEngine.Events.UnityEvent());
                 return leg;
             }).ToArray());
@@ -358,6 +370,15 @@ namespace Tests
             water.Initialize(LevelManager.I.CurrentLevel);
             kraken.Initialize(LevelManager.I.CurrentLevel);
             return kraken;
+        }
+
+        /// <summary>Walks forward until the leg stands within a step ahead of the player.</summary>
+        void WalkUpTo(Player player, Component leg)
+        {
+            var move = player.Input.actions.FindAction("Move");
+            move.Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Until(() => player.Skin.transform.InverseTransformPoint(leg.transform.position).z < 1f, 300, $"never walked up to {leg.name}");
+            move.Raise(InputActionPhase.Canceled, Keyboard.current);
         }
 
         [Fact]
@@ -377,12 +398,20 @@ namespace Tests
 
             kraken.Activate();
             var hit = player.Attributes.Damage.Value;
-            legs[0].Damage(hit, AttackType.Melee, player);
+            WalkUpTo(player, legs[0]);
+            // Its legs rise in its attack, where their clip's AttackableEnable event (the stand-in animator plays no clips)
+            // lets hits meet their bodies.
+            foreach (var leg in legs) leg.AnimatorEventHandler.CallCustomEvent("AttackableEnable");
+            game.Hit(player, () => legs[0].HealthCurrent < legs[0].HealthFull);
             Assert.Equal(legs[0].HealthFull - hit, legs[0].HealthCurrent);
-            legs[0].Damage(hit, AttackType.Melee, player);
-            Assert.False(legs[0].Alive);
+            game.Hit(player, () => !legs[0].Alive);
             Assert.True(kraken.Alive);
-            legs[1].Damage(legs[1].HealthFull, AttackType.Melee, player);
+            Assert.Equal(legs[1].HealthFull, legs[1].HealthCurrent);
+
+            // The other leg's cut kills the kraken.
+            WalkUpTo(player, legs[1]);
+            game.Hit(player, () => legs[1].HealthCurrent < legs[1].HealthFull);
+            game.Hit(player, () => !legs[1].Alive);
             Assert.False(kraken.Alive);
             Assert.True(SaveManager.I.CurrentLevel.KrakenKilled);
             game.Clean();

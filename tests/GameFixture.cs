@@ -91,6 +91,32 @@ namespace Tests
             return Player;
         }
 
+        /// <summary>
+        /// Swings the equipped tool: ButtonLeft held. The skin's animator (whose controller would enter the swing's
+        /// state on its action layer) plays a swing state there, as the stand-in animator has no controller.
+        /// </summary>
+        public static void Swing(Player player)
+        {
+            player.Skin.Animator.Play("Swing", 1, 0f);
+            Assert.True(player.Input.actions.FindAction("ButtonLeft").Raise(InputActionPhase.Performed, Keyboard.current), "ButtonLeft is not enabled");
+        }
+
+        /// <summary>
+        /// One swing of the player's at what is in reach, until it lands (ButtonLeft then released). A smash tool (the
+        /// sword the player takes in combat) hits on its swing clip's SmashHit event, which the stand-in animator, playing
+        /// no clips, doesn't call: it is called as the clip would, once the swing runs.
+        /// </summary>
+        public void Hit(Player player, Func<bool> landed)
+        {
+            Swing(player);
+            Tick(2);
+            Until(() => player.Actions.CurrentState == PawnActions.State.UsingTool, 120, "the player never swung");
+            if (player.Inventory.Tool.ToolData.Type is ToolType.Sword or ToolType.Pickaxe or ToolType.Universal)
+                player.Skin.AnimatorEventHandler.CallCustomEvent("SmashHit");
+            Until(landed, 120, "the swing never landed");
+            player.Input.actions.FindAction("ButtonLeft").Raise(InputActionPhase.Canceled, Keyboard.current);
+        }
+
         public void Dispose()
         {
             Host.Reset();

@@ -177,7 +177,7 @@ namespace Tests
             Boot.Set(data, "type", type);
             Boot.Set(data, "gang", gang);
             Boot.Set(data, "pawnPrefabReference", new AssetReference(name));
-            Boot.Set(data, "pawnSkinPrefabReference", new AssetReference(Boot.PlayerSkinKey));
+            Boot.Set(data, "pawnSkinPrefabReference", new AssetReference(Skin(holder.transform, name + "Skin")));
             Boot.Set(data, "movementDatas.ground", Boot.Asset<MovementData>("Ground"));
             Boot.Set(data, "experienceForKilling", new RangeI(0, 0));
             data.BaseAttributes.Health = new BaseAttribute(health);
@@ -195,7 +195,11 @@ namespace Tests
 
             var wave = new PawnSpawner.WaveData(null);
             Boot.Set(wave, "pawnDatas", new PawnData[] { data });
-            Boot.Set(wave, "spawnPoints", new[] { player.transform });
+            // Its spawn point: a step ahead of the player, facing the same way, so the player's swings reach it.
+            var point = new GameObject(name + "Point").transform;
+            point.SetParent(player.Level.transform, false);
+            point.SetPositionAndRotation(player.Skin.transform.TransformPoint(Vector3.forward), player.Skin.transform.rotation);
+            Boot.Set(wave, "spawnPoints", new[] { point });
             Boot.Set(wave, "pawns", new RangeI(1, 1));
             Boot.Set(wave, "onAllSpawned", new UnityEvent());
             Boot.Set(wave, "onWaveStarted", new UnityEvent());
@@ -208,6 +212,24 @@ namespace Tests
             return data;
         }
 
+        /// <summary>
+        /// An NPC's skin prefab: the player's plain skin with a body that hits meet (its attackable collider, on the
+        /// skin's layer), at this address.
+        /// </summary>
+        static string Skin(Transform holder, string key)
+        {
+            var load = Addressables.LoadAssetAsync<GameObject>(Boot.PlayerSkinKey);
+            Host.TickUntil(() => load.IsDone, 10);
+            var skin = UnityEngine.Object.Instantiate(load.Result, holder).GetComponent<PawnSkin>();
+            var body = Boot.Component<CapsuleCollider>(skin.gameObject);
+            body.center = Vector3.up;
+            body.height = 2f;
+            body.radius = 0.5f;
+            Boot.Set(skin, "attackableColliders", new Collider[] { body });
+            Addressables.Register(key, skin.gameObject);
+            return key;
+        }
+
         /// <summary>The live NPC of this data the spawner spawned, once it stands in the level (waiting for it).</summary>
         NPC Spawned(Player player, NPCData data)
         {
@@ -216,15 +238,15 @@ namespace Tests
             return Find();
         }
 
-        /// <summary>
-        /// The player's hits land on the NPC until it dies (returns how many): PawnCombat.Attack, what the tool's swing
-        /// calls where its sweep meets a target. The sweep itself doesn't run here: it follows the skin animator's
-        /// swing state, and with no animator controller in the scene data no state is ever entered.
-        /// </summary>
+        /// <summary>The player's swings land on the NPC until it dies (returns how many).</summary>
         int Kill(Player player, NPC npc)
         {
             int hits = 0;
-            while (npc.State.Alive && hits++ < 100) player.Combat.Attack(npc.Skin, AttackType.Melee);
+            while (npc.State.Alive && hits++ < 100)
+            {
+                int health = npc.Health.HealthCurrent;
+                game.Hit(player, () => npc.Health.HealthCurrent < health || !npc.State.Alive);
+            }
             game.Tick(3);
             return hits;
         }
@@ -355,12 +377,14 @@ namespace Tests
         {
             game.Logged.Clear();
             var player = game.Play();
-            foreach (var (gang, type) in new[] { (Gang.Player, PawnType.Enemy), (Gang.Enemy, PawnType.Friend) })
-            {
-                var npc = Spawned(player, NpcSpawner(player, 5, NoLoot, gang: gang, type: type));
-                player.Combat.Attack(npc.Skin, AttackType.Melee);
-                Assert.True(npc.State.Alive && npc.Health.HealthCurrent == 5, $"{gang} {type} was hurt");
-            }
+            var spared = new[] { (Gang.Player, PawnType.Enemy), (Gang.Enemy, PawnType.Friend) }
+                .Select(pawn => Spawned(player, NpcSpawner(player, 5, NoLoot, gang: pawn.Item1, type: pawn.Item2))).ToList();
+            var enemy = Spawned(player, NpcSpawner(player, 100, NoLoot));
+
+            // One swing reaches all three, standing together ahead: only the enemy is hurt.
+            game.Hit(player, () => enemy.Health.HealthCurrent < 100);
+            game.Tick(3);
+            foreach (var npc in spared) Assert.True(npc.State.Alive && npc.Health.HealthCurrent == 5, $"{npc.Gang} {npc.Data.Type} was hurt");
             game.Clean();
         }
 

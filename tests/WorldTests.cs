@@ -131,7 +131,7 @@ namespace Tests
             var tree = Tree(Ahead(player, 2f), 0, health, woodPerDamage);
 
             WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
-            Swing(player);
+            Game.Swing(player);
             game.Until(() => Amount(ResourceType.Wood) > wood, 300, $"no wood gathered: the tree at {player.Skin.transform.InverseTransformPoint(tree.transform.position)} from the player");
             game.Tick();
 
@@ -157,7 +157,7 @@ namespace Tests
             var tree = Tree(Ahead(player, 2f), 1, 4f, 1f);
 
             WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
-            Swing(player);
+            Game.Swing(player);
             game.Tick(120);
             Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
 
@@ -212,7 +212,7 @@ namespace Tests
             int treeIndex = ++elementIndex, constructionIndex = ++elementIndex;
             var tree = Tree(Ahead(player, 2f), 0, 4f, 1f, 600f, treeIndex);
             WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
-            Swing(player);
+            Game.Swing(player);
             game.Until(() => tree.HealthCurrent == 0f, 300, "the tree was never gathered");
             Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
             var construction = Construction(player.transform.position, true, new ResourceInfo(ResourceType.Wood, wood + 10), constructionIndex);
@@ -276,16 +276,6 @@ namespace Tests
             Boot.Set(interactable, "collider", Boot.Component<SphereCollider>(interactable.gameObject));
             foreach (var curve in new[] { "showCurve", "hideCurve", "activationCurve", "deactivationCurve" }) Boot.Set(interactable, curve, Curve());
             return Place(construction);
-        }
-
-        /// <summary>
-        /// Swings the equipped tool: ButtonLeft held. The skin's animator (whose controller would enter the swing's
-        /// state on its action layer) plays a swing state there, as the stand-in animator has no controller.
-        /// </summary>
-        static void Swing(Player player)
-        {
-            player.Skin.Animator.Play("Swing", 1, 0f);
-            Raise(player, "ButtonLeft", InputActionPhase.Performed, Keyboard.current);
         }
 
         /// <summary>
