@@ -72,7 +72,7 @@ namespace Tests
 
         /// <summary>
         /// From the main menu into play the way the player goes: Start game, the save slot in use, then ready on the co-op
-        /// screen; returns once the player's controls are on.
+        /// screen; returns once play has started.
         /// </summary>
         public Player Play()
         {
