@@ -299,12 +299,23 @@ namespace Tests
             var portal = Place<Portal>(player, "Portal");
             Boot.Set(portal, "targetLevelIndex", 2);
             Boot.Set(portal, "screenToShow", new Optional<GameScreenType>(GameScreenType.PortalScreen));
-            Boot.Set(portal, "interactable", new Optional<GameObject>(new GameObject("Interactable")));
+            // Its stand, where the player selects it: the scene links the stand's onInteract to the portal's Teleport.
+            var stand = new GameObject("Interactable");
+            stand.SetActive(false);
+            stand.transform.SetParent(portal.transform, false);
+            stand.SetLayer(AssetManager.I.Assets.Layers.interactable);
+            var reach = Boot.Component<SphereCollider>(stand);
+            var interactable = Boot.Component<MultiplayerInteractable>(stand);
+            Boot.Set(interactable, "billboard", new GameObject("Billboard").transform);
+            Boot.Set(interactable, "interactableCollider", reach);
+            ((UnityEngine.Events.UnityEvent)Boot.Get(interactable, "onInteract")).AddPersistentListener(portal.Teleport);
+            Boot.Set(portal, "interactable", new Optional<GameObject>(stand));
             portal.gameObject.SetActive(true);
             portal.Initialize(LevelManager.I.CurrentLevel);
             try
             {
-                portal.Teleport();
+                game.Until(() => player.Actions.Interactions.Contains(interactable), 60, "the stand never came in reach");
+                Raise(player, "ButtonRight");
                 var screen = GameUI.I.PortalScreen;
                 game.Until(() => screen.Opened, 300, "no portal screen");
                 var planets = screen.GetComponentsInChildren<PortalScreenPlanet>();

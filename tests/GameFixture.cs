@@ -72,9 +72,9 @@ namespace Tests
 
         /// <summary>
         /// From the main menu into play the way the player goes: Start game, the save slot in use, then ready on the co-op
-        /// screen; returns once play has started.
+        /// screen; returns once play has started. <paramref name="frame"/> runs before each frame from the ready on.
         /// </summary>
-        public Player Play()
+        public Player Play(Action frame = null)
         {
             ToMainMenu();
             // What the restart logged, tearing down an earlier test's scene, belongs to that test.
@@ -87,7 +87,7 @@ namespace Tests
                 what: "no co-op screen");
             // The keyboard user is joined from the start: its select readies it.
             Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, Keyboard.current);
-            Until(() => GameManager.I.GameStarted, what: "play never started");
+            Until(() => { frame?.Invoke(); return GameManager.I.GameStarted; }, what: "play never started");
             return Player;
         }
 

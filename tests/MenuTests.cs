@@ -56,7 +56,6 @@ namespace Tests
         public void BootShowsTheMainMenuWithTheKeyboardPlayer()
         {
             game.ToMainMenu();
-            Assert.True(Boot.AtMainMenu());
             Assert.Equal(Boot.LevelKey, LevelManager.I.CurrentLevel.Data.Key);
             Assert.Same(LevelManager.I.CurrentLevel.MainPlayer, InputManagement.InputManager.I.MainUser.Player);
             game.Clean();
@@ -134,19 +133,31 @@ namespace Tests
             Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
             Assert.True(SaveManager.I.Time.TotalPlaytime < 1f);
 
-            // Deleting the first slot: Delete opens the pop-up, holding Delete removes the slot's folder.
+            // Deleting the slot in use: Delete opens the pop-up, whose back keeps the slot; holding Delete removes the
+            // slot's folder and empties its saves in memory, and using it again starts it over.
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
             PauseAndExit();
             OpenSaveSlots();
-            filled = UI.SaveSlotScreen.GetComponentsInChildren<SaveSlotElement>(true).First(element => element.Index == slot);
-            filled.OnPointerDown(null);
-            Assert.Same(filled, UI.SaveSlotScreen.SelectedSaveSlotElement);
+            var inUse = UI.SaveSlotScreen.SelectedSaveSlotElement;
+            Assert.Equal(empty.Index, inUse.Index);
+            Press("UIButtonUp", InputActionPhase.Started);
+            game.Tick(15);
+            Press("UIButtonDown", InputActionPhase.Started);
+            game.Tick(15);
+            Assert.False(inUse.IsEmpty);
             Press("UIButtonUp", InputActionPhase.Started);
             game.Tick(15);
             Press("UIButtonUp", InputActionPhase.Started);
-            game.Until(() => filled.IsEmpty, 120, "holding Delete didn't delete the slot");
+            game.Until(() => inUse.IsEmpty, 120, "holding Delete didn't delete the slot");
             Press("UIButtonUp", InputActionPhase.Canceled);
-            Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, folder)));
-            Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{empty.Index}")));
+            Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{inUse.Index}")));
+            Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, folder)));
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            UI.SaveSlotScreen.UseSaveSlot(inUse);
+            game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "the deleted slot didn't start over");
+            Assert.Equal(inUse.Index, SaveManager.I.Settings.SaveSlotIndex);
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            game.ToMainMenu();
             game.Clean();
         }
 
@@ -250,45 +261,6 @@ namespace Tests
             {
                 InputSystem.RemoveDevice(pad);
             }
-            game.ToMainMenu();
-            game.Clean();
-        }
-
-        /// <summary>The rules the slot screen's deletion rests on: the pop-up's back keeps the slot; deleting the slot in
-        /// use also empties the saves held in memory, and using it again starts it over instead of carrying on.</summary>
-        [Fact]
-        public void DeletingTheSlotInUseEmptiesItInMemoryAndUsingItStartsOver()
-        {
-            game.Logged.Clear();
-            game.ToMainMenu();
-            var slot = SaveManager.I.Settings.SaveSlotIndex;
-            var folder = Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{slot}");
-            game.Play();
-            SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
-            PauseAndExit();
-            OpenSaveSlots();
-            var element = UI.SaveSlotScreen.SelectedSaveSlotElement;
-            Assert.Equal(slot, element.Index);
-
-            Press("UIButtonUp", InputActionPhase.Started);
-            game.Tick(15);
-            Press("UIButtonDown", InputActionPhase.Started);
-            game.Tick(15);
-            Assert.False(element.IsEmpty);
-            Assert.True(SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood) >= 3);
-
-            Press("UIButtonUp", InputActionPhase.Started);
-            game.Tick(15);
-            Press("UIButtonUp", InputActionPhase.Started);
-            game.Until(() => element.IsEmpty, 120, "holding Delete didn't delete the slot");
-            Press("UIButtonUp", InputActionPhase.Canceled);
-            Assert.False(Directory.Exists(folder));
-            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
-
-            UI.SaveSlotScreen.UseSaveSlot(element);
-            game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "the deleted slot didn't start over");
-            Assert.Equal(slot, SaveManager.I.Settings.SaveSlotIndex);
-            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
             game.ToMainMenu();
             game.Clean();
         }

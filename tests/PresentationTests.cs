@@ -53,22 +53,19 @@ namespace Tests
         [Fact]
         public void SkyLightCameraPanelAndMapMarkerFollowTheirInputs()
         {
-            game.Logged.Clear();
-            game.ToMainMenu();
-            GameManager.I.StartGame(true);
-            // Sampled each frame: the sky blends over the menu-to-play camera blend (1 s).
+            // Sampled each frame from the ready on: the sky blends over the menu-to-play camera blend (1 s).
             var blends = new List<float>();
-            for (var frame = 0; frame < 150; frame++)
+            void Sample() => blends.Add(Shader.GetGlobalFloat(ShaderHash.SKY_BLEND));
+            var player = game.Play(Sample);
+            while (blends.Count < 150)
             {
                 game.Tick();
-                blends.Add(Shader.GetGlobalFloat(ShaderHash.SKY_BLEND));
+                Sample();
             }
-            Assert.True(GameManager.I.GameStarted);
             Assert.InRange(blends.Count(blend => blend > 0f && blend < 1f), 55, 65);
             Assert.Equal(0f, blends[^1]);
 
             // The main player's skylight is on.
-            var player = game.Player;
             Assert.Contains(player.GetComponentsInChildren<Light>(true), light => light.name == "skylight" && light.enabled);
 
             // The camera follows the player: moved along the planet, its body keeps the camera at its distance.

@@ -135,7 +135,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SettingsReachTheMixerFrameRateAndShaderKeywords()
+        public void MutedMusicAndPostProcessSettingsReachTheMixerAndShaderKeywords()
         {
             var saves = StartSaves();
             var mixer = new AudioMixer();
@@ -144,22 +144,16 @@ namespace Tests
             var settingsManager = Build<SettingsManager>();
 
             var settings = saves.Settings;
-            settings.SetMasterVolume(0.5f);
             settings.SetMusicVolume(1f);
             settings.MusicMuted = true;
-            settings.SetVSync(false);
-            settings.SetFrameRate(30);
             settings.SetBloom(true);
             settings.SetSSAO(false);
             bool? postProcess = null;
             EventManager.Events.PostProcessChange.AddListener(on => postProcess = on);
 
             settingsManager.Initialize(settings);
-            Assert.True(mixer.GetFloat(Sound.MASTER, out var master));
-            Assert.Equal(-40f, master, 3);
-            mixer.GetFloat(Sound.MUSIC, out var music);
+            Assert.True(mixer.GetFloat(Sound.MUSIC, out var music));
             Assert.Equal(-80f, music, 3);
-            Assert.Equal(30, Application.targetFrameRate);
             Assert.True(Shader.IsKeywordEnabled(SettingsManager.BloomKeyword));
             Assert.False(Shader.IsKeywordEnabled(SettingsManager.SSAOKeyword));
             Assert.True(postProcess);

@@ -127,13 +127,15 @@ namespace Tests
             Assert.Empty(data.GetRequirementsCurrent());
         }
 
+        // The last case: a step of 100% meets the floor refining never drops below.
         [Theory]
-        [InlineData(0, 10f)]
-        [InlineData(2, 7.2f)]
-        [InlineData(9, 3.6f)]
-        public void BoughtUpgradesShortenRefiningOnceEach(int boughtSteps, float seconds)
+        [InlineData(0, 10f, 10f)]
+        [InlineData(2, 10f, 7.2f)]
+        [InlineData(9, 10f, 3.6f)]
+        [InlineData(1, 100f, 0.1f)]
+        public void BoughtUpgradesShortenRefiningOnceEach(int boughtSteps, float firstDecreasePercent, float seconds)
         {
-            var data = Refinery(10f, 20f, 50f);
+            var data = Refinery(firstDecreasePercent, 20f, 50f);
             for (int i = 0; i < boughtSteps; i++) saves.Game.RaiseRefineryUpgradeProgress(RefineryType.Wood);
 
             data.Setup();
@@ -145,15 +147,6 @@ namespace Tests
             data.Setup();
             data.ApplySpeedModifiers();
             Assert.Equal(seconds, data.RefiningDuration, 3);
-        }
-
-        [Fact]
-        public void RefiningNeverDropsBelowItsFloor()
-        {
-            var data = Refinery(100f);
-            saves.Game.RaiseRefineryUpgradeProgress(RefineryType.Wood);
-            data.ApplySpeedModifiers();
-            Assert.Equal(0.1f, data.RefiningDuration, 3);
         }
 
         #endregion
