@@ -39,12 +39,12 @@ namespace Tests
         }
 
         [Fact]
-        public void RoutinesRunInSequence()
+        public void RoutinesRunSideBySide()
         {
             var completed = false;
             manager.Run(new ProcessHandle("two"), new[] { Steps("a", 2), Steps("b", 2) }, () => completed = true);
             Assert.True(Host.TickUntil(() => completed, 20));
-            Assert.Equal(new[] { "a1", "a2", "b1", "b2" }, log);
+            Assert.Equal(new[] { "a1", "b1", "a2", "b2" }, log);
         }
 
         [Fact]

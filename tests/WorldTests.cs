@@ -446,5 +446,25 @@ namespace Tests
         }
 
         #endregion
+
+        [Fact]
+        public void AHintScalesInWhileItsTextShows()
+        {
+            var player = game.Play();
+            var tree = Tree(Ahead(player, 2f), 1, 4f, 1f);
+            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
+            Game.Swing(player);
+            InfoPopup hint = null;
+            game.Until(() => hint = tree.GetComponentInChildren<InfoPopup>(), 120, "no hint");
+            var text = hint.GetComponentInChildren<TMP_Text>();
+            // The hint a weaker axe gets scales in from 0.35 over 0.22 s while its text fades in and shows.
+            Assert.InRange(hint.transform.localScale.x, 0.35f, 0.5f);
+            Assert.True(text.alpha > 0f, "no text");
+            game.Tick(15);
+            Assert.Equal(1f, hint.transform.localScale.x, 3);
+            Assert.True(text.alpha > 0.9f, $"the text's alpha {text.alpha}");
+            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
+            game.Clean();
+        }
     }
 }

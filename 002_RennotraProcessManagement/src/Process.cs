@@ -287,8 +287,9 @@ namespace Rennotra.ProcessManagement
         }
 
         /// <summary>
-        /// The routines run one after another, each started once the one before it has finished or
-        /// thrown. For example, with 3 routines the counter goes 3, 2, 1, 0 before Complete is called.
+        /// All routines are started together in the same frame and run side by side; the sequence
+        /// ends once every one has finished or thrown. For example, with 3 routines the counter
+        /// goes 3, 2, 1, 0 before Complete is called.
         /// </summary>
         IEnumerator ProcessSequence(params IEnumerator[] routines)
         {
@@ -299,7 +300,6 @@ namespace Rennotra.ProcessManagement
                 var runningCoroutine = _processManager.StartCoroutine(Sequentialize(routine));
                 if (runningCoroutine != null)
                     _coroutines.Add(runningCoroutine);
-                yield return runningCoroutine;
             }
 
             while (remainingRoutines > 0) yield return null;
