@@ -422,5 +422,23 @@ namespace Tests
         }
 
         #endregion
+
+        [Fact]
+        public void APlayerFallsByItsPlanetsGravity()
+        {
+            // A planet whose gravity is not its radius, set on its asset before play loads the level again.
+            game.Play();
+            var planet = LevelManager.I.CurrentLevel.PlanetData;
+            var gravity = planet.Gravity;
+            Boot.Set(planet, "gravity", planet.Radius / 10f);
+            var player = game.Play();
+            player.transform.position *= 2f;
+            game.Tick(30);
+            // Up in the air, a fixed step adds gravity x 10 x the step downward and damping takes its share back: the fall
+            // settles at gravity x 10 / damping.
+            Assert.Equal(-planet.Gravity * 10f / player.Movement.MovementData.Damping, player.Movement.LocalVelocity.y, 1);
+            Boot.Set(planet, "gravity", gravity);
+            game.Clean();
+        }
     }
 }

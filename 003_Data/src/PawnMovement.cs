@@ -123,9 +123,7 @@ public class PawnMovement : PawnComponent
         _collisionIgnoreFilteredHits = new RaycastHit[MaxGroundHits];
 
         SetSurfaceRadius(pawn.Level.LevelSurfaceRadius);
-        // Gravity is seeded from LevelSurfaceRadius, not a gravity value; it holds until an
-        // OnSurfaceGravityChanged event arrives.
-        SetSurfaceGravity(pawn.Level.LevelSurfaceRadius);
+        SetSurfaceGravity(pawn.Level.LevelSurfaceGravity);
         SetSurfaceClippingThreshold(pawn.Level.LevelSurfaceClippingThreshold);
         SetSurfaceType(pawn.Level.LevelSurfaceType);
 
