@@ -369,5 +369,29 @@ namespace Tests
             game.ToMainMenu();
             game.Clean();
         }
+
+        [Fact]
+        public void ReadyOnThePlayerSettingsOfThePauseScreenResumesPlay()
+        {
+            var player = game.Play();
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+            UI.PauseScreen.PlayerSettingsButton();
+            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen from the pause screen");
+            Press("UIButtonRight");
+            game.Until(() => On(GameScreenType.Gameplay), what: "no way back to play");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(SoundManager.I.Outputs.AmbientMain[0].isPlaying, "the ambience stayed paused");
+
+            var start = player.transform.position;
+            player.Input.actions.FindAction("Move").Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Tick(30);
+            player.Input.actions.FindAction("Move").Raise(InputActionPhase.Canceled, Keyboard.current);
+            Assert.True(Vector3.Distance(start, player.transform.position) > 0.5f, "the player didn't move");
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "Menu no longer pauses");
+            game.ToMainMenu();
+            game.Clean();
+        }
     }
 }

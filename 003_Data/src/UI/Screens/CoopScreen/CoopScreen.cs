@@ -248,7 +248,12 @@ namespace UI.Screens.CoopScreen
             Close();
 
             if (gameStarted)
+            {
                 _gameUI.OpenScreen(GameScreenType.Gameplay);
+                // Back from the pause screen's player settings, play resumes as the pause screen's own resume does.
+                if (GameManager.I.paused) SoundManager.I.OnUnpause();
+                GameManager.I.Unpause();
+            }
             else
                 GameManager.I.StartGame(true);
         }
