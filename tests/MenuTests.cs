@@ -4,6 +4,7 @@ using Cinemachine;
 using InputManagement;
 using Start;
 using TMPro;
+using UI.Elements.Selectable;
 using UI.Screens.MainMenuScreen;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -391,6 +392,45 @@ namespace Tests
             Press("Menu");
             game.Until(() => On(GameScreenType.Pause), what: "Menu no longer pauses");
             game.ToMainMenu();
+            game.Clean();
+        }
+
+        [Fact]
+        public void AResolutionAndWindowModeChosenInSettingsAreTheScreensAndTheNextStartReadsThemBack()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            UI.MainMenuScreen.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
+            var windowed = !SaveManager.I.Settings.WindowMode;
+            Control<SelectableOptions>("resolution").SelectPreviousOption();
+            Control<Toggle>("windowModeToggle").isOn = windowed;
+            var index = Control<SelectableOptions>("resolution").SelectedOptionIndex;
+            var chosen = Screen.resolutions[index];
+            void AssertApplied()
+            {
+                Assert.Equal((chosen.width, chosen.height), (Screen.width, Screen.height));
+                Assert.Equal(!windowed, Screen.fullScreen);
+            }
+            AssertApplied();
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
+
+            // The display outlives the scene: it is put in another mode first, so the start must set it again.
+            var other = Screen.resolutions.First(mode => mode.width != chosen.width);
+            Screen.SetResolution(other.width, other.height, windowed);
+            GameManager.I.RestartScene(StartGameStateType.MainMenu);
+            game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
+            AssertApplied();
+            UI.MainMenuScreen.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
+            Assert.Equal(index, Control<SelectableOptions>("resolution").SelectedOptionIndex);
+            Assert.Equal(windowed, Control<Toggle>("windowModeToggle").isOn);
+            UI.SettingsScreen.ResetCurrentTab();
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
             game.Clean();
         }
     }

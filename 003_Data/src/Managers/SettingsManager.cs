@@ -192,7 +192,7 @@ namespace Managers
 
         #region Display
         /// <summary>
-        /// Keeps the resolution the screen is to use; a size that is not positive falls back to the
+        /// Sets the screen to the resolution; a size that is not positive falls back to the
         /// display's current resolution.
         /// </summary>
         public void ApplyResolution(Vector2Int resolution)
@@ -201,11 +201,13 @@ namespace Managers
                 resolution = new Vector2Int(Screen.currentResolution.width, Screen.currentResolution.height);
 
             Resolution = resolution;
+            Screen.SetResolution(resolution.x, resolution.y, !Windowed);
         }
 
         public void ApplyScreenMode(bool windowed)
         {
             Windowed = windowed;
+            Screen.fullScreen = !windowed;
         }
 
         /// <summary>

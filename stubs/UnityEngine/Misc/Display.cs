@@ -14,14 +14,29 @@ namespace UnityEngine
 
     public static class Screen
     {
-        // The stand-in display has one mode.
-        static readonly Resolution mode = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        // The stand-in display's modes, smallest first; it starts full screen in the largest.
+        static readonly Resolution[] modes =
+        {
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+        };
+        static Resolution current = modes[modes.Length - 1];
 
-        public static int width => mode.width;
-        public static int height => mode.height;
-        public static Resolution currentResolution => mode;
-        /// <summary>The display's modes, smallest first (one here).</summary>
-        public static Resolution[] resolutions => new[] { mode };
+        /// <summary>The size the game was last given.</summary>
+        public static int width => current.width;
+        public static int height => current.height;
+        public static bool fullScreen { get; set; } = true;
+        /// <summary>Full screen, the mode in use; in a window, the desktop's (the display's largest mode).</summary>
+        public static Resolution currentResolution => fullScreen ? current : modes[modes.Length - 1];
+        /// <summary>The display's modes, smallest first.</summary>
+        public static Resolution[] resolutions => (Resolution[])modes.Clone();
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            current = new Resolution { width = width, height = height, refreshRate = current.refreshRate };
+            fullScreen = fullscreen;
+        }
     }
 
     public enum CursorLockMode
