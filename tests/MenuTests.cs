@@ -4,6 +4,7 @@ using Cinemachine;
 using InputManagement;
 using Start;
 using TMPro;
+using UI.Elements.Selectable;
 using UI.Screens.MainMenuScreen;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -339,6 +340,69 @@ namespace Tests
             UI.PauseScreen.BackToGame();
             Assert.Equal(1f, Time.timeScale);
             game.ToMainMenu();
+            game.Clean();
+        }
+
+        [Fact]
+        public void ReadyOnThePlayerSettingsOfThePauseScreenResumesPlay()
+        {
+            var player = game.Play();
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+            UI.PauseScreen.PlayerSettingsButton();
+            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen from the pause screen");
+            Press("UIButtonRight");
+            game.Until(() => On(GameScreenType.Gameplay), what: "no way back to play");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(SoundManager.I.Outputs.AmbientMain[0].isPlaying, "the ambience stayed paused");
+
+            var start = player.transform.position;
+            player.Input.actions.FindAction("Move").Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Tick(30);
+            player.Input.actions.FindAction("Move").Raise(InputActionPhase.Canceled, Keyboard.current);
+            Assert.True(Vector3.Distance(start, player.transform.position) > 0.5f, "the player didn't move");
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "Menu no longer pauses");
+            game.ToMainMenu();
+            game.Clean();
+        }
+
+        [Fact]
+        public void AResolutionAndWindowModeChosenInSettingsAreTheScreensAndTheNextStartReadsThemBack()
+        {
+            game.Logged.Clear();
+            game.ToMainMenu();
+            UI.MainMenuScreen.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
+            var windowed = !SaveManager.I.Settings.WindowMode;
+            Control<SelectableOptions>("resolution").SelectPreviousOption();
+            Control<Toggle>("windowModeToggle").isOn = windowed;
+            var index = Control<SelectableOptions>("resolution").SelectedOptionIndex;
+            var chosen = Screen.resolutions[index];
+            void AssertApplied()
+            {
+                Assert.Equal((chosen.width, chosen.height), (Screen.width, Screen.height));
+                Assert.Equal(!windowed, Screen.fullScreen);
+            }
+            AssertApplied();
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
+
+            // The display outlives the scene: it is put in another mode first, so the start must set it again.
+            var other = Screen.resolutions.First(mode => mode.width != chosen.width);
+            Screen.SetResolution(other.width, other.height, windowed);
+            GameManager.I.RestartScene(StartGameStateType.MainMenu);
+            game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
+            AssertApplied();
+            UI.MainMenuScreen.SettingsButton();
+            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
+            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
+            Assert.Equal(index, Control<SelectableOptions>("resolution").SelectedOptionIndex);
+            Assert.Equal(windowed, Control<Toggle>("windowModeToggle").isOn);
+            UI.SettingsScreen.ResetCurrentTab();
+            UI.SettingsScreen.Back();
+            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
             game.Clean();
         }
     }
