@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Physics and its query types (engine physics): no physics world is solved; queries meet the live colliders' world bounds.
+// Stand-in for UnityEngine.Physics and its query types (engine physics): no physics world is solved; queries meet the live colliders' world bounds,
+// and each fixed step sends the trigger messages of the pairs whose bounds meet.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -163,14 +164,65 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>Keeps the pairs whose collisions are ignored (nothing collides in the stand-in).</summary>
+        /// <summary>Keeps the pairs whose collisions and trigger messages are ignored.</summary>
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
         {
             if (collider1 == null || collider2 == null) throw new ArgumentNullException(collider1 == null ? nameof(collider1) : nameof(collider2));
-            var pair = collider1.GetInstanceID() < collider2.GetInstanceID() ? (collider1, collider2) : (collider2, collider1);
+            var pair = Pair(collider1, collider2);
             ignoredPairs.RemoveWhere(p => p.Item1 == null || p.Item2 == null);
             if (ignore) ignoredPairs.Add(pair);
             else ignoredPairs.Remove(pair);
+        }
+
+        static (Collider, Collider) Pair(Collider a, Collider b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
+
+        /// <summary>The trigger pairs whose bounds met at the last fixed step.</summary>
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>
+        /// After the fixed step's motion: each pair of enabled colliders of active objects whose world bounds meet (as the
+        /// overlap queries meet them), one a trigger and one with a Rigidbody on its object or above, and not an ignored
+        /// pair, gets OnTriggerEnter on its first such step and OnTriggerStay on the next ones; a pair that parts, or
+        /// whose collider is disabled, deactivated or destroyed, gets OnTriggerExit.
+        /// </summary>
+        internal static void SendTriggers()
+        {
+            var live = Lifecycle.Find(typeof(Collider), false).Cast<Collider>().Where(c => c.enabled)
+                .Select(c => (collider: c, bounds: c.bounds, body: c.GetComponentInParent<Rigidbody>() != null)).ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            for (var i = 0; i < live.Length; i++)
+                for (var j = i + 1; j < live.Length; j++)
+                {
+                    var (a, b) = (live[i], live[j]);
+                    if ((a.collider.isTrigger || b.collider.isTrigger) && (a.body || b.body) && Meet(a.bounds, b.bounds)
+                        && !ignoredPairs.Contains(Pair(a.collider, b.collider)))
+                        now.Add(Pair(a.collider, b.collider));
+                }
+            var before = touching;
+            touching = now;
+            foreach (var pair in before.Where(p => !now.Contains(p)).ToArray()) Send(pair, "OnTriggerExit");
+            foreach (var pair in now.ToArray()) Send(pair, before.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+        }
+
+        static bool Meet(Bounds a, Bounds b)
+            => a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
+
+        static void Send((Collider, Collider) pair, string message)
+        {
+            Send(pair.Item1, pair.Item2, message);
+            Send(pair.Item2, pair.Item1, message);
+        }
+
+        /// <summary>The message to the behaviours of a live, active collider's object and of its rigidbody's object, disabled ones too.</summary>
+        static void Send(Collider self, Collider other, string message)
+        {
+            if (self == null || !self.gameObject.activeInHierarchy) return;
+            var body = self.GetComponentInParent<Rigidbody>();
+            foreach (var behaviour in self.GetComponents<MonoBehaviour>())
+                Messages.Send(behaviour, message, other);
+            if (body != null && body.gameObject != self.gameObject)
+                foreach (var behaviour in body.GetComponents<MonoBehaviour>())
+                    Messages.Send(behaviour, message, other);
         }
     }
 

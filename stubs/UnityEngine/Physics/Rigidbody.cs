@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody and joints (engine physics): they hold their values; each fixed step moves a non-kinematic body by its velocity (no collisions solved).
+// Stand-in for UnityEngine.Rigidbody and joints (engine physics): they hold their values; each fixed step moves a non-kinematic body by its velocity (no collisions solved), then sends the trigger messages.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -8,12 +8,13 @@ namespace UnityEngine
 
         static Rigidbody() => Host.OnFixedUpdate += Step;
 
-        /// <summary>The fixed step's motion, after the scripts' FixedUpdate: each live non-kinematic body moves by its velocity.</summary>
+        /// <summary>The fixed step's motion, after the scripts' FixedUpdate: each live non-kinematic body moves by its velocity; then the trigger messages.</summary>
         static void Step()
         {
             foreach (Rigidbody body in Lifecycle.Find(typeof(Rigidbody), false))
                 if (!body.isKinematic && body.velocity != Vector3.zero)
                     body.position += body.velocity * Time.fixedDeltaTime;
+            Physics.SendTriggers();
         }
 
         public Vector3 velocity { get; set; }
