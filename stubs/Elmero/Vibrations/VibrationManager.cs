@@ -1,3 +1,4 @@
+// Stand-in for the device's vibration motor behind Elmero.Vibrations (built into 003's project, whose Elmero.HapticTypes it takes).
 using System.Collections.Generic;
 
 namespace Elmero.Vibrations
