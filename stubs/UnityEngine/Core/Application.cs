@@ -88,7 +88,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
+        /// <summary>The build players run is a release build.</summary>
+        public static bool isDebugBuild => false;
 
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
