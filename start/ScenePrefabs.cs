@@ -75,13 +75,21 @@ namespace Start
             prefabs.Find("PlayerSkin").gameObject.SetLayerRecursive(masks.pawnSkin);
         }
 
-        /// <summary>Each billboard controller that objects instantiate, loading its UI prefab registered under the UI's name.</summary>
+        /// <summary>
+        /// Each billboard controller that objects instantiate, loading its UI prefab registered under the UI's name; its
+        /// reach is a trigger sphere of its default radius on the billboard layer (which the game's triggers pass over).
+        /// </summary>
         static void Billboards(AssetData data)
         {
             void Billboard<T>(BillboardUI ui) where T : BillboardController
             {
                 var controller = Prefab(typeof(T).Name, typeof(T)).GetComponent<T>();
                 Set(controller, "assetReference", new AssetReference(ui.name));
+                var reach = Component<SphereCollider>(controller.gameObject);
+                reach.isTrigger = true;
+                reach.radius = (float)Get(controller, "defaultColliderRadius");
+                controller.gameObject.SetLayer(data.Layers.billboard);
+                Set(controller, "sphereCollider", new Optional<SphereCollider>(reach));
                 Set(data, char.ToLower(typeof(T).Name[0]) + typeof(T).Name.Substring(1), controller);
             }
             Billboard<RefineryBillboardController>(BillboardUIPrefab<RefineryUI>("animator", "productsIcon", "productsProgressBar", "productsText",
