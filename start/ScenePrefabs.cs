@@ -299,7 +299,10 @@ namespace Start
                 Wire(key, "keyIcon", "glow");
                 Set(key, "scaleInAnimation", KeyAnimation(key, DOTweenAnimation.AnimationType.Scale, Vector3.one));
                 Set(key, "scalePopAnimation", KeyAnimation(key, DOTweenAnimation.AnimationType.Scale, Vector3.one * 1.2f));
-                Set(key, "fadeAnimations", new[] { KeyAnimation(key, DOTweenAnimation.AnimationType.Fade, Vector3.zero) });
+                // The fade's end hands the key back to the pool.
+                var fade = KeyAnimation(key, DOTweenAnimation.AnimationType.Fade, Vector3.zero);
+                fade.onComplete.AddPersistentListener(key.Toggle, false);
+                Set(key, "fadeAnimations", new[] { fade });
                 var arrows = (List<ArrowSprite>)Get(key, "arrowSprites");
                 foreach (var direction in new[] { "UIDown", "UIUp", "UILeft", "UIRight" })
                 {

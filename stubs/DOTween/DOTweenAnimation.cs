@@ -1,5 +1,7 @@
-// Stand-in for DOTween Pro's DOTweenAnimation component: builds one tween from the settings it holds, on its target or its own object.
+// Stand-in for DOTween Pro's DOTweenAnimation component: builds one tween from the settings it holds, on its target or its own object,
+// and invokes its onComplete event (a scene's links) when that tween completes.
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace DG.Tweening
@@ -23,6 +25,7 @@ namespace DG.Tweening
         public float endValueFloat;
         public Vector3 endValueV3;
         public Color endValueColor = Color.white;
+        public UnityEvent onComplete = new UnityEvent();
         public Tween tween;
 
         private void Start()
@@ -44,6 +47,7 @@ namespace DG.Tweening
             if (easeCurve != null) tween.SetEase(easeCurve);
             else tween.SetEase(easeType);
             tween.autoKill = autoKill;
+            tween.OnComplete(() => onComplete?.Invoke());
             tween.playing = autoPlay && andPlay;
         }
 
