@@ -143,8 +143,14 @@ namespace Tests
             var screen = player.PlayerCanvas.Screens;
             game.Until(() => screen.FishingScreen && screen.FishingScreen.Opened, 300, "the minigame never opened");
             var info = screen.FishingScreen.GetComponentsInChildren<FishingInfoPopUp>(true).First();
+            var keys = screen.FishingScreen.GetComponentsInChildren<FishingKey>(true);
             Reel(screen.FishingScreen, false, () => info.gameObject.activeSelf);
             Assert.Equal(oil, SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil));
+            // Again from the info pop-up: each key, collected or missed, returns to the pool once it has faded.
+            game.Until(() => keys.All(key => !key.Active), 60, "a key never returned to the pool");
+            Raise(player, "UIButtonRight");
+            Reel(screen.FishingScreen, false, () => info.gameObject.activeSelf);
+            game.Until(() => keys.All(key => !key.Active), 60, "a key never returned to the pool");
 
             // Out of the minigame, and back to the spot for another go.
             Raise(player, "UIButtonDown");
@@ -366,6 +372,14 @@ namespace Tests
                 foreach (var kind in new[] { "onActivate", "onDeactivate", "onCut", "onDeath" }) Boot.Set(leg, kind, new UnityEngine.Events.UnityEvent());
                 return leg;
             }).ToArray());
+            // The arena's trigger round the legs, ahead of the player: entering it starts the fight, as the arena's scene links it.
+            var entrance = new GameObject("ArenaTrigger");
+            entrance.transform.SetParent(kraken.transform, false);
+            entrance.transform.localPosition = Vector3.forward * 3f;
+            var volume = Boot.Component<SphereCollider>(entrance);
+            volume.isTrigger = true;
+            volume.radius = 2f;
+            Boot.Component<GenericTrigger>(entrance).OnEnterEvent.AddPersistentListener(kraken.Activate);
             arena.SetActive(true);
             water.Initialize(LevelManager.I.CurrentLevel);
             kraken.Initialize(LevelManager.I.CurrentLevel);
@@ -389,16 +403,17 @@ namespace Tests
             var kraken = KrakenArena(player);
             var legs = kraken.GetComponentsInChildren<World.Kraken.KrakenLeg>();
 
-            // Entering the arena starts the fight; the last player's death ends it.
-            kraken.Activate();
+            // Walking into the arena starts the fight; the last player's death ends it.
+            Assert.False(kraken.Activated);
+            WalkUpTo(player, legs[0]);
             Assert.True(kraken.Activated && legs.All(leg => leg.Activated));
             player.Combat.Kill();
             Assert.False(kraken.Activated);
             game.Until(() => player.State.Alive && GameManager.I.GameStarted, 1200, "no respawn");
 
-            kraken.Activate();
             var hit = player.Attributes.Damage.Value;
             WalkUpTo(player, legs[0]);
+            Assert.True(kraken.Activated);
             // Its legs rise in its attack, where their clip's AttackableEnable event (the stand-in animator plays no clips)
             // lets hits meet their bodies.
             foreach (var leg in legs) leg.AnimatorEventHandler.CallCustomEvent("AttackableEnable");

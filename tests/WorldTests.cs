@@ -175,11 +175,12 @@ namespace Tests
             var wood = Amount(ResourceType.Wood);
             var planks = Amount(ResourceType.Plank);
             // It asks two more wood than the player holds.
-            var refinery = Refinery(Ahead(player, 2.5f), wood + 2, 1f);
+            var refinery = Refinery(Ahead(player, 5f), wood + 2, 1f);
             var screen = player.PlayerCanvas.Screens;
+            // In its billboard's reach, the billboard shows.
+            game.Until(() => refinery.GetAllBillboardEntities().OfType<RefineryUI>().Any(), 30, "its billboard never showed");
 
             WalkUntil(player, () => player.Actions.Interactions.Contains(refinery));
-            game.Until(() => refinery.GetAllBillboardEntities().OfType<RefineryUI>().Any(), 30, "its billboard never loaded");
 
             // Too little: the screen opens, accepting takes nothing.
             Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
@@ -201,6 +202,11 @@ namespace Tests
             Assert.Equal(planks, Amount(ResourceType.Plank));
             game.Until(() => Amount(ResourceType.Plank) > planks, 300, "no plank came");
             Assert.Equal(planks + 1, Amount(ResourceType.Plank));
+
+            // Walking off out of its reach releases the billboard.
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, -1));
+            game.Until(() => !refinery.GetAllBillboardEntities().Any(), 600, "its billboard was never released");
+            Raise(player, "Move", InputActionPhase.Canceled, Keyboard.current);
             game.Clean();
         }
 
