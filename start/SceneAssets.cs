@@ -26,7 +26,8 @@ namespace Start
 
         /// <summary>
         /// One ResourceData per ResourceType at "LevelResources/ResourceData{Type}.asset", with its icon, its map and
-        /// overlay sprite sheets, the gib it drops and its sounds; AssetData's UI data for each.
+        /// overlay sprite sheets, the gib it drops and its sounds; AssetData's UI data for each; and its product under
+        /// its key (the type's name) in the folder AssetData.GetType derives, listed in AssetData's product resources.
         /// </summary>
         static void ResourceAssets(AssetData data)
         {
@@ -40,6 +41,8 @@ namespace Start
                 Set(sound, slot, soundData);
             }
             var uiDatas = new List<AssetData.ResourceUIData>();
+            var productResources = new List<object>();
+            var productResourceType = typeof(AssetData).GetNestedType("ProductDataResources", System.Reflection.BindingFlags.NonPublic);
             foreach (ResourceType type in Enum.GetValues(typeof(ResourceType)))
             {
                 var resource = Asset<ResourceData>($"ResourceData{type}");
@@ -52,8 +55,21 @@ namespace Start
                 foreach (var sheet in new[] { $"{type}", $"{type}Overlay" })
                     Addressables.Register($"SpriteAssets/LevelResources/{sheet}.asset", Asset<TMP_SpriteAsset>(sheet));
                 uiDatas.Add(new AssetData.ResourceUIData(resource));
+                Set(Product(resource.Key), "resourceData", resource);
+                productResources.Add(Activator.CreateInstance(productResourceType, resource.Key, type));
             }
             Set(data, "resourceUIDatas", uiDatas.ToArray());
+            var productResourceArray = Array.CreateInstance(productResourceType, productResources.Count);
+            for (var i = 0; i < productResources.Count; i++) productResourceArray.SetValue(productResources[i], i);
+            Set(data, "productDataResources", productResourceArray);
+        }
+
+        /// <summary>A product registered under its key, at "{AssetData.GetType(key)}/{key}.asset".</summary>
+        static ProductData Product(string key)
+        {
+            var product = Asset<ProductData>(key);
+            Addressables.Register(global::AssetData.GetType(key) + $"/{key}.asset", product);
+            return product;
         }
 
         /// <summary>The resource panel's slots, one per count it can show, each with its icon, label and pivot.</summary>
@@ -88,24 +104,38 @@ namespace Start
             player.BaseAttributes.Damage = new BaseAttribute(10f);
         }
 
+        /// <summary>The highest level of each tool, which the debug panel's scene sets as its max levels too.</summary>
+        public const int MaxToolLevel = 2;
+
         /// <summary>
-        /// The player's default tools, a level 0 axe, sword and pickaxe, each at "{Type}s/ToolData{Type}0.asset" with
-        /// its icon and its prefab (the tool, its animator, handle and end).
+        /// The player's tools, an axe, sword and pickaxe at each level from 0 (its default tools) to MaxToolLevel, each
+        /// at "{Type}s/ToolData{Type}{level}.asset" with its refinery, icon, text sprite sheet and its type's prefab (the
+        /// tool, its animator, handle and end); above level 0, each tool's product under the key "{Type}{level}", as
+        /// the tool refineries make it.
         /// </summary>
         static void PlayerTools(PawnData player)
         {
             var tools = new List<ToolData>();
             foreach (var type in PlayerInventory.toolRotation)
             {
-                var tool = Asset<ToolData>($"ToolData{type}0");
-                Set(tool, "type", type);
-                Set(tool, "spriteReference", BlankSprite($"Tools/{type}.png"));
+                var sprite = BlankSprite($"Tools/{type}.png");
                 var prefab = Link(Prefab($"Tool{type}", typeof(Tool)).GetComponent<Tool>(), "animator");
                 Wire(prefab, "handle", "end.value");
-                Set(tool, "_toolPrefabReference", new AssetReference(prefab.name));
                 Addressables.Register(prefab.name, prefab.gameObject);
-                Addressables.Register($"{type}s/{tool.name}.asset", tool);
-                tools.Add(tool);
+                for (var level = 0; level <= MaxToolLevel; level++)
+                {
+                    var tool = Asset<ToolData>($"ToolData{type}{level}");
+                    Set(tool, "type", type);
+                    Set(tool, "refineryType", Enum.Parse<RefineryType>(type.ToString()));
+                    Set(tool, "level", level);
+                    Set(tool, "spriteReference", sprite);
+                    Set(tool, "spriteAssetReference", new AssetReferenceT<TMP_SpriteAsset>($"SpriteAssets/Tools/{tool.name}.asset"));
+                    Addressables.Register($"SpriteAssets/Tools/{tool.name}.asset", Asset<TMP_SpriteAsset>(tool.name));
+                    Set(tool, "_toolPrefabReference", new AssetReference(prefab.name));
+                    Addressables.Register($"{type}s/{tool.name}.asset", tool);
+                    if (level == 0) tools.Add(tool);
+                    else Set(Product($"{type}{level}"), "toolData", tool);
+                }
             }
             Set(player, "toolsDefault", tools.ToArray());
         }

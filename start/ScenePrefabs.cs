@@ -375,7 +375,10 @@ namespace Start
             Set(buffBar, "effects", new[] { buff });
         }
 
-        /// <summary>The scene DebugManager loads in debug mode: the panel on its canvas, with the labels, toggles and info pop-up it drives.</summary>
+        /// <summary>
+        /// The scene DebugManager loads in debug mode: the panel on its canvas, with the labels, toggles and info pop-up it
+        /// drives, and the tools' max level.
+        /// </summary>
         static void BuildDebugPanelScene()
         {
             var gameObject = new GameObject(DebugPanelScene, typeof(RectTransform));
@@ -386,6 +389,7 @@ namespace Start
             Set(panel, "infoPopupPrefab", infoPopupUI);
             Set(panel, "infoPopupAlphaCurve", new AnimationCurve(new Keyframe(0, 1)));
             Set(panel, "infoPopupPositionCurve", new AnimationCurve(new Keyframe(0, 0)));
+            foreach (var tool in new[] { "maxAxeLevel", "maxPickAxeLevel", "maxSwordLevel" }) Set(panel, tool, MaxToolLevel);
             gameObject.SetActive(true);
         }
 

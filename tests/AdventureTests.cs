@@ -496,6 +496,12 @@ namespace Tests
                 Assert.Equal(int.MaxValue, player.Health.HealthCurrent);
                 Key(KeyCode.Keypad2);
                 Assert.Equal(player.Health.HealthFull, player.Health.HealthCurrent);
+
+                // Each tool goes up a level; the panel's reset button takes the player's progress back after.
+                Key(KeyCode.Keypad4);
+                game.Until(() => player.Inventory.Tools[ToolType.Axe].ToolData.Level == 1, 60, "the axe never reached level 1");
+                DebugPanel.I.ResetPlayerProgress();
+                game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "no play after the reset");
             }
             finally
             {

@@ -3,7 +3,6 @@ using Pawns.Player;
 using Start;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using VALLALIO.Data;
@@ -251,6 +250,21 @@ namespace Tests
             game.Clean();
         }
 
+        [Fact]
+        public void ATwoWoodPickupSelectedInReachGivesTwoWood()
+        {
+            var player = game.Play();
+            var wood = Amount(ResourceType.Wood);
+            var pickup = Pickup(Ahead(player, 2.5f), nameof(ResourceType.Wood), 2);
+
+            WalkUntil(player, () => player.Actions.Interactions.Contains(pickup));
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
+            game.Until(() => !pickup.gameObject.activeSelf, 120, "the pickup never went");
+            Assert.Equal(wood + 2, Amount(ResourceType.Wood));
+            game.Clean();
+        }
+
         #region Level content
 
         static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
@@ -294,14 +308,6 @@ namespace Tests
             Boot.Set(data, "resourcesPerDamage", new RangeF(woodPerDamage, woodPerDamage));
             Boot.Set(data, "regenerationRate", new RangeF(regrowSeconds, regrowSeconds));
 
-            // The axe it asks for, which the tree names in the hint it shows a player with a weaker one.
-            var axe = Boot.Asset<ToolData>($"ToolDataAxe{toolLevel}");
-            Boot.Set(axe, "type", ToolType.Axe);
-            Boot.Set(axe, "level", toolLevel);
-            Boot.Set(axe, "spriteAssetReference", new AssetReferenceT<TMP_SpriteAsset>($"SpriteAssets/Tools/{axe.name}.asset"));
-            Addressables.Register($"SpriteAssets/Tools/{axe.name}.asset", Boot.Asset<TMP_SpriteAsset>(axe.name));
-            if (toolLevel > 0) Addressables.Register($"Axes/{axe.name}.asset", axe);
-
             var gameObject = Content("Tree", position);
             var tree = Boot.Component<Resource>(gameObject);
             Boot.Set(tree, "elementIndex", index > 0 ? index : ++elementIndex);
@@ -328,14 +334,11 @@ namespace Tests
 
         /// <summary>
         /// A wood refinery: its data (one tier asking the given wood for one plank, refined in the given seconds on its own
-        /// timer; the plank's product at its address), its interactable, inactive and active reach, billboard point, and
-        /// its animator (whose controller would be in its Refine state: the stand-in plays it).
+        /// timer), its interactable, inactive and active reach, billboard point, and its animator (whose controller would
+        /// be in its Refine state: the stand-in plays it).
         /// </summary>
         Refinery Refinery(Vector3 position, int woodAsked, float seconds)
         {
-            var product = Boot.Asset<ProductData>("PlankProduct");
-            Boot.Set(product, "resourceData", Shipped(ResourceType.Plank));
-            Addressables.Register($"{AssetData.GetType(product.name)}/{product.name}.asset", product);
             var data = Boot.Asset<RefineryData>("WoodRefinery");
             Boot.Set(data, "key", data.name);
             Boot.Set(data, "refineryType", RefineryType.Wood);
@@ -344,7 +347,7 @@ namespace Tests
             Boot.Set(data, "upgradeData", Boot.Asset<RefineryUpgradeData>());
             var stage = new ResourceCollection { resources = new[] { new ResourceInfo(ResourceType.Wood, woodAsked) }, OnComplete = new UnityEvent(), OnCompleted = new UnityEvent() };
             Boot.Set(data, "refineryTiers", new RefineryData.TierTable(new[] { new ResourceCollections { resourceCollections = new[] { stage } } },
-                new[] { new RefineryData.ProductTier(new[] { new ProductInfo { productKey = product.name, amount = 1 } }, new ProductInfo[0]) }));
+                new[] { new RefineryData.ProductTier(new[] { new ProductInfo { productKey = nameof(ResourceType.Plank), amount = 1 } }, new ProductInfo[0]) }));
 
             var refinery = Boot.Component<Refinery>(Content("Refinery", position));
             Boot.Set(refinery, "elementIndex", ++elementIndex);
@@ -363,6 +366,23 @@ namespace Tests
             billboard.SetParent(refinery.transform, false);
             Boot.Set(refinery, "billboard", new Optional<Transform>(billboard));
             return Place(refinery);
+        }
+
+        /// <summary>A pickup of an amount of a product, with its inactive and active reach and no pieces.</summary>
+        internal static Pickup Pickup(Vector3 position, string productKey, int amount, int index = 0)
+        {
+            var pickup = Boot.Component<Pickup>(Content("Pickup", position));
+            Boot.Set(pickup, "elementIndex", index > 0 ? index : ++elementIndex);
+            Boot.Set(pickup, "product", new ProductInfo { productKey = productKey, amount = amount });
+            Boot.Set(pickup, "appearCurve", Curve());
+            foreach (var (collider, radius) in new[] { ("interactionInactiveCollider", 1f), ("interactionActiveCollider", 1.5f) })
+            {
+                var sphere = Boot.Component<SphereCollider>(new GameObject(collider));
+                sphere.transform.SetParent(pickup.transform, false);
+                sphere.radius = radius;
+                Boot.Set(pickup, collider, sphere);
+            }
+            return Place(pickup);
         }
 
         /// <summary>
