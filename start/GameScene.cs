@@ -256,10 +256,18 @@ namespace Start
             return actions;
         }
 
-        /// <summary>The player's skin: its body, animator and the points effects attach to.</summary>
+        /// <summary>
+        /// The player's skin: its body (the collider that hits meet, listed as attackable), animator and the points
+        /// effects attach to.
+        /// </summary>
         static GameObject SkinPrefab()
         {
             var skin = Link(Prefab("PlayerSkin", typeof(PawnSkin)).GetComponent<PawnSkin>(), "rigidbody", "animator", "animatorEventHandler", "pawnParticles");
+            var body = Component<CapsuleCollider>(skin.gameObject);
+            body.center = Vector3.up;
+            body.height = 2f;
+            body.radius = 0.5f;
+            Set(skin, "attackableColliders", new Collider[] { body });
             Wire(skin, "skinnedMeshRenderer", "centerPoint", "billboardPoint", "headPoint", "chestPoint", "leftHandPoint", "rightHandPoint", "baseBone");
             Wire((PawnParticles)Get(skin, "pawnParticles"), "swimmingEffect.value", "levelUpEffectController");
             ((SkinnedMeshRenderer)Get(skin, "skinnedMeshRenderer")).sharedMaterial = new Material((Shader)null) { name = "PlayerSkin" };

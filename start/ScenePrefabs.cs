@@ -56,8 +56,11 @@ namespace Start
         }
 
         /// <summary>
-        /// One plain layer for each of AssetData's masks, from 6 up, past the camera layers 20-23. Pawn skins are what
-        /// is attacked, so the attackable mask holds their layer too; the player and its skin sit on their layers.
+        /// One plain layer for each of AssetData's masks, from 6 up, past the camera layers 20-23, combined as a
+        /// project's layer settings combine them: pawn skins are what is attacked, so the attackable mask holds their
+        /// layer too; the ground holds the surfaces that the ground step tells apart (death, lava, poison, water,
+        /// underwater, vehicle and vehicle puzzle floors); the pawns are the player too. The player and its skin sit
+        /// on their layers.
         /// </summary>
         static void Layers(AssetData data)
         {
@@ -70,6 +73,8 @@ namespace Start
             }
             var masks = (AssetData.LayerMasks)layers;
             masks.attackable |= masks.pawnSkin;
+            masks.ground |= masks.death | masks.lava | masks.poison | masks.water | masks.underwater | masks.vehicle | masks.vehiclePuzzle;
+            masks.pawn |= masks.player;
             Set(data, "layers", masks);
             data.PlayerPrefab.gameObject.SetLayer(masks.player);
             prefabs.Find("PlayerSkin").gameObject.SetLayerRecursive(masks.pawnSkin);

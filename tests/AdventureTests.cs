@@ -248,7 +248,7 @@ namespace Tests
         }
 
         [Fact]
-        public void VehicleTripChargesItsCostAndMovesTheVehicleAndRefusesWithTooFewCoins()
+        public void VehicleTripChargesItsCostAndMovesTheVehicleWithThePlayerOnItsDeckAndRefusesWithTooFewCoins()
         {
             var player = game.Play();
             game.Logged.Clear();
@@ -273,6 +273,11 @@ namespace Tests
             Boot.Set(vehicle, "interactionActiveCollider", Boot.Component<SphereCollider>(vehicle.gameObject));
             Boot.Set(vehicle, "onMoveStarted", new UnityEngine.Events.UnityEvent());
             Boot.Set(vehicle, "onDestinationReached", new UnityEngine.Events.UnityEvent());
+            // Its deck, on the vehicle layer, where the player stands.
+            var deck = new GameObject("Deck");
+            deck.transform.SetParent(vehicle.transform, false);
+            Boot.Component<SphereCollider>(deck).radius = 0.5f;
+            deck.SetLayer(AssetManager.I.Assets.Layers.vehicle);
             vehicle.gameObject.SetActive(true);
             vehicle.Initialize(LevelManager.I.CurrentLevel);
             game.Tick(2);
@@ -288,6 +293,8 @@ namespace Tests
             Raise(player, "ButtonRight");
             game.Until(() => Vector3.Distance(vehicle.transform.position, end) < 0.01f, 600, "the vehicle never arrived");
             Assert.Equal(16 - 7, resources.GetResourceAmount(ResourceType.Coin));
+            // The player, standing on its deck, rode along.
+            Assert.True(Vector3.Distance(player.transform.position, end) < 1.5f, $"the player stayed at {player.transform.position}");
             game.Clean();
         }
 

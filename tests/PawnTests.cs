@@ -134,28 +134,18 @@ namespace Tests
 
         #region Combat
 
-        /// <summary>A loot product of the shipped resource data of this type, loadable under the key NPC loot names.</summary>
-        static string Product(ResourceType type)
-        {
-            ResourceData resource = null;
-            AssetManager.LoadAsset<ResourceData>($"LevelResources/ResourceData{type}.asset", loaded => resource = loaded, true);
-            Host.TickUntil(() => resource, 10);
-            var product = Boot.Asset<ProductData>(type + "Loot" + System.Guid.NewGuid().ToString("N"));
-            Boot.Set(product, "resourceData", resource);
-            Addressables.Register($"{AssetData.GetType(product.name)}/{product.name}.asset", product);
-            return product.name;
-        }
-
-        static PawnLootDrops Outcome(params (string key, float min, float max)[] drops) =>
-            new PawnLootDrops { lootDrops = drops.Select(d => new PawnLootDrop(d.key, new RangeF(d.min, d.max))).ToArray() };
+        static PawnLootDrops Outcome(params (ResourceType type, float min, float max)[] drops) =>
+            new PawnLootDrops { lootDrops = drops.Select(d => new PawnLootDrop(d.type.ToString(), new RangeF(d.min, d.max))).ToArray() };
 
         /// <summary>
-        /// Level content, as a level scene holds it: an NPC body prefab (on the player's plain skin), its data with its
-        /// loot and ability, and a spawner at the player that spawns one at a time, again after each death.
+        /// Level content, as a level scene holds it: a crab's body prefab, its data (the player's plain skin, the
+        /// shipped axe as its claws, its damage, loot and ability), and a spawner that spawns one at a time, again after
+        /// each death, the given distance ahead of the player and facing it.
         /// </summary>
-        static NPCData NpcSpawner(Player player, int health, Optional<PawnLootDrops[]> loot, AbilityRecord ability = null, Gang gang = Gang.Enemy, PawnType type = PawnType.Enemy)
+        static NPCData NpcSpawner(Player player, int health, Optional<PawnLootDrops[]> loot, AbilityRecord ability = null, Gang gang = Gang.Enemy,
+            PawnType type = PawnType.Enemy, float distance = 1f, float damage = 1f)
         {
-            string name = "Npc" + System.Guid.NewGuid().ToString("N");
+            string name = "Crab" + System.Guid.NewGuid().ToString("N");
             var holder = new GameObject(name + "Prefabs");
             holder.SetActive(false);
             holder.transform.SetParent(player.Level.transform, false);
@@ -177,11 +167,12 @@ namespace Tests
             Boot.Set(data, "type", type);
             Boot.Set(data, "gang", gang);
             Boot.Set(data, "pawnPrefabReference", new AssetReference(name));
-            Boot.Set(data, "pawnSkinPrefabReference", new AssetReference(Skin(holder.transform, name + "Skin")));
+            Boot.Set(data, "pawnSkinPrefabReference", new AssetReference(Boot.PlayerSkinKey));
+            Boot.Set(data, "toolsDefault", new[] { AssetManager.I.Assets.PlayerData.ToolsDefault.First(tool => tool.Type == ToolType.Axe) });
             Boot.Set(data, "movementDatas.ground", Boot.Asset<MovementData>("Ground"));
             Boot.Set(data, "experienceForKilling", new RangeI(0, 0));
             data.BaseAttributes.Health = new BaseAttribute(health);
-            data.BaseAttributes.Damage = new BaseAttribute(1f);
+            data.BaseAttributes.Damage = new BaseAttribute(damage);
             Boot.Set(data, "lootDrops", loot);
             if (ability)
             {
@@ -195,10 +186,10 @@ namespace Tests
 
             var wave = new PawnSpawner.WaveData(null);
             Boot.Set(wave, "pawnDatas", new PawnData[] { data });
-            // Its spawn point: a step ahead of the player, facing the same way, so the player's swings reach it.
             var point = new GameObject(name + "Point").transform;
             point.SetParent(player.Level.transform, false);
-            point.SetPositionAndRotation(player.Skin.transform.TransformPoint(Vector3.forward), player.Skin.transform.rotation);
+            point.SetPositionAndRotation(player.Skin.transform.TransformPoint(Vector3.forward * distance),
+                Quaternion.LookRotation(-player.Skin.transform.forward, player.Skin.transform.up));
             Boot.Set(wave, "spawnPoints", new[] { point });
             Boot.Set(wave, "pawns", new RangeI(1, 1));
             Boot.Set(wave, "onAllSpawned", new UnityEvent());
@@ -212,30 +203,24 @@ namespace Tests
             return data;
         }
 
-        /// <summary>
-        /// An NPC's skin prefab: the player's plain skin with a body that hits meet (its attackable collider, on the
-        /// skin's layer), at this address.
-        /// </summary>
-        static string Skin(Transform holder, string key)
-        {
-            var load = Addressables.LoadAssetAsync<GameObject>(Boot.PlayerSkinKey);
-            Host.TickUntil(() => load.IsDone, 10);
-            var skin = UnityEngine.Object.Instantiate(load.Result, holder).GetComponent<PawnSkin>();
-            var body = Boot.Component<CapsuleCollider>(skin.gameObject);
-            body.center = Vector3.up;
-            body.height = 2f;
-            body.radius = 0.5f;
-            Boot.Set(skin, "attackableColliders", new Collider[] { body });
-            Addressables.Register(key, skin.gameObject);
-            return key;
-        }
-
         /// <summary>The live NPC of this data the spawner spawned, once it stands in the level (waiting for it).</summary>
         NPC Spawned(Player player, NPCData data)
         {
             NPC Find() => player.Level.GetComponentsInChildren<NPC>().FirstOrDefault(npc => npc.Data == data && npc.State.Alive && npc.SkinSet);
             game.Until(() => Find(), 300, "the spawner spawned no NPC");
             return Find();
+        }
+
+        /// <summary>
+        /// The NPC swings at the player on its own, until the player's health drops. Its skin's animator plays the
+        /// swing on its action layer and raises the swing clip's FinishAction event, as its controller would.
+        /// </summary>
+        void Struck(NPC npc, Player player)
+        {
+            int health = player.Health.HealthCurrent;
+            npc.Skin.Animator.Play("Swing", 1, 0f);
+            game.Until(() => player.Health.HealthCurrent < health || !player.State.Alive, 300, "the NPC never hit the player");
+            npc.Skin.AnimatorEventHandler.CallCustomEvent("FinishAction");
         }
 
         /// <summary>The player's swings land on the NPC until it dies (returns how many).</summary>
@@ -254,45 +239,66 @@ namespace Tests
         static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
 
         [Fact]
-        public void ThePlayersHitsKillASpawnedNpcForItsLootAndItRespawnsItsHitHurtsAndItsAbilityRuns()
+        public void ThePlayersHitsKillASpawnedNpcForItsLootRaisedByBountiesAndItRespawnsItsHitHurtsAndItsAbilityRuns()
         {
             game.Logged.Clear();
             var player = game.Play();
-            var ability = Boot.Asset<DefaultAbilityRecord>("NpcRage");
-            Boot.Set(ability, "instantModifiers", new List<AttributeModifier> { new AttributeModifier(AttributeModifierType.Damage, Core.ValueType.Flat, 4f) });
-            var data = NpcSpawner(player, 25, new Optional<PawnLootDrops[]>(new[] { Outcome((Product(ResourceType.Wood), 3, 3)) }), ability);
+            var ability = Boot.Asset<DefaultAbilityRecord>("CrabRage");
+            // The crab spawns out of reach but in its aggro range: it comes for the player.
+            var data = NpcSpawner(player, 25, new Optional<PawnLootDrops[]>(new[] { Outcome((ResourceType.Wood, 3, 3)) }), ability, distance: 3f);
             var npc = Spawned(player, data);
 
-            // Its ability record loads.
-            game.Until(() => npc.Combat.Abilities.Count == 1, 60, "the NPC's ability never loaded");
-            Assert.Equal(ability.Id, npc.Combat.Abilities[0].Id);
+            // On its way its ability runs, locking it until the ability's clip ends.
+            game.Until(() => npc.Combat.AbilityInProgress && npc.Locked, 300, "the NPC's ability never ran");
+            Assert.Equal(ability.Id, npc.Combat.Abilities.Single().Id);
+            npc.Skin.AnimatorEventHandler.CallCustomEvent("AbilityEnded");
+            game.Until(() => !npc.Combat.AbilityInProgress, 120, "the ability never ended");
 
-            // Its hit takes its damage off the player's health; its ability runs, locking it and raising its damage.
+            // In reach, its hit takes its damage off the player's health.
             int health = player.Health.HealthCurrent;
-            npc.Combat.Attack(player.Skin, AttackType.Melee);
+            Struck(npc, player);
             Assert.Equal(health - 1, player.Health.HealthCurrent);
-            Assert.True(npc.Combat.HasAvailableAbility(out var ready));
-            npc.Combat.UseAbility(ready);
-            game.Tick(2);
-            Assert.True(npc.Combat.AbilityInProgress && npc.Locked, "the ability isn't running");
-            npc.Combat.Attack(player.Skin, AttackType.Melee);
-            Assert.Equal(health - 1 - 5, player.Health.HealthCurrent);
 
-            // The player's hits (its damage each) kill it: its loot is banked, and the spawner spawns it again.
-            int wood = Amount(ResourceType.Wood);
+            // The player's hits (its damage each) kill it: its loot is banked, raised by the player's bounties (flat
+            // first, then the percentage: (3 + 1) * 2; the rock bounty alone drops 0 + 2), and the spawner spawns it again.
+            foreach (var (resource, valueType, value) in new[] { (ResourceType.Wood, Core.ValueType.Flat, 1f), (ResourceType.Wood, Core.ValueType.Percentage, 100f), (ResourceType.Rock, Core.ValueType.Flat, 2f) })
+            {
+                var bounty = Boot.Asset<BountyEffectRecord>($"Bounty{resource}{valueType}");
+                Boot.Set(bounty, "LifeTime", new Optional<float>(0f, false));
+                Boot.Set(bounty, "productDataResourceKey", resource.ToString());
+                Boot.Set(bounty, "valueType", valueType);
+                Boot.Set(bounty, "value", value);
+                player.Effects.Add(bounty.CreateEntity());
+            }
+            int wood = Amount(ResourceType.Wood), rock = Amount(ResourceType.Rock);
             Assert.Equal(Mathf.CeilToInt(25f / player.Attributes.Damage.Value), Kill(player, npc));
-            Assert.Equal(wood + 3, Amount(ResourceType.Wood));
+            Assert.Equal(wood + 8, Amount(ResourceType.Wood));
+            Assert.Equal(rock + 2, Amount(ResourceType.Rock));
             Assert.True(Spawned(player, data).State.Alive);
             game.Clean();
         }
 
         [Fact]
-        public void EachKillBanksOneLootOutcomeWithAmountsInItsRanges()
+        public void EachKillBanksOneLootOutcomeWithAmountsInItsRangesAndSomeKillsBankNothing()
         {
             game.Logged.Clear();
             var player = game.Play();
-            string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock), plank = Product(ResourceType.Plank);
-            var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { Outcome((wood, 2, 5), (rock, 3, 3)), Outcome((plank, 1, 2)) }));
+            // Some kills bank nothing (these NPCs, respawning in the same place, fall to the swings below too).
+            foreach (var (enabled, type) in new[]
+                     {
+                         (false, ResourceType.Wood),    // loot switched off for this NPC
+                         (true, ResourceType.None),     // the only outcome is an empty entry: nothing drops
+                         (true, ResourceType.EventCoin), // event coins are not banked as resources
+                     })
+            {
+                var outcome = type == ResourceType.None ? null : Outcome((type, 4, 4));
+                var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { outcome }, enabled));
+                int before = Amount(type);
+                Kill(player, Spawned(player, data));
+                Assert.Equal(before, Amount(type));
+            }
+
+            var rolled = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { Outcome((ResourceType.Wood, 2, 5), (ResourceType.Rock, 3, 3)), Outcome((ResourceType.Plank, 1, 2)) }));
             int woodRolls = 0, plankRolls = 0;
             var woodAmounts = new HashSet<int>();
             UnityEngine.Random.InitState(7);
@@ -300,7 +306,7 @@ namespace Tests
             for (int i = 0; i < 24; i++)
             {
                 int woodBefore = Amount(ResourceType.Wood), rockBefore = Amount(ResourceType.Rock), plankBefore = Amount(ResourceType.Plank);
-                Kill(player, Spawned(player, data));
+                Kill(player, Spawned(player, rolled));
                 int woodGot = Amount(ResourceType.Wood) - woodBefore, rockGot = Amount(ResourceType.Rock) - rockBefore, plankGot = Amount(ResourceType.Plank) - plankBefore;
 
                 if (plankGot == 0)
@@ -320,53 +326,6 @@ namespace Tests
 
             Assert.True(woodRolls > 0 && plankRolls > 0, $"wood outcome {woodRolls}, plank outcome {plankRolls}");
             Assert.True(woodAmounts.Count > 1, "amounts are rolled, not fixed");
-            game.Clean();
-        }
-
-        [Fact]
-        public void BountiesRaiseTheKillersDropsAndAddTheirOwn()
-        {
-            game.Logged.Clear();
-            var player = game.Play();
-            string wood = Product(ResourceType.Wood), rock = Product(ResourceType.Rock);
-            var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { Outcome((wood, 2, 2)) }));
-            foreach (var (key, type, value) in new[] { (wood, Core.ValueType.Flat, 1f), (wood, Core.ValueType.Percentage, 100f), (rock, Core.ValueType.Flat, 2f) })
-            {
-                var bounty = Boot.Asset<BountyEffectRecord>("Bounty" + key + type);
-                Boot.Set(bounty, "LifeTime", new Optional<float>(0f, false));
-                Boot.Set(bounty, "productDataResourceKey", key);
-                Boot.Set(bounty, "valueType", type);
-                Boot.Set(bounty, "value", value);
-                player.Effects.Add(bounty.CreateEntity());
-            }
-            int woodBefore = Amount(ResourceType.Wood), rockBefore = Amount(ResourceType.Rock);
-
-            Kill(player, Spawned(player, data));
-
-            // Flat first, then the percentage: (2 + 1) * 2, given once; the rock bounty alone drops 0 + 2.
-            Assert.Equal(woodBefore + 6, Amount(ResourceType.Wood));
-            Assert.Equal(rockBefore + 2, Amount(ResourceType.Rock));
-            game.Clean();
-        }
-
-        [Fact]
-        public void SomeKillsBankNothing()
-        {
-            game.Logged.Clear();
-            var player = game.Play();
-            foreach (var (enabled, type) in new[]
-                     {
-                         (false, ResourceType.Wood),    // loot switched off for this NPC
-                         (true, ResourceType.None),     // the only outcome is an empty entry: nothing drops
-                         (true, ResourceType.EventCoin), // event coins are not banked as resources
-                     })
-            {
-                var outcome = type == ResourceType.None ? null : Outcome((Product(type), 4, 4));
-                var data = NpcSpawner(player, 1, new Optional<PawnLootDrops[]>(new[] { outcome }, enabled));
-                int before = Amount(type);
-                Kill(player, Spawned(player, data));
-                Assert.Equal(before, Amount(type));
-            }
             game.Clean();
         }
 
@@ -393,12 +352,13 @@ namespace Tests
         {
             game.Logged.Clear();
             var player = game.Play();
-            var data = NpcSpawner(player, 100, NoLoot);
+            // A crab whose hit is deadly.
+            var data = NpcSpawner(player, 100, NoLoot, damage: 100000f);
             void LevelUp() => player.Attributes.Experience = player.Attributes.ExperienceRequirementForNextLevel;
             void Die()
             {
-                var npc = Spawned(player, data);
-                while (player.State.Alive) npc.Combat.Attack(player.Skin, AttackType.Melee);
+                Struck(Spawned(player, data), player);
+                Assert.False(player.State.Alive);
                 game.Until(() => player.State.Alive, 600, "the player never respawned");
             }
             LevelUp();
@@ -422,5 +382,23 @@ namespace Tests
         }
 
         #endregion
+
+        [Fact]
+        public void LavaGroundUnderThePlayerSetsItOnFire()
+        {
+            game.Logged.Clear();
+            var player = game.Play();
+            int health = player.Health.HealthCurrent;
+            // Level content: lava ground under the player.
+            var lava = new GameObject("Lava");
+            lava.transform.SetParent(player.Level.transform, false);
+            lava.transform.SetPositionAndRotation(player.transform.position - player.transform.up * 0.1f, player.transform.rotation);
+            Boot.Component<BoxCollider>(lava).size = new Vector3(4f, 0.2f, 4f);
+            lava.SetLayer(AssetManager.I.Assets.Layers.lava);
+
+            game.Until(() => player.Effects.Get<DebuffEffectRecord>().Any(debuff => debuff.DebuffType == PawnDebuffType.Fire), 60, "the lava never set the player on fire");
+            game.Until(() => player.Health.HealthCurrent < health, 120, "the fire never burned");
+            game.Clean();
+        }
     }
 }
