@@ -62,7 +62,7 @@ namespace Start
             Set(rig, "uberCamera", Component<UberCamera>(brain.gameObject));
             // The shaders the camera's post-processing materials are made from, loaded as blank assets like all art here.
             var resources = Asset<UberResources>();
-            foreach (var shader in new[] { "_ssaoShader", "_bloomShader", "_postProcessShader" })
+            foreach (var shader in new[] { "_ssaoShader", "_bloomShader", "_postProcessShader", "_shadowCasterShader" })
                 Set(resources, shader, (Shader)System.Activator.CreateInstance(typeof(Shader), true));
 
             var canvas = (PlayerCanvas)Get(player, "playerCanvas");
