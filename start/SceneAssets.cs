@@ -168,9 +168,14 @@ namespace Start
             Set(progression, "levelBoosters", levelBoosters);
         }
 
+        /// <summary>The challenge: the pickup of this element index in the first level, counted by its Steam stat.</summary>
+        public const string ChallengeStat = "Challenge1";
+        public const int ChallengePickupIndex = 1;
+
         /// <summary>
         /// The achievements and their updaters, run on each save once Steam's stats are in: "GatherWood" unlocks
-        /// with the first wood gathered, and the stat "ResourcesGathered" counts every resource gathered.
+        /// with the first wood gathered, the stat "ResourcesGathered" counts every resource gathered, and
+        /// "AllChallengesCompleted" unlocks once the one challenge (taking its pickup) is completed.
         /// </summary>
         static void Achievements(AchievementManager manager)
         {
@@ -186,11 +191,18 @@ namespace Start
             }
             var wood = Component<ResourceGatheredTotalAchievementUpdater>(manager.gameObject);
             Set(wood, "type", ResourceType.Wood);
+            var challenges = Component<AllChallengesCompletedAchievementUpdater>(manager.gameObject);
+            var challenge = new ChallengeAchievementData();
+            Set(challenge, "StatId", ChallengeStat);
+            Set(challenge, "LevelIndex", 1);
+            Set(challenge, "PickupIndex", ChallengePickupIndex);
+            Set(challenges, "datas", new[] { challenge });
             var data = Asset<AchievementData>();
             Set(data, "Records", new AchievementRecord[]
             {
                 Record("GatherWood", 1, false, wood),
                 Record("ResourcesGathered", 1000000, true, Component<AllResourcesGatheredTotalAchievementUpdater>(manager.gameObject)),
+                Record("AllChallengesCompleted", 1, false, challenges),
             });
             Set(manager, "data", data);
             Set(manager, "updaters", manager.GetComponents<AchievementUpdater>());

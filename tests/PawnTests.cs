@@ -400,5 +400,41 @@ namespace Tests
             game.Until(() => player.Health.HealthCurrent < health, 120, "the fire never burned");
             game.Clean();
         }
+
+        [Fact]
+        public void WithSteamTheChallengesPickupCompletesItsChallengeAndAfterARestartItStaysCompleted()
+        {
+            game.Logged.Clear();
+            game.Play();
+            try
+            {
+                SteamClientStandIn.LogOn(76561198000000000, 480);
+                GameManager.I.RestartScene();
+                game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted && AchievementManager.I.Initialized, what: "no achievements after the restart");
+                var player = game.Player;
+                var record = AchievementManager.I.Data.Records.Single(achievement => achievement.Id == "AllChallengesCompleted");
+                Assert.False(AchievementManager.I.System.Get(record).Completed);
+
+                // The challenge's pickup, where the first level's scene holds it: at the player.
+                var pickup = WorldTests.Pickup(player.transform.position, nameof(ResourceType.Wood), 1, Boot.ChallengePickupIndex);
+                game.Tick(2);
+                Press(player, "ButtonRight");
+                game.Until(() => !pickup.gameObject.activeSelf, 120, "the pickup was never taken");
+                SaveManager.I.CheckSave(null);
+                game.Until(() => SteamUserStats.GetAchievement(record.Id, out bool achieved) && achieved, 120, "the challenge was never completed");
+                Assert.True(SteamUserStats.GetStat(Boot.ChallengeStat, out float stat) && stat == 1f);
+
+                GameManager.I.RestartScene();
+                game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted && AchievementManager.I.Initialized, what: "no achievements after the second restart");
+                Assert.True(AchievementManager.I.System.Get(record).Completed);
+            }
+            finally
+            {
+                SteamClientStandIn.LogOff();
+                GameManager.I.RestartScene(StartGameStateType.MainMenu);
+                game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
+            }
+            game.Clean();
+        }
     }
 }
