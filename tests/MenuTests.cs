@@ -105,18 +105,19 @@ namespace Tests
             game.Logged.Clear();
             game.ToMainMenu();
             var slot = SaveManager.I.Settings.SaveSlotIndex;
-            var wood = SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood);
+            // Rock, which a release build's load never checks (more than 10 wood, say, is cleared as cheated).
+            var rock = SaveManager.I.Resources.GetResourceAmount(ResourceType.Rock);
             var playtime = Mathf.Max(0f, SaveManager.I.Time.TotalPlaytime);
 
             game.Play();
-            SaveManager.I.Resources.AddResource(ResourceType.Wood, 7);
+            SaveManager.I.Resources.AddResource(ResourceType.Rock, 7);
             game.Tick(120);
             PauseAndExit();
 
             // The slot's files hold the play, and the slot screen shows it filled.
             var folder = $"{SaveManager.I.RemoteDirectory}/{slot}";
             Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(folder, ResourceSave.FileName), out ResourceSave resources));
-            Assert.Equal(wood + 7, resources.GetResourceAmount(ResourceType.Wood));
+            Assert.Equal(rock + 7, resources.GetResourceAmount(ResourceType.Rock));
             Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(folder, TimeSave.FileName), out TimeSave time));
             Assert.InRange(time.TotalPlaytime, playtime + 2f, playtime + 10f);
             OpenSaveSlots();
@@ -131,12 +132,12 @@ namespace Tests
             empty.OnPointerDown(null);
             game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "no play on the other slot");
             Assert.Equal(empty.Index, SaveManager.I.Settings.SaveSlotIndex);
-            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Rock));
             Assert.True(SaveManager.I.Time.TotalPlaytime < 1f);
 
             // Deleting the slot in use: Delete opens the pop-up, whose back keeps the slot; holding Delete removes the
             // slot's folder and empties its saves in memory, and using it again starts it over.
-            SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
+            SaveManager.I.Resources.AddResource(ResourceType.Rock, 3);
             PauseAndExit();
             OpenSaveSlots();
             var inUse = UI.SaveSlotScreen.SelectedSaveSlotElement;
@@ -153,11 +154,11 @@ namespace Tests
             Press("UIButtonUp", InputActionPhase.Canceled);
             Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, $"{SaveManager.I.RemoteDirectory}/{inUse.Index}")));
             Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, folder)));
-            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Rock));
             UI.SaveSlotScreen.UseSaveSlot(inUse);
             game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "the deleted slot didn't start over");
             Assert.Equal(inUse.Index, SaveManager.I.Settings.SaveSlotIndex);
-            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Wood));
+            Assert.Equal(0, SaveManager.I.Resources.GetResourceAmount(ResourceType.Rock));
             game.ToMainMenu();
             game.Clean();
         }
