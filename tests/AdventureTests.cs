@@ -454,7 +454,7 @@ namespace Tests
         public void TutorialStepCompletesShowsTheNextHintAndSavesTheIndex()
         {
             game.Logged.Clear();
-            var steps = new[] { "Move with the stick", "Run with the trigger" }.Select(hint =>
+            var steps = new[] { "Move with the stick", "Reach the marker" }.Select(hint =>
             {
                 var step = Boot.Asset<TutorialStepData>(hint);
                 Boot.Set(step, "descriptionType", DescriptionType.Direct);
@@ -468,14 +468,17 @@ namespace Tests
                 var manager = Boot.Component<TutorialManager>(new GameObject("TutorialManager"));
                 Boot.Set(manager, "data", data);
                 Boot.Set(level.GetComponent<TutorialLevel>(), "tutorialManager", manager);
-                var trackers = steps.Select(step =>
-                {
-                    var tracker = Boot.Component<TutorialMoveStepTracker>(new GameObject(step.name));
-                    Boot.Set(tracker, "data", step);
-                    return (LevelElement)tracker;
-                }).ToArray();
-                foreach (var element in trackers.Prepend(manager)) element.transform.SetParent(level.transform, false);
-                return trackers.Prepend(manager).ToArray();
+                var move = Boot.Component<TutorialMoveStepTracker>(new GameObject(steps[0].name));
+                // The place the second step asks the player to reach: its trigger volume.
+                var place = new GameObject(steps[1].name);
+                var volume = Boot.Component<SphereCollider>(place);
+                volume.isTrigger = true;
+                var reach = Boot.Component<TutorialReachStepTracker>(place);
+                Boot.Set(reach, "colliders", new Optional<Collider[]>(new Collider[] { volume }));
+                var trackers = new TutorialStepTracker[] { move, reach };
+                for (var i = 0; i < steps.Length; i++) Boot.Set(trackers[i], "data", steps[i]);
+                foreach (var element in trackers.Prepend<LevelElement>(manager)) element.transform.SetParent(level.transform, false);
+                return trackers.Prepend<LevelElement>(manager).ToArray();
             });
             Assert.IsType<TutorialLevel>(LevelManager.I.CurrentLevel);
             var start = SaveManager.I.Game.TutorialStepIndex;
@@ -492,10 +495,18 @@ namespace Tests
             Raise(player, "Move");
             game.Until(() => SaveManager.I.Game.TutorialStepIndex == start + 1, 60, "the step never completed");
             game.Until(() => hint.text == steps[start + 1].DirectDescription, 120, "the next hint never showed");
+
+            // The place to reach lies ahead: walking into it completes the step.
+            var place = LevelManager.I.CurrentLevel.GetComponentInChildren<TutorialReachStepTracker>().transform;
+            place.position = player.Skin.transform.position + player.Skin.transform.forward * 3f;
+            var walk = player.Input.actions.FindAction("Move");
+            walk.Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Until(() => SaveManager.I.Game.TutorialStepIndex == start + 2, 300, "the place was never reached");
+            walk.Raise(InputActionPhase.Canceled, Keyboard.current);
             // Back to the main menu, the game writes the marked saves.
             game.ToMainMenu();
             Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(GameSave.FileDirectory, GameSave.FileName), out GameSave saved));
-            Assert.Equal(start + 1, saved.TutorialStepIndex);
+            Assert.Equal(start + 2, saved.TutorialStepIndex);
             game.Clean();
         }
 
