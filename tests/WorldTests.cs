@@ -127,9 +127,27 @@ namespace Tests
             var player = game.Play();
             var wood = Amount(ResourceType.Wood);
             const float health = 4f, woodPerDamage = 1.5f;
-            var tree = Tree(Ahead(player, 2f), 0, health, woodPerDamage);
 
-            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
+            // A tree that asks for a better axe: the swings reach it, and it keeps its wood and shows the hint, which scales
+            // in from 0.35 over 0.22 s while its text fades in and shows.
+            var better = Tree(Ahead(player, 2f), 1, health, woodPerDamage);
+            WalkUntil(player, () => player.PositionReached(better.transform.position, 1.2f * 1.2f, out _));
+            Game.Swing(player);
+            InfoPopup hint = null;
+            game.Until(() => hint = better.GetComponentInChildren<InfoPopup>(), 120, "no hint");
+            var text = hint.GetComponentInChildren<TMP_Text>();
+            Assert.InRange(hint.transform.localScale.x, 0.35f, 0.5f);
+            Assert.True(text.alpha > 0f, "no text");
+            game.Tick(15);
+            Assert.Equal(1f, hint.transform.localScale.x, 3);
+            Assert.True(text.alpha > 0.9f, $"the text's alpha {text.alpha}");
+            Assert.Equal(wood, Amount(ResourceType.Wood));
+            Assert.Equal(health, better.HealthCurrent);
+            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
+
+            // A tree the axe fits, where that one stood.
+            better.gameObject.SetActive(false);
+            var tree = Tree(better.transform.position, 0, health, woodPerDamage);
             Game.Swing(player);
             game.Until(() => Amount(ResourceType.Wood) > wood, 300, $"no wood gathered: the tree at {player.Skin.transform.InverseTransformPoint(tree.transform.position)} from the player");
             game.Tick();
@@ -145,25 +163,6 @@ namespace Tests
             game.Until(() => Amount(ResourceType.Wood) > gathered, 600, "the tree never regrew");
             Assert.Equal(gathered + (int)(health * woodPerDamage), Amount(ResourceType.Wood));
             Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
-            game.Clean();
-        }
-
-        [Fact]
-        public void AnAxeOfTooLowALevelGathersNothing()
-        {
-            var player = game.Play();
-            var wood = Amount(ResourceType.Wood);
-            var tree = Tree(Ahead(player, 2f), 1, 4f, 1f);
-
-            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
-            Game.Swing(player);
-            game.Tick(120);
-            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
-
-            // The swings reached it: it shows the hint that a better axe is needed, and keeps its wood.
-            Assert.NotNull(tree.GetComponentInChildren<InfoPopup>(true));
-            Assert.Equal(wood, Amount(ResourceType.Wood));
-            Assert.Equal(4f, tree.HealthCurrent);
             game.Clean();
         }
 
@@ -472,25 +471,5 @@ namespace Tests
         }
 
         #endregion
-
-        [Fact]
-        public void AHintScalesInWhileItsTextShows()
-        {
-            var player = game.Play();
-            var tree = Tree(Ahead(player, 2f), 1, 4f, 1f);
-            WalkUntil(player, () => player.PositionReached(tree.transform.position, 1.2f * 1.2f, out _));
-            Game.Swing(player);
-            InfoPopup hint = null;
-            game.Until(() => hint = tree.GetComponentInChildren<InfoPopup>(), 120, "no hint");
-            var text = hint.GetComponentInChildren<TMP_Text>();
-            // The hint a weaker axe gets scales in from 0.35 over 0.22 s while its text fades in and shows.
-            Assert.InRange(hint.transform.localScale.x, 0.35f, 0.5f);
-            Assert.True(text.alpha > 0f, "no text");
-            game.Tick(15);
-            Assert.Equal(1f, hint.transform.localScale.x, 3);
-            Assert.True(text.alpha > 0.9f, $"the text's alpha {text.alpha}");
-            Raise(player, "ButtonLeft", InputActionPhase.Canceled, Keyboard.current);
-            game.Clean();
-        }
     }
 }
