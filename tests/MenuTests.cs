@@ -170,7 +170,7 @@ namespace Tests
         static CinemachineFreeLook FreeLook => LevelManager.I.CurrentLevel.MainPlayer.CameraController.GetComponentInChildren<CinemachineFreeLook>(true);
 
         [Fact]
-        public void SettingsReachTheMixerFrameRateAndCameraAndTheNextStartReadsThemBack()
+        public void SettingsReachTheMixerFrameRateCameraAndScreenAndTheNextStartReadsThemBack()
         {
             game.Logged.Clear();
             game.ToMainMenu();
@@ -186,6 +186,11 @@ namespace Tests
             Control<Slider>("masterVolume").value = volume;
             UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
             Control<Slider>("frameRateSlider").value = rateIndex;
+            var windowed = !saved.WindowMode;
+            Control<SelectableOptions>("resolution").SelectPreviousOption();
+            Control<Toggle>("windowModeToggle").isOn = windowed;
+            var resolutionIndex = Control<SelectableOptions>("resolution").SelectedOptionIndex;
+            var resolution = Screen.resolutions[resolutionIndex];
             UI.SettingsScreen.SelectTab(SettingsTabType.General);
             Control<Slider>("cameraSensitivity").value = sensitivity;
 
@@ -195,15 +200,17 @@ namespace Tests
                 Assert.Equal(frameRate, Application.targetFrameRate);
                 Assert.Equal(Mathf.Lerp(30f, 100f, sensitivity), FreeLook.m_XAxis.m_MaxSpeed, 3);
                 Assert.Equal(Mathf.Lerp(0.3f, 1f, sensitivity), FreeLook.m_YAxis.m_MaxSpeed, 3);
+                Assert.Equal((resolution.width, resolution.height, !windowed), (Screen.width, Screen.height, Screen.fullScreen));
             }
             AssertApplied();
             UI.SettingsScreen.Back();
             game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
 
             // The next start: the scene restarts, its new SaveManager loads the settings file, and its settings
-            // manager, new player camera and settings screen take them. The engine's frame rate cap and the sound
-            // manager's mixer outlive the scene: they are put back first, so the start must set them again.
+            // manager, new player camera and settings screen take them. The engine's frame rate cap and display and the
+            // sound manager's mixer outlive the scene: they are put back first, so the start must set them again.
             Application.targetFrameRate = -1;
+            Screen.SetResolution(Screen.resolutions[^1].width, Screen.resolutions[^1].height, windowed);
             SoundManager.I.Settings.AdjustMaster(1f);
             GameManager.I.RestartScene(StartGameStateType.MainMenu);
             game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
@@ -214,13 +221,18 @@ namespace Tests
             Assert.Equal(volume, Control<Slider>("masterVolume").value, 3);
             Assert.Equal(rateIndex, Control<Slider>("frameRateSlider").value);
             Assert.Equal(sensitivity, Control<Slider>("cameraSensitivity").value, 3);
+            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
+            Assert.Equal(resolutionIndex, Control<SelectableOptions>("resolution").SelectedOptionIndex);
+            Assert.Equal(windowed, Control<Toggle>("windowModeToggle").isOn);
+            // The display back to its defaults for the other tests.
+            UI.SettingsScreen.ResetCurrentTab();
             UI.SettingsScreen.Back();
             game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
             game.Clean();
         }
 
         [Fact]
-        public void AGamepadJoinsSplitsTheScreenPlaysAlongAndLeaving()
+        public void AGamepadJoinsSplitsTheScreenPlaysAlongAndLeavingFromThePauseScreenResumesPlay()
         {
             game.Logged.Clear();
             game.ToMainMenu();
@@ -256,8 +268,18 @@ namespace Tests
                 Assert.False(InputManager.I.TryGetUser(1, out _));
                 Assert.Equal(1, LevelManager.I.CurrentLevel.PlayerCount);
                 Assert.Equal(new Rect(0, 0, 1, 1), first.Input.camera.rect);
+                // Ready again: play resumes, the player moves, and Menu pauses again.
                 Press("UIButtonRight");
                 game.Until(() => On(GameScreenType.Gameplay), what: "no way back to play");
+                Assert.Equal(1f, Time.timeScale);
+                Assert.True(SoundManager.I.Outputs.AmbientMain[0].isPlaying, "the ambience stayed paused");
+                var start = first.transform.position;
+                first.Input.actions.FindAction("Move").Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+                game.Tick(30);
+                first.Input.actions.FindAction("Move").Raise(InputActionPhase.Canceled, Keyboard.current);
+                Assert.True(Vector3.Distance(start, first.transform.position) > 0.5f, "the player didn't move");
+                Press("Menu");
+                game.Until(() => On(GameScreenType.Pause), what: "Menu no longer pauses");
             }
             finally
             {
@@ -341,69 +363,6 @@ namespace Tests
             UI.PauseScreen.BackToGame();
             Assert.Equal(1f, Time.timeScale);
             game.ToMainMenu();
-            game.Clean();
-        }
-
-        [Fact]
-        public void ReadyOnThePlayerSettingsOfThePauseScreenResumesPlay()
-        {
-            var player = game.Play();
-            Press("Menu");
-            game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
-            UI.PauseScreen.PlayerSettingsButton();
-            game.Until(() => On(GameScreenType.Coop), what: "no co-op screen from the pause screen");
-            Press("UIButtonRight");
-            game.Until(() => On(GameScreenType.Gameplay), what: "no way back to play");
-            Assert.Equal(1f, Time.timeScale);
-            Assert.True(SoundManager.I.Outputs.AmbientMain[0].isPlaying, "the ambience stayed paused");
-
-            var start = player.transform.position;
-            player.Input.actions.FindAction("Move").Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
-            game.Tick(30);
-            player.Input.actions.FindAction("Move").Raise(InputActionPhase.Canceled, Keyboard.current);
-            Assert.True(Vector3.Distance(start, player.transform.position) > 0.5f, "the player didn't move");
-            Press("Menu");
-            game.Until(() => On(GameScreenType.Pause), what: "Menu no longer pauses");
-            game.ToMainMenu();
-            game.Clean();
-        }
-
-        [Fact]
-        public void AResolutionAndWindowModeChosenInSettingsAreTheScreensAndTheNextStartReadsThemBack()
-        {
-            game.Logged.Clear();
-            game.ToMainMenu();
-            UI.MainMenuScreen.SettingsButton();
-            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
-            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
-            var windowed = !SaveManager.I.Settings.WindowMode;
-            Control<SelectableOptions>("resolution").SelectPreviousOption();
-            Control<Toggle>("windowModeToggle").isOn = windowed;
-            var index = Control<SelectableOptions>("resolution").SelectedOptionIndex;
-            var chosen = Screen.resolutions[index];
-            void AssertApplied()
-            {
-                Assert.Equal((chosen.width, chosen.height), (Screen.width, Screen.height));
-                Assert.Equal(!windowed, Screen.fullScreen);
-            }
-            AssertApplied();
-            UI.SettingsScreen.Back();
-            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
-
-            // The display outlives the scene: it is put in another mode first, so the start must set it again.
-            var other = Screen.resolutions.First(mode => mode.width != chosen.width);
-            Screen.SetResolution(other.width, other.height, windowed);
-            GameManager.I.RestartScene(StartGameStateType.MainMenu);
-            game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting, what: "no main menu after the restart");
-            AssertApplied();
-            UI.MainMenuScreen.SettingsButton();
-            game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
-            UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
-            Assert.Equal(index, Control<SelectableOptions>("resolution").SelectedOptionIndex);
-            Assert.Equal(windowed, Control<Toggle>("windowModeToggle").isOn);
-            UI.SettingsScreen.ResetCurrentTab();
-            UI.SettingsScreen.Back();
-            game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
             game.Clean();
         }
     }
