@@ -24,27 +24,18 @@ namespace Tests
         }
 
         [Fact]
-        public void CoroutineRunsToCompletion()
+        public void RoutinesRunSideBySideToCompletion()
         {
-            var handle = new ProcessHandle("steps");
+            var handle = new ProcessHandle("two");
             bool completed = false, stopped = false;
-            manager.Run(handle, Steps("a", 3), () => completed = true, () => stopped = true);
+            manager.Run(handle, new[] { Steps("a", 2), Steps("b", 2) }, () => completed = true, () => stopped = true);
             Assert.True(manager.Running(handle));
 
             Assert.True(Host.TickUntil(() => completed, 20));
-            Assert.Equal(new[] { "a1", "a2", "a3" }, log);
+            Assert.Equal(new[] { "a1", "b1", "a2", "b2" }, log);
             Assert.False(stopped);
             Assert.False(manager.Running(handle));
             Assert.False(manager.Contains(handle));
-        }
-
-        [Fact]
-        public void RoutinesRunSideBySide()
-        {
-            var completed = false;
-            manager.Run(new ProcessHandle("two"), new[] { Steps("a", 2), Steps("b", 2) }, () => completed = true);
-            Assert.True(Host.TickUntil(() => completed, 20));
-            Assert.Equal(new[] { "a1", "b1", "a2", "b2" }, log);
         }
 
         [Fact]
