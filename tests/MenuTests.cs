@@ -231,6 +231,16 @@ namespace Tests
             game.Clean();
         }
 
+        /// <summary>On the co-op screen, the pad's join makes it the second user; a few frames pass, as a person takes, for
+        /// the joined player's skin preview to load.</summary>
+        InputUser Join(Gamepad pad)
+        {
+            Boot.JoinAction.Raise(InputActionPhase.Performed, pad);
+            Assert.True(InputManager.I.TryGetUser(1, out var user));
+            game.Tick(5);
+            return user;
+        }
+
         [Fact]
         public void AGamepadJoinsSplitsTheScreenPlaysAlongAndLeavingFromThePauseScreenResumesPlay()
         {
@@ -241,12 +251,9 @@ namespace Tests
             var pad = InputSystem.AddDevice<Gamepad>();
             try
             {
-                Boot.JoinAction.Raise(InputActionPhase.Performed, pad);
-                Assert.True(InputManager.I.TryGetUser(1, out var second));
+                var second = Join(pad);
                 Assert.Equal(new InputDevice[] { pad }, second.Devices);
                 var first = InputManager.I.MainUser.Player;
-                // A few frames, as a person takes: the joined player's skin preview loads.
-                game.Tick(5);
                 Rect left = first.Input.camera.rect, right = second.Player.Input.camera.rect;
                 Assert.Equal(0.5f, left.width * left.height, 3);
                 Assert.Equal(0.5f, right.width * right.height, 3);
@@ -300,9 +307,7 @@ namespace Tests
             var pad = InputSystem.AddDevice<Gamepad>();
             try
             {
-                Boot.JoinAction.Raise(InputActionPhase.Performed, pad);
-                Assert.True(InputManager.I.TryGetUser(1, out var second));
-                game.Tick(5);
+                var second = Join(pad);
                 Press("UIButtonRight");
                 second.Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, pad);
                 game.Until(() => GameManager.I.GameStarted, what: "play never started");
