@@ -335,7 +335,7 @@ namespace Start
         /// <summary>The fish shop: a button selling the buff and one selling the secret skin, the descriptions and its preview.</summary>
         static void FishShop(EffectRecord buff)
         {
-            var shop = PlayerScreenPrefab<FishShopScreen>(PlayerScreenType.FishShopScreen, "defaultSelectable", "fishShopSkinButtons", "effectDescription", "effectTitleText",
+            var shop = PlayerScreenPrefab<FishShopScreen>(PlayerScreenType.FishShopScreen, "fishShopSkinButtons", "effectDescription", "effectTitleText",
                 "effectDescriptionText", "effectDescriptionTextParams", "costText", "timeText", "moveText", "exitText", "buttonImage", "characterDescription",
                 "characterPreview", "skinDescriptionTextParams", "progressBar", "progressBarParent");
             foreach (var button in Parts<FishShopEffectButton>(shop, "fishShopEffectButtons", 1))
@@ -343,6 +343,8 @@ namespace Start
                 Set(button, "effect", buff);
                 Wire(button, "costText", "icon");
                 ButtonState(button);
+                // The shop opens on its first effect button.
+                Set(shop, "defaultSelectable", button);
             }
             var skinButton = Wire((Component)Get(shop, "fishShopSkinButtons"), "costText", "checkMark");
             Set(skinButton, "skin", new AssetReferenceT<GameObject>(RedeemSkinKey));

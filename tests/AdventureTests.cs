@@ -179,18 +179,19 @@ namespace Tests
             Raise(player, "ButtonRight");
             var screens = player.PlayerCanvas.Screens;
             game.Until(() => screens.FishShopScreen && screens.FishShopScreen.Opened, 300, "the shop never opened");
-            var buff = screens.FishShopScreen.GetComponentsInChildren<UI.PerPlayerUI.FishShopEffectButton>()[0];
-            player.Controls.SelectionController.SetSelectedObject(buff);
+            // It opens on the buff: Submit refuses with too little and tells so, then buys.
             game.Tick();
-            screens.FishShopScreen.BuyButton();
+            Raise(player, "Submit", InputActionPhase.Canceled);
             game.Tick(2);
             Assert.Equal(99, resources.GetResourceAmount(ResourceType.FishOil));
             Assert.False(player.Effects.HasSpecificEffect(Boot.BuffEffectId));
+            Assert.True(((TMPro.TMP_Text)Boot.Get(Boot.Get(screens.FishShopScreen, "notEnoughResource"), "titleText")).color.a > 0f, "no not-enough text");
 
             resources.AddResource(ResourceType.FishOil, 1);
-            screens.FishShopScreen.BuyButton();
+            Raise(player, "Submit", InputActionPhase.Canceled);
             game.Until(() => player.Effects.HasSpecificEffect(Boot.BuffEffectId), 60, "no buff bought");
             Assert.Equal(0, resources.GetResourceAmount(ResourceType.FishOil));
+            Assert.Empty(game.Logged);
             game.Clean();
         }
 
