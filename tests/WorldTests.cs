@@ -118,6 +118,11 @@ namespace Tests
             game.Tick(5);
             Assert.True(construction.Completed);
             Assert.True(next.Unlocked && next.gameObject.activeSelf);
+
+            // In the same run, the unlocked one takes the player's wood and builds.
+            WalkUntil(player, () => player.Actions.Interactions.Contains(next));
+            game.Until(() => next.CurrentStage == 1, 300, "the unlocked construction never built");
+            Assert.Equal(5 - 3 - 1, Amount(ResourceType.Wood));
             game.Clean();
         }
 

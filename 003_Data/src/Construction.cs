@@ -972,7 +972,7 @@ public class Construction : Building, ISetup, IExecutableElement, IMultipleCondi
     {
         if (Unlocked && !Completed)
         {
-            interactable.Show();
+            interactable.Show(true);
             OnToggleInteractableVisibility?.Invoke(ElementIndex, true);
         }
         else
