@@ -93,12 +93,14 @@ namespace Start
 
         /// <summary>
         /// The player's pawn data: gang and type Player, a base damage (10: a swing with any tool gathers a unit), its
-        /// skin and its movement in water, underwater and on vehicles' floors (the types its ground step switches to).
+        /// regeneration (a hundredth of its health a frame, after the delay), its skin and its movement in water, underwater
+        /// and on vehicles' floors (the types its ground step switches to).
         /// </summary>
         static void PlayerAssets(PawnData player)
         {
             Set(player, "type", PawnType.Player);
             Set(player, "gang", Gang.Player);
+            Set(player, "healthRegenerationRate", 100);
             Set(player, "pawnSkinPrefabReference", new AssetReference(PlayerSkinKey));
             foreach (var movement in new[] { "water", "underwater", "vehicle", "vehiclePuzzle" })
                 Set(player, $"movementDatas.{movement}", Asset<MovementData>(char.ToUpper(movement[0]) + movement.Substring(1)));

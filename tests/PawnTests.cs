@@ -402,7 +402,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LavaGroundUnderThePlayerSetsItOnFire()
+        public void LavaGroundUnderThePlayerSetsItOnFireAndOffItTheHealthRegenerates()
         {
             game.Logged.Clear();
             var player = game.Play();
@@ -416,6 +416,15 @@ namespace Tests
 
             game.Until(() => player.Effects.Get<DebuffEffectRecord>().Any(debuff => debuff.DebuffType == PawnDebuffType.Fire), 60, "the lava never set the player on fire");
             game.Until(() => player.Health.HealthCurrent < health, 120, "the fire never burned");
+
+            // On fire, the health never climbs; off the lava, once the fire is out and the delay has passed, it is full again.
+            for (int lowest = player.Health.HealthCurrent, frame = 0; frame < 300; frame++, lowest = player.Health.HealthCurrent)
+            {
+                game.Tick();
+                Assert.True(player.Health.HealthCurrent <= lowest, "the health climbed while burning");
+            }
+            Object.Destroy(lava);
+            game.Until(() => player.Health.HealthCurrent == player.Health.HealthFull, 900, "the health never came back");
             game.Clean();
         }
 
