@@ -159,6 +159,7 @@ namespace Start
             Set(playerData, "movementDatas.ground", Asset<MovementData>("Ground"));
             PlayerAssets(playerData);
             PlayerTools(playerData);
+            FishingAssets();
             Set(data, "playerData", playerData);
             Set(data, "playerPrefab", PlayerPrefab());
             object skin = new AssetData.PlayerSkinData();

@@ -144,6 +144,35 @@ namespace Start
         }
 
         /// <summary>
+        /// What fishing spots hand over and list: the fishing rod at "FishingRods/ToolDataFishingRod0.asset" with its prefab
+        /// (the rod, its animator, handle, end, line, pivot and hook), and the cod at "FishRecords/Cod.asset", a fish of
+        /// weight 200 and 5 fish oil whose keys come each half second at 200, dropping the resource pickup.
+        /// </summary>
+        static void FishingAssets()
+        {
+            var rod = Link(Prefab("ToolFishingRod", typeof(FishingRodTool)).GetComponent<FishingRodTool>(), "animator");
+            Wire(rod, "handle", "end.value", "lineRenderer", "pivot", "hookStartPosition", "hookTransform");
+            Set(rod, "throwAnimationCurve", AnimationCurve.Linear(0, 0, 1, 1));
+            Set(rod, "baseGradient", new Gradient());
+            Set(rod, "hiddenGradient", new Gradient());
+            Addressables.Register(rod.name, rod.gameObject);
+            var tool = Asset<ToolData>("ToolDataFishingRod0");
+            Set(tool, "type", ToolType.FishingRod);
+            Set(tool, "_toolPrefabReference", new AssetReference(rod.name));
+            Addressables.Register($"FishingRods/{tool.name}.asset", tool);
+
+            var cod = Asset<Data.Repositories.FishRepository.FishingRecord>("Cod");
+            Set(cod, "keyDelay", new RangeF(0.5f));
+            Set(cod, "keySpeed", 200f);
+            Set(cod, "weight", new RangeI(200, 200));
+            Set(cod, "amount", 5);
+            Set(cod, "randomizerWeight", 1);
+            Set(cod, "perfectValue", 50);
+            Set(cod, "fishGibReference", new AssetReference("ResourcePickup"));
+            Addressables.Register($"FishRecords/{cod.name}.asset", cod);
+        }
+
+        /// <summary>
         /// The boosters a level-up offers from level 1 on: three that raise the player's health, each at
         /// "BoosterRecords/{id}.asset" with its effect at "EffectRecords/{id}Effect.asset".
         /// </summary>

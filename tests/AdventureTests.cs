@@ -54,25 +54,6 @@ namespace Tests
             Boot.Set(content, "genericBillboardController", Object.Instantiate(AssetManager.I.Assets.GenericBillboardController, content.transform));
         }
 
-        /// <summary>The fishing rod a spot hands over: a rod prefab (line, hook, pivot) and its tool data at its address.</summary>
-        static ToolData FishingRod()
-        {
-            var holder = new GameObject("RodPrefab");
-            holder.SetActive(false);
-            Object.DontDestroyOnLoad(holder);
-            var rod = Boot.Component<FishingRodTool>(new GameObject("ToolFishingRod"));
-            rod.transform.SetParent(holder.transform, false);
-            Boot.Wire(Boot.Link(rod, "animator"), "handle", "end.value", "lineRenderer", "pivot", "hookStartPosition", "hookTransform");
-            Boot.Set(rod, "throwAnimationCurve", AnimationCurve.Linear(0, 0, 1, 1));
-            Boot.Set(rod, "baseGradient", new Gradient());
-            Boot.Set(rod, "hiddenGradient", new Gradient());
-            Addressables.Register(rod.name, rod.gameObject);
-            var data = Boot.Asset<ToolData>("ToolDataFishingRod0");
-            Boot.Set(data, "type", ToolType.FishingRod);
-            Boot.Set(data, "_toolPrefabReference", new AssetReference(rod.name));
-            return data;
-        }
-
         /// <summary>Plays the fishing minigame's keys as they reach the mark: the right arrow to win, a wrong one to lose.</summary>
         void Reel(FishingScreen screen, bool win, System.Func<bool> until)
         {
@@ -119,21 +100,18 @@ namespace Tests
         {
             var player = game.Play();
             game.Logged.Clear();
-            var fish = Boot.Asset<FishingRecord>("TestFish");
-            Boot.Set(fish, "keyDelay", new RangeF(0.5f));
-            Boot.Set(fish, "keySpeed", 200f);
-            Boot.Set(fish, "weight", new RangeI(200, 200));
-            Boot.Set(fish, "amount", 5);
-            Boot.Set(fish, "randomizerWeight", 1);
-            Boot.Set(fish, "perfectValue", 50);
-            Boot.Set(fish, "fishGibReference", new AssetReference("ResourcePickup"));
-            Addressables.Register("FishRecords/TestFish.asset", fish);
+            // The spot lists the game's cod and hands over its fishing rod.
+            FishingRecord fish = null;
+            ToolData rod = null;
+            AssetManager.LoadAsset<FishingRecord>("FishRecords/Cod.asset", record => fish = record);
+            AssetManager.I.Assets.ToolRepository.LoadToolData(ToolType.FishingRod, 0, data => rod = data);
+            game.Until(() => fish && rod, 10, "no cod or fishing rod");
             var spot = Place<InteractableFishingSpot>(player, "FishingSpot");
             Boot.Wire(spot, "cameraPosition", "lookPosition", "standPosition", "lineEndPosition");
             spot.transform.Find("lookPosition").localPosition = Vector3.forward;
             Billboard(spot);
             Boot.Set(spot, "fishRecords", new[] { fish });
-            Boot.Set(spot, "fishingRod", FishingRod());
+            Boot.Set(spot, "fishingRod", rod);
             spot.gameObject.SetActive(true);
             spot.Initialize(LevelManager.I.CurrentLevel);
             game.Tick(2);
