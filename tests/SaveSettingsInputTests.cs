@@ -172,7 +172,7 @@ namespace Tests
         }
 
         [Fact]
-        public void UsersTakeTheLowestFreeIndexAndRemovalFreesTheirDevices()
+        public void UsersTakeTheLowestFreeIndexRemovalFreesTheirDevicesAndNoPadGetsOnePastTheSlots()
         {
             var input = Build<InputManager>();
             var keyboard = InputSystem.AddDevice<Keyboard>();
@@ -201,18 +201,12 @@ namespace Tests
             Assert.Empty(again.Devices);
             InputSystem.AddDevice(padA);
             Assert.Equal(new InputDevice[] { padA }, again.Devices);
-        }
 
-        [Fact]
-        public void AddUserPastTheSlotCountReturnsNullAndPairsNothing()
-        {
-            var input = Build<InputManager>(("maxUserCount", 2));
-            input.AddUser("Gamepad", InputSystem.AddDevice<Gamepad>());
-            input.AddUser("Gamepad", InputSystem.AddDevice<Gamepad>());
+            // Pads fill the remaining slots; one past them gets no user and stays unpaired.
+            while (input.UserCount < input.MaxUserCount) input.AddUser("Gamepad", InputSystem.AddDevice<Gamepad>());
             var pad = InputSystem.AddDevice<Gamepad>();
-
             Assert.Null(input.AddUser("Gamepad", pad));
-            Assert.Equal(2, input.UserCount);
+            Assert.Equal(input.MaxUserCount, input.UserCount);
             Assert.False(input.DevicePaired(pad));
         }
     }

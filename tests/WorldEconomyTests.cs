@@ -168,7 +168,8 @@ namespace Tests
             levelBoosters.Boosters[1] = pool.ToList();
             progression.Initialize();
             var player = Pawn<Player>(Data(PawnType.Player), typeof(PawnState), typeof(PawnHealth), typeof(PlayerAttributes), typeof(PlayerBoosters));
-            Set(player.Health, "healthCurrent", 10);
+            // Set up as a spawn sets it up: alive, at full health.
+            player.Health.Setup();
 
             player.Attributes.Experience = player.Attributes.ExperienceRequirementForNextLevel;
 
