@@ -160,6 +160,7 @@ namespace Start
             PlayerAssets(playerData);
             PlayerTools(playerData);
             FishingAssets();
+            PlayerArmors();
             Set(data, "playerData", playerData);
             Set(data, "playerPrefab", PlayerPrefab());
             object skin = new AssetData.PlayerSkinData();

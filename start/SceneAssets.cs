@@ -143,6 +143,41 @@ namespace Start
             Set(player, "toolsDefault", tools.ToArray());
         }
 
+        /// <summary>The highest level of each armour, which the debug panel's scene sets as its max levels too.</summary>
+        public const int MaxArmorLevel = 1;
+
+        /// <summary>
+        /// The player's armour: a chestplate and a helmet at each level from 0 to MaxArmorLevel, each at
+        /// "Armors/ArmorData{Type}{level}.asset" with its icon, sprite sheet name, its type's prefab (the piece and its
+        /// animator) and 10 health a level; the helmet above level 0 makes its wearer immune to fire. Above level 0, each
+        /// piece's product under the key "{Type}{level}", as the tailors make it.
+        /// </summary>
+        static void PlayerArmors()
+        {
+            var fireImmunity = Asset<ImmunityEffectRecord>("FireImmunity");
+            Set(fireImmunity, "ImmunityType", Data.PawnDebuffType.Fire);
+            Addressables.Register($"EffectRecords/{fireImmunity.Id}.asset", fireImmunity);
+            foreach (var type in new[] { ArmorType.Chestplate, ArmorType.Helmet })
+            {
+                var sprite = BlankSprite($"Armors/{type}.png");
+                var prefab = Link(Prefab($"Armor{type}", typeof(Armor)).GetComponent<Armor>(), "animator");
+                Addressables.Register(prefab.name, prefab.gameObject);
+                for (var level = 0; level <= MaxArmorLevel; level++)
+                {
+                    var armor = Asset<ArmorData>($"ArmorData{type}{level}");
+                    Set(armor, "type", type);
+                    Set(armor, "level", level);
+                    Set(armor, "spriteReference", sprite);
+                    Set(armor, "spriteAsset", armor.name);
+                    Set(armor, "_armorPrefabReference", new AssetReference(prefab.name));
+                    Set(armor, "attributeModifiers", new[] { new AttributeModifier(AttributeModifierType.Health, Core.ValueType.Flat, 10f * (level + 1)) });
+                    if (type == ArmorType.Helmet && level > 0) Set(armor, "effects", new EffectRecord[] { fireImmunity });
+                    Addressables.Register($"Armors/{armor.name}.asset", armor);
+                    if (level > 0) Set(Product($"{type}{level}"), "armorData", armor);
+                }
+            }
+        }
+
         /// <summary>
         /// What fishing spots hand over and list: the fishing rod at "FishingRods/ToolDataFishingRod0.asset" with its prefab
         /// (the rod, its animator, handle, end, line, pivot and hook), and the cod at "FishRecords/Cod.asset", a fish of

@@ -395,7 +395,7 @@ namespace Start
 
         /// <summary>
         /// The scene DebugManager loads in debug mode: the panel on its canvas, with the labels, toggles and info pop-up it
-        /// drives, and the tools' max level.
+        /// drives, and the tools' and armour's max levels.
         /// </summary>
         static void BuildDebugPanelScene()
         {
@@ -408,6 +408,7 @@ namespace Start
             Set(panel, "infoPopupAlphaCurve", new AnimationCurve(new Keyframe(0, 1)));
             Set(panel, "infoPopupPositionCurve", new AnimationCurve(new Keyframe(0, 0)));
             foreach (var tool in new[] { "maxAxeLevel", "maxPickAxeLevel", "maxSwordLevel" }) Set(panel, tool, MaxToolLevel);
+            foreach (var armor in new[] { "maxChestPlateLevel", "maxHelmetLevel" }) Set(panel, armor, MaxArmorLevel);
             gameObject.SetActive(true);
         }
 

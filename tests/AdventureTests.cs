@@ -489,8 +489,13 @@ namespace Tests
             game.Clean();
         }
 
+        /// <summary>The levels of the chestplate and the helmet the player wears, -1 for none.</summary>
+        static (int, int) Armor(Player player)
+            => (player.Inventory.Armors.TryGetValue(ArmorType.Chestplate, out var chest) ? chest.ArmorData.Level : -1,
+                player.Inventory.Armors.TryGetValue(ArmorType.Helmet, out var helmet) ? helmet.ArmorData.Level : -1);
+
         [Fact]
-        public void DebugPanelOpensAddsResourcesAndHoldsHealthInGodMode()
+        public void DebugPanelOpensAddsResourcesHoldsHealthInGodModeAndPutsOnArmourThatARestartKeeps()
         {
             var player = game.Play();
             game.Logged.Clear();
@@ -520,9 +525,29 @@ namespace Tests
                 Key(KeyCode.Keypad2);
                 Assert.Equal(player.Health.HealthFull, player.Health.HealthCurrent);
 
-                // Each tool goes up a level; the panel's reset button takes the player's progress back after.
+                // Each tool goes up a level.
                 Key(KeyCode.Keypad4);
                 game.Until(() => player.Inventory.Tools[ToolType.Axe].ToolData.Level == 1, 60, "the axe never reached level 1");
+
+                // Level 0 of each armour goes on, then the next: their health reaches the player's, and the better helmet
+                // refuses lava's fire (not poison). A restart puts it back on.
+                var health = player.Health.HealthFull;
+                foreach (var level in new[] { 0, 1 })
+                {
+                    Key(KeyCode.Keypad5);
+                    game.Until(() => Armor(player) == (level, level), 60, $"no armour of level {level}");
+                    Assert.Equal(health + 2 * 10 * (level + 1), player.Health.HealthFull);
+                }
+                var lava = PawnTests.Lava(player);
+                game.Tick(60);
+                player.Effects.AddDefaultDebuff(Data.PawnDebuffType.Poison);
+                game.Tick(2);
+                Assert.Equal(new[] { Data.PawnDebuffType.Poison }, player.Effects.Get<Data.Repositories.EffectRepository.Effects.Records.DebuffEffectRecord>().Select(debuff => debuff.DebuffType));
+                Object.Destroy(lava);
+                GameManager.I.RestartScene();
+                game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted && Armor(game.Player) == (1, 1), what: "the armour was not back on after the restart");
+
+                // The panel's reset button takes the player's progress back.
                 DebugPanel.I.ResetPlayerProgress();
                 game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "no play after the reset");
             }

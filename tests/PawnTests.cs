@@ -61,7 +61,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ABuffRaisesHealthWhileItLastsAndShowsInTheBuffBarAndAnImmunityRefusesItsDebuff()
+        public void ABuffRaisesHealthWhileItLastsAndShowsInTheBuffBar()
         {
             game.Logged.Clear();
             var player = game.Play();
@@ -79,17 +79,6 @@ namespace Tests
             game.Tick(4, 0.5f);
             Assert.Equal(health, player.Health.HealthFull);
             Assert.False(slot.EffectSet);
-
-            // Immune to fire: the fire debuff is refused, poison still takes hold.
-            var immunity = Boot.Asset<ImmunityEffectRecord>("FireImmunity");
-            Boot.Set(immunity, "ImmunityType", PawnDebuffType.Fire);
-            var immune = immunity.CreateEntity();
-            player.Effects.Add(immune);
-            player.Effects.AddDefaultDebuff(PawnDebuffType.Fire);
-            player.Effects.AddDefaultDebuff(PawnDebuffType.Poison);
-            game.Tick(2);
-            Assert.Equal(new[] { PawnDebuffType.Poison }, player.Effects.Get<DebuffEffectRecord>().Select(debuff => debuff.DebuffType));
-            player.Effects.Remove(immune);
             game.Clean();
         }
 
@@ -401,18 +390,24 @@ namespace Tests
             game.Clean();
         }
 
+        /// <summary>Level content: lava ground under the player.</summary>
+        internal static GameObject Lava(Player player)
+        {
+            var lava = new GameObject("Lava");
+            lava.transform.SetParent(player.Level.transform, false);
+            lava.transform.SetPositionAndRotation(player.transform.position - player.transform.up * 0.1f, player.transform.rotation);
+            Boot.Component<BoxCollider>(lava).size = new Vector3(4f, 0.2f, 4f);
+            lava.SetLayer(AssetManager.I.Assets.Layers.lava);
+            return lava;
+        }
+
         [Fact]
         public void LavaGroundUnderThePlayerSetsItOnFireAndOffItTheHealthRegenerates()
         {
             game.Logged.Clear();
             var player = game.Play();
             int health = player.Health.HealthCurrent;
-            // Level content: lava ground under the player.
-            var lava = new GameObject("Lava");
-            lava.transform.SetParent(player.Level.transform, false);
-            lava.transform.SetPositionAndRotation(player.transform.position - player.transform.up * 0.1f, player.transform.rotation);
-            Boot.Component<BoxCollider>(lava).size = new Vector3(4f, 0.2f, 4f);
-            lava.SetLayer(AssetManager.I.Assets.Layers.lava);
+            var lava = Lava(player);
 
             game.Until(() => player.Effects.Get<DebuffEffectRecord>().Any(debuff => debuff.DebuffType == PawnDebuffType.Fire), 60, "the lava never set the player on fire");
             game.Until(() => player.Health.HealthCurrent < health, 120, "the fire never burned");
