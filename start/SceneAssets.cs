@@ -149,7 +149,7 @@ namespace Start
         /// <summary>
         /// The player's armour: a chestplate and a helmet at each level from 0 to MaxArmorLevel, each at
         /// "Armors/ArmorData{Type}{level}.asset" with its icon, sprite sheet name, its type's prefab (the piece and its
-        /// animator) and 10 health a level; the helmet above level 0 makes its wearer immune to fire. Above level 0, each
+        /// animator) and (level + 1) x 10 health; the helmet above level 0 makes its wearer immune to fire. Above level 0, each
         /// piece's product under the key "{Type}{level}", as the tailors make it.
         /// </summary>
         static void PlayerArmors()
