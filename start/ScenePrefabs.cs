@@ -261,12 +261,20 @@ namespace Start
         /// <summary>The player's screens, each under the PlayerScreenType name the game opens it by, with the parts it looks up.</summary>
         static void PlayerScreens(EffectRecord buff)
         {
-            var refinery = PlayerScreenPrefab<RefineryResourceScreen>(PlayerScreenType.RefineryResourceScreen, "title", "refineryIcon", "acceptButton", "exitButton",
-                "acceptButtonControls", "exitButtonControls", "requirementInfoRect", "rewardTitleText", "rewardAmountText", "slider", "leftSliderControlText",
-                "rightSliderControlText", "fxAnimator");
-            foreach (var element in Parts<RequirementElement>(refinery, "requirementElements", 3)) Wire(element, "titleText", "valueText");
-            Set(refinery, "requirementInfoHeights", new[] { 100f, 200f, 300f });
-            Set(refinery, "notEnoughResources", InfoPopupPart(refinery));
+            RefineryScreenPrefab<RefineryResourceScreen>(PlayerScreenType.RefineryResourceScreen, "rewardTitleText", "rewardAmountText", "slider",
+                "leftSliderControlText", "rightSliderControlText", "fxAnimator");
+            RefineryScreenPrefab<RefineryTraderScreen>(PlayerScreenType.RefineryTraderScreen, "rewardTitleText", "rewardAmountText", "slider",
+                "leftSliderControlText", "rightSliderControlText");
+            foreach (var upgrade in new RefineryScreen[] { RefineryScreenPrefab<RefineryToolScreen>(PlayerScreenType.RefineryToolScreen),
+                         RefineryScreenPrefab<RefineryArmorScreen>(PlayerScreenType.RefineryArmorScreen) })
+            {
+                // The stats it shows: health, then power.
+                Parts<Localize>(upgrade, "statTexts", 2);
+                Parts<TextMeshProUGUI>(upgrade, "statValueTexts", 2);
+                Set(upgrade, "refineQueueInfo", InfoPopupPart(upgrade));
+            }
+            RefineryScreenPrefab<RefineryMountableScreen>(PlayerScreenType.RefineryMountableScreen);
+            InventoryScreen();
 
             foreach (var card in Parts<SelectableBoosterCard>(PlayerScreenPrefab<SelectBoosterScreen>(PlayerScreenType.SelectBoosterScreen, "description",
                          "descriptionParam", "moveControlText", "selectControlText", "closeControlText"), "boosterCards", 3))
@@ -278,6 +286,70 @@ namespace Start
             FishingMiniGame();
             FishShop(buff);
             PlayerScreenPrefab<LevelMapScreen>(PlayerScreenType.LevelMapScreen, "navigateText", "closeText", "zoomText");
+        }
+
+        /// <summary>
+        /// A refinery's screen: the parts all refinery screens share (its requirement lines, sized by their count, and the
+        /// not-enough pop-up) and its own.
+        /// </summary>
+        static T RefineryScreenPrefab<T>(PlayerScreenType type, params string[] parts) where T : RefineryScreen
+        {
+            var screen = PlayerScreenPrefab<T>(type, "title", "refineryIcon", "acceptButton", "exitButton", "acceptButtonControls", "exitButtonControls",
+                "requirementInfoRect");
+            Wire(screen, parts);
+            foreach (var element in Parts<RequirementElement>(screen, "requirementElements", 3)) Wire(element, "titleText", "valueText");
+            Set(screen, "requirementInfoHeights", new[] { 100f, 200f, 300f });
+            Set(screen, "notEnoughResources", InfoPopupPart(screen));
+            return screen;
+        }
+
+        /// <summary>
+        /// The inventory: its resource grid (a scroll rect whose content lays the cells out, the cell and filler
+        /// templates, the tickets' and crates' own cells, the selected resource's panel and the magnifier sprite sheets
+        /// it loads), the tools and the armour worn, and its control hints.
+        /// </summary>
+        static void InventoryScreen()
+        {
+            var inventory = PlayerScreenPrefab<InventoryScreen>(PlayerScreenType.InventoryScreen, "inventoryResourceModule", "navigateText", "closeText");
+            var module = Wire((InventoryResourceModule)Get(inventory, "inventoryResourceModule"), "scrollRect", "selectedResourceCanvasGroup",
+                "selectedResourceIcon", "selectedResourceTitle", "selectedResourceAmountText", "selectedResourceAmountContentSizeFitter", "resourceItemTemplate",
+                "emptyItemTemplate");
+            var grid = Wire((ScrollRect)Get(module, "scrollRect"), "m_Content", "m_Viewport");
+            Set(module, "gridLayoutGroup", Component<GridLayoutGroup>(grid.content.gameObject));
+            Set(module, "contentSizeFitter", Component<ContentSizeFitter>(grid.content.gameObject));
+            Component<Localize>(((Component)Get(module, "selectedResourceTitle")).gameObject);
+            var cell = (InventoryResourceItem)Get(module, "resourceItemTemplate");
+            Wire(cell, "resourceIcon", "resourceIconRect", "amountText", "loadingIcon", "background", "content");
+            Set(cell, "appearCurve", new AnimationCurve(new Keyframe(0, 1)));
+            foreach (var sprite in new[] { "defaultBackgroundSprite", "currentPlanetBackgroundSprite", "selectedDefaultBackgroundSprite", "selectedCurrentPlanetBackgroundSprite" })
+                Set(cell, sprite, BlankSprite());
+            var customs = Parts<InventoryCustomResourceItem>(module, "customResourceItems", 2);
+            for (var i = 0; i < customs.Length; i++)
+            {
+                // The tickets' cell, then the crates'.
+                Set(customs[i], "type", Enum.ToObject(FieldType(typeof(InventoryCustomResourceItem), "type"), i));
+                Wire(customs[i], "amountText");
+            }
+            foreach (var sheet in new[] { "MagnifierDarkDisabled", "MagnifierDarkTransparent" })
+                Addressables.Register($"SpriteAssets/UI/{sheet}.asset", Asset<TMP_SpriteAsset>(sheet));
+            ToolItems(inventory, "toolItems");
+            var armors = Parts<ArmorItemInventory>(inventory, "armorItems", 2);
+            for (var i = 0; i < armors.Length; i++)
+            {
+                Set(armors[i], "armorType", ArmorType.Chestplate + i);
+                Wire(armors[i], "icon", "labelParams");
+            }
+        }
+
+        /// <summary>An item for each tool in the owner's array field, in the player's rotation order, with its icon and level label.</summary>
+        static void ToolItems(Component owner, string field)
+        {
+            var items = Parts<ToolItem>(owner, field, PlayerInventory.toolRotation.Length);
+            for (var i = 0; i < items.Length; i++)
+            {
+                Set(items[i], "toolType", PlayerInventory.toolRotation[i]);
+                Wire(items[i], "icon", "labelParams");
+            }
         }
 
         /// <summary>The fishing minigame: its keys (one arrow sprite set for each direction), the pop-ups, effects and feedback.</summary>

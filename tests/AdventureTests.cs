@@ -174,7 +174,7 @@ namespace Tests
         }
 
         /// <summary>A mount's skin prefab: its body, animator and the points the rider and billboard use.</summary>
-        static MountableSkin MountSkin()
+        internal static MountableSkin MountSkin()
         {
             var holder = new GameObject("MountPrefab");
             holder.SetActive(false);
@@ -185,12 +185,9 @@ namespace Tests
             return Boot.Wire(skin, "centerPoint", "billboardPoint", "pawnPoint");
         }
 
-        [Fact]
-        public void MountIsMountedAndDismountedAndItsPlaceSaved()
+        /// <summary>A mount as a level holds it: its data (name, skin, ground movement), movement, body, reach, billboard point and events.</summary>
+        internal static Mountable Mount(Mountable mount)
         {
-            var player = game.Play();
-            game.Logged.Clear();
-            var mount = Place<Mountable>(player, "Mount");
             var data = Boot.Asset<MountableData>();
             Boot.Set(data, "mountableName", "Mount");
             Boot.Set(data, "skinPrefab", MountSkin());
@@ -203,6 +200,15 @@ namespace Tests
             Boot.Set(mount, "interactionActiveCollider", Boot.Component<SphereCollider>(mount.gameObject));
             Boot.Set(mount, "onActivate", new UnityEngine.Events.UnityEvent());
             Boot.Set(mount, "onDeactivate", new UnityEngine.Events.UnityEvent());
+            return mount;
+        }
+
+        [Fact]
+        public void MountIsMountedAndDismountedAndItsPlaceSaved()
+        {
+            var player = game.Play();
+            game.Logged.Clear();
+            var mount = Mount(Place<Mountable>(player, "Mount"));
             // A planet whose gravity is not its radius: the mount falls by its planet's gravity.
             var level = LevelManager.I.CurrentLevel;
             level.SetSurfaceGravity(level.LevelSurfaceRadius / 10f);

@@ -214,6 +214,151 @@ namespace Tests
         }
 
         [Fact]
+        public void AnAxeRefineryRefusesTooLittleThenUpgradesTheAxeAndTakesNoSecondOrderMeanwhile()
+        {
+            var player = game.Play();
+            var wood = Amount(ResourceType.Wood);
+            var refinery = Refinery(Ahead(player, 5f), wood + 2, 1f, RefineryType.Axe, "Axe1");
+            Boot.Set(refinery.Data, "toolType", ToolType.Axe);
+            var screen = OpenRefinery(player, refinery, () => player.PlayerCanvas.Screens.RefineryToolScreen);
+            try
+            {
+                Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+                game.Tick();
+                Assert.Equal(wood, Amount(ResourceType.Wood));
+                Assert.True(screen.GetComponentInChildren<InfoPopup>().GetComponentInChildren<TMP_Text>().color.a > 0f, "no not-enough pop-up");
+
+                SaveManager.I.Resources.AddResource(ResourceType.Wood, 2);
+                Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+                game.Tick();
+                Assert.Equal(0, Amount(ResourceType.Wood));
+                Assert.False(screen.Opened);
+
+                // A second order while the first is refining is refused: no screen, nothing taken.
+                SaveManager.I.Resources.AddResource(ResourceType.Wood, wood + 2);
+                Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+                game.Tick(10);
+                Assert.False(screen.Opened);
+                Assert.Equal(wood + 2, Amount(ResourceType.Wood));
+
+                game.Until(() => player.Inventory.Tools[ToolType.Axe].ToolData.Level == 1, 300, "the axe never reached level 1");
+                game.Clean();
+            }
+            finally
+            {
+                // The default tools again, as the debug panel's reset leaves them.
+                SaveManager.I.Items.ClearTools();
+                SaveManager.I.Game.SetRefineryTier(RefineryType.Axe, 1);
+            }
+        }
+
+        [Fact]
+        public void AHelmetTailorMakesTheBetterHelmetThatTheInventoryListsWithTheResourcesAndTools()
+        {
+            var player = game.Play();
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 2);
+            var health = player.Health.HealthFull;
+            var tailor = Refinery(Ahead(player, 5f), 2, 1f, RefineryType.TailorHelmet, "Helmet1");
+            Boot.Set(tailor.Data, "armorTypes", new[] { ArmorType.Helmet });
+            OpenRefinery(player, tailor, () => player.PlayerCanvas.Screens.RefineryArmorScreen);
+            try
+            {
+                Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+                game.Until(() => player.Inventory.Armors.TryGetValue(ArmorType.Helmet, out var helmet) && helmet.ArmorData.Level == 1, 300, "no helmet made");
+                Assert.Equal(health + 20, player.Health.HealthFull);
+                var lava = PawnTests.Lava(player);
+                game.Tick(60);
+                Assert.Empty(player.Effects.Get<Data.Repositories.EffectRepository.Effects.Records.DebuffEffectRecord>());
+                Object.Destroy(lava);
+
+                // The inventory lists what is held and worn, and closes on release, giving the pause back.
+                Raise(player, "Inventory", InputActionPhase.Started, Keyboard.current);
+                var screens = player.PlayerCanvas.Screens;
+                game.Until(() => screens.InventoryScreen && screens.InventoryScreen.Opened && !screens.InventoryScreen.Toggling, 60, "no inventory");
+                var inventory = screens.InventoryScreen;
+                game.Tick(10);
+                var held = System.Enum.GetValues<ResourceType>().Where(type => type != ResourceType.None && type != ResourceType.ResourceCrate && Amount(type) > 0);
+                Assert.Equal(held, inventory.GetComponentsInChildren<InventoryResourceItem>().Where(cell => cell.Loaded).Select(cell => cell.ResourceType).OrderBy(type => type));
+                Assert.Equal(PlayerInventory.toolRotation, inventory.GetComponentsInChildren<ToolItem>().Select(item => item.ToolType));
+                Assert.Equal(new[] { ArmorType.Helmet }, inventory.GetComponentsInChildren<UI.PerPlayerUI.ArmorItemInventory>().Select(item => item.ArmorType));
+                Raise(player, "UIButtonDown", InputActionPhase.Canceled, Keyboard.current);
+                game.Until(() => !inventory.Opened, 60, "the inventory never closed");
+                Raise(player, "Menu", InputActionPhase.Performed, Keyboard.current);
+                game.Until(() => GameManager.I.paused, 60, "no pause after the inventory");
+                game.Clean();
+            }
+            finally
+            {
+                SaveManager.I.Items.ClearArmors();
+                SaveManager.I.Game.SetRefineryTier(RefineryType.TailorHelmet, 0);
+            }
+        }
+
+        [Fact]
+        public void ATraderTradesTheBatchesTheSliderPicks()
+        {
+            var player = game.Play();
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 6);
+            var (wood, planks) = (Amount(ResourceType.Wood), Amount(ResourceType.Plank));
+            var trader = Refinery(Ahead(player, 5f), 2, 0f, RefineryType.Trader);
+            Boot.Set(trader.Data, "refiningQueue", false);
+            var screen = OpenRefinery(player, trader, () => player.PlayerCanvas.Screens.RefineryTraderScreen);
+            var slider = screen.GetComponentInChildren<CustomSlider>();
+            Raise(player, "UIRightShoulder", InputActionPhase.Started, Keyboard.current);
+            game.Until(() => slider.value >= 0.5f, 120, "the slider never moved");
+            Raise(player, "UIRightShoulder", InputActionPhase.Canceled, Keyboard.current);
+            var batches = Mathf.RoundToInt(Mathf.Lerp(1, wood / 2, slider.value));
+            Assert.InRange(batches, 2, wood / 2);
+            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => Amount(ResourceType.Plank) == planks + batches, 300, "no trade");
+            Assert.Equal(wood - 2 * batches, Amount(ResourceType.Wood));
+            game.Clean();
+        }
+
+        [Fact]
+        public void ARaftRefineryRefusesTooLittleThenHasItsSpawnerMakeTheRaftAndAfterThatSpawnsItWithNoScreen()
+        {
+            var player = game.Play();
+            var wood = Amount(ResourceType.Wood);
+            var refinery = Refinery(Ahead(player, 5f), wood + 2, 0f, RefineryType.Raft);
+            Boot.Set(refinery.Data, "refiningQueue", false);
+            // The raft's spawner, which the refinery's refined event calls, with a raft prefab.
+            var prefab = new GameObject("Raft");
+            prefab.transform.SetParent(AdventureTests.MountSkin().transform.parent, false);
+            Boot.Component<SphereCollider>(prefab);
+            var raft = AdventureTests.Mount(Boot.Component<Mountable>(prefab));
+            Boot.Set(Boot.Get(raft, "mountableData"), "prefab", raft);
+            var spawner = Boot.Component<MountableSpawner>(Content("RaftSpawner", Ahead(player, 10f)));
+            Boot.Set(spawner, "elementIndex", ++elementIndex);
+            Boot.Set(spawner, "mountableData", Boot.Get(raft, "mountableData"));
+            Place(spawner);
+            refinery.OnRefined.AddPersistentListener(spawner.SpawnMountable);
+
+            var screen = OpenRefinery(player, refinery, () => player.PlayerCanvas.Screens.RefineryMountableScreen);
+            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Tick();
+            Assert.Equal(wood, Amount(ResourceType.Wood));
+            Assert.True(screen.Opened);
+
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 2);
+            var rafts = SaveManager.I.CurrentLevel.GetHighestMountableIndex();
+            Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => SaveManager.I.CurrentLevel.GetHighestMountableIndex() == rafts + 1, 300, "no raft made");
+            Assert.Equal(0, Amount(ResourceType.Wood));
+            Assert.Contains(refinery.Data.Key, SaveManager.I.Game.FreeRefineries);
+            game.Until(() => !player.PlayerCanvas.Screens.IsAnyScreenOpened(), 60, "its screen never closed");
+
+            // Free now: walked off and back, selecting it spawns the next raft, with no screen.
+            Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, -1));
+            game.Until(() => !player.Actions.Interactions.Contains(refinery), 600, "never walked off");
+            WalkUntil(player, () => player.Actions.Interactions.Contains(refinery));
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => SaveManager.I.CurrentLevel.GetHighestMountableIndex() == rafts + 2, 60, "no free raft");
+            Assert.False(player.PlayerCanvas.Screens.IsAnyScreenOpened());
+            game.Clean();
+        }
+
+        [Fact]
         public void GatheringAndBuildingProgressOutlastsAReload()
         {
             var player = game.Play();
@@ -343,21 +488,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// A wood refinery: its data (one tier asking the given wood for one plank, refined in the given seconds on its own
-        /// timer), its interactable, inactive and active reach, billboard point, and its animator (whose controller would
-        /// be in its Refine state: the stand-in plays it).
+        /// A refinery of a type: its data (three tiers, each asking the given wood for one of the product, refined in the
+        /// given seconds on its own timer), its interactable, inactive and active reach, billboard point, and its animator
+        /// (whose controller would be in its Refine state: the stand-in plays it).
         /// </summary>
-        Refinery Refinery(Vector3 position, int woodAsked, float seconds)
+        Refinery Refinery(Vector3 position, int woodAsked, float seconds, RefineryType type = RefineryType.Wood, string product = nameof(ResourceType.Plank))
         {
-            var data = Boot.Asset<RefineryData>("WoodRefinery");
+            var data = Boot.Asset<RefineryData>($"{type}Refinery");
             Boot.Set(data, "key", data.name);
-            Boot.Set(data, "refineryType", RefineryType.Wood);
+            Boot.Set(data, "refineryType", type);
             Boot.Set(data, "refiningDuration", seconds);
             Boot.Set(data, "refiningQueue", true);
             Boot.Set(data, "upgradeData", Boot.Asset<RefineryUpgradeData>());
             var stage = new ResourceCollection { resources = new[] { new ResourceInfo(ResourceType.Wood, woodAsked) }, OnComplete = new UnityEvent(), OnCompleted = new UnityEvent() };
-            Boot.Set(data, "refineryTiers", new RefineryData.TierTable(new[] { new ResourceCollections { resourceCollections = new[] { stage } } },
-                new[] { new RefineryData.ProductTier(new[] { new ProductInfo { productKey = nameof(ResourceType.Plank), amount = 1 } }, new ProductInfo[0]) }));
+            Boot.Set(data, "refineryTiers", new RefineryData.TierTable(Enumerable.Repeat(new ResourceCollections { resourceCollections = new[] { stage } }, 3).ToArray(),
+                Enumerable.Repeat(new RefineryData.ProductTier(new[] { new ProductInfo { productKey = product, amount = 1 } }, new ProductInfo[0]), 3).ToArray()));
 
             var refinery = Boot.Component<Refinery>(Content("Refinery", position));
             Boot.Set(refinery, "elementIndex", ++elementIndex);
@@ -376,6 +521,15 @@ namespace Tests
             billboard.SetParent(refinery.transform, false);
             Boot.Set(refinery, "billboard", new Optional<Transform>(billboard));
             return Place(refinery);
+        }
+
+        /// <summary>Walks up to a refinery and opens its screen with ButtonRight.</summary>
+        T OpenRefinery<T>(Player player, Refinery refinery, System.Func<T> screen) where T : UI.PerPlayerUI.PlayerScreen
+        {
+            WalkUntil(player, () => player.Actions.Interactions.Contains(refinery));
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => screen() && screen().Opened, 60, "its screen never opened");
+            return screen();
         }
 
         /// <summary>A pickup of an amount of a product, with its inactive and active reach and no pieces.</summary>
