@@ -44,8 +44,8 @@ namespace Start
 
         /// <summary>
         /// The player's parts play reads: the camera brain's blend from the menu camera into play, the post-processing
-        /// camera the level map switches off, and the canvas's indicators of the other players, the level-up particles its
-        /// content fades and the UI particles.
+        /// camera the level map switches off, the canvas's indicators of the other players, the level-up particles its
+        /// content fades and the UI particles, and the billboard point its health bar and damage numbers hang from.
         /// </summary>
         static void PlayerParts(Player player)
         {
@@ -72,6 +72,10 @@ namespace Start
             var particle = Wire((PlayerUIParticle)Get(canvas, "playerUIParticle"), "particleHolder", "canvasRect");
             Set(particle, "uiCamera", Get(rig, "uiCamera"));
             Set(particle, "particlePrefab", Prefab("UIParticle", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+
+            var billboard = new GameObject("Billboard").transform;
+            billboard.SetParent(player.transform, false);
+            Set(player, "billboard", new Optional<Transform>(billboard));
         }
 
         /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons.</summary>

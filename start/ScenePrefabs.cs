@@ -43,6 +43,7 @@ namespace Start
             Billboards(data);
             Set(data, "infoPopupWorld", InfoPopupPrefab("InfoPopupWorld", InfoPopup.AnimationType.World));
             Set(data, "infoPopupWorldDamageDefault", InfoPopupPrefab("InfoPopupWorldDamageDefault", InfoPopup.AnimationType.World));
+            Set(data, "infoPopupWorldDamagePlayer", InfoPopupPrefab("InfoPopupWorldDamagePlayer", InfoPopup.AnimationType.World));
             SceneWorld(data);
             var buff = Effects(data);
             Planets(data);
@@ -82,11 +83,12 @@ namespace Start
 
         /// <summary>
         /// Each billboard controller that objects instantiate, loading its UI prefab registered under the UI's name; its
-        /// reach is a trigger sphere of its default radius on the billboard layer (which the game's triggers pass over).
+        /// reach is a trigger sphere of its default radius on the billboard layer (which the game's triggers pass over). AssetData
+        /// names each after its type, but the planet pickup tracker's by a field of its own.
         /// </summary>
         static void Billboards(AssetData data)
         {
-            void Billboard<T>(BillboardUI ui) where T : BillboardController
+            void Billboard<T>(BillboardUI ui, string field = null) where T : BillboardController
             {
                 var controller = Prefab(typeof(T).Name, typeof(T)).GetComponent<T>();
                 Set(controller, "assetReference", new AssetReference(ui.name));
@@ -95,7 +97,7 @@ namespace Start
                 reach.radius = (float)Get(controller, "defaultColliderRadius");
                 controller.gameObject.SetLayer(data.Layers.billboard);
                 Set(controller, "sphereCollider", new Optional<SphereCollider>(reach));
-                Set(data, char.ToLower(typeof(T).Name[0]) + typeof(T).Name.Substring(1), controller);
+                Set(data, field ?? char.ToLower(typeof(T).Name[0]) + typeof(T).Name.Substring(1), controller);
             }
             Billboard<RefineryBillboardController>(BillboardUIPrefab<RefineryUI>("animator", "productsIcon", "productsProgressBar", "productsText",
                 "productsMaxReachedText", "interactionContent", "interactionText", "infoPopupPoint", "interactingPlayerRectTransform",
@@ -111,6 +113,14 @@ namespace Start
                 Parts<GameObject>(interactable, indicators, 4);
             Billboard<MultiplayerInteractableBillboardController>(interactable);
             Billboard<PickupBillboardController>(BillboardUIPrefab<PickupUI>("interactionText"));
+            // A pawn's health bar, its fill inside it, scaled in and out by its curves over the billboards' toggle time.
+            var pawn = BillboardUIPrefab<PawnUI>("healthBar", "healthBarFill");
+            ((Component)Get(pawn, "healthBarFill")).transform.SetParent((Transform)Get(pawn, "healthBar"), false);
+            Set(pawn, "showCurve", AnimationCurve.Linear(0f, 0f, 0.25f, 1f));
+            Set(pawn, "hideCurve", AnimationCurve.Linear(0f, 1f, 0.25f, 0f));
+            Billboard<PawnBillboardController>(pawn);
+            Billboard<PlanetPickupProgressTrackerBillboardController>(BillboardUIPrefab<PlanetPickupProgressTrackerUI>("percentageText"),
+                "pickupProgressTrackerBillboardController");
         }
 
         /// <summary>A billboard's UI prefab on its own canvas, with the named parts, registered under its class name.</summary>

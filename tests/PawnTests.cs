@@ -127,12 +127,12 @@ namespace Tests
             new PawnLootDrops { lootDrops = drops.Select(d => new PawnLootDrop(d.type.ToString(), new RangeF(d.min, d.max))).ToArray() };
 
         /// <summary>
-        /// Level content, as a level scene holds it: a crab's body prefab, its data (the player's plain skin, the
-        /// shipped axe as its claws, its damage, loot and ability), and a spawner that spawns one at a time, again after
-        /// each death, the given distance ahead of the player and facing it.
+        /// Level content, as a level scene holds it: a crab's body prefab (with its billboard point on, if asked), its data
+        /// (the player's plain skin, the shipped axe as its claws, its damage, loot and ability), and a spawner that spawns
+        /// one at a time, again after each death, the given distance ahead of the player and facing it.
         /// </summary>
         static NPCData NpcSpawner(Player player, int health, Optional<PawnLootDrops[]> loot, AbilityRecord ability = null, Gang gang = Gang.Enemy,
-            PawnType type = PawnType.Enemy, float distance = 1f, float damage = 1f)
+            PawnType type = PawnType.Enemy, float distance = 1f, float damage = 1f, bool billboard = false)
         {
             string name = "Crab" + System.Guid.NewGuid().ToString("N");
             var holder = new GameObject(name + "Prefabs");
@@ -140,7 +140,9 @@ namespace Tests
             holder.transform.SetParent(player.Level.transform, false);
             var npc = new GameObject(name).AddComponent<NPC>();
             npc.transform.SetParent(holder.transform, false);
-            Boot.Set(npc, "billboard", new Optional<Transform>(null, false));
+            var billboardPoint = new GameObject("Billboard").transform;
+            billboardPoint.SetParent(npc.transform, false);
+            Boot.Set(npc, "billboard", new Optional<Transform>(billboardPoint, billboard));
             Boot.Set(npc, "pawnUIOverride", new Optional<AssetReference>(null, false));
             Boot.Set(npc, "levelElements", new LevelElement[0]);
             Boot.Link(npc, "attributes", "effects", "health", "combat", "state", "rigidbody", "collider");
@@ -227,6 +229,18 @@ namespace Tests
 
         static int Amount(ResourceType type) => SaveManager.I.Resources.GetResourceAmount(type);
 
+        /// <summary>A pawn's health bar that a player sees, and how full it shows.</summary>
+        static PawnUI Bar(Pawn pawn) => pawn.PawnBillboardController.GetAllEntities().OfType<PawnUI>().Single();
+        static float Fill(PawnUI bar) => bar.GetComponentInChildren<UnityEngine.UI.Image>(true).fillAmount;
+
+        /// <summary>The damage number last shown above a pawn, once one shows.</summary>
+        string DamageNumber(Pawn pawn)
+        {
+            InfoPopup popup = null;
+            game.Until(() => popup = pawn.Billboard.Value.GetComponentsInChildren<InfoPopup>().LastOrDefault(), 60, "no damage number");
+            return popup.GetComponentInChildren<TMPro.TMP_Text>().text;
+        }
+
         [Fact]
         public void ThePlayersHitsKillASpawnedNpcForItsLootRaisedByBountiesAndItRespawnsItsHitHurtsAndItsAbilityRuns()
         {
@@ -234,7 +248,7 @@ namespace Tests
             var player = game.Play();
             var ability = Boot.Asset<DefaultAbilityRecord>("CrabRage");
             // The crab spawns out of reach but in its aggro range: it comes for the player.
-            var data = NpcSpawner(player, 25, new Optional<PawnLootDrops[]>(new[] { Outcome((ResourceType.Wood, 3, 3)) }), ability, distance: 3f);
+            var data = NpcSpawner(player, 25, new Optional<PawnLootDrops[]>(new[] { Outcome((ResourceType.Wood, 3, 3)) }), ability, distance: 3f, billboard: true);
             var npc = Spawned(player, data);
 
             // On its way its ability runs, locking it until the ability's clip ends.
@@ -260,7 +274,12 @@ namespace Tests
                 player.Effects.Add(bounty.CreateEntity());
             }
             int wood = Amount(ResourceType.Wood), rock = Amount(ResourceType.Rock);
-            Assert.Equal(Mathf.CeilToInt(25f / player.Attributes.Damage.Value), Kill(player, npc));
+            // Its health bar, which the player in its reach sees, drops on the first hit, and the damage shows above it.
+            var bar = Bar(npc);
+            game.Hit(player, () => npc.Health.HealthCurrent < 25);
+            game.Until(() => bar.HealthBarEnabled && Fill(bar) < 1f, 60, "the NPC's bar never dropped");
+            Assert.Equal($"-{25 - npc.Health.HealthCurrent}", DamageNumber(npc));
+            Assert.Equal(Mathf.CeilToInt(25f / player.Attributes.Damage.Value), 1 + Kill(player, npc));
             Assert.Equal(wood + 8, Amount(ResourceType.Wood));
             Assert.Equal(rock + 2, Amount(ResourceType.Rock));
             Assert.True(Spawned(player, data).State.Alive);
@@ -402,7 +421,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LavaGroundUnderThePlayerSetsItOnFireAndOffItTheHealthRegenerates()
+        public void LavaGroundUnderThePlayerSetsItOnFireAndOffItTheHealthRegeneratesAndItsBarShowsIt()
         {
             game.Logged.Clear();
             var player = game.Play();
@@ -411,6 +430,10 @@ namespace Tests
 
             game.Until(() => player.Effects.Get<DebuffEffectRecord>().Any(debuff => debuff.DebuffType == PawnDebuffType.Fire), 60, "the lava never set the player on fire");
             game.Until(() => player.Health.HealthCurrent < health, 120, "the fire never burned");
+            // The hurt player sees its own bar drop, and the damage above it.
+            var bar = Bar(player);
+            game.Until(() => bar.HealthBarEnabled && Fill(bar) < 1f, 60, "the player's bar never dropped");
+            Assert.Equal($"-{health - player.Health.HealthCurrent}", DamageNumber(player));
 
             // On fire, the health never climbs; off the lava, once the fire is out and the delay has passed, it is full again.
             for (int lowest = player.Health.HealthCurrent, frame = 0; frame < 300; frame++, lowest = player.Health.HealthCurrent)
@@ -420,6 +443,7 @@ namespace Tests
             }
             Object.Destroy(lava);
             game.Until(() => player.Health.HealthCurrent == player.Health.HealthFull, 900, "the health never came back");
+            game.Until(() => Fill(bar) > 0.99f, 60, "the player's bar never refilled");
             game.Clean();
         }
 
