@@ -180,8 +180,9 @@ namespace Start
 
         /// <summary>
         /// What fishing spots hand over and list: the fishing rod at "FishingRods/ToolDataFishingRod0.asset" with its prefab
-        /// (the rod, its animator, handle, end, line, pivot and hook), and the cod at "FishRecords/Cod.asset", a fish of
-        /// weight 200 and 5 fish oil whose keys come each half second at 200, dropping the resource pickup.
+        /// (the rod, its animator, handle, end, line, pivot and hook), the cod at "FishRecords/Cod.asset", a fish of
+        /// weight 200 and 5 fish oil whose keys come each half second at 200, dropping the resource pickup, and the shark at
+        /// "FishRecords/Shark.asset", whose catch is saved and switches the level's sharks off, of weight 500 and 10 fish oil.
         /// </summary>
         static void FishingAssets()
         {
@@ -196,15 +197,19 @@ namespace Start
             Set(tool, "_toolPrefabReference", new AssetReference(rod.name));
             Addressables.Register($"FishingRods/{tool.name}.asset", tool);
 
-            var cod = Asset<Data.Repositories.FishRepository.FishingRecord>("Cod");
-            Set(cod, "keyDelay", new RangeF(0.5f));
-            Set(cod, "keySpeed", 200f);
-            Set(cod, "weight", new RangeI(200, 200));
-            Set(cod, "amount", 5);
-            Set(cod, "randomizerWeight", 1);
-            Set(cod, "perfectValue", 50);
-            Set(cod, "fishGibReference", new AssetReference("ResourcePickup"));
-            Addressables.Register($"FishRecords/{cod.name}.asset", cod);
+            void Fish(Data.Repositories.FishRepository.FishingRecord fish, int weight, int amount)
+            {
+                Set(fish, "keyDelay", new RangeF(0.5f));
+                Set(fish, "keySpeed", 200f);
+                Set(fish, "weight", new RangeI(weight, weight));
+                Set(fish, "amount", amount);
+                Set(fish, "randomizerWeight", 1);
+                Set(fish, "perfectValue", 50);
+                Set(fish, "fishGibReference", new AssetReference("ResourcePickup"));
+                Addressables.Register($"FishRecords/{fish.name}.asset", fish);
+            }
+            Fish(Asset<Data.Repositories.FishRepository.FishingRecord>("Cod"), 200, 5);
+            Fish(Asset<Data.Repositories.FishRepository.SharkRecord>("Shark"), 500, 10);
         }
 
         /// <summary>

@@ -54,6 +54,25 @@ namespace Tests
             Boot.Set(content, "genericBillboardController", Object.Instantiate(AssetManager.I.Assets.GenericBillboardController, content.transform));
         }
 
+        /// <summary>A fishing spot at the player, as the level holds it, listing the game's fish of this name and handing over its fishing rod.</summary>
+        void FishingSpot(Player player, string fishName)
+        {
+            FishingRecord fish = null;
+            ToolData rod = null;
+            AssetManager.LoadAsset<FishingRecord>($"FishRecords/{fishName}.asset", record => fish = record);
+            AssetManager.I.Assets.ToolRepository.LoadToolData(ToolType.FishingRod, 0, data => rod = data);
+            game.Until(() => fish && rod, 10, "no fish or fishing rod");
+            var spot = Place<InteractableFishingSpot>(player, "FishingSpot");
+            Boot.Wire(spot, "cameraPosition", "lookPosition", "standPosition", "lineEndPosition");
+            spot.transform.Find("lookPosition").localPosition = Vector3.forward;
+            Billboard(spot);
+            Boot.Set(spot, "fishRecords", new[] { fish });
+            Boot.Set(spot, "fishingRod", rod);
+            spot.gameObject.SetActive(true);
+            spot.Initialize(LevelManager.I.CurrentLevel);
+            game.Tick(2);
+        }
+
         /// <summary>Plays the fishing minigame's keys as they reach the mark: the right arrow to win, a wrong one to lose.</summary>
         void Reel(FishingScreen screen, bool win, System.Func<bool> until)
         {
@@ -100,21 +119,7 @@ namespace Tests
         {
             var player = game.Play();
             game.Logged.Clear();
-            // The spot lists the game's cod and hands over its fishing rod.
-            FishingRecord fish = null;
-            ToolData rod = null;
-            AssetManager.LoadAsset<FishingRecord>("FishRecords/Cod.asset", record => fish = record);
-            AssetManager.I.Assets.ToolRepository.LoadToolData(ToolType.FishingRod, 0, data => rod = data);
-            game.Until(() => fish && rod, 10, "no cod or fishing rod");
-            var spot = Place<InteractableFishingSpot>(player, "FishingSpot");
-            Boot.Wire(spot, "cameraPosition", "lookPosition", "standPosition", "lineEndPosition");
-            spot.transform.Find("lookPosition").localPosition = Vector3.forward;
-            Billboard(spot);
-            Boot.Set(spot, "fishRecords", new[] { fish });
-            Boot.Set(spot, "fishingRod", rod);
-            spot.gameObject.SetActive(true);
-            spot.Initialize(LevelManager.I.CurrentLevel);
-            game.Tick(2);
+            FishingSpot(player, "Cod");
 
             var oil = SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil);
             Raise(player, "ButtonRight");
@@ -138,6 +143,28 @@ namespace Tests
             game.Until(() => screen.FishingScreen.Opened, 300, "the minigame never opened again");
             Reel(screen.FishingScreen, true, () => SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil) != oil);
             Assert.Equal(oil + 200 * 5 / 100, SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil));
+            game.Clean();
+        }
+
+        [Fact]
+        public void ACaughtSharkPaysItsFishOilIsSavedAndSwitchesTheLevelsSharksOff()
+        {
+            var player = game.Play();
+            game.Logged.Clear();
+            FishingSpot(player, "Shark");
+            Assert.True(player.Level.SharkEnabled);
+
+            var oil = SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil);
+            Raise(player, "ButtonRight");
+            var screen = player.PlayerCanvas.Screens;
+            game.Until(() => screen.FishingScreen && screen.FishingScreen.Opened, 300, "the minigame never opened");
+            Reel(screen.FishingScreen, true, () => SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil) != oil);
+            Assert.Equal(oil + 500 * 10 / 100, SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil));
+            Assert.False(player.Level.SharkEnabled);
+            game.Clean();
+
+            // Saved: the level plays again without its sharks.
+            Assert.False(game.Play().Level.SharkEnabled);
             game.Clean();
         }
 
