@@ -228,6 +228,7 @@ namespace Start
             ControlsOverlay((UI.PerPlayerUI.ControlsOverlay)Get(canvas, "controlsOverlay"));
             foreach (var info in new[] { "playerInfoPC", "playerInfoSwitch" }) Wire((Component)Get(canvas, info), "playerTitleText", "controllerImages");
             Wire((Component)Get(canvas, "inventoryItemPanel"), "toolIndicatorHolder", "controlsText", "background");
+            ToolPanel((InventoryItemPanel)Get(canvas, "inventoryItemPanel"));
             Wire((Component)Get(canvas, "actionPanel"), "canvasGroup", "rect", "radialMenu");
             Wire((Component)Get(canvas, "boosterCardInfo"), "standaloneControls", "defaultControls", "standaloneControlsText", "defaultControlsText", "levelText",
                 "progressBar", "levelUpContent", "animator");

@@ -74,6 +74,36 @@ namespace Start
             Set(particle, "particlePrefab", Prefab("UIParticle", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
         }
 
+        /// <summary>
+        /// The HUD's tool panel: an item for each tool, and under its holder an indicator for each tool, in the order
+        /// PlayerInventory rotates them (the panel finds a tool's indicator by its place in that rotation).
+        /// </summary>
+        static void ToolPanel(InventoryItemPanel panel)
+        {
+            ToolItems<ToolItem>(panel, "toolItems");
+            var holder = (GameObject)Get(panel, "toolIndicatorHolder");
+            foreach (var indicator in Parts<InventoryToolIndicator>(panel, "toolIndicators", PlayerInventory.toolRotation.Length))
+            {
+                indicator.transform.SetParent(holder.transform, false);
+                Wire(indicator, "image", "activeHighlight");
+            }
+        }
+
+        /// <summary>
+        /// Fills a ToolItem array field with an item of type T for each tool, in PlayerInventory's rotation (axe, sword,
+        /// pickaxe): its tool type, its icon and its level label's parameters.
+        /// </summary>
+        static T[] ToolItems<T>(Component owner, string field) where T : ToolItem
+        {
+            var items = Parts<T>(owner, field, PlayerInventory.toolRotation.Length);
+            for (var i = 0; i < items.Length; i++)
+            {
+                Set(items[i], "toolType", PlayerInventory.toolRotation[i]);
+                Wire(items[i], "icon", "labelParams");
+            }
+            return items;
+        }
+
         /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons.</summary>
         static void ExitPopUp(MainMenuScreen mainMenu)
         {

@@ -19,6 +19,9 @@ namespace Tests
 
         public PresentationTests(Game game) => this.game = game;
 
+        static void Press(Player player, string action, InputActionPhase phase = InputActionPhase.Performed, object value = null)
+            => player.Input.actions.FindAction(action).Raise(phase, Keyboard.current, value);
+
         [Fact]
         public void MenuMusicGivesWayToTheLevelPlaylistAndClicksPlayOnTheButtonsOutput()
         {
@@ -93,6 +96,23 @@ namespace Tests
             var marker = Object.FindObjectOfType<MapPlayerUI>();
             Assert.Equal("P1", marker.GetComponentInChildren<TextMeshProUGUI>(true).text);
             Assert.True(Quaternion.Angle(camera.Rotation, marker.transform.rotation) < 0.1f, "the marker doesn't face the camera");
+            game.Clean();
+        }
+
+        [Fact]
+        public void TheToolPanelsIndicatorFollowsASwitch()
+        {
+            game.Logged.Clear();
+            var player = game.Play();
+            game.Until(() => player.Inventory.ToolEquipped, 120, "no tool equipped");
+            // The HUD's indicators, in PlayerInventory's rotation: axe, sword, pickaxe.
+            var indicators = player.PlayerCanvas.GetComponentsInChildren<InventoryToolIndicator>(true);
+            bool[] Active() => indicators.Select(indicator => indicator.Active).ToArray();
+            Press(player, "SwitchAxe", InputActionPhase.Canceled);
+            Assert.Equal(new[] { true, false, false }, Active());
+            Press(player, "SwitchPickaxe", InputActionPhase.Canceled);
+            Assert.Equal(new[] { false, false, true }, Active());
+            game.Tick(5);
             game.Clean();
         }
 
