@@ -230,6 +230,7 @@ namespace Start
             Wire((Component)Get(canvas, "inventoryItemPanel"), "toolIndicatorHolder", "controlsText", "background");
             ToolPanel((InventoryItemPanel)Get(canvas, "inventoryItemPanel"));
             Wire((Component)Get(canvas, "actionPanel"), "canvasGroup", "rect", "radialMenu");
+            ActionWheel((UI.Elements.Radial.RadialMenu)Get(Get(canvas, "actionPanel"), "radialMenu"));
             Wire((Component)Get(canvas, "boosterCardInfo"), "standaloneControls", "defaultControls", "standaloneControlsText", "defaultControlsText", "levelText",
                 "progressBar", "levelUpContent", "animator");
             Wire((Component)Get(canvas, "removeBoosterCardAnimation"), "animator", "rarity", "title", "icon");

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
+using UI.Elements.Radial;
 using UI.Indicators;
 using UI.PerPlayerUI;
 using UI.Screens.MainMenuScreen;
@@ -102,6 +103,28 @@ namespace Start
                 Wire(items[i], "icon", "labelParams");
             }
             return items;
+        }
+
+        /// <summary>
+        /// The action wheel's slots: one for each action that does something (inventory, map, and boosters, whose slot is a
+        /// booster slot), each with its highlight; left at the wheel's centre, they are spaced evenly clockwise from the top.
+        /// </summary>
+        static void ActionWheel(RadialMenu wheel)
+        {
+            var slots = new List<RadialMenuSlot>();
+            foreach (PlayerUIRadialActionType action in System.Enum.GetValues(typeof(PlayerUIRadialActionType)))
+            {
+                if (action == PlayerUIRadialActionType.None) continue;
+                var type = action == PlayerUIRadialActionType.Boosters
+                    ? typeof(BoosterRadialMenuSlot)
+                    : typeof(PlayerUIRadialMenuSlot);
+                var slot = new GameObject(action.ToString(), typeof(RectTransform));
+                slot.transform.SetParent(wheel.transform, false);
+                var part = (PlayerUIRadialMenuSlot)Deserialize(slot.AddComponent(type));
+                Set(part, "targetAction", action);
+                slots.Add(Wire(part, "selectedHighlight"));
+            }
+            Set(wheel, "slots", slots.ToArray());
         }
 
         /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons.</summary>

@@ -80,10 +80,23 @@ namespace Tests
             Assert.True(Vector3.Distance(start, camera.Position) > 5f, "the camera stayed behind");
             Assert.InRange(Vector3.Distance(camera.Position, player.Skin.transform.position), distance - 0.2f, distance + 0.2f);
 
-            // The level map: the resource panel fades out over 0.1 s, and the map's marker of the player reads "P1" and
-            // turns with the player's camera each frame.
+            // The level map, chosen on the action wheel: held for 0.35 s, the wheel opens; the stick points right, at the
+            // map (the slots go clockwise from the top: inventory, map, boosters), and the release opens it. The resource
+            // panel fades out over 0.1 s, and the map's marker of the player reads "P1" and turns with the player's camera.
             var panel = GameUI.I.ResourcePanel.GetComponentInChildren<CanvasGroup>();
-            player.PlayerCanvas.TryOpenLevelMapScreen();
+            var wheel = player.PlayerCanvas.ActionPanel.gameObject;
+            void Choose(Vector2 stick)
+            {
+                Press(player, "InventoryHold");
+                game.Tick(18);
+                Assert.False(wheel.activeSelf, "the wheel opened before 0.35 s");
+                game.Tick(6);
+                Assert.True(wheel.activeSelf, "the wheel never opened");
+                Press(player, "Move", InputActionPhase.Performed, stick);
+                Press(player, "Move", InputActionPhase.Canceled);
+                Press(player, "InventoryHold", InputActionPhase.Canceled);
+            }
+            Choose(new Vector2(1, 0));
             var fades = 0;
             for (var frame = 0; frame < 30; frame++)
             {
@@ -96,6 +109,13 @@ namespace Tests
             var marker = Object.FindObjectOfType<MapPlayerUI>();
             Assert.Equal("P1", marker.GetComponentInChildren<TextMeshProUGUI>(true).text);
             Assert.True(Quaternion.Angle(camera.Rotation, marker.transform.rotation) < 0.1f, "the marker doesn't face the camera");
+
+            // Back in play, the stick left chooses the boosters: without offers, the booster cards.
+            Press(player, "UIMap", InputActionPhase.Canceled);
+            game.Tick(30);
+            Assert.False(player.Boosters.HasUpgradeBoosters);
+            Choose(new Vector2(-1, 0));
+            game.Until(() => player.PlayerCanvas.Screens.BoosterCardScreen?.Opened == true, 120, "the booster cards never opened");
             game.Clean();
         }
 
