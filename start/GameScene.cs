@@ -228,7 +228,9 @@ namespace Start
             ControlsOverlay((UI.PerPlayerUI.ControlsOverlay)Get(canvas, "controlsOverlay"));
             foreach (var info in new[] { "playerInfoPC", "playerInfoSwitch" }) Wire((Component)Get(canvas, info), "playerTitleText", "controllerImages");
             Wire((Component)Get(canvas, "inventoryItemPanel"), "toolIndicatorHolder", "controlsText", "background");
+            ToolPanel((InventoryItemPanel)Get(canvas, "inventoryItemPanel"));
             Wire((Component)Get(canvas, "actionPanel"), "canvasGroup", "rect", "radialMenu");
+            ActionWheel((UI.Elements.Radial.RadialMenu)Get(Get(canvas, "actionPanel"), "radialMenu"));
             Wire((Component)Get(canvas, "boosterCardInfo"), "standaloneControls", "defaultControls", "standaloneControlsText", "defaultControlsText", "levelText",
                 "progressBar", "levelUpContent", "animator");
             Wire((Component)Get(canvas, "removeBoosterCardAnimation"), "animator", "rarity", "title", "icon");

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
+using UI.Elements.Radial;
 using UI.Indicators;
 using UI.PerPlayerUI;
 using UI.Screens.MainMenuScreen;
@@ -76,6 +77,58 @@ namespace Start
             var billboard = new GameObject("Billboard").transform;
             billboard.SetParent(player.transform, false);
             Set(player, "billboard", new Optional<Transform>(billboard));
+        }
+
+        /// <summary>
+        /// The HUD's tool panel: an item for each tool, and under its holder an indicator for each tool, in the order
+        /// PlayerInventory rotates them (the panel finds a tool's indicator by its place in that rotation).
+        /// </summary>
+        static void ToolPanel(InventoryItemPanel panel)
+        {
+            ToolItems<ToolItem>(panel, "toolItems");
+            var holder = (GameObject)Get(panel, "toolIndicatorHolder");
+            foreach (var indicator in Parts<InventoryToolIndicator>(panel, "toolIndicators", PlayerInventory.toolRotation.Length))
+            {
+                indicator.transform.SetParent(holder.transform, false);
+                Wire(indicator, "image", "activeHighlight");
+            }
+        }
+
+        /// <summary>
+        /// Fills a ToolItem array field with an item of type T for each tool, in PlayerInventory's rotation (axe, sword,
+        /// pickaxe): its tool type, its icon and its level label's parameters.
+        /// </summary>
+        static T[] ToolItems<T>(Component owner, string field) where T : ToolItem
+        {
+            var items = Parts<T>(owner, field, PlayerInventory.toolRotation.Length);
+            for (var i = 0; i < items.Length; i++)
+            {
+                Set(items[i], "toolType", PlayerInventory.toolRotation[i]);
+                Wire(items[i], "icon", "labelParams");
+            }
+            return items;
+        }
+
+        /// <summary>
+        /// The action wheel's slots: one for each action that does something (inventory, map, and boosters, whose slot is a
+        /// booster slot), each with its highlight; left at the wheel's centre, they are spaced evenly clockwise from the top.
+        /// </summary>
+        static void ActionWheel(RadialMenu wheel)
+        {
+            var slots = new List<RadialMenuSlot>();
+            foreach (PlayerUIRadialActionType action in System.Enum.GetValues(typeof(PlayerUIRadialActionType)))
+            {
+                if (action == PlayerUIRadialActionType.None) continue;
+                var type = action == PlayerUIRadialActionType.Boosters
+                    ? typeof(BoosterRadialMenuSlot)
+                    : typeof(PlayerUIRadialMenuSlot);
+                var slot = new GameObject(action.ToString(), typeof(RectTransform));
+                slot.transform.SetParent(wheel.transform, false);
+                var part = (PlayerUIRadialMenuSlot)Deserialize(slot.AddComponent(type));
+                Set(part, "targetAction", action);
+                slots.Add(Wire(part, "selectedHighlight"));
+            }
+            Set(wheel, "slots", slots.ToArray());
         }
 
         /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons.</summary>
