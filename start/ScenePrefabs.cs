@@ -342,23 +342,12 @@ namespace Start
             }
             foreach (var sheet in new[] { "MagnifierDarkDisabled", "MagnifierDarkTransparent" })
                 Addressables.Register($"SpriteAssets/UI/{sheet}.asset", Asset<TMP_SpriteAsset>(sheet));
-            ToolItems(inventory, "toolItems");
+            ToolItems<ToolItemInventory>(inventory, "toolItems");
             var armors = Parts<ArmorItemInventory>(inventory, "armorItems", 2);
             for (var i = 0; i < armors.Length; i++)
             {
                 Set(armors[i], "armorType", ArmorType.Chestplate + i);
                 Wire(armors[i], "icon", "labelParams");
-            }
-        }
-
-        /// <summary>An item for each tool in the owner's array field, in the player's rotation order, with its icon and level label.</summary>
-        static void ToolItems(Component owner, string field)
-        {
-            var items = Parts<ToolItem>(owner, field, PlayerInventory.toolRotation.Length);
-            for (var i = 0; i < items.Length; i++)
-            {
-                Set(items[i], "toolType", PlayerInventory.toolRotation[i]);
-                Wire(items[i], "icon", "labelParams");
             }
         }
 

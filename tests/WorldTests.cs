@@ -242,6 +242,9 @@ namespace Tests
                 Assert.Equal(wood + 2, Amount(ResourceType.Wood));
 
                 game.Until(() => player.Inventory.Tools[ToolType.Axe].ToolData.Level == 1, 300, "the axe never reached level 1");
+                // The HUD's axe item shows it, counting from 1.
+                var axeItem = player.PlayerCanvas.GetComponentInChildren<InventoryItemPanel>().GetComponentsInChildren<ToolItem>().Single(item => item.ToolType == ToolType.Axe);
+                Assert.Equal(" 2", axeItem.GetComponentInChildren<I2.Loc.LocalizationParamsManager>().GetParameterValue("param1"));
                 game.Clean();
             }
             finally
