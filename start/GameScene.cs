@@ -282,6 +282,7 @@ namespace Start
             var mainMenu = Screen<UI.Screens.MainMenuScreen.MainMenuScreen>(GameScreenType.MainMenu, "preview", "contentCanvasGroup", "defaultSelectable",
                 "exitButton", "continueButtonContent", "startNewGameButtonContent", "exitPopUp");
             ExitPopUp(mainMenu);
+            MainMenuButtons(mainMenu);
             Set(mainMenu, "skyboxData", Asset<SkyboxData>());
             ((RectTransform)((Preview)Get(mainMenu, "preview")).transform).sizeDelta = new Vector2(512, 512);
             previewScene = Wire(Prefab("PreviewScene", typeof(PreviewScene)).GetComponent<PreviewScene>(), "camera");

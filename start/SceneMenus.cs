@@ -1,4 +1,4 @@
-// The menus' data: the save-slot, co-op, settings and pause screens' parts, the gameplay screen's zone panel, the level's planet asset, the languages and the player colours.
+// The menus' data: the main menu's buttons, the save-slot, co-op, settings and pause screens' parts, the gameplay screen's zone panel, the level's planet asset, the languages and the player colours.
 using I2.Loc;
 using UI.Elements.Selectable;
 using UI.Screens.MainMenuScreen;
@@ -136,9 +136,38 @@ namespace Start
             Set(screen, "tabs", settingsTabs);
         }
 
-        /// <summary>The pause screen, with the element selected first and the planet's progress text.</summary>
+        /// <summary>
+        /// The main menu's buttons, each linked to the screen's method: Start game (the element selected first), Settings,
+        /// Credits, and Quit on the exit button's object.
+        /// </summary>
+        static void MainMenuButtons(MainMenuScreen menu)
+        {
+            ((CustomButton)Get(menu, "defaultSelectable")).OnClick.AddPersistentListener(menu.StartGameButton);
+            MenuButton(menu, menu.SettingsButton);
+            MenuButton(menu, menu.CreditsButton);
+            Component<CustomButton>((GameObject)Get(menu, "exitButton")).OnClick.AddPersistentListener(menu.QuitButton);
+        }
+
+        /// <summary>
+        /// The pause screen, with the planet's progress text and its buttons, each linked to the screen's method: Back to
+        /// game (the element selected first), Player settings, Settings and Exit to the main menu.
+        /// </summary>
         static void PauseScreen()
-            => Screen<UI.Screens.PauseScreen.PauseScreen>(GameScreenType.Pause, "defaultSelectable", "progressText");
+        {
+            var pause = Screen<UI.Screens.PauseScreen.PauseScreen>(GameScreenType.Pause, "progressText");
+            Set(pause, "defaultSelectable", MenuButton(pause, pause.BackToGame));
+            MenuButton(pause, pause.PlayerSettingsButton);
+            MenuButton(pause, pause.OpenSettings);
+            MenuButton(pause, pause.ExitToMainMenu);
+        }
+
+        /// <summary>A screen's button: a CustomButton part, named after the screen's method its click calls.</summary>
+        static CustomButton MenuButton(Component screen, UnityEngine.Events.UnityAction click)
+        {
+            var button = MenuPart<CustomButton>(screen, click.Method.Name);
+            button.OnClick.AddPersistentListener(click);
+            return button;
+        }
 
         /// <summary>A part of a screen: a child UI element holding the component.</summary>
         static T MenuPart<T>(Component parent, string name) where T : Component

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Pawns.Player;
 using Start;
 using UnityEngine;
@@ -79,7 +80,8 @@ namespace Tests
             ToMainMenu();
             // What the restart logged, tearing down an earlier test's scene, belongs to that test.
             Logged.Clear();
-            GameUI.I.MainMenuScreen.StartGameButton();
+            // Start game, the main menu's selected button.
+            Select();
             var slots = GameUI.I.SaveSlotScreen;
             Until(() => slots.Opened && !slots.Toggling, what: "no save-slot screen");
             slots.UseSaveSlot(slots.SelectedSaveSlotElement);
@@ -89,6 +91,19 @@ namespace Tests
             Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, Keyboard.current);
             Until(() => { frame?.Invoke(); return GameManager.I.GameStarted; }, what: "play never started");
             return Player;
+        }
+
+        /// <summary>
+        /// The controls overlay's select hint (UIButtonRight's) clicked, a frame after the screen shows its selection: the
+        /// screen uses its selected button. The main menu and the pause screen take UIButtonRight through this hint only
+        /// (it listens to the key itself only as a hold hint).
+        /// </summary>
+        public void Select()
+        {
+            Tick();
+            var hint = GameUI.I.ControlsOverlay.GetComponentsInChildren<UI.Screens.MainMenuScreen.ControlsOverlayButton>().Single(button => button.MyText.text.EndsWith("Select"));
+            hint.OnPointerDown(null);
+            hint.OnPointerUp(null);
         }
 
         /// <summary>

@@ -29,9 +29,19 @@ namespace Tests
 
         bool On(GameScreenType type) => UI.CurrentScreen && UI.CurrentScreen.Type == type && UI.CurrentScreen.Opened && !UI.CurrentScreen.Toggling;
 
+        /// <summary>A click on the screen's button linked to the method: the pointer's press selects it, its click uses it.</summary>
+        static void Click(GameScreen screen, string method)
+        {
+            var button = screen.GetComponentsInChildren<CustomButton>(true)
+                .Single(b => b.OnClick.GetPersistentEventCount() > 0 && b.OnClick.GetPersistentMethodName(0) == method);
+            button.OnPointerDown(null);
+            button.OnPointerClick(null);
+        }
+
+        /// <summary>Start game, the main menu's first button: the save-slot screen.</summary>
         void OpenSaveSlots()
         {
-            UI.MainMenuScreen.StartGameButton();
+            game.Select();
             game.Until(() => On(GameScreenType.SaveSlot), what: "no save-slot screen");
         }
 
@@ -49,7 +59,7 @@ namespace Tests
             Press("Menu");
             game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
             Assert.Equal(0f, Time.timeScale);
-            UI.PauseScreen.ExitToMainMenu();
+            Click(UI.PauseScreen, nameof(UI.PauseScreen.ExitToMainMenu));
             game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting && !GameManager.I.GameStarted, what: "no main menu after Exit");
         }
 
@@ -69,12 +79,12 @@ namespace Tests
             game.ToMainMenu();
             var menu = UI.MainMenuScreen;
 
-            menu.SettingsButton();
+            Click(menu, nameof(menu.SettingsButton));
             game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
             UI.SettingsScreen.Back();
             game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
 
-            menu.QuitButton();
+            Click(menu, nameof(menu.QuitButton));
             var popUp = menu.GetComponentInChildren<ExitPopUp>(true);
             Assert.True(popUp.gameObject.activeSelf);
             Press("UIButtonDown", InputActionPhase.Started);
@@ -89,10 +99,16 @@ namespace Tests
             game.Clean();
             game.Play();
             Assert.Equal(1f, Time.timeScale);
+            // The pause screen's first button, Back to game, resumes play.
+            Press("Menu");
+            game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
+            game.Select();
+            game.Until(() => On(GameScreenType.Gameplay), what: "Back to game didn't resume play");
+            Assert.Equal(1f, Time.timeScale);
             PauseAndExit();
 
             menu = UI.MainMenuScreen;
-            menu.CreditsButton();
+            Click(menu, nameof(menu.CreditsButton));
             game.Until(() => GameManager.I.GameStarted && LevelManager.I.CurrentLevel.Data.Key == Boot.CreditsLevelKey, what: "no credits level");
             PauseAndExit();
             Assert.Equal(Boot.LevelKey, LevelManager.I.CurrentLevel.Data.Key);
@@ -268,7 +284,7 @@ namespace Tests
                 // In play, the pause screen's player settings lead back to the co-op screen, where the pad's back leaves.
                 Press("Menu");
                 game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
-                UI.PauseScreen.PlayerSettingsButton();
+                Click(UI.PauseScreen, nameof(UI.PauseScreen.PlayerSettingsButton));
                 game.Until(() => On(GameScreenType.Coop), what: "no co-op screen from the pause screen");
                 Assert.True(second.Player.Input.actions.FindAction("UIButtonDown").Raise(InputActionPhase.Performed, pad));
                 game.Tick();
@@ -347,7 +363,7 @@ namespace Tests
             game.Play();
             Press("Menu");
             game.Until(() => On(GameScreenType.Pause), what: "no pause screen");
-            UI.PauseScreen.OpenSettings();
+            Click(UI.PauseScreen, nameof(UI.PauseScreen.OpenSettings));
             game.Until(() => On(GameScreenType.Settings), what: "no settings screen");
             UI.SettingsScreen.SelectTab(SettingsTabType.Audio);
             var volume = Control<Slider>("masterVolume");
