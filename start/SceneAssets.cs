@@ -1,6 +1,9 @@
 // The assets play loads by address and through AssetData: the plainest data each job needs, and no art.
 using System;
 using System.Collections.Generic;
+using Data.Repositories.AbilityRepository.Abilities;
+using Data.Repositories.AbilityRepository.Abilities.Casting;
+using Data.Repositories.AbilityRepository.Abilities.DamageZone;
 using Data.Repositories.BoosterRepository.Boosters;
 using Data.Repositories.EffectRepository.Effects.Records;
 using Pawns.Attributes;
@@ -92,9 +95,10 @@ namespace Start
         }
 
         /// <summary>
-        /// The player's pawn data: gang and type Player, a base damage (10: a swing with any tool gathers a unit), its
-        /// regeneration (a hundredth of its health a frame, after the delay), its skin and its movement in water, underwater
-        /// and on vehicles' floors (the types its ground step switches to).
+        /// The player's pawn data: gang and type Player, a base damage (10: a swing with any tool gathers a unit) and ability
+        /// damage (20, which its ability's hits add to it), its regeneration (a hundredth of its health a frame, after the
+        /// delay), its skin, its movement in water, underwater and on vehicles' floors (the types its ground step switches
+        /// to), and its ability.
         /// </summary>
         static void PlayerAssets(PawnData player)
         {
@@ -105,6 +109,33 @@ namespace Start
             foreach (var movement in new[] { "water", "underwater", "vehicle", "vehiclePuzzle" })
                 Set(player, $"movementDatas.{movement}", Asset<MovementData>(char.ToUpper(movement[0]) + movement.Substring(1)));
             player.BaseAttributes.Damage = new BaseAttribute(10f);
+            player.BaseAttributes.AbilityDamage = new BaseAttribute(20f);
+            PlayerAbility(player);
+        }
+
+        /// <summary>
+        /// The player's ability at "AbilityRecords/{id}.asset": a smash, the record whose ability is cast (ButtonDown held
+        /// casts it for half a second, its release uses it, as the tutorial's cast step needs), whose one damage zone, a
+        /// sphere of radius 2 a metre ahead of the player's skin (not put to the ground, which lies in level scenes), hits
+        /// once at the smash's impact.
+        /// </summary>
+        static void PlayerAbility(PawnData player)
+        {
+            var casting = Asset<AbilityCastingRecord>("PlayerSmashCasting");
+            Set(casting, "duration", 0.5f);
+            Set(casting, "animationId", 1);
+            var zone = Deserialize(new DamageZoneRecord());
+            Set(zone, "radius", 2f);
+            Set(zone, "offset", Vector3.forward);
+            Set(zone, "options", DamageZoneOptions.NotGrounded);
+            var zones = Asset<DamageZonesRecord>("PlayerSmashZones");
+            zones.Zones.Add(zone);
+            var ability = Asset<SmashAbilityRecord>("PlayerSmash");
+            Set(ability, "animationId", 1);
+            Set(ability, "casting", casting);
+            Set(ability, "damageZones", new[] { zones });
+            Addressables.Register($"AbilityRecords/{ability.Id}.asset", ability);
+            player.Abilities.Add(ability);
         }
 
         /// <summary>The highest level of each tool, which the debug panel's scene sets as its max levels too.</summary>

@@ -430,10 +430,10 @@ namespace Tests
         }
 
         [Fact]
-        public void TutorialStepCompletesShowsTheNextHintAndSavesTheIndex()
+        public void TutorialStepCompletesShowsTheNextHintAndSavesTheIndexAndTheCastStepTurnsOnThePlayersAbility()
         {
             game.Logged.Clear();
-            var steps = new[] { "Move with the stick", "Reach the marker" }.Select(hint =>
+            var steps = new[] { "Move with the stick", "Reach the marker", "Cast the ability" }.Select(hint =>
             {
                 var step = Boot.Asset<TutorialStepData>(hint);
                 Boot.Set(step, "descriptionType", DescriptionType.Direct);
@@ -454,7 +454,8 @@ namespace Tests
                 volume.isTrigger = true;
                 var reach = Boot.Component<TutorialReachStepTracker>(place);
                 Boot.Set(reach, "colliders", new Optional<Collider[]>(new Collider[] { volume }));
-                var trackers = new TutorialStepTracker[] { move, reach };
+                var cast = Boot.Component<TutorialCastAbilityStepTracker>(new GameObject(steps[2].name));
+                var trackers = new TutorialStepTracker[] { move, reach, cast };
                 for (var i = 0; i < steps.Length; i++) Boot.Set(trackers[i], "data", steps[i]);
                 foreach (var element in trackers.Prepend<LevelElement>(manager)) element.transform.SetParent(level.transform, false);
                 return trackers.Prepend<LevelElement>(manager).ToArray();
@@ -475,6 +476,13 @@ namespace Tests
             game.Until(() => SaveManager.I.Game.TutorialStepIndex == start + 1, 60, "the step never completed");
             game.Until(() => hint.text == steps[start + 1].DirectDescription, 120, "the next hint never showed");
 
+            // Before the cast step the ability is off: once off its cooldown, ButtonDown still casts nothing.
+            game.Until(() => player.Combat.HasAvailableAbility(out _), 300, "the player's ability never became available");
+            Raise(player, "ButtonDown");
+            game.Tick();
+            Assert.False(player.Combat.AbilityInCasting);
+            Raise(player, "ButtonDown", InputActionPhase.Canceled);
+
             // The place to reach lies ahead: walking into it completes the step.
             var place = LevelManager.I.CurrentLevel.GetComponentInChildren<TutorialReachStepTracker>().transform;
             place.position = player.Skin.transform.position + player.Skin.transform.forward * 3f;
@@ -482,10 +490,28 @@ namespace Tests
             walk.Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
             game.Until(() => SaveManager.I.Game.TutorialStepIndex == start + 2, 300, "the place was never reached");
             walk.Raise(InputActionPhase.Canceled, Keyboard.current);
+
+            // The cast step turns the ability on: ButtonDown held casts it, which completes the step, and its release uses
+            // it. At the smash's impact, an event of its clip that the stand-in animator doesn't call (called here a sixth of
+            // a second into the ability), a crab ahead takes the player's damage and ability damage.
+            var crab = PawnTests.NpcSpawner(player, 100, new Optional<PawnLootDrops[]>(new PawnLootDrops[0], false));
+            NPC npc = null;
+            game.Until(() => npc = player.Level.GetComponentsInChildren<NPC>().FirstOrDefault(pawn => pawn.Data == crab && pawn.SkinSet), 300, "no crab");
+            Raise(player, "ButtonDown");
+            game.Until(() => SaveManager.I.Game.TutorialStepIndex == start + 3, 120, "the cast step never completed");
+            Raise(player, "ButtonDown", InputActionPhase.Canceled);
+            game.Until(() => player.Combat.AbilityInProgress, 60, "the ability was never used");
+            game.Tick(10);
+            player.Skin.AnimatorEventHandler.CallCustomEvent("SmashAttackImpact");
+            game.Until(() => npc.Health.HealthCurrent < 100, 60, "the ability never hit the crab");
+            Assert.True(player.Attributes.AbilityDamage.Value > 0, "the ability hits no harder than a swing");
+            Assert.Equal(100 - player.Attributes.Damage.Value - player.Attributes.AbilityDamage.Value, npc.Health.HealthCurrent);
+            player.Skin.AnimatorEventHandler.CallCustomEvent("AbilityEnded");
+            game.Until(() => !player.Combat.AbilityInProgress, 60, "the ability never ended");
             // Back to the main menu, the game writes the marked saves.
             game.ToMainMenu();
             Assert.True(SaveManager.I.LoadSaveFile(SaveManager.I.GetFileInfo(GameSave.FileDirectory, GameSave.FileName), out GameSave saved));
-            Assert.Equal(start + 2, saved.TutorialStepIndex);
+            Assert.Equal(start + 3, saved.TutorialStepIndex);
             game.Clean();
         }
 

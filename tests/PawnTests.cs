@@ -131,7 +131,7 @@ namespace Tests
         /// shipped axe as its claws, its damage, loot and ability), and a spawner that spawns one at a time, again after
         /// each death, the given distance ahead of the player and facing it.
         /// </summary>
-        static NPCData NpcSpawner(Player player, int health, Optional<PawnLootDrops[]> loot, AbilityRecord ability = null, Gang gang = Gang.Enemy,
+        internal static NPCData NpcSpawner(Player player, int health, Optional<PawnLootDrops[]> loot, AbilityRecord ability = null, Gang gang = Gang.Enemy,
             PawnType type = PawnType.Enemy, float distance = 1f, float damage = 1f)
         {
             string name = "Crab" + System.Guid.NewGuid().ToString("N");
