@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Pawns.Player;
 using Start;
 using UnityEngine;
@@ -93,17 +92,11 @@ namespace Tests
             return Player;
         }
 
-        /// <summary>
-        /// The controls overlay's select hint (UIButtonRight's) clicked, a frame after the screen shows its selection: the
-        /// screen uses its selected button. The main menu and the pause screen take UIButtonRight through this hint only
-        /// (it listens to the key itself only as a hold hint).
-        /// </summary>
+        /// <summary>UIButtonRight, a frame after the screen shows its selection: the main menu or the pause screen uses its selected button.</summary>
         public void Select()
         {
             Tick();
-            var hint = GameUI.I.ControlsOverlay.GetComponentsInChildren<UI.Screens.MainMenuScreen.ControlsOverlayButton>().Single(button => button.MyText.text.EndsWith("Select"));
-            hint.OnPointerDown(null);
-            hint.OnPointerUp(null);
+            Assert.True(Player.Input.actions.FindAction("UIButtonRight").Raise(InputActionPhase.Performed, Keyboard.current), "UIButtonRight is not enabled");
         }
 
         /// <summary>

@@ -113,6 +113,7 @@ namespace UI.Screens.MainMenuScreen
             // screen's handlers stay on the main player.
             _level.MainPlayer.Controls.ResetActions();
             _level.MainPlayer.Controls.AddListener("UIButtonDown", QuitButton, 0);
+            _level.MainPlayer.Controls.AddListener("UIButtonRight", OnSelect, 0);
             
             SoundManager.I.StartMenuPlayback(0.15f);
             
@@ -141,6 +142,7 @@ namespace UI.Screens.MainMenuScreen
             // Mirrors the listener added in Open; must use the same action name, handler and index
             // to be removed.
             _level.MainPlayer.Controls.RemoveListener("UIButtonDown", QuitButton, 0);
+            _level.MainPlayer.Controls.RemoveListener("UIButtonRight", OnSelect, 0);
             _level.MainPlayer.Controls.SelectionController.Deselect();
             
             base.Close(animate);
@@ -205,6 +207,7 @@ namespace UI.Screens.MainMenuScreen
         public void QuitButton()
         {
             _level.MainPlayer.Controls.RemoveListener("UIButtonDown", QuitButton, 0);
+            _level.MainPlayer.Controls.RemoveListener("UIButtonRight", OnSelect, 0);
             _level.MainPlayer.Controls.SelectionController.Deselect();
             _controlsOverlay.Hide();
             exitPopUp.Open();
@@ -213,6 +216,7 @@ namespace UI.Screens.MainMenuScreen
         public void QuitCanceled()
         {
             _level.MainPlayer.Controls.AddListener("UIButtonDown", QuitButton, 0);
+            _level.MainPlayer.Controls.AddListener("UIButtonRight", OnSelect, 0);
             SetControlsOverlay();
             _level.MainPlayer.Controls.SelectionController.SetDefaultSelectable(_defaultSelectable);
         }
@@ -307,6 +311,15 @@ namespace UI.Screens.MainMenuScreen
             {
                 _selectedGameObject = selectedGameObject;
             }
+        }
+
+        private void OnSelect(InputAction.CallbackContext context)
+        {
+            if (context.phase != InputActionPhase.Performed)
+            {
+                return;
+            }
+            OnSelect();
         }
 
         /// <summary>

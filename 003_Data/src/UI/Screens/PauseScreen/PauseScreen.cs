@@ -78,11 +78,12 @@ namespace UI.Screens.PauseScreen
 
             progressText.TermSuffix = " - " + GetPlanetProgressPercentageText();
             progressText.SetTerm("Locations/" + LevelManager.I.CurrentLevel.PlanetData.Title);
-            // Clears existing bindings first, so only the back listeners below react while paused.
+            // Clears existing bindings first, so only the back and select listeners below react while paused.
             MainPlayer.Controls.ResetActions();
             MainPlayer.Controls.AddListener("UIButtonDown", OnBackButton, 0);
             MainPlayer.Controls.AddListener("UIView", OnBackButton, 0);
             MainPlayer.Controls.AddListener("UIMenu", OnBackButton, 0);
+            MainPlayer.Controls.AddListener("UIButtonRight", OnSelect, 0);
 
             if (pickupPanel != null)
             {
@@ -101,6 +102,12 @@ namespace UI.Screens.PauseScreen
         {
             return Managers.ProgressTracker.FormatPercentageFloat(Managers.ProgressTracker.I
                 .GetCurrentLevelProgressPercentage(true));
+        }
+
+        private void OnSelect(InputAction.CallbackContext context)
+        {
+            if (context.phase != InputActionPhase.Performed) return;
+            OnSelect();
         }
 
         private void OnSelect()
@@ -138,6 +145,7 @@ namespace UI.Screens.PauseScreen
             MainPlayer.Controls.RemoveListener("UIButtonDown", OnBackButton, 0);
             MainPlayer.Controls.RemoveListener("UIView", OnBackButton, 0);
             MainPlayer.Controls.RemoveListener("UIMenu", OnBackButton, 0);
+            MainPlayer.Controls.RemoveListener("UIButtonRight", OnSelect, 0);
 
             _controlsOverlay.Hide();
             MainPlayer.Controls.SelectionController.Deselect();
