@@ -236,6 +236,8 @@ namespace Tests
             var player = game.Play();
             game.Logged.Clear();
             var mount = Mount(Place<Mountable>(player, "Mount"));
+            // Upright on the planet, as the level stands it.
+            mount.transform.rotation = player.transform.rotation;
             // A planet whose gravity is not its radius: the mount falls by its planet's gravity.
             var level = LevelManager.I.CurrentLevel;
             level.SetSurfaceGravity(level.LevelSurfaceRadius / 10f);
@@ -257,10 +259,11 @@ namespace Tests
             var start = mount.transform.position;
             player.Input.currentActionMap.FindAction("Move").Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
             game.Tick(30);
+            // Half a second's ride at most 5 units a second, along the ground.
+            Assert.InRange(Vector3.ProjectOnPlane(mount.transform.position - start, start.normalized).magnitude, 0.5f, 2.5f);
             Raise(player, "ButtonRight");
             Assert.False(mount.Active);
             Assert.Null(player.CurrentMountable);
-            Assert.NotEqual(start, mount.transform.position);
             Assert.Equal(mount.transform.position, SaveManager.I.CurrentLevel.GetMountableSaveData(mount.Index).Position);
             game.Clean();
         }
@@ -361,7 +364,7 @@ namespace Tests
 
         /// <summary>
         /// The kraken arena as a level holds it: the kraken's head and two legs, each leg with its parts and colliders
-        /// (its body on the attackable layer), the legs 1.5 and 4 units ahead of the player.
+        /// (its body on the attackable layer), the legs 4 and 6.5 units ahead of the player, and its boss fight.
         /// </summary>
         static World.Kraken.Kraken KrakenArena(Player player)
         {
@@ -388,7 +391,7 @@ namespace Tests
             {
                 var leg = Boot.Component<World.Kraken.KrakenLeg>(new GameObject($"Leg{i}"));
                 leg.transform.SetParent(kraken.transform, false);
-                leg.transform.localPosition = Vector3.forward * (1.5f + 2.5f * i);
+                leg.transform.localPosition = Vector3.forward * (4f + 2.5f * i);
                 var data = Boot.Asset<Data.Kraken.KrakenLegData>();
                 Boot.Set(data, "health", 20f);
                 Boot.Set(leg, "krakenLegData", data);
@@ -402,14 +405,19 @@ namespace Tests
                 foreach (var kind in new[] { "onActivate", "onDeactivate", "onCut", "onDeath" }) Boot.Set(leg, kind, new UnityEngine.Events.UnityEvent());
                 return leg;
             }).ToArray());
-            // The arena's trigger round the legs, ahead of the player: entering it starts the fight, as the arena's scene links it.
+            // The arena's volume round the legs, from 3 units ahead of the player: its boss trigger lists who is in, and
+            // entering it wakes the kraken, whose activation starts the fight, as the arena's scene links them.
             var entrance = new GameObject("ArenaTrigger");
             entrance.transform.SetParent(kraken.transform, false);
-            entrance.transform.localPosition = Vector3.forward * 3f;
+            entrance.transform.localPosition = Vector3.forward * 5f;
             var volume = Boot.Component<SphereCollider>(entrance);
             volume.isTrigger = true;
             volume.radius = 2f;
             Boot.Component<GenericTrigger>(entrance).OnEnterEvent.AddPersistentListener(kraken.Activate);
+            var fight = Boot.Wire(Boot.Component<BossFightController>(arena), "respawnPoint");
+            fight.transform.Find("respawnPoint").localPosition = Vector3.back;
+            Boot.Set(fight, "bossTrigger", Boot.Component<Triggers.BossTrigger>(entrance));
+            ((UnityEngine.Events.UnityEvent)Boot.Get(kraken, "onActivate")).AddPersistentListener(fight.BossFightStarted);
             arena.SetActive(true);
             water.Initialize(LevelManager.I.CurrentLevel);
             kraken.Initialize(LevelManager.I.CurrentLevel);
@@ -432,18 +440,31 @@ namespace Tests
             game.Logged.Clear();
             var kraken = KrakenArena(player);
             var legs = kraken.GetComponentsInChildren<World.Kraken.KrakenLeg>();
+            var arena = kraken.GetComponentInChildren<Triggers.BossTrigger>();
+            var fights = 0;
+            ((UnityEngine.Events.UnityEvent)Boot.Get(kraken.GetComponent<BossFightController>(), "onFightStarted")).AddListener(() => fights++);
 
-            // Walking into the arena starts the fight; the last player's death ends it.
+            // Short of the arena the player is not in it; walking in starts the fight and moves its respawn point into the
+            // arena; the last player's death ends and resets it, and the player comes back at the arena's point.
+            game.Tick(2);
             Assert.False(kraken.Activated);
+            Assert.Empty(arena.PlayersInArena);
             WalkUpTo(player, legs[0]);
             Assert.True(kraken.Activated && legs.All(leg => leg.Activated));
+            Assert.Equal(new[] { player }, arena.PlayersInArena);
+            Assert.Equal(1, fights);
             player.Combat.Kill();
             Assert.False(kraken.Activated);
+            Assert.Empty(arena.PlayersInArena);
             game.Until(() => player.State.Alive && GameManager.I.GameStarted, 1200, "no respawn");
+            Assert.True(Vector3.Distance(kraken.transform.Find("respawnPoint").position, player.transform.position) < 0.5f, "not back at the arena");
+            // The camera glides from where the player fell to behind it again.
+            game.Tick(60);
 
             var hit = player.Attributes.Damage.Value;
             WalkUpTo(player, legs[0]);
             Assert.True(kraken.Activated);
+            Assert.Equal(2, fights);
             // Its legs rise in its attack, where their clip's AttackableEnable event (the stand-in animator plays no clips)
             // lets hits meet their bodies.
             foreach (var leg in legs) leg.AnimatorEventHandler.CallCustomEvent("AttackableEnable");
@@ -516,13 +537,16 @@ namespace Tests
             Assert.False(player.Combat.AbilityInCasting);
             Raise(player, "ButtonDown", InputActionPhase.Canceled);
 
-            // The place to reach lies ahead: walking into it completes the step.
+            // The place to reach lies on the ground 10 units ahead, beyond the player's billboard reach: walking into it
+            // completes the step, and nothing short of it does.
             var place = LevelManager.I.CurrentLevel.GetComponentInChildren<TutorialReachStepTracker>().transform;
-            place.position = player.Skin.transform.position + player.Skin.transform.forward * 3f;
+            var ground = player.Skin.transform.position;
+            place.position = (ground + player.Skin.transform.forward * 10f).normalized * ground.magnitude;
             var walk = player.Input.actions.FindAction("Move");
             walk.Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
-            game.Until(() => SaveManager.I.Game.TutorialStepIndex == start + 2, 300, "the place was never reached");
+            game.Until(() => SaveManager.I.Game.TutorialStepIndex == start + 2, 600, "the place was never reached");
             walk.Raise(InputActionPhase.Canceled, Keyboard.current);
+            Assert.InRange(Vector3.Distance(place.position, player.Skin.transform.position), 0f, 2f);
 
             // The cast step turns the ability on: ButtonDown held casts it, which completes the step, and its release uses
             // it. At the smash's impact, an event of its clip that the stand-in animator doesn't call (called here a sixth of

@@ -30,7 +30,7 @@ namespace Tests
         bool On(GameScreenType type) => UI.CurrentScreen && UI.CurrentScreen.Type == type && UI.CurrentScreen.Opened && !UI.CurrentScreen.Toggling;
 
         /// <summary>A click on the screen's button linked to the method: the pointer's press selects it, its click uses it.</summary>
-        static void Click(GameScreen screen, string method)
+        internal static void Click(GameScreen screen, string method)
         {
             var button = screen.GetComponentsInChildren<CustomButton>(true)
                 .Single(b => b.OnClick.GetPersistentEventCount() > 0 && b.OnClick.GetPersistentMethodName(0) == method);

@@ -426,6 +426,9 @@ namespace Tests
             game.Logged.Clear();
             var player = game.Play();
             int health = player.Health.HealthCurrent;
+            // At full health the player sees no bar of its own.
+            game.Tick(2);
+            Assert.DoesNotContain(player.PawnBillboardController.GetAllEntities().OfType<PawnUI>(), own => own.HealthBarEnabled);
             var lava = Lava(player);
 
             game.Until(() => player.Effects.Get<DebuffEffectRecord>().Any(debuff => debuff.DebuffType == PawnDebuffType.Fire), 60, "the lava never set the player on fire");

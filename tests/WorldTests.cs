@@ -95,9 +95,14 @@ namespace Tests
         public void ResourcesPutIntoAConstructionBuildItAndItUnlocksTheNext()
         {
             var player = game.Play();
+            // Two wood from a pickup at the player: one fewer than the construction needs.
+            var pickup = Pickup(player.transform.position, nameof(ResourceType.Wood), 2);
+            game.Tick(2);
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => !pickup.gameObject.activeSelf, 120, "the pickup never went");
             var wood = Amount(ResourceType.Wood);
-            var need = wood + 3;
-            var construction = Construction(Ahead(player, 2.5f), true, new ResourceInfo(ResourceType.Wood, need));
+            Assert.True(wood >= 2, "no wood picked up");
+            var construction = Construction(Ahead(player, 2.5f), true, new ResourceInfo(ResourceType.Wood, wood + 1));
             var next = Construction(Ahead(player, 6f), false, new ResourceInfo(ResourceType.Wood, 1));
             ((UnityEventDelayed)Boot.Get(construction, "onComplete")).action.AddPersistentListener(next.Unlock);
             Assert.False(next.gameObject.activeSelf);
@@ -111,7 +116,7 @@ namespace Tests
 
             SaveManager.I.Resources.AddResource(ResourceType.Wood, 5);
             game.Until(() => construction.CurrentStage == 1, 300, "the stage never completed");
-            Assert.Equal(5 - 3, Amount(ResourceType.Wood));
+            Assert.Equal(5 - 1, Amount(ResourceType.Wood));
 
             // The build animation's last event, as its clip calls it.
             construction.AnimatorEventHandler.CallCustomEvent("ConstructionCompleted");
@@ -122,7 +127,7 @@ namespace Tests
             // In the same run, the unlocked one takes the player's wood and builds.
             WalkUntil(player, () => player.Actions.Interactions.Contains(next));
             game.Until(() => next.CurrentStage == 1, 300, "the unlocked construction never built");
-            Assert.Equal(5 - 3 - 1, Amount(ResourceType.Wood));
+            Assert.Equal(5 - 1 - 1, Amount(ResourceType.Wood));
             game.Clean();
         }
 
@@ -315,6 +320,14 @@ namespace Tests
             Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
             game.Until(() => Amount(ResourceType.Plank) == planks + batches, 300, "no trade");
             Assert.Equal(wood - 2 * batches, Amount(ResourceType.Wood));
+
+            // Paused at the trader, Exit goes back to the main menu, and the player's going logs nothing.
+            game.Until(() => !player.PlayerCanvas.Screens.IsAnyScreenOpened(), 60, "its screen never closed");
+            Assert.Contains(trader, player.Actions.Interactions);
+            Raise(player, "Menu", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => GameUI.I.PauseScreen.Opened, 60, "no pause screen");
+            MenuTests.Click(GameUI.I.PauseScreen, nameof(GameUI.I.PauseScreen.ExitToMainMenu));
+            game.Until(() => Boot.AtMainMenu() && !GameManager.Restarting && !GameManager.I.GameStarted, what: "no main menu after Exit");
             game.Clean();
         }
 

@@ -427,8 +427,12 @@ public class Refinery : Building
         }
 
         // The attack type passed on death is ignored. All three callbacks exit the interaction for
-        // this player.
-        var playerEvents = new Pawns.PawnCallbacks(attackType => OnInteractionExit(player), () => OnInteractionExit(player), () => OnInteractionExit(player));
+        // this player, but a player destroyed by a restart or quit is not, as the managers that the
+        // exit uses may already be destroyed.
+        var playerEvents = new Pawns.PawnCallbacks(attackType => OnInteractionExit(player), () => OnInteractionExit(player), () =>
+        {
+            if (!GameManager.Restarting && !GameManager.QuittingApplication) OnInteractionExit(player);
+        });
         _playerInteractionEvents.Add(player, playerEvents);
         
         player.OnDeathEvent.AddListener(playerEvents.OnDeath);

@@ -17,6 +17,9 @@ namespace Triggers
 
         private void OnTriggerEnter(Collider other)
         {
+            if (AssetManager.I.Assets.Layers.billboard.LayerMaskContainsLayer(other.gameObject.layer))
+                return;
+
             Player player = other.GetComponentInParent<Player>();
 
             if (player == null || !player.State.Alive)
@@ -28,6 +31,9 @@ namespace Triggers
 
         private void OnTriggerExit(Collider other)
         {
+            if (AssetManager.I.Assets.Layers.billboard.LayerMaskContainsLayer(other.gameObject.layer))
+                return;
+
             Player player = other.GetComponentInParent<Player>();
 
             if (player == null || !player.State.Alive)

@@ -181,26 +181,29 @@ namespace UnityEngine
 
         /// <summary>
         /// After the fixed step's motion: each pair of enabled colliders of active objects whose world bounds meet (as the
-        /// overlap queries meet them), one a trigger and one with a Rigidbody on its object or above, and not an ignored
-        /// pair, gets OnTriggerEnter on its first such step and OnTriggerStay on the next ones; a pair that parts, or
-        /// whose collider is disabled, deactivated or destroyed, gets OnTriggerExit.
+        /// overlap queries meet them), one a trigger and one with a Rigidbody on its object or above, not both on the same
+        /// Rigidbody, and not an ignored pair, gets OnTriggerEnter on its first such step and OnTriggerStay on the next ones;
+        /// a pair of two still enabled colliders that parts gets OnTriggerExit, and a pair whose collider is disabled,
+        /// deactivated or destroyed is forgotten without one, as the engine sends none then.
         /// </summary>
         internal static void SendTriggers()
         {
             var live = Lifecycle.Find(typeof(Collider), false).Cast<Collider>().Where(c => c.enabled)
-                .Select(c => (collider: c, bounds: c.bounds, body: c.GetComponentInParent<Rigidbody>() != null)).ToArray();
+                .Select(c => (collider: c, bounds: c.bounds, body: c.GetComponentInParent<Rigidbody>())).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             for (var i = 0; i < live.Length; i++)
                 for (var j = i + 1; j < live.Length; j++)
                 {
                     var (a, b) = (live[i], live[j]);
-                    if ((a.collider.isTrigger || b.collider.isTrigger) && (a.body || b.body) && Meet(a.bounds, b.bounds)
-                        && !ignoredPairs.Contains(Pair(a.collider, b.collider)))
+                    if ((a.collider.isTrigger || b.collider.isTrigger) && (a.body != null || b.body != null) && a.body != b.body
+                        && Meet(a.bounds, b.bounds) && !ignoredPairs.Contains(Pair(a.collider, b.collider)))
                         now.Add(Pair(a.collider, b.collider));
                 }
             var before = touching;
             touching = now;
-            foreach (var pair in before.Where(p => !now.Contains(p)).ToArray()) Send(pair, "OnTriggerExit");
+            var enabled = new HashSet<Collider>(live.Select(c => c.collider));
+            foreach (var pair in before.Where(p => !now.Contains(p) && enabled.Contains(p.Item1) && enabled.Contains(p.Item2)).ToArray())
+                Send(pair, "OnTriggerExit");
             foreach (var pair in now.ToArray()) Send(pair, before.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
         }
 

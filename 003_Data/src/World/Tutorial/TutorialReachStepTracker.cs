@@ -75,9 +75,10 @@ namespace World.Tutorial
             if (!colliders.Enabled)
                 return;
 
-            // Returns when the entering object is on a player layer, so only objects outside those
-            // layers track.
-            if (GameObjectExt.LayerMaskContainsLayer(AssetManager.I.Assets.Layers.player, other.gameObject.layer))
+            // Returns when the entering object is on a player or billboard layer, so only objects
+            // outside those layers track.
+            if (GameObjectExt.LayerMaskContainsLayer(AssetManager.I.Assets.Layers.player, other.gameObject.layer)
+                || GameObjectExt.LayerMaskContainsLayer(AssetManager.I.Assets.Layers.billboard, other.gameObject.layer))
                 return;
 
             Track();
