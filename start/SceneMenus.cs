@@ -18,7 +18,7 @@ namespace Start
 
         static readonly System.Collections.Generic.Dictionary<int, LevelPlanetData> levelPlanets = new System.Collections.Generic.Dictionary<int, LevelPlanetData>();
 
-        /// <summary>The settings' two languages, in the order of their list, and the control hints' titles in each.</summary>
+        /// <summary>The settings' two languages, in the order of their list, and the control hints' and labels' titles in each.</summary>
         static readonly string[] languageNames = { "English", "German" };
         static readonly string[][] languageTerms =
         {
@@ -31,6 +31,9 @@ namespace Start
             new[] { "(hold) reset", "(Hold) Reset", "(Halten) Zurücksetzen" },
             new[] { "navigate", "Navigate", "Navigieren" },
             new[] { "start new game", "Start new game", "Neues Spiel" },
+            new[] { "busy", "Busy", "Beschäftigt" },
+            new[] { "unlock", "Unlock", "Freischalten" },
+            new[] { "unlocked", "Unlocked", "Freigeschaltet" },
         };
         static LanguageSourceData languageSource;
 

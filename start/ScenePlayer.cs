@@ -131,11 +131,13 @@ namespace Start
             Set(wheel, "slots", slots.ToArray());
         }
 
-        /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons.</summary>
+        /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons, whose clicks exit and cancel.</summary>
         static void ExitPopUp(MainMenuScreen mainMenu)
         {
             var popUp = Wire((ExitPopUp)Get(mainMenu, "exitPopUp"), "acceptIconText", "declineIconText", "exitButton", "cancelButton");
             Set(popUp, "mainMenuScreen", mainMenu);
+            ((CustomButton)Get(popUp, "exitButton")).OnClick.AddPersistentListener(popUp.ExitGame);
+            ((CustomButton)Get(popUp, "cancelButton")).OnClick.AddPersistentListener(popUp.Cancel);
         }
 
         /// <summary>The preview the action-type screen animates.</summary>

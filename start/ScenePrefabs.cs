@@ -204,7 +204,7 @@ namespace Start
             Set(prefabs.Find(nameof(GameScreenType.PortalScreen)).GetComponent<PortalScreen>(), "planetPrefab", planet);
         }
 
-        /// <summary>The level's map: a camera profile for each player count, and the marker it places for each player.</summary>
+        /// <summary>The level's map: a camera profile for each player count, the marker it places for each player, and its constructions' panel.</summary>
         static LevelMap LevelMapPrefab()
         {
             var map = Prefab("LevelMap", typeof(LevelMap)).GetComponent<LevelMap>();
@@ -221,6 +221,7 @@ namespace Start
             var player = Wire(Prefab("MapPlayer", typeof(MapPlayer)).GetComponent<MapPlayer>(), "billboard");
             Set(player, "billboardUIAssetReference", new AssetReference(BillboardUIPrefab<MapPlayerUI>("playerTitleText").name));
             Set(map, "mapPlayerPrefab", player);
+            Set(map, "mapConstructionUIReference", new AssetReference(BillboardUIPrefab<MapConstructionUI>("requirementsText").name));
             return map;
         }
 
@@ -328,7 +329,11 @@ namespace Start
             Set(module, "gridLayoutGroup", Component<GridLayoutGroup>(grid.content.gameObject));
             Set(module, "contentSizeFitter", Component<ContentSizeFitter>(grid.content.gameObject));
             Component<Localize>(((Component)Get(module, "selectedResourceTitle")).gameObject);
+            // The templates are inactive and the selected resource's panel, which fades in, starts hidden.
+            ((CanvasGroup)Get(module, "selectedResourceCanvasGroup")).alpha = 0f;
+            ((GameObject)Get(module, "emptyItemTemplate")).SetActive(false);
             var cell = (InventoryResourceItem)Get(module, "resourceItemTemplate");
+            cell.gameObject.SetActive(false);
             Wire(cell, "resourceIcon", "resourceIconRect", "amountText", "loadingIcon", "background", "content");
             Set(cell, "appearCurve", new AnimationCurve(new Keyframe(0, 1)));
             foreach (var sprite in new[] { "defaultBackgroundSprite", "currentPlanetBackgroundSprite", "selectedDefaultBackgroundSprite", "selectedCurrentPlanetBackgroundSprite" })

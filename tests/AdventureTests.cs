@@ -97,7 +97,8 @@ namespace Tests
         /// </summary>
         Player PlayLevel<T>(string key, System.Func<GameObject, LevelElement[]> content) where T : Level
         {
-            var planet = game.Play().Level.PlanetData;
+            var played = game.Play().Level;
+            var (planet, map) = (played.PlanetData, Boot.Get(played, "levelMapPrefab"));
             SceneManager.Register(key, () =>
             {
                 var gameObject = new GameObject(key);
@@ -107,6 +108,7 @@ namespace Tests
                 Boot.Set(level, "skybox", Boot.Asset<SkyboxData>());
                 Boot.Set(level, "environmentData", Boot.Asset<EnvironmentData>());
                 Boot.Set(level, "SharkAssetReference", new AssetReferenceT<GameObject>(Boot.SharkKey));
+                Boot.Set(level, "levelMapPrefab", map);
                 Boot.Set(level, "preloadedLevelElements", content(gameObject));
                 gameObject.SetActive(true);
             });
@@ -480,6 +482,36 @@ namespace Tests
             game.Hit(player, () => !legs[1].Alive);
             Assert.False(kraken.Alive);
             Assert.True(SaveManager.I.CurrentLevel.KrakenKilled);
+            game.Clean();
+        }
+
+        [Fact]
+        public void ALevelWhoseMapHoldsAConstructionPlaysAndItsOpenMapShowsWhatTheConstructionNeeds()
+        {
+            game.Logged.Clear();
+            var player = PlayLevel<Level>("MapConstructionTest", level =>
+            {
+                var site = new GameObject("Construction");
+                site.transform.SetParent(level.transform, false);
+                var construction = WorldTests.Construction(site, true, new ResourceInfo(ResourceType.Wood, 5));
+                // The level's map as its prefab holds the construction's copy: its content, billboard and reach.
+                var holder = new GameObject("MapPrefab");
+                holder.SetActive(false);
+                Object.DontDestroyOnLoad(holder);
+                var map = Object.Instantiate((World.LevelMap.LevelMap)Boot.Get(level.GetComponent<Level>(), "levelMapPrefab"), holder.transform);
+                var copy = new GameObject("MapConstruction");
+                copy.transform.SetParent(map.transform, false);
+                var mapConstruction = Boot.Wire(Boot.Component<World.LevelMap.MapConstruction>(copy), "content", "billboard", "interactZone");
+                Boot.Set(mapConstruction, "elementIndex", construction.ElementIndex);
+                Boot.Set(map, "mapConstructions", new System.Collections.Generic.List<World.LevelMap.MapConstruction> { mapConstruction });
+                Boot.Set(level.GetComponent<Level>(), "levelMapPrefab", map);
+                return new LevelElement[] { construction };
+            });
+            Raise(player, "Map", InputActionPhase.Started);
+            game.Until(() => player.PlayerCanvas.Screens.LevelMapScreen && player.PlayerCanvas.Screens.LevelMapScreen.Opened, 120, "the map never opened");
+            MapConstructionUI panel = null;
+            game.Until(() => (panel = Object.FindObjectOfType<MapConstructionUI>()) && panel.GetComponentInChildren<TextMeshProUGUI>(true).text != "", 120, "no construction panel");
+            Assert.StartsWith("5<sprite=", panel.GetComponentInChildren<TextMeshProUGUI>(true).text);
             game.Clean();
         }
 

@@ -84,11 +84,25 @@ namespace Tests
             UI.SettingsScreen.Back();
             game.Until(() => On(GameScreenType.MainMenu), what: "settings' Back didn't return");
 
-            Click(menu, nameof(menu.QuitButton));
+            // Quit asks first: the release of the press that opened the pop-up answers nothing, a click on Cancel closes
+            // it, and a press and release of UIButtonDown in it does too.
+            var quits = 0;
+            System.Action quit = () => quits++;
+            Application.quitting += quit;
             var popUp = menu.GetComponentInChildren<ExitPopUp>(true);
+            Press("UIButtonDown");
+            Press("UIButtonDown", InputActionPhase.Canceled);
+            Assert.True(popUp.gameObject.activeSelf);
+            Click(menu, nameof(popUp.Cancel));
+            Assert.False(popUp.gameObject.activeSelf);
+            InputManager.I.MainUser.Player.Controls.SelectionController.MultiplayerEventSystem.SetSelectedGameObject((GameObject)Boot.Get(menu, "exitButton"));
+            game.Select();
+            Press("UIButtonRight", InputActionPhase.Canceled);
             Assert.True(popUp.gameObject.activeSelf);
             Press("UIButtonDown", InputActionPhase.Started);
             Press("UIButtonDown", InputActionPhase.Canceled);
+            Application.quitting -= quit;
+            Assert.Equal(0, quits);
             Assert.False(popUp.gameObject.activeSelf);
             Assert.True(Boot.AtMainMenu());
 

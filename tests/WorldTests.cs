@@ -239,10 +239,11 @@ namespace Tests
                 Assert.Equal(0, Amount(ResourceType.Wood));
                 Assert.False(screen.Opened);
 
-                // A second order while the first is refining is refused: no screen, nothing taken.
+                // A second order while the first is refining is refused: no screen, nothing taken, a "Busy" pop-up.
                 SaveManager.I.Resources.AddResource(ResourceType.Wood, wood + 2);
                 Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
                 game.Tick(10);
+                Assert.Contains(Object.FindObjectsOfType<InfoPopup>(), popup => popup.GetComponentInChildren<TMP_Text>().text == "Busy");
                 Assert.False(screen.Opened);
                 Assert.Equal(wood + 2, Amount(ResourceType.Wood));
 
@@ -286,18 +287,28 @@ namespace Tests
                 var inventory = screens.InventoryScreen;
                 game.Tick(10);
                 var held = System.Enum.GetValues<ResourceType>().Where(type => type != ResourceType.None && type != ResourceType.ResourceCrate && Amount(type) > 0);
-                Assert.Equal(held, inventory.GetComponentsInChildren<InventoryResourceItem>().Where(cell => cell.Loaded).Select(cell => cell.ResourceType).OrderBy(type => type));
+                Assert.Equal(held, inventory.GetComponentsInChildren<InventoryResourceItem>().Select(cell => cell.ResourceType).OrderBy(type => type));
+                // The selected resource's panel shows only when a resource is held to select.
+                Assert.Equal(held.Any(), ((CanvasGroup)Boot.Get(Boot.Get(inventory, "inventoryResourceModule"), "selectedResourceCanvasGroup")).alpha > 0f);
                 Assert.Equal(PlayerInventory.toolRotation, inventory.GetComponentsInChildren<ToolItem>().Select(item => item.ToolType));
                 Assert.Equal(new[] { ArmorType.Helmet }, inventory.GetComponentsInChildren<UI.PerPlayerUI.ArmorItemInventory>().Select(item => item.ArmorType));
                 Raise(player, "UIButtonDown", InputActionPhase.Canceled, Keyboard.current);
                 game.Until(() => !inventory.Opened, 60, "the inventory never closed");
                 Raise(player, "Menu", InputActionPhase.Performed, Keyboard.current);
                 game.Until(() => GameManager.I.paused, 60, "no pause after the inventory");
+
+                // After a restart the helmet is still worn, and the tailor offers the level after it.
+                GameManager.I.RestartScene();
+                game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted && game.Player.Inventory.Armors.ContainsKey(ArmorType.Helmet), what: "no helmet after the restart");
+                Assert.Equal(1, game.Player.Inventory.Armors[ArmorType.Helmet].ArmorData.Level);
+                Assert.Equal(2, SaveManager.I.Game.GetRefineryTierSaveData(RefineryType.TailorHelmet).TierCurrent);
                 game.Clean();
             }
             finally
             {
+                // No armour again, saved as the debug panel's reset saves it.
                 SaveManager.I.Items.ClearArmors();
+                SaveManager.I.Items.Save();
                 SaveManager.I.Game.SetRefineryTier(RefineryType.TailorHelmet, 0);
             }
         }
@@ -364,12 +375,16 @@ namespace Tests
             Assert.Contains(refinery.Data.Key, SaveManager.I.Game.FreeRefineries);
             game.Until(() => !player.PlayerCanvas.Screens.IsAnyScreenOpened(), 60, "its screen never closed");
 
-            // Free now: walked off and back, selecting it spawns the next raft, with no screen.
+            // Free now: selecting it from where the player stands spawns the next raft, with no screen, and so it does
+            // walked off and back.
+            Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
+            game.Until(() => SaveManager.I.CurrentLevel.GetHighestMountableIndex() == rafts + 2, 60, "no free raft");
+            Assert.False(player.PlayerCanvas.Screens.IsAnyScreenOpened());
             Raise(player, "Move", InputActionPhase.Performed, Keyboard.current, new Vector2(0, -1));
             game.Until(() => !player.Actions.Interactions.Contains(refinery), 600, "never walked off");
             WalkUntil(player, () => player.Actions.Interactions.Contains(refinery));
             Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
-            game.Until(() => SaveManager.I.CurrentLevel.GetHighestMountableIndex() == rafts + 2, 60, "no free raft");
+            game.Until(() => SaveManager.I.CurrentLevel.GetHighestMountableIndex() == rafts + 3, 60, "no free raft after walking back");
             Assert.False(player.PlayerCanvas.Screens.IsAnyScreenOpened());
             game.Clean();
         }
@@ -449,8 +464,10 @@ namespace Tests
         /// animator and event handler its build animation calls; initialized and set up as the level does at load.
         /// </summary>
         static Construction Construction(Vector3 position, bool unlocked, ResourceInfo stage, int index = 0)
+            => Place(Construction(Content("Construction", position), unlocked, stage, index));
+
+        internal static Construction Construction(GameObject gameObject, bool unlocked, ResourceInfo stage, int index = 0)
         {
-            var gameObject = Content("Construction", position);
             var construction = Boot.Component<Construction>(gameObject);
             Boot.Set(construction, "elementIndex", index > 0 ? index : ++elementIndex);
             Boot.Set(construction, "unlockedInitially", unlocked);
@@ -460,7 +477,7 @@ namespace Tests
             Boot.Wire(interactable, "pivot", "indicator");
             Boot.Set(interactable, "collider", Boot.Component<SphereCollider>(interactable.gameObject));
             foreach (var curve in new[] { "showCurve", "hideCurve", "activationCurve", "deactivationCurve" }) Boot.Set(interactable, curve, Curve());
-            return Place(construction);
+            return construction;
         }
 
         /// <summary>

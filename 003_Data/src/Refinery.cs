@@ -310,6 +310,8 @@ public class Refinery : Building
         if (SaveManager.I.Game.FreeRefineries.AddIfNotContains(refineryData.Key))
         {
             SaveManager.I.Game.Save();
+            // Selecting the free refinery now spawns directly.
+            SetupSelectAction();
         }
     }
 

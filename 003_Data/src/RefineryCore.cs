@@ -270,7 +270,7 @@ public class RefineryCore
                     {
                         gearUpgrade = true;
                         ArmorData armorData = productData.ArmorData;
-                        SaveManager.I.Items.UnlockArmor(armorData.name, armorData.Type);
+                        SaveManager.I.Items.UnlockArmor(armorData.name, armorData.Type, true);
                         foreach (Player player in refinery.Level.Players)
                         {
                             player.Inventory.SetArmor(armorData);

@@ -16,6 +16,10 @@ namespace UI.Screens.MainMenuScreen
         [SerializeField] private CustomButton exitButton;
         [SerializeField] private CustomButton cancelButton;
         private Player _player;
+        // Whether each key's press was seen while the pop-up is open: the release of the press
+        // that opened it does nothing.
+        private bool _exitPressed;
+        private bool _cancelPressed;
 
         public void Initialize(Player player)
         {
@@ -26,6 +30,7 @@ namespace UI.Screens.MainMenuScreen
         public void Open()
         {
             UpdateText();
+            _exitPressed = _cancelPressed = false;
 
             // Listeners added here must be removed in Close, otherwise repeated opens stack
             // duplicate handlers.
@@ -69,12 +74,13 @@ namespace UI.Screens.MainMenuScreen
         {
             if (context.phase == InputActionPhase.Started)
             {
+                _exitPressed = true;
                 exitButton.OnPointerDown(null);
             }
 
             // Exit fires on release (Canceled), after the button shows its pressed state on
             // Started.
-            if (context.phase != InputActionPhase.Canceled) return;
+            if (context.phase != InputActionPhase.Canceled || !_exitPressed) return;
 
             exitButton.OnPointerUp(null);
             ExitGame();
@@ -89,11 +95,12 @@ namespace UI.Screens.MainMenuScreen
         {
             if (context.phase == InputActionPhase.Started)
             {
+                _cancelPressed = true;
                 cancelButton.OnPointerDown(null);
             }
 
             // Cancel also fires on release, mirroring the exit input.
-            if (context.phase != InputActionPhase.Canceled) return;
+            if (context.phase != InputActionPhase.Canceled || !_cancelPressed) return;
 
             cancelButton.OnPointerUp(null);
             Cancel();
