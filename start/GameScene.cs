@@ -223,8 +223,10 @@ namespace Start
         static void PlayerCanvas(UI.PerPlayerUI.PlayerCanvas canvas)
         {
             Wire(canvas, "controlsOverlay", "screenHolder", "transitionAnimator", "playerInfoPC", "playerInfoSwitch", "inventoryItemPanel", "boosterCardInfo",
-                "actionPanel", "levelUpTextLocalize", "levelUpText", "playerBuffs", "playerUIParticle", "indicatorsManager", "hidableContent.canvasGroup",
+                "actionPanel", "levelUpText", "playerBuffs", "playerUIParticle", "indicatorsManager", "hidableContent.canvasGroup",
                 "removeBoosterCardAnimation");
+            // The level-up hint's Localize fills the text that scales in.
+            Set(canvas, "levelUpTextLocalize", Component<I2.Loc.Localize>(((Component)Get(canvas, "levelUpText")).gameObject));
             ControlsOverlay((UI.PerPlayerUI.ControlsOverlay)Get(canvas, "controlsOverlay"));
             foreach (var info in new[] { "playerInfoPC", "playerInfoSwitch" }) Wire((Component)Get(canvas, info), "playerTitleText", "controllerImages");
             Wire((Component)Get(canvas, "inventoryItemPanel"), "toolIndicatorHolder", "controlsText", "background");

@@ -228,8 +228,10 @@ namespace Start
             Set(tool, "_toolPrefabReference", new AssetReference(rod.name));
             Addressables.Register($"FishingRods/{tool.name}.asset", tool);
 
-            void Fish(Data.Repositories.FishRepository.FishingRecord fish, int weight, int amount)
+            void Fish(Data.Repositories.FishRepository.FishingRecord fish, int weight, int amount, string german)
             {
+                Set(fish, "title", fish.name);
+                Term($"Fishes/{fish.name}", fish.name, german);
                 Set(fish, "keyDelay", new RangeF(0.5f));
                 Set(fish, "keySpeed", 200f);
                 Set(fish, "weight", new RangeI(weight, weight));
@@ -239,8 +241,8 @@ namespace Start
                 Set(fish, "fishGibReference", new AssetReference("ResourcePickup"));
                 Addressables.Register($"FishRecords/{fish.name}.asset", fish);
             }
-            Fish(Asset<Data.Repositories.FishRepository.FishingRecord>("Cod"), 200, 5);
-            Fish(Asset<Data.Repositories.FishRepository.SharkRecord>("Shark"), 500, 10);
+            Fish(Asset<Data.Repositories.FishRepository.FishingRecord>("Cod"), 200, 5, "Kabeljau");
+            Fish(Asset<Data.Repositories.FishRepository.SharkRecord>("Shark"), 500, 10, "Hai");
         }
 
         /// <summary>
@@ -262,6 +264,8 @@ namespace Start
                 Set(booster, "EffectRecord", effect);
                 Set(booster, "Rarity", rarity);
                 Set(booster, "Title", booster.Id);
+                Set(booster, "Description", "HealthDescription");
+                Term($"BoosterCards/{booster.Id}", $"Health +{health}", $"Leben +{health}");
                 Set(booster, "Sprite", BlankSprite($"BoosterRecords/{booster.Id}.png"));
                 Addressables.Register($"BoosterRecords/{booster.Id}.asset", booster);
                 pool.Add(booster);

@@ -60,6 +60,7 @@ namespace Start
                 var child = new GameObject(path, component.transform is RectTransform ? typeof(RectTransform) : typeof(Transform));
                 child.transform.SetParent(component.transform, false);
                 Set(component, path, type == typeof(GameObject) ? child : Deserialize(child.AddComponent(type)));
+                LocalizedText(child);
             }
             return component;
         }
@@ -73,6 +74,12 @@ namespace Start
                 Set(component, field, component.GetComponent(type) ?? Deserialize(component.gameObject.AddComponent(type)));
             }
             return component;
+        }
+
+        /// <summary>A Localize part fills the text on its own object.</summary>
+        static void LocalizedText(GameObject part)
+        {
+            if (part.GetComponent<I2.Loc.Localize>() && !part.GetComponent<TMPro.TMP_Text>()) Component<TMPro.TextMeshProUGUI>(part);
         }
 
         public static object Get(object target, string field) => Field(target.GetType(), field).GetValue(target);

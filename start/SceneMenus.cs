@@ -1,4 +1,5 @@
 // The menus' data: the main menu's buttons, the save-slot, co-op, settings and pause screens' parts, the gameplay screen's zone panel, the level's planet asset, the languages and the player colours.
+using System.Linq;
 using I2.Loc;
 using UI.Elements.Selectable;
 using UI.Screens.MainMenuScreen;
@@ -34,8 +35,64 @@ namespace Start
             new[] { "busy", "Busy", "Beschäftigt" },
             new[] { "unlock", "Unlock", "Freischalten" },
             new[] { "unlocked", "Unlocked", "Freigeschaltet" },
+            new[] { "close", "Close", "Schließen" },
+            new[] { "zoom", "Zoom", "Zoomen" },
+            new[] { "discard", "Discard", "Verwerfen" },
+            new[] { "use", "Use", "Benutzen" },
+            new[] { "sail", "Sail", "Segeln" },
+            new[] { "mount", "Mount", "Aufsteigen" },
+            new[] { "dismount", "Dismount", "Absteigen" },
+            new[] { "pickup", "Pick up", "Aufheben" },
+            new[] { "drop", "Drop", "Ablegen" },
+            new[] { "craft a raft", "Craft a raft", "Floß bauen" },
+            new[] { "Health", "Health", "Leben" },
+            new[] { "Power", "Power", "Kraft" },
+            new[] { "press", "Press", "Drücke" },
+            new[] { "profile", "Profile", "Profil" },
+            new[] { "empty", "Empty", "Leer" },
+            new[] { "alreadyUnlocked", "Already unlocked", "Bereits freigeschaltet" },
+            new[] { "codeInvalid", "Invalid code", "Ungültiger Code" },
+            new[] { "not enough resources", "Not enough resources", "Nicht genug Ressourcen" },
+            new[] { "perfect", "Perfect!", "Perfekt!" },
+            new[] { "good", "Good", "Gut" },
+            new[] { "bad", "Bad", "Schlecht" },
+            new[] { "Axe", "Axe", "Axt" },
+            new[] { "Pickaxe", "Pickaxe", "Spitzhacke" },
+            new[] { "Sword", "Sword", "Schwert" },
+            new[] { "Universal", "Universal tool", "Universalwerkzeug" },
+            new[] { "FishingRod", "Fishing rod", "Angel" },
+            new[] { "Chestplate", "Chestplate", "Brustplatte" },
+            new[] { "Helmet", "Helmet", "Helm" },
+            new[] { "upgrade", "Upgrade", "Verbessern" },
+            new[] { "refinery", "Refinery", "Raffinerie" },
+            new[] { "switch", "Switch", "Wechseln" },
+            new[] { "need", "Need", "Benötigt" },
+            new[] { "lvl", "Lvl ", "Stufe " },
+            new[] { "to join", "to join", "zum Beitreten" },
+            new[] { "dungeon", "dungeon", "Verlies" },
+            new[] { "dungeons", "dungeons", "Verliese" },
+            new[] { "completed", "completed", "abgeschlossen" },
+            new[] { "resources", "Resources", "Ressourcen" },
+            new[] { "BoosterCards/Buff", "Buff", "Stärkung" },
+            new[] { "BoosterCards/HealthDescription", "Raises your health", "Erhöht dein Leben" },
         };
         static LanguageSourceData languageSource;
+
+        /// <summary>
+        /// A term of the I2 source the engine loads with the game, with its text in each language (the English one where
+        /// a name reads the same in both).
+        /// </summary>
+        static void Term(string term, string english, string german = null)
+        {
+            if (languageSource == null)
+            {
+                languageSource = new LanguageSourceData();
+                foreach (var language in languageNames) languageSource.AddLanguage(language, null);
+            }
+            var data = languageSource.AddTerm(term);
+            data.SetTranslation(0, english);
+            data.SetTranslation(1, german ?? english);
+        }
 
         /// <summary>The menus' part of the game's data asset: the player colours, the language list and its I2 source, the level's planet.</summary>
         static void MenuAssets(AssetData data)
@@ -44,14 +101,10 @@ namespace Start
             var languageInfo = new LanguageInfoData[languageNames.Length];
             for (var i = 0; i < languageNames.Length; i++) Set(languageInfo[i] = new LanguageInfoData(), "title", languageNames[i]);
             Set(data, "languageInfoData", languageInfo);
-            if (languageSource == null)
-            {
-                // The I2 source the engine loads with the game: its languages and the translations of the terms.
-                languageSource = new LanguageSourceData();
-                foreach (var language in languageNames) languageSource.AddLanguage(language, null);
-                foreach (var term in languageTerms)
-                    for (var i = 0; i < languageNames.Length; i++) languageSource.AddTerm(term[0]).SetTranslation(i, term[i + 1]);
-            }
+            foreach (var term in languageTerms) Term(term[0], term[1], term[2]);
+            // Each resource's name, which a resource refinery's title uses too, in words.
+            foreach (var name in System.Enum.GetNames(typeof(ResourceType)).Concat(System.Enum.GetNames(typeof(RefineryType))))
+                Term($"Resources/{name}", System.Text.RegularExpressions.Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", " "));
             LocalizationManager.AddSource(languageSource);
             foreach (var (_, number, title) in Levels) LevelPlanet(number, title);
         }
@@ -64,6 +117,7 @@ namespace Start
             Set(planet, "levelIndex", number);
             Set(planet, "planetIndex", number);
             Set(planet, "title", title);
+            Term($"Locations/{title}", title);
             Set(planet, "planetIconReference", new AssetReferenceT<Sprite>(PlanetIconKey));
             LevelSounds(planet);
             Addressables.Register(PlanetIconKey, Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));

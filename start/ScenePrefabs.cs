@@ -163,7 +163,7 @@ namespace Start
             Set(ui, "effectRecord", buff);
             Set(ui, "sprite", new AssetReferenceT<Sprite>(ui.name));
             Set(ui, "titleKey", BuffEffectId);
-            Set(ui, "descriptionKey", BuffEffectId);
+            Set(ui, "descriptionKey", "HealthDescription");
             Addressables.Register(ui.name, BlankSprite());
             Set(data, "effectUIRecords", new List<EffectUIRecord> { ui });
             return buff;
@@ -190,6 +190,7 @@ namespace Start
                 Set(planets[i], "levelIndex", i);
                 Set(planets[i], "planetIndex", i);
                 Set(planets[i], "title", $"Planet {i}");
+                Term($"Locations/Planet {i}", $"Planet {i}");
                 Set(planets[i], "planetIconReference", new AssetReferenceT<Sprite>("PlanetIcon"));
             }
             Set(data, "MainLevelPlanetData", planets);
@@ -310,7 +311,7 @@ namespace Start
             Wire(screen, parts);
             foreach (var element in Parts<RequirementElement>(screen, "requirementElements", 3)) Wire(element, "titleText", "valueText");
             Set(screen, "requirementInfoHeights", new[] { 100f, 200f, 300f });
-            Set(screen, "notEnoughResources", InfoPopupPart(screen));
+            Set(screen, "notEnoughResources", NotEnoughPopup(screen));
             return screen;
         }
 
@@ -325,6 +326,9 @@ namespace Start
             var module = Wire((InventoryResourceModule)Get(inventory, "inventoryResourceModule"), "scrollRect", "selectedResourceCanvasGroup",
                 "selectedResourceIcon", "selectedResourceTitle", "selectedResourceAmountText", "selectedResourceAmountContentSizeFitter", "resourceItemTemplate",
                 "emptyItemTemplate");
+            // The selected resource's parts sit in its panel, which fades them together.
+            foreach (var part in new[] { "selectedResourceIcon", "selectedResourceTitle", "selectedResourceAmountText", "selectedResourceAmountContentSizeFitter" })
+                ((Component)Get(module, part)).transform.SetParent(((Component)Get(module, "selectedResourceCanvasGroup")).transform, false);
             var grid = Wire((ScrollRect)Get(module, "scrollRect"), "m_Content", "m_Viewport");
             Set(module, "gridLayoutGroup", Component<GridLayoutGroup>(grid.content.gameObject));
             Set(module, "contentSizeFitter", Component<ContentSizeFitter>(grid.content.gameObject));
@@ -341,7 +345,8 @@ namespace Start
             var customs = Parts<InventoryCustomResourceItem>(module, "customResourceItems", 2);
             for (var i = 0; i < customs.Length; i++)
             {
-                // The tickets' cell, then the crates'.
+                // The tickets' cell, then the crates', the grid's first cells.
+                customs[i].transform.SetParent(grid.content, false);
                 Set(customs[i], "type", Enum.ToObject(FieldType(typeof(InventoryCustomResourceItem), "type"), i));
                 Wire(customs[i], "amountText");
             }
@@ -426,7 +431,7 @@ namespace Start
             Set(skinButton, "skin", new AssetReferenceT<GameObject>(RedeemSkinKey));
             ButtonState(skinButton);
             ((RectTransform)((Component)Get(shop, "characterPreview")).transform).sizeDelta = new Vector2(512, 512);
-            Set(shop, "notEnoughResource", InfoPopupPart(shop));
+            Set(shop, "notEnoughResource", NotEnoughPopup(shop));
         }
 
         /// <summary>A shop button's look: the image on the button, whose sprite follows its state.</summary>
@@ -491,6 +496,14 @@ namespace Start
         /// <summary>A UI pop-up inside a screen: a clone of the UI info pop-up under it.</summary>
         static InfoPopup InfoPopupPart(Component owner) => UnityEngine.Object.Instantiate(infoPopupUI, owner.transform);
 
+        /// <summary>The pop-up that refuses an order: its title reads the "not enough resources" term.</summary>
+        static InfoPopup NotEnoughPopup(Component owner)
+        {
+            var popup = InfoPopupPart(owner);
+            Set(Component<Localize>(((Component)Get(popup, "titleText")).gameObject), "mTerm", "not enough resources");
+            return popup;
+        }
+
         /// <summary>A prefab of a UI element: the component on a rect.</summary>
         static T UIPrefab<T>(string name) where T : Component => Prefab(name, typeof(RectTransform), typeof(T)).GetComponent<T>();
 
@@ -511,6 +524,7 @@ namespace Start
                 var child = new GameObject($"{field}{i}", typeof(RectTransform));
                 child.transform.SetParent(owner.transform, false);
                 parts[i] = typeof(T) == typeof(GameObject) ? child as T : Deserialize(child.AddComponent(typeof(T))) as T;
+                LocalizedText(child);
             }
             Set(owner, field, parts);
             return parts;

@@ -180,21 +180,44 @@ namespace Tests
             shop.gameObject.SetActive(true);
             shop.Initialize(LevelManager.I.CurrentLevel);
             game.Tick(2);
+            // 99 fish oil, and no more ever gathered; the secret skin still locked.
             var resources = SaveManager.I.Resources;
-            resources.AddResource(ResourceType.FishOil, 99 - resources.GetResourceAmount(ResourceType.FishOil));
+            resources.ClearResource(ResourceType.FishOil);
+            resources.AddResource(ResourceType.FishOil, 99);
+            SaveManager.I.Skins.UnlockedSkins.Remove(Boot.RedeemSkinKey);
 
             Raise(player, "ButtonRight");
             var screens = player.PlayerCanvas.Screens;
             game.Until(() => screens.FishShopScreen && screens.FishShopScreen.Opened, 300, "the shop never opened");
-            // It opens on the buff: Submit refuses with too little and tells so, then buys.
+            var screen = screens.FishShopScreen;
+            var refusal = (TMPro.TMP_Text)Boot.Get(Boot.Get(screen, "notEnoughResource"), "titleText");
+            // It opens on the buff: Submit refuses with too little and tells so.
             game.Tick();
             Raise(player, "Submit", InputActionPhase.Canceled);
             game.Tick(2);
             Assert.Equal(99, resources.GetResourceAmount(ResourceType.FishOil));
             Assert.False(player.Effects.HasSpecificEffect(Boot.BuffEffectId));
-            Assert.True(((TMPro.TMP_Text)Boot.Get(Boot.Get(screens.FishShopScreen, "notEnoughResource"), "titleText")).color.a > 0f, "no not-enough text");
+            Assert.True(refusal.color.a > 0f, "no not-enough text");
+            Assert.Equal("Not enough resources", refusal.text);
 
+            // The skin, below its total of fish oil ever gathered, is refused; at it, it is unlocked and reads so.
+            var skin = screen.GetComponentInChildren<UI.PerPlayerUI.FishShopSkinButton>();
+            skin.OnPointerDown(null);
+            game.Tick(30);
+            Raise(player, "Submit", InputActionPhase.Canceled);
+            game.Tick(2);
+            Assert.False(SaveManager.I.Skins.SkinUnlocked(Boot.RedeemSkinKey));
             resources.AddResource(ResourceType.FishOil, 1);
+            game.Tick();
+            Raise(player, "Submit", InputActionPhase.Canceled);
+            game.Tick(2);
+            Assert.True(SaveManager.I.Skins.SkinUnlocked(Boot.RedeemSkinKey));
+            Assert.Equal("Unlocked", ((TMPro.TMP_Text)Boot.Get(screen, "costText")).text);
+            Assert.Equal(100, resources.GetResourceAmount(ResourceType.FishOil));
+
+            // Back on the buff, Submit buys it.
+            screen.GetComponentInChildren<UI.PerPlayerUI.FishShopEffectButton>().OnPointerDown(null);
+            game.Tick();
             Raise(player, "Submit", InputActionPhase.Canceled);
             game.Until(() => player.Effects.HasSpecificEffect(Boot.BuffEffectId), 60, "no buff bought");
             Assert.Equal(0, resources.GetResourceAmount(ResourceType.FishOil));
@@ -494,6 +517,7 @@ namespace Tests
                 var site = new GameObject("Construction");
                 site.transform.SetParent(level.transform, false);
                 var construction = WorldTests.Construction(site, true, new ResourceInfo(ResourceType.Wood, 5));
+                site.SetLayerRecursive(AssetManager.I.Assets.Layers.interactable);
                 // The level's map as its prefab holds the construction's copy: its content, billboard and reach.
                 var holder = new GameObject("MapPrefab");
                 holder.SetActive(false);
@@ -512,6 +536,23 @@ namespace Tests
             MapConstructionUI panel = null;
             game.Until(() => (panel = Object.FindObjectOfType<MapConstructionUI>()) && panel.GetComponentInChildren<TextMeshProUGUI>(true).text != "", 120, "no construction panel");
             Assert.StartsWith("5<sprite=", panel.GetComponentInChildren<TextMeshProUGUI>(true).text);
+
+            // Closed, 2 wood delivered, and opened again: the panel shows what is still needed.
+            Raise(player, "UIButtonDown", InputActionPhase.Canceled);
+            game.Until(() => !player.PlayerCanvas.Screens.LevelMapScreen.Opened && !player.PlayerCanvas.Screens.LevelMapScreen.Toggling, 120, "the map never closed");
+            var construction = (Construction)LevelManager.I.CurrentLevel.ConstructionsCache.Values.Single();
+            // Once the camera is back behind the player, the site is set just ahead, where the player walks.
+            game.Tick(60);
+            construction.transform.SetPositionAndRotation(WorldTests.Ahead(player, 2.5f), player.transform.rotation);
+            SaveManager.I.Resources.ClearResource(ResourceType.Wood);
+            SaveManager.I.Resources.AddResource(ResourceType.Wood, 2);
+            player.Input.currentActionMap.FindAction("Move").Raise(InputActionPhase.Performed, Keyboard.current, new Vector2(0, 1));
+            game.Until(() => construction.CurrentResources[ResourceType.Wood].confirmedAmount == 2, 300, "the wood never went in");
+            Raise(player, "Move", InputActionPhase.Canceled);
+            Raise(player, "Map", InputActionPhase.Started);
+            game.Until(() => player.PlayerCanvas.Screens.LevelMapScreen.Opened, 120, "the map never opened again");
+            game.Until(() => (panel = Object.FindObjectOfType<MapConstructionUI>()) && panel.GetComponentInChildren<TextMeshProUGUI>(true).text.StartsWith("3<sprite="), 120,
+                "the panel never showed the smaller need");
             game.Clean();
         }
 

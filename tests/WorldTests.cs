@@ -194,9 +194,14 @@ namespace Tests
             Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
             game.Until(() => screen.RefineryResourceScreen && screen.RefineryResourceScreen.Opened, 60, "its screen never opened");
             Raise(player, "UIButtonRight", InputActionPhase.Performed, Keyboard.current);
-            game.Tick(120);
+            game.Tick(30);
             Assert.Equal(wood, Amount(ResourceType.Wood));
             Assert.True(screen.RefineryResourceScreen.Opened);
+            // The refusal reads why.
+            var refusal = screen.RefineryResourceScreen.GetComponentInChildren<InfoPopup>().GetComponentInChildren<TMP_Text>();
+            Assert.True(refusal.color.a > 0f, "no refusal");
+            Assert.Equal("Not enough resources", refusal.text);
+            game.Tick(90);
             Raise(player, "UIButtonDown", InputActionPhase.Performed, Keyboard.current);
             game.Until(() => !screen.IsAnyScreenOpened(), 60, "its screen never closed");
 
@@ -243,7 +248,8 @@ namespace Tests
                 SaveManager.I.Resources.AddResource(ResourceType.Wood, wood + 2);
                 Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
                 game.Tick(10);
-                Assert.Contains(Object.FindObjectsOfType<InfoPopup>(), popup => popup.GetComponentInChildren<TMP_Text>().text == "Busy");
+                // One pop-up for one press, though the screen has closed in between.
+                Assert.Single(Object.FindObjectsOfType<InfoPopup>(), popup => popup.GetComponentInChildren<TMP_Text>().text == "Busy");
                 Assert.False(screen.Opened);
                 Assert.Equal(wood + 2, Amount(ResourceType.Wood));
 
@@ -280,16 +286,31 @@ namespace Tests
                 Assert.Empty(player.Effects.Get<Data.Repositories.EffectRepository.Effects.Records.DebuffEffectRecord>());
                 Object.Destroy(lava);
 
-                // The inventory lists what is held and worn, and closes on release, giving the pause back.
+                // The inventory lists what is held and worn, and closes on release, giving the pause back. With nothing
+                // held its grid is 4x4 empty cells and no part of the selected resource's panel is drawn; its hints read.
+                SaveManager.I.Resources.ClearResources();
                 Raise(player, "Inventory", InputActionPhase.Started, Keyboard.current);
                 var screens = player.PlayerCanvas.Screens;
                 game.Until(() => screens.InventoryScreen && screens.InventoryScreen.Opened && !screens.InventoryScreen.Toggling, 60, "no inventory");
                 var inventory = screens.InventoryScreen;
                 game.Tick(10);
-                var held = System.Enum.GetValues<ResourceType>().Where(type => type != ResourceType.None && type != ResourceType.ResourceCrate && Amount(type) > 0);
-                Assert.Equal(held, inventory.GetComponentsInChildren<InventoryResourceItem>().Select(cell => cell.ResourceType).OrderBy(type => type));
-                // The selected resource's panel shows only when a resource is held to select.
-                Assert.Equal(held.Any(), ((CanvasGroup)Boot.Get(Boot.Get(inventory, "inventoryResourceModule"), "selectedResourceCanvasGroup")).alpha > 0f);
+                var grid = inventory.GetComponentInChildren<UnityEngine.UI.GridLayoutGroup>().transform;
+                Assert.Equal(16, grid.Cast<Transform>().Count(cell => cell.gameObject.activeSelf));
+                Assert.Empty(inventory.GetComponentsInChildren<InventoryResourceItem>());
+                var panel = Boot.Get(inventory, "inventoryResourceModule");
+                foreach (var part in new[] { "selectedResourceIcon", "selectedResourceTitle", "selectedResourceAmountText" })
+                    Assert.Contains(((Component)Boot.Get(panel, part)).GetComponentsInParent<CanvasGroup>(), group => group.alpha == 0f);
+                var texts = inventory.GetComponentsInChildren<TMP_Text>().Select(text => text.text).ToList();
+                Assert.Contains(texts, text => text.EndsWith(" Navigate"));
+                Assert.Contains(texts, text => text.EndsWith(" Close"));
+
+                // With wood and rock held, the most held is selected and its panel reads its name.
+                SaveManager.I.Resources.AddResource(ResourceType.Wood, 3);
+                SaveManager.I.Resources.AddResource(ResourceType.Rock, 1);
+                game.Tick(10);
+                Assert.Equal(new[] { ResourceType.Wood, ResourceType.Rock }, inventory.GetComponentsInChildren<InventoryResourceItem>().Select(cell => cell.ResourceType));
+                Assert.Equal("Wood", ((TMP_Text)Boot.Get(panel, "selectedResourceTitle")).text);
+                Assert.Equal(1f, ((CanvasGroup)Boot.Get(panel, "selectedResourceCanvasGroup")).alpha);
                 Assert.Equal(PlayerInventory.toolRotation, inventory.GetComponentsInChildren<ToolItem>().Select(item => item.ToolType));
                 Assert.Equal(new[] { ArmorType.Helmet }, inventory.GetComponentsInChildren<UI.PerPlayerUI.ArmorItemInventory>().Select(item => item.ArmorType));
                 Raise(player, "UIButtonDown", InputActionPhase.Canceled, Keyboard.current);
@@ -619,7 +640,7 @@ namespace Tests
         }
 
         /// <summary>A point on the ground the given distance ahead of the player, in the camera's view.</summary>
-        static Vector3 Ahead(Player player, float distance)
+        internal static Vector3 Ahead(Player player, float distance)
         {
             var up = player.transform.up;
             return player.transform.position + Vector3.ProjectOnPlane(player.CameraController.Rotation * Vector3.forward, up).normalized * distance;

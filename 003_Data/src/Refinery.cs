@@ -631,6 +631,7 @@ public class Refinery : Building
         
         foreach (Player player in _playersInRange)
         {
+            player.Controls.RemoveListener("ButtonRight", OnSelectButton);
             player.Controls.AddListener("ButtonRight", OnSelectButton);
             if (_refineryBillboardController)
             {
