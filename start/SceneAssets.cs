@@ -238,6 +238,7 @@ namespace Start
                 Set(fish, "amount", amount);
                 Set(fish, "randomizerWeight", 1);
                 Set(fish, "perfectValue", 50);
+                Set(fish, "goodValue", 25);
                 Set(fish, "fishGibReference", new AssetReference("ResourcePickup"));
                 Addressables.Register($"FishRecords/{fish.name}.asset", fish);
             }

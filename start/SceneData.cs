@@ -76,6 +76,21 @@ namespace Start
             return component;
         }
 
+        /// <summary>
+        /// Gives each named Localize part its term, as the scene holds it; a params manager gets a Localize with the term
+        /// on its own object, whose text the manager's parameters fill.
+        /// </summary>
+        static T Terms<T>(T component, params (string field, string term)[] terms) where T : Component
+        {
+            foreach (var (field, term) in terms)
+            {
+                var part = (Component)Get(component, field);
+                Set(part as I2.Loc.Localize ?? Component<I2.Loc.Localize>(part.gameObject), "mTerm", term);
+                LocalizedText(part.gameObject);
+            }
+            return component;
+        }
+
         /// <summary>A Localize part fills the text on its own object.</summary>
         static void LocalizedText(GameObject part)
         {

@@ -50,6 +50,13 @@ namespace Start
             new[] { "press", "Press", "Drücke" },
             new[] { "profile", "Profile", "Profil" },
             new[] { "empty", "Empty", "Leer" },
+            new[] { "exit", "Exit", "Beenden" },
+            new[] { "ok", "OK", "OK" },
+            new[] { "restart", "Restart", "Neustart" },
+            new[] { "unlimited", "Unlimited", "Unbegrenzt" },
+            new[] { "waiting for other players", "Waiting for other players", "Warte auf andere Spieler" },
+            new[] { "item level", "Lvl{[param1]}", "Stufe{[param1]}" },
+            new[] { "skin progress", "Gather {[Param1]} more to unlock", "Sammle noch {[Param1]} zum Freischalten" },
             new[] { "alreadyUnlocked", "Already unlocked", "Bereits freigeschaltet" },
             new[] { "codeInvalid", "Invalid code", "Ungültiger Code" },
             new[] { "not enough resources", "Not enough resources", "Nicht genug Ressourcen" },
@@ -145,7 +152,8 @@ namespace Start
         {
             var slots = new SaveSlotElement[3];
             for (var i = 0; i < slots.Length; i++)
-                slots[i] = Wire(MenuPart<SaveSlotElement>(screen, $"SaveSlot{i}"), "planetIcon", "planetNameText", "dateText", "playtimeText", "completionText", "stats");
+                slots[i] = Terms(Wire(MenuPart<SaveSlotElement>(screen, $"SaveSlot{i}"), "planetIcon", "planetNameText", "dateText", "playtimeText", "completionText",
+                    "stats"), ("planetNameText", "empty"));
             Set(screen, "saveSlotElements", slots);
         }
 
@@ -160,6 +168,8 @@ namespace Start
                     "infoPanelTitleText", "characterPanel", "characterTitleText", "characterLockIcon", "characterPreview", "previousButton", "nextButton",
                     "controllerPanel", "controllerCanvasGroup", "controllerTitleText");
                 Set(slot, "characterTitlePopCurve", new AnimationCurve(new Keyframe(0f, 1f)));
+                ((TMPro.TMP_Text)Get(slot, "playerTitleText")).text = $"Player {i + 1}";
+                ((TMPro.TMP_Text)Get(slot, "characterTitleText")).text = "Ready";
                 ((RectTransform)((Component)Get(slot, "characterPreview")).transform).sizeDelta = new Vector2(256, 256);
                 foreach (var button in new[] { "previousButton", "nextButton" })
                     Set(Get(slot, button), "m_TargetGraphic", Component<Image>(((Component)Get(slot, button)).gameObject));
@@ -178,6 +188,7 @@ namespace Start
             var graphics = Wire(MenuPart<SettingsGraphicsModule>(screen, "Graphics"), "resolution", "graphicsPreset", "windowModeToggle", "ssaoToggle", "bloomToggle",
                 "chromaticAbberationToggle", "colorGradeToggle", "vignettaToggle", "lensDistortionToggle", "vSyncToggle", "frameRateSlider", "frameRateLocalizer",
                 "frameRateText");
+            Terms(graphics, ("frameRateLocalizer", "unlimited"));
             var general = Wire(MenuPart<SettingsGeneralModule>(screen, "General"), "languages", "languageText", "cameraSensitivity", "cameraSensitivityText",
                 "invertYAxis", "invertXAxis", "cameraShake", "manualSwitchTool", "showPlayerIndicators", "manualActions", "mouseCameraToggle", "horizontalSplitScreen");
             foreach (var (module, options) in new (Component, string)[] { (graphics, "resolution"), (graphics, "graphicsPreset"), (general, "languages") })

@@ -104,7 +104,7 @@ namespace Start
             for (var i = 0; i < items.Length; i++)
             {
                 Set(items[i], "toolType", PlayerInventory.toolRotation[i]);
-                Wire(items[i], "icon", "labelParams");
+                Terms(Wire(items[i], "icon", "labelParams"), ("labelParams", "item level"));
             }
             return items;
         }
@@ -134,7 +134,8 @@ namespace Start
         /// <summary>The main menu's exit pop-up: its screen, icon texts and buttons, whose clicks exit and cancel.</summary>
         static void ExitPopUp(MainMenuScreen mainMenu)
         {
-            var popUp = Wire((ExitPopUp)Get(mainMenu, "exitPopUp"), "acceptIconText", "declineIconText", "exitButton", "cancelButton");
+            var popUp = Terms(Wire((ExitPopUp)Get(mainMenu, "exitPopUp"), "acceptIconText", "declineIconText", "exitButton", "cancelButton"),
+                ("acceptIconText", "exit"), ("declineIconText", "back"));
             Set(popUp, "mainMenuScreen", mainMenu);
             ((CustomButton)Get(popUp, "exitButton")).OnClick.AddPersistentListener(popUp.ExitGame);
             ((CustomButton)Get(popUp, "cancelButton")).OnClick.AddPersistentListener(popUp.Cancel);

@@ -99,9 +99,9 @@ namespace Start
                 Set(controller, "sphereCollider", new Optional<SphereCollider>(reach));
                 Set(data, field ?? char.ToLower(typeof(T).Name[0]) + typeof(T).Name.Substring(1), controller);
             }
-            Billboard<RefineryBillboardController>(BillboardUIPrefab<RefineryUI>("animator", "productsIcon", "productsProgressBar", "productsText",
+            Billboard<RefineryBillboardController>(Terms(BillboardUIPrefab<RefineryUI>("animator", "productsIcon", "productsProgressBar", "productsText",
                 "productsMaxReachedText", "interactionContent", "interactionText", "infoPopupPoint", "interactingPlayerRectTransform",
-                "interactingPlayerGraphics", "interactingPlayerKnobGraphics"));
+                "interactingPlayerGraphics", "interactingPlayerKnobGraphics"), ("interactionText", "use")));
             Billboard<ConstructionBillboardController>(BillboardUIPrefab<ConstructionUI>("requirementsRect", "requirementsText", "interactionText"));
             Billboard<GenericBillboardController>(BillboardUIPrefab<GenericUI>("interactionText"));
             Billboard<VehicleBillboardController>(BillboardUIPrefab<VehicleUI>("travelTitleText", "travelCostText"));
@@ -112,7 +112,7 @@ namespace Start
             foreach (var indicators in new[] { "checkmarks", "playerIndicators", "indicatorBackgrounds", "indicatorGenericBackgrounds" })
                 Parts<GameObject>(interactable, indicators, 4);
             Billboard<MultiplayerInteractableBillboardController>(interactable);
-            Billboard<PickupBillboardController>(BillboardUIPrefab<PickupUI>("interactionText"));
+            Billboard<PickupBillboardController>(Terms(BillboardUIPrefab<PickupUI>("interactionText"), ("interactionText", "pickup")));
             // A pawn's health bar, its fill inside it, scaled in and out by its curves over the billboards' toggle time.
             var pawn = BillboardUIPrefab<PawnUI>("healthBar", "healthBarFill");
             ((Component)Get(pawn, "healthBarFill")).transform.SetParent((Transform)Get(pawn, "healthBar"), false);
@@ -263,6 +263,7 @@ namespace Start
             popup.gameObject.SetActive(false);
             Wire(popup, "redeemSkinCode", "codeText", "incorrectCodeText", "incorrectCode", "acceptKeyCodeText", "declineKeyCodeText", "okKeyCodeText",
                 "inputContent", "redeemedContent");
+            Terms(popup, ("acceptKeyCodeText", "redeem"), ("declineKeyCodeText", "back"), ("okKeyCodeText", "ok"));
             Component<TMP_SelectionCaret>(((Component)Get(popup, "codeText")).gameObject);
             Set(popup, "uiOverlay", new Material((Shader)null) { name = "UIOverlay" });
             var catalog = Asset<SkinRedeemCatalogRecord>();
@@ -275,14 +276,14 @@ namespace Start
         {
             RefineryScreenPrefab<RefineryResourceScreen>(PlayerScreenType.RefineryResourceScreen, "rewardTitleText", "rewardAmountText", "slider",
                 "leftSliderControlText", "rightSliderControlText", "fxAnimator");
-            RefineryScreenPrefab<RefineryTraderScreen>(PlayerScreenType.RefineryTraderScreen, "rewardTitleText", "rewardAmountText", "slider",
-                "leftSliderControlText", "rightSliderControlText");
-            foreach (var upgrade in new RefineryScreen[] { RefineryScreenPrefab<RefineryToolScreen>(PlayerScreenType.RefineryToolScreen),
-                         RefineryScreenPrefab<RefineryArmorScreen>(PlayerScreenType.RefineryArmorScreen) })
+            Terms(RefineryScreenPrefab<RefineryTraderScreen>(PlayerScreenType.RefineryTraderScreen, "rewardTitleText", "rewardAmountText", "slider",
+                "leftSliderControlText", "rightSliderControlText"), ("title", "Resources/Trader"));
+            foreach (var (upgrade, stats) in new (RefineryScreen, int)[] { (RefineryScreenPrefab<RefineryToolScreen>(PlayerScreenType.RefineryToolScreen), 2),
+                         (RefineryScreenPrefab<RefineryArmorScreen>(PlayerScreenType.RefineryArmorScreen), 1) })
             {
-                // The stats it shows: health, then power.
-                Parts<Localize>(upgrade, "statTexts", 2);
-                Parts<TextMeshProUGUI>(upgrade, "statValueTexts", 2);
+                // The stats it shows: health, then, on the tool screen only, power.
+                Parts<Localize>(upgrade, "statTexts", stats);
+                Parts<TextMeshProUGUI>(upgrade, "statValueTexts", stats);
                 Set(upgrade, "refineQueueInfo", InfoPopupPart(upgrade));
             }
             RefineryScreenPrefab<RefineryMountableScreen>(PlayerScreenType.RefineryMountableScreen);
@@ -357,7 +358,7 @@ namespace Start
             for (var i = 0; i < armors.Length; i++)
             {
                 Set(armors[i], "armorType", ArmorType.Chestplate + i);
-                Wire(armors[i], "icon", "labelParams");
+                Terms(Wire(armors[i], "icon", "labelParams"), ("labelParams", "item level"));
             }
         }
 
@@ -366,11 +367,12 @@ namespace Start
         {
             var fishing = PlayerScreenPrefab<FishingScreen>(PlayerScreenType.FishingMiniGame, "gameLayoutAnimator", "effects", "fillPercentage", "arrowKey", "catchPopUp",
                 "infoPopUp", "infoLayout", "arrowText", "exitText", "collector", "scoreText", "feedback");
+            Terms(fishing, ("exitText", "exit"));
             Set(fishing, "keySounds", new SoundData[2]);
             Set(fishing, "startPosition", new Vector3(300, 0, 0));
             Set(fishing, "endPosition", new Vector3(-100, 0, 0));
             Wire((CatchPopUp)Get(fishing, "catchPopUp"), "titleText", "weightText", "rewardText", "acceptInputIcon", "icon", "resourceIcon", "animator");
-            Wire((FishingInfoPopUp)Get(fishing, "infoPopUp"), "restartText", "exitText");
+            Terms(Wire((FishingInfoPopUp)Get(fishing, "infoPopUp"), "restartText", "exitText"), ("restartText", "restart"), ("exitText", "exit"));
             var effects = Wire((FishingMinigameEffects)Get(fishing, "effects"), "effectPosition");
             foreach (var particle in new[] { "perfectParticle", "goodParticle", "badParticle" })
                 Set(effects, particle, Prefab(particle, typeof(FishingEffect)).GetComponent<FishingEffect>());
@@ -419,6 +421,7 @@ namespace Start
             var shop = PlayerScreenPrefab<FishShopScreen>(PlayerScreenType.FishShopScreen, "fishShopSkinButtons", "effectDescription", "effectTitleText",
                 "effectDescriptionText", "effectDescriptionTextParams", "costText", "timeText", "moveText", "exitText", "buttonImage", "characterDescription",
                 "characterPreview", "skinDescriptionTextParams", "progressBar", "progressBarParent");
+            Terms(shop, ("skinDescriptionTextParams", "skin progress"));
             foreach (var button in Parts<FishShopEffectButton>(shop, "fishShopEffectButtons", 1))
             {
                 Set(button, "effect", buff);

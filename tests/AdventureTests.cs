@@ -73,8 +73,8 @@ namespace Tests
             game.Tick(2);
         }
 
-        /// <summary>Plays the fishing minigame's keys as they reach the mark: the right arrow to win, a wrong one to lose.</summary>
-        void Reel(FishingScreen screen, bool win, System.Func<bool> until)
+        /// <summary>Plays the fishing minigame's keys once nearer the mark than near: the right arrow to win, a wrong one to lose.</summary>
+        void Reel(FishingScreen screen, bool win, System.Func<bool> until, float near = 40)
         {
             var pressed = new System.Collections.Generic.HashSet<FishingKey>();
             var arrows = new[] { "UIDown", "UIUp", "UILeft", "UIRight" };
@@ -82,7 +82,7 @@ namespace Tests
             {
                 pressed.RemoveWhere(key => !key.Active);
                 var next = screen.GetComponentsInChildren<FishingKey>().Where(key => key.Active && !pressed.Contains(key)).OrderBy(key => key.LocalPosition.x).FirstOrDefault();
-                if (next && Mathf.Abs(next.LocalPosition.x) < 40)
+                if (next && Mathf.Abs(next.LocalPosition.x) < near)
                 {
                     pressed.Add(next);
                     Raise(screen.Player, arrows.First(arrow => next.CorrectInput(arrow) == win));
@@ -143,6 +143,11 @@ namespace Tests
             game.Tick(30);
             Raise(player, "ButtonRight");
             game.Until(() => screen.FishingScreen.Opened, 300, "the minigame never opened again");
+            // A press a little early reads "Good" and fills a part of the meter.
+            var good = (TMPro.TMP_Text)Boot.Get(Boot.Get(screen.FishingScreen, "feedback"), "textGood");
+            Reel(screen.FishingScreen, true, () => good.enabled, 80);
+            Assert.Equal("Good", good.text);
+            Assert.StartsWith("25/", ((TMPro.TMP_Text)Boot.Get(screen.FishingScreen, "scoreText")).text);
             Reel(screen.FishingScreen, true, () => SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil) != oil);
             Assert.Equal(oil + 200 * 5 / 100, SaveManager.I.Resources.GetResourceAmount(ResourceType.FishOil));
             game.Clean();

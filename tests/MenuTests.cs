@@ -158,6 +158,7 @@ namespace Tests
 
             // Another slot, never played: a press selects it, the next uses it, and play restarts on its empty saves.
             var empty = UI.SaveSlotScreen.GetComponentsInChildren<SaveSlotElement>(true).First(element => element.Index != slot && element.IsEmpty);
+            Assert.Equal("Empty", empty.GetComponentsInChildren<TMP_Text>(true).First(text => text.name == "planetNameText").text);
             empty.OnPointerDown(null);
             empty.OnPointerDown(null);
             game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "no play on the other slot");
@@ -277,6 +278,8 @@ namespace Tests
             game.Logged.Clear();
             game.ToMainMenu();
             OpenCoop();
+            // The save-slot screen's hints went with it.
+            Assert.Empty(UI.ControlsOverlay.GetComponentsInChildren<ControlsOverlayButton>());
 
             var pad = InputSystem.AddDevice<Gamepad>();
             try

@@ -132,6 +132,9 @@ namespace Tests
             Assert.Equal(new[] { true, false, false }, Active());
             Press(player, "SwitchPickaxe", InputActionPhase.Canceled);
             Assert.Equal(new[] { false, false, true }, Active());
+            // The axe's item reads its level, counted from 1.
+            var axe = player.PlayerCanvas.GetComponentsInChildren<ToolItem>(true).First(item => item.ToolType == ToolType.Axe);
+            Assert.Matches("^Lvl [1-9]", axe.GetComponentInChildren<TMPro.TMP_Text>(true).text);
             game.Tick(5);
             game.Clean();
         }

@@ -465,6 +465,9 @@ namespace Tests
             var pickup = Pickup(Ahead(player, 2.5f), nameof(ResourceType.Wood), 2);
 
             WalkUntil(player, () => player.Actions.Interactions.Contains(pickup));
+            // Its billboard's hint reads the term after the key's sprite.
+            var hint = pickup.GetComponentInChildren<PickupUI>().GetComponentInChildren<TMPro.TMP_Text>().text;
+            Assert.Matches("<sprite=.*> Pick up$", hint);
             Raise(player, "ButtonRight", InputActionPhase.Performed, Keyboard.current);
             Raise(player, "ButtonRight", InputActionPhase.Canceled, Keyboard.current);
             game.Until(() => !pickup.gameObject.activeSelf, 120, "the pickup never went");
@@ -593,6 +596,7 @@ namespace Tests
             Boot.Set(pickup, "elementIndex", index > 0 ? index : ++elementIndex);
             Boot.Set(pickup, "product", new ProductInfo { productKey = productKey, amount = amount });
             Boot.Set(pickup, "appearCurve", Curve());
+            Boot.Set(pickup, "billboard", new Optional<Transform>(pickup.transform));
             foreach (var (collider, radius) in new[] { ("interactionInactiveCollider", 1f), ("interactionActiveCollider", 1.5f) })
             {
                 var sphere = Boot.Component<SphereCollider>(new GameObject(collider));

@@ -407,6 +407,7 @@ public class Refinery : Building
         {
             return;
         }
+        player.Controls.RemoveListener("ButtonRight", OnSelectButton);
         player.Controls.AddListener("ButtonRight", OnSelectButton);
     }
     

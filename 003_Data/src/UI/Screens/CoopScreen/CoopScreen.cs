@@ -60,6 +60,7 @@ namespace UI.Screens.CoopScreen
 
             FreeUnusedDevicesOfMainUser();
 
+            _gameUI.ControlsOverlay.Hide();
             base.Open(animate);
 
             SoundManager.I.State.SetCoopScreen();
