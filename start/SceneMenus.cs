@@ -39,6 +39,7 @@ namespace Start
             new[] { "zoom", "Zoom", "Zoomen" },
             new[] { "discard", "Discard", "Verwerfen" },
             new[] { "use", "Use", "Benutzen" },
+            new[] { "join", "Join", "Beitreten" },
             new[] { "sail", "Sail", "Segeln" },
             new[] { "mount", "Mount", "Aufsteigen" },
             new[] { "dismount", "Dismount", "Absteigen" },
@@ -167,6 +168,11 @@ namespace Start
                 var slot = slots[i] = Wire(MenuPart<CoopScreenPlayer>(screen, $"Player{i}"), "playerArrowImage", "playerTitleText", "infoPanel", "infoPanelImage",
                     "infoPanelTitleText", "characterPanel", "characterTitleText", "characterLockIcon", "characterPreview", "previousButton", "nextButton",
                     "controllerPanel", "controllerCanvasGroup", "controllerTitleText");
+                // Each panel holds its parts, so switching it shows and hides them together.
+                foreach (var (panel, parts) in new[] { ("infoPanel", new[] { "infoPanelImage", "infoPanelTitleText" }),
+                    ("characterPanel", new[] { "characterTitleText", "characterLockIcon", "characterPreview", "previousButton", "nextButton" }),
+                    ("controllerPanel", new[] { "controllerTitleText" }) })
+                    foreach (var part in parts) ((Component)Get(slot, part)).transform.SetParent(((GameObject)Get(slot, panel)).transform, false);
                 Set(slot, "characterTitlePopCurve", new AnimationCurve(new Keyframe(0f, 1f)));
                 ((TMPro.TMP_Text)Get(slot, "playerTitleText")).text = $"Player {i + 1}";
                 ((TMPro.TMP_Text)Get(slot, "characterTitleText")).text = "Ready";
@@ -186,9 +192,11 @@ namespace Start
             var audio = Wire(MenuPart<SettingsAudioModule>(screen, "Audio"), "masterVolume", "masterVolumeText", "sfxVolume", "sfxVolumeText", "musicVolume",
                 "musicVolumeText", "environmentVolume", "environmentVolumeText");
             var graphics = Wire(MenuPart<SettingsGraphicsModule>(screen, "Graphics"), "resolution", "graphicsPreset", "windowModeToggle", "ssaoToggle", "bloomToggle",
-                "chromaticAbberationToggle", "colorGradeToggle", "vignettaToggle", "lensDistortionToggle", "vSyncToggle", "frameRateSlider", "frameRateLocalizer",
-                "frameRateText");
-            Terms(graphics, ("frameRateLocalizer", "unlimited"));
+                "chromaticAbberationToggle", "colorGradeToggle", "vignettaToggle", "lensDistortionToggle", "vSyncToggle", "frameRateSlider", "frameRateText");
+            // The slider's far end lifts the cap, and the number's own text reads its word there.
+            Set(graphics, "frameRates", new[] { 30, 60, 90, 120, -1 });
+            Terms(graphics, ("frameRateText", "unlimited"));
+            Set(graphics, "frameRateLocalizer", ((Component)Get(graphics, "frameRateText")).GetComponent<Localize>());
             var general = Wire(MenuPart<SettingsGeneralModule>(screen, "General"), "languages", "languageText", "cameraSensitivity", "cameraSensitivityText",
                 "invertYAxis", "invertXAxis", "cameraShake", "manualSwitchTool", "showPlayerIndicators", "manualActions", "mouseCameraToggle", "horizontalSplitScreen");
             foreach (var (module, options) in new (Component, string)[] { (graphics, "resolution"), (graphics, "graphicsPreset"), (general, "languages") })

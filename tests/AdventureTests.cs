@@ -373,6 +373,14 @@ namespace Tests
             try
             {
                 game.Until(() => player.Actions.Interactions.Contains(interactable), 60, "the stand never came in reach");
+                // With a second player in play the stand needs both, and asks the first to join; alone again, it goes.
+                var pad = InputSystem.AddDevice<Gamepad>();
+                var second = InputManagement.InputManager.I.AddUser("Gamepad", pad);
+                second.Join();
+                var prompt = (I2.Loc.Localize)Boot.Get(Object.FindObjectsOfType<UI.World.MultiplayerInteractableUI>().Single(ui => ui.CachedPlayer == player), "interactionText");
+                Assert.Matches("<sprite=.*> Join$", prompt.GetComponent<TMP_Text>().text);
+                InputManagement.InputManager.I.RemoveUser(second.Index);
+                InputSystem.RemoveDevice(pad);
                 Raise(player, "ButtonRight");
                 var screen = GameUI.I.PortalScreen;
                 game.Until(() => screen.Opened, 300, "no portal screen");
@@ -436,7 +444,8 @@ namespace Tests
                 return leg;
             }).ToArray());
             // The arena's volume round the legs, from 3 units ahead of the player: its boss trigger lists who is in, and
-            // entering it wakes the kraken, whose activation starts the fight, as the arena's scene links them.
+            // entering it wakes the kraken, whose activation starts the fight and whose death ends it, as the arena's scene
+            // links them.
             var entrance = new GameObject("ArenaTrigger");
             entrance.transform.SetParent(kraken.transform, false);
             entrance.transform.localPosition = Vector3.forward * 5f;
@@ -448,6 +457,7 @@ namespace Tests
             fight.transform.Find("respawnPoint").localPosition = Vector3.back;
             Boot.Set(fight, "bossTrigger", Boot.Component<Triggers.BossTrigger>(entrance));
             ((UnityEngine.Events.UnityEvent)Boot.Get(kraken, "onActivate")).AddPersistentListener(fight.BossFightStarted);
+            ((UnityEngine.Events.UnityEvent)Boot.Get(kraken, "onDied")).AddPersistentListener(fight.BossKilled);
             arena.SetActive(true);
             water.Initialize(LevelManager.I.CurrentLevel);
             kraken.Initialize(LevelManager.I.CurrentLevel);
@@ -495,6 +505,8 @@ namespace Tests
             WalkUpTo(player, legs[0]);
             Assert.True(kraken.Activated);
             Assert.Equal(2, fights);
+            var bossMusic = (System.Collections.Generic.List<AudioSource>)Boot.Get(SoundManager.I.Settings.musicSequencers[0], "outputs");
+            Assert.True(bossMusic.All(stem => stem.isPlaying), "no boss music");
             // Its legs rise in its attack, where their clip's AttackableEnable event (the stand-in animator plays no clips)
             // lets hits meet their bodies.
             foreach (var leg in legs) leg.AnimatorEventHandler.CallCustomEvent("AttackableEnable");
@@ -510,6 +522,7 @@ namespace Tests
             game.Hit(player, () => !legs[1].Alive);
             Assert.False(kraken.Alive);
             Assert.True(SaveManager.I.CurrentLevel.KrakenKilled);
+            Assert.DoesNotContain(bossMusic, stem => stem.isPlaying);
             game.Clean();
         }
 

@@ -216,7 +216,11 @@ namespace Tests
             UI.SettingsScreen.SelectTab(SettingsTabType.Audio);
             Control<Slider>("masterVolume").value = volume;
             UI.SettingsScreen.SelectTab(SettingsTabType.Graphics);
+            // The slider's far end reads the word for no cap, and a step its number.
+            Control<Slider>("frameRateSlider").value = Control<Slider>("frameRateSlider").maxValue;
+            Assert.Equal("Unlimited", Control<TMP_Text>("frameRateText").text);
             Control<Slider>("frameRateSlider").value = rateIndex;
+            Assert.Equal($"{frameRate}", Control<TMP_Text>("frameRateText").text);
             var windowed = !saved.WindowMode;
             Control<SelectableOptions>("resolution").SelectPreviousOption();
             Control<Toggle>("windowModeToggle").isOn = windowed;
@@ -286,6 +290,9 @@ namespace Tests
             {
                 var second = Join(pad);
                 Assert.Equal(new InputDevice[] { pad }, second.Devices);
+                // A slot shows its state's panel alone: a free one no "Ready", a joined one no join prompt.
+                foreach (var slot in UI.CoopScreen.GetComponentsInChildren<CoopScreenPlayer>())
+                    Assert.False(((TMP_Text)Boot.Get(slot, slot.Joined ? "infoPanelTitleText" : "characterTitleText")).isActiveAndEnabled, $"slot {slot.Index}");
                 var first = InputManager.I.MainUser.Player;
                 Rect left = first.Input.camera.rect, right = second.Player.Input.camera.rect;
                 Assert.Equal(0.5f, left.width * left.height, 3);
