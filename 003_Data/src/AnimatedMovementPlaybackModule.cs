@@ -94,10 +94,10 @@ public class AnimatedMovementPlaybackModule
         if (!ModuleOwner.LookAtWaypoints)
             return;
 
-        var currentDir = ModuleOwner.AnimateTransform.position - ModuleOwner.Waypoints[toWaypointIndex].position;
+        var currentDir = ModuleOwner.Waypoints[toWaypointIndex].position - ModuleOwner.AnimateTransform.position;
         // LookSpeed is in radians per second, because RotateTowards takes a maximum angle per
         // call.
-        var rotatedDir = Vector3.RotateTowards(ModuleOwner.transform.forward, currentDir, ModuleOwner.LookSpeed * deltaTime, 0);
+        var rotatedDir = Vector3.RotateTowards(ModuleOwner.AnimateTransform.forward, currentDir, ModuleOwner.LookSpeed * deltaTime, 0);
         ModuleOwner.AnimateTransform.rotation = Quaternion.LookRotation(rotatedDir);
     }
 
@@ -213,6 +213,7 @@ public class AnimatedMovementPlaybackModule
         completedWaypoints++;
 
         waypointT = 0;
+        hasMovementFromWaypointStarted = false;
 
         // toWaypointIndex is still the waypoint just reached. Either snap the start to it or
         // continue from wherever the transform stands.
