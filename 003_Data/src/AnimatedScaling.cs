@@ -83,8 +83,11 @@ public class AnimatedScaling : MonoBehaviour {
         // Captured once in Awake, so resetOnPlay and StopAnimation(true) always return to the
         // scale the object had on its first wake, not on a later enable.
         startScale = transformToAnimate.localScale;
-        // Despite the enum name, this runs from Awake, so it fires once per component lifetime
-        // rather than on every enable.
+    }
+
+    private void OnEnable()
+    {
+        // Runs on every enable, so an object that is disabled and enabled again restarts its animation.
         if(startMode == AnimationStartMode.OnEnable) {
             StartAnimation();
         }
