@@ -142,8 +142,8 @@ public class AssetManager : MonoBehaviour
                 return;
             }
 
-            // Waiters queued during loading run only after a successful load; on failure they are
-            // never called.
+            // Waiters queued during loading run once the load finishes; on failure they receive
+            // null.
             loadedAsset.onLoaded.Enqueue(() => { callback(cast ? loadedAsset.loadedObject as T : loadedAsset.loadedComponent as T); });
             return;
         }
@@ -158,12 +158,14 @@ public class AssetManager : MonoBehaviour
         {
             var loadedObject = operation.Result as Object;
 
-            // A failed load leaves the entry in Loading state and keeps its handle, so later
-            // requests for this key queue and never get a callback.
+            // A failed load drops the entry and releases its handle; the caller and queued waiters
+            // receive null, and later requests start a new load.
             if (loadedObject == null)
             {
                 Debug.LogError($"Failed to load asset: {address}, type: {typeof(T)}");
-                callback(null);
+                loadedAssets.Remove(address);
+                currentLevelAssets.Remove(address);
+                FailLoad(loadedAssetInstance, callback);
                 return;
             }
 
@@ -181,10 +183,11 @@ public class AssetManager : MonoBehaviour
             else
             {
                 Debug.LogError($"Failed to load asset: {address}, type: {typeof(T)}");
-                // A prefab without T drops the entry without releasing its handle, and the first
-                // caller gets no callback.
+                // A prefab without T drops the entry and releases its handle; the caller and queued
+                // waiters receive null.
                 loadedAssets.Remove(address);
                 currentLevelAssets.Remove(address);
+                FailLoad(loadedAssetInstance, callback);
                 return;
             }
 
@@ -239,7 +242,9 @@ public class AssetManager : MonoBehaviour
             if (loadedObject == null)
             {
                 Debug.LogError($"Failed to load asset: {assetReference.AssetGUID}, type: {typeof(T)}");
-                callback(null);
+                loadedAssets.Remove(assetReference.AssetGUID);
+                currentLevelAssets.Remove(assetReference.AssetGUID);
+                FailLoad(loadedAssetInstance, callback);
                 return;
             }
 
@@ -259,6 +264,7 @@ public class AssetManager : MonoBehaviour
                 Debug.LogError($"Failed to load asset: {assetReference.AssetGUID}, type: {typeof(T)}");
                 loadedAssets.Remove(assetReference.AssetGUID);
                 currentLevelAssets.Remove(assetReference.AssetGUID);
+                FailLoad(loadedAssetInstance, callback);
                 return;
             }
 
@@ -374,6 +380,17 @@ public class AssetManager : MonoBehaviour
         }
 
         previousLevelAssets.Clear();
+    }
+
+    private static void FailLoad<T>(LoadedAsset loadedAsset, Action<T> callback) where T : Object
+    {
+        callback(null);
+        while (loadedAsset.onLoaded.Count > 0)
+        {
+            loadedAsset.onLoaded.Dequeue().Invoke();
+        }
+
+        Addressables.Release(loadedAsset.asyncOperationHandle);
     }
 
     private class LoadedAsset
