@@ -19,6 +19,7 @@ public class BillboardController : MonoBehaviour
     /// enter or request reuses the existing panel.
     /// </summary>
     protected readonly Dictionary<int, BillboardUI> BillboardUIEntities = new Dictionary<int, BillboardUI>();
+    private readonly HashSet<int> pendingUserIndices = new HashSet<int>();
     protected BillboardUI BillboardUI;
     protected Action OnEntityInitialized;
     private bool SphereColliderEnabled => sphereCollider.Enabled;
@@ -53,6 +54,7 @@ public class BillboardController : MonoBehaviour
     public void ReleaseBillboardEntity(Player player, bool animate = true)
     {
         if (!player.User.TryGetTarget(out InputManagement.InputUser user)) return;
+        pendingUserIndices.Remove(user.Index);
         if (!BillboardUIEntities.ContainsKey(user.Index)) return;
 
         BillboardUI entityToRemove = BillboardUIEntities[user.Index];
@@ -73,6 +75,7 @@ public class BillboardController : MonoBehaviour
             entityToRemove.Hide(animate, () => PoolManager.Return(BillboardUI, entityToRemove));
 
         BillboardUIEntities.Clear();
+        pendingUserIndices.Clear();
     }
 
     /// <summary>
@@ -158,9 +161,16 @@ public class BillboardController : MonoBehaviour
             return;
         }
 
+        pendingUserIndices.Add(user.Index);
         AssetManager.LoadAsset<GameObject>(assetReference, loadedBillboardUI =>
         {
             BillboardUI = loadedBillboardUI.GetComponent<BillboardUI>();
+            if (BillboardUIEntities.ContainsKey(user.Index))
+            {
+                onUILoaded?.Invoke(BillboardUIEntities[user.Index]);
+                return;
+            }
+            if (!pendingUserIndices.Remove(user.Index)) return;
             SetupNewEntity(player, user);
             onUILoaded?.Invoke(BillboardUIEntities[user.Index]);
         });
