@@ -17,6 +17,7 @@ public class BillboardUI : LevelElement, ILateUpdate
     protected Transform _cachedTransform;
     protected Tween _animationTween;
     private Vector3 _defaultScale;
+    private bool _hiding;
 
     protected virtual void OnDestroy()
     {
@@ -43,6 +44,7 @@ public class BillboardUI : LevelElement, ILateUpdate
 
     public virtual void Setup(Player player)
     {
+        if (Player != null) Player.OnMovableObjectChange -= OnPlayerMovableObjectChanged;
         Player = player;
         _playerCameraController = player.CameraController;
         canvas.worldCamera = _playerCameraController.Camera;
@@ -77,27 +79,30 @@ public class BillboardUI : LevelElement, ILateUpdate
     }
 
     /// <summary>
-    /// Hide never disables the canvas, so only the first Hide of a pooled panel passes the guard
-    /// below.
+    /// Hide disables the canvas once the panel has scaled out, so a repeated call does nothing.
     /// </summary>
     public virtual void Hide(bool animate = true, System.Action onHidden = null)
     {
-        if (!canvas.enabled) return;
+        if (!canvas.enabled || _hiding) return;
         _animationTween?.Kill();
 
         if (!animate)
         {
             _cachedTransform.localScale = Vector3.zero;
+            canvas.enabled = false;
             onHidden?.Invoke();
             return;
         }
 
         // onHidden runs from OnKill, which DOTween also calls when the tween completes, so a
         // finished hide still returns the panel to the pool.
+        _hiding = true;
         _animationTween = _cachedTransform.DOScale(Vector3.zero, ToggleDuration)
             .SetEase(Ease.InBack)
             .OnKill(() =>
             {
+                canvas.enabled = false;
+                _hiding = false;
                 onHidden?.Invoke();
                 _animationTween = null;
             });
