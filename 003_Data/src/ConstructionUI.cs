@@ -1,3 +1,4 @@
+using System.Linq;
 using DG.Tweening;
 using I2.Loc;
 using TMPro;
@@ -36,7 +37,7 @@ public class ConstructionUI : BillboardUI
         if (!_construction.Unlocked || _construction.Completed || _construction.CurrentStage >= _construction.StageRequirements.Length)
             return;
 
-        ResourceInfo[] currentResources = _construction.StageRequirements[_construction.CurrentStage].resources;
+        ResourceInfo[] currentResources = _construction.StageRequirements[_construction.CurrentStage].resources.Where(r => r.Type != ResourceType.None).ToArray();
         string text = "";
 
         int count = currentResources.Length;
@@ -47,8 +48,8 @@ public class ConstructionUI : BillboardUI
         for (int i = 0; i < count; i++)
         {
             ResourceInfo resourceInfo = currentResources[i];
-            // A None slot is skipped and never increments spriteAssetAmount, so with any None slot
-            // the count never reaches count.
+            // None slots are filtered out above, so every slot counted here increments
+            // spriteAssetAmount.
             if (resourceInfo.Type == ResourceType.None) continue;
             Construction.RequiredResource requiredResource = _construction.CurrentResources[resourceInfo.Type];
             stringDatas.confirmedAmount[i] = requiredResource.confirmedAmount.FormatNumber();
