@@ -246,6 +246,7 @@ public class CustomPawnSpawner : LevelElement, ISetup, IExecutableElement, IUpda
         {
             _pawnPrefab = prefab;
             _pawn = PoolManager.Spawn(prefab);
+            Pawn spawnedPawn = _pawn;
             
             _pawn.CustomSpawner = this;
             ResetHealthEvents();
@@ -255,7 +256,11 @@ public class CustomPawnSpawner : LevelElement, ISetup, IExecutableElement, IUpda
             {
                 OnDeath();
 
-                PoolManager.Return(_pawnPrefab, _pawn);
+                PoolManager.Return(prefab, spawnedPawn);
+                if (_pawn == spawnedPawn)
+                {
+                    _pawn = null;
+                }
             });
             _pawn.OnDespawn.AddListener(OnPawnDespawn);
 
@@ -500,6 +505,7 @@ public class CustomPawnSpawner : LevelElement, ISetup, IExecutableElement, IUpda
         }
 
         PoolManager.Return(_pawnPrefab, _pawn);
+        _pawn = null;
     }
 
     private bool SpawnAvailable()
@@ -560,16 +566,15 @@ public class CustomPawnSpawner : LevelElement, ISetup, IExecutableElement, IUpda
 
     private Transform GetSpawnPoint()
     {
-        // WithoutNulls is only used for the emptiness check; GetRandomElement still picks from the
-        // full array, which may hold null entries.
+        // The random pick only considers non-null entries of the array.
         if (!_unlocked && !lockedSpawnPoints.WithoutNulls().IsNullOrEmpty())
         {
-            return lockedSpawnPoints.GetRandomElement();
+            return lockedSpawnPoints.WithoutNulls().GetRandomElement();
         }
         
         if (!spawnPoints.WithoutNulls().IsNullOrEmpty())
         {
-            return spawnPoints.GetRandomElement();
+            return spawnPoints.WithoutNulls().GetRandomElement();
         }
         
         // Falls back to the spawner's own transform when no usable point exists.
