@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using Data.Repositories.EffectRepository;
 using Rennotra.ProcessManagement;
@@ -21,6 +22,7 @@ namespace Data.Repositories.AbilityRepository.Abilities.DamageZone
         /// Fixed buffer for the non-allocating overlap query; hits past 30 in one tick are dropped.
         /// </summary>
         private readonly Collider[] _damageHits = new Collider[30];
+        private readonly HashSet<IAttackable> _hitTargets = new HashSet<IAttackable>();
         private readonly bool _isDealingDamage;
         private readonly bool _isFollowingCaster;
         
@@ -219,6 +221,8 @@ namespace Data.Repositories.AbilityRepository.Abilities.DamageZone
                     new EffectSettings(_damageCenterPosition,_damageCenterRotation,_damageCenterScale)));
             }
             
+            _hitTargets.Clear();
+            
             for (var i = 0; i < hitsAmount; i++)
             {
                 // TryGetComponent on a Collider looks for another Collider component on the same
@@ -230,6 +234,13 @@ namespace Data.Repositories.AbilityRepository.Abilities.DamageZone
 
                 // Skips the caster's own colliders so the zone never hurts the one who cast it.
                 if(_caster.Skin.AttackableCollidersContains(targetCollider))
+                {
+                    continue;
+                }
+                
+                // Each attackable target is handled at most once per tick.
+                var attackable = targetCollider.GetComponentInParent<IAttackable>();
+                if (attackable != null && !_hitTargets.Add(attackable))
                 {
                     continue;
                 }
