@@ -246,8 +246,9 @@ namespace Data.Repositories.AbilityRepository.Entities
         {
             // Example: forward (0,0,1) offset to (-1,0,1) and normalized gives a ray about 45
             // degrees to the left.
-            var leftRaycastDirection = _casterTransform.TransformDirection((_direction.AddX(-1)).normalized);
-            var rightRaycastDirection = _casterTransform.TransformDirection((_direction.AddX(1)).normalized);
+            var localDirection = _casterTransform.InverseTransformDirection(_direction);
+            var leftRaycastDirection = _casterTransform.TransformDirection((localDirection.AddX(-1)).normalized);
+            var rightRaycastDirection = _casterTransform.TransformDirection((localDirection.AddX(1)).normalized);
 
             var leftRaycast = new Ray(_impactCenter, leftRaycastDirection);
             var centerRaycast = new Ray(_impactCenter, _direction);
@@ -286,12 +287,13 @@ namespace Data.Repositories.AbilityRepository.Entities
                 return;
             }
 
-            // The returned count is ignored; cleared slots hold null and are skipped, but slots
-            // from earlier frames can hold stale colliders.
-            Physics.OverlapSphereNonAlloc(_impactCenter, Record.DamageZone.Radius, _hits, AttackLayerMask);
+            // Only the slots filled this frame are processed; later slots can hold colliders
+            // from earlier frames.
+            var hitCount = Physics.OverlapSphereNonAlloc(_impactCenter, Record.DamageZone.Radius, _hits, AttackLayerMask);
 
-            foreach (var hit in _hits)
+            for (var i = 0; i < hitCount; i++)
             {
+                var hit = _hits[i];
                 if (hit == null || Caster.Skin.AttackableCollidersContains(hit))
                 {
                     continue;
