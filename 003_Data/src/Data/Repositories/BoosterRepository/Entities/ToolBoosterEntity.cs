@@ -39,6 +39,10 @@ namespace Data.Repositories.BoosterRepository.Entities
 			
 			EventManager.Events.RefreshTools[(int)_record.ToolType].RemoveListener(ApplyToolModifiers);
 			
+			player.Attributes.Remove(Id, _record.AttributeModifiers);
+			
+			if (player.Inventory.Tools.TryGetValue(_record.ToolType, out Tool tool)) tool.Modifiers.HitVFX.Remove(Id);
+			
 			base.Remove(player);
 			
 			// Cleared last; the handlers read _player, so they must be unhooked before this.
