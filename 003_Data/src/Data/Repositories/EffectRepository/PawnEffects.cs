@@ -69,9 +69,8 @@ namespace Data.Repositories.EffectRepository
         {
             foreach (var effect in EffectsToRemove)
             {
-                // Finds the first context whose list holds an effect with this id, not necessarily
-                // the context this exact entity was added under.
-                var entityActiveSource = GetEffectInContext(effect.Id);
+                // Finds the context whose list holds this exact entity.
+                var entityActiveSource = ActiveEffects.FirstOrDefault(pair => pair.Value.Any(entity => ReferenceEquals(entity, effect)));
 
                 // A default pair means the effect was already cleared, for example by ClearEffects
                 // between frames.
