@@ -63,7 +63,7 @@ namespace Data.Repositories.EffectRepository
                 var applicationContext = new EffectApplicationContext
                 {
                     source = _player,
-                    saveContext = currentLifetime > 0 ? EffectSaveContext.Continue : EffectSaveContext.Default
+                    saveContext = EffectSaveContext.FishingShop
                 };
                 
                 AssetManager.I.Assets.EffectRepository.Get(effectSaveData.Id, effectEntity =>
