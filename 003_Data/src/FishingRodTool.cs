@@ -74,8 +74,11 @@ public class FishingRodTool : Tool, IPoolable
         
 		hookTransform.SetParent(End);
 
-		_processManager.Kill(_reelProcess);
-		_processManager.Kill(_throwProcess);
+		if (_processManager != null)
+		{
+			_processManager.Kill(_reelProcess);
+			_processManager.Kill(_throwProcess);
+		}
 	}
 
 	/// <summary>
