@@ -67,6 +67,13 @@ public class GameScreen : MonoBehaviour
             return;
 
         processManager.Kill(_toggleProcess);
+    }
+
+    protected virtual void OnDestroy()
+    {
+        if (processManager == null)
+            return;
+
         processManager.Kill(_unloadProcess);
     }
 

@@ -66,8 +66,9 @@ public sealed class PortalScreen : GameScreen
 	private bool _teleporting;
 	private PortalScreenPlanet _selectedPlanet;
 
-	private void OnDestroy()
+	protected override void OnDestroy()
 	{
+		base.OnDestroy();
 		OnClosed.AddListener(sunPreview.Release);
 	}
 
