@@ -243,7 +243,7 @@ public class GenericTrigger : MonoBehaviour, IMultipleConditionEventObject
 
         if (pawn)
         {
-            if (!PawnCompatable(pawn) || !PawnsPresent.TryGetValue(pawn, out var pawnCallbacks))
+            if ((!PawnCompatable(pawn) && pawn.State.Alive) || !PawnsPresent.TryGetValue(pawn, out var pawnCallbacks))
                 return;
 
             RemovePresentPawn(pawn, pawnCallbacks);
