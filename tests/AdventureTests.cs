@@ -421,6 +421,15 @@ namespace Tests
             var water = Boot.Wire(Boot.Component<GroundTile>(tile), "surfaceMeshRenderer");
             water.SurfaceMeshRenderer.sharedMaterial = new Material((Shader)null);
             Boot.Set(kraken, "poisonTiles", new[] { water });
+            // Its biome, which the living kraken turns to the dangerous one and its death back to the safe one.
+            foreach (var (field, key) in new[] { ("_biomeDataReferenceSafe", "BiomeSafe"), ("_biomeDataReferenceDangerous", "BiomeDangerous") })
+            {
+                var biome = Boot.Asset<BiomeData>(key);
+                Boot.Set(biome, "surfacePrimaryMaterial", water.SurfaceMeshRenderer.sharedMaterial);
+                Addressables.Register(key, biome);
+                Boot.Set(kraken, field, new AssetReferenceT<BiomeData>(key));
+            }
+            Boot.Set(water, "_biomeDataReference", new AssetReferenceT<BiomeData>("BiomeSafe"));
             // The tile its attacks aim at.
             var target = new World.Kraken.Kraken.TargetTile();
             Boot.Set(target, "groundTile", water);
@@ -491,6 +500,7 @@ namespace Tests
             Assert.Empty(arena.PlayersInArena);
             WalkUpTo(player, legs[0]);
             Assert.True(kraken.Activated && legs.All(leg => leg.Activated));
+            Assert.Equal("BiomeDangerous", kraken.GetComponentInChildren<GroundTile>().BiomeData.name);
             Assert.Equal(new[] { player }, arena.PlayersInArena);
             Assert.Equal(1, fights);
             player.Combat.Kill();
@@ -522,6 +532,7 @@ namespace Tests
             game.Hit(player, () => !legs[1].Alive);
             Assert.False(kraken.Alive);
             Assert.True(SaveManager.I.CurrentLevel.KrakenKilled);
+            Assert.Equal("BiomeSafe", kraken.GetComponentInChildren<GroundTile>().BiomeData.name);
             Assert.DoesNotContain(bossMusic, stem => stem.isPlaying);
             game.Clean();
         }

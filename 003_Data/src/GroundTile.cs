@@ -170,7 +170,7 @@ public class GroundTile : LevelElement, ISetup, IExecutableElement
             callback?.Invoke();
             return;
         }
-        _previousBiomeAssetGUID = _biomeDataReference.AssetGUID;
+        _previousBiomeAssetGUID = assetReference.AssetGUID;
         _biomeDataReference = assetReference;
 
         AssetManager.LoadAsset(assetReference, (BiomeData biomeData) =>
