@@ -31,6 +31,7 @@ public class Interactable : MonoBehaviour
     readonly ProcessHandle _visibilityProcess = new ProcessHandle("Interactable/Visibility");
     readonly ProcessHandle _activationProcess = new ProcessHandle("Interactable/Activation");
     ProcessManager _processManager;
+    Coroutine _showRoutine;
 
     public Transform Indicator
     {
@@ -98,6 +99,9 @@ public class Interactable : MonoBehaviour
 
         _visible = true;
 
+        if (_processManager != null)
+            _processManager.Kill(_visibilityProcess);
+
         if (enable)
             Enable();
 
@@ -110,7 +114,7 @@ public class Interactable : MonoBehaviour
         // value instead.
         if (gameObject.activeInHierarchy)
         {
-            StartCoroutine(ShowDelayed());
+            _showRoutine = StartCoroutine(ShowDelayed());
         }
         else
         {
@@ -127,6 +131,12 @@ public class Interactable : MonoBehaviour
 
         _visible = false;
         collider.enabled = false;
+
+        if (_showRoutine != null)
+        {
+            StopCoroutine(_showRoutine);
+            _showRoutine = null;
+        }
 
         if (disable)
         {
@@ -229,8 +239,8 @@ public class Interactable : MonoBehaviour
     public void Disable() => gameObject.TrySetActive(false);
 
     /// <summary>
-    /// Waits half a second before scaling in. This coroutine is not tracked by the process manager,
-    /// so Hide does not stop it.
+    /// Waits half a second before scaling in. This coroutine is not tracked by the process manager;
+    /// Hide stops it directly.
     /// </summary>
     IEnumerator ShowDelayed()
     {
