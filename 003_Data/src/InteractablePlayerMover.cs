@@ -113,8 +113,8 @@ public class InteractablePlayerMover : MonoBehaviour, IInteractable, ISelectable
                 yield return null;
             }
 
-            // Fires after every segment, not only after the last one.
-            if (onMovementCompleted.Enabled)
+            // Fires only after the last segment.
+            if (onMovementCompleted.Enabled && i == points.Length - 1)
             {
                 StartCoroutine(DelayMovementCompleted());
             }
