@@ -34,6 +34,7 @@ public abstract class InventoryPanelItem : MonoBehaviour
             return;
         }
         
+        gameObject.SetActive(true);
         GetItemSprite(SetSprite);
 
         // Levels count from zero internally, so stored level 0 shows as " 1".
