@@ -225,7 +225,7 @@ public class ItemSave : SaveBase
 		{
 			// The station tier is one above the tool level, so a level 4 tool needs tier 5. The
 			// tier is only raised here, never lowered.
-			int tier = toolData.Level + 1;
+			int tier = toolData ? toolData.Level + 1 : 0;
 			if (toolData && tier > SaveManager.I.Game.GetRefineryTierSaveData(toolData.RefineryType).TierCurrent)
 			{
 				SaveManager.I.Game.SetRefineryTier(toolData.RefineryType, tier);
@@ -421,14 +421,16 @@ public class ItemSave : SaveBase
 							}
 
 							// Equipped entries of this type are renamed to the highest unlocked
-							// tool in place, so the cache keys no longer match the list.
+							// tool in place, and their cache keys are renamed with them.
 							if (tool)
 							{
 								foreach (ToolSaveData equippedTool in EquippedTools)
 								{
 									if (equippedTool.Type == type && equippedTool.Key != tool.name)
 									{
+										equippedToolsCache.Remove(equippedTool.Key);
 										equippedTool.Key = tool.name;
+										equippedToolsCache[equippedTool.Key] = equippedTool;
 									}
 								}
 							}
@@ -577,7 +579,7 @@ public class ItemSave : SaveBase
 		ArmorData highestLevelArmor = loadedArmors[0];
 		foreach (ArmorData loadedTool in loadedArmors)
 		{
-			if (loadedTool != null && (loadedTool.Level > highestLevelArmor.Level
+			if (loadedTool != null && (highestLevelArmor == null || loadedTool.Level > highestLevelArmor.Level
 				|| highestLevelArmor.LevelOverride > 0))
 			{
 				highestLevelArmor = loadedTool;
@@ -774,8 +776,10 @@ public class ItemSave : SaveBase
 					if (EquippedArmors[i].Type == ArmorType.Chestplate && EquippedArmors[i].Key != sameEquippedTool.Key)
 					{
 						// The equipped slot is replaced with the entry from UnlockedArmors itself,
-						// so both lists then hold the same object.
+						// so both lists then hold the same object; the cache follows it.
+						equippedArmorsCache.Remove(EquippedArmors[i].Key);
 						EquippedArmors[i] = sameEquippedTool;
+						equippedArmorsCache[sameEquippedTool.Key] = sameEquippedTool;
 						break;
 					}
 				}
@@ -789,7 +793,9 @@ public class ItemSave : SaveBase
 				{
 					if (EquippedArmors[i].Type == ArmorType.Helmet && EquippedArmors[i].Key != sameEquippedTool.Key)
 					{
+						equippedArmorsCache.Remove(EquippedArmors[i].Key);
 						EquippedArmors[i] = sameEquippedTool;
+						equippedArmorsCache[sameEquippedTool.Key] = sameEquippedTool;
 					}
 				}
 			}
@@ -812,6 +818,12 @@ public class ItemSave : SaveBase
 			equipmentAmount++;
 			AssetManager.I.Assets.ArmorRepository.LoadArmorData(equippedItem.Value.Key, armorData =>
 			{
+				if (!armorData)
+				{
+					loadedArmorCount++;
+					return;
+				}
+
 				if (!highestUnlockedArmors.ContainsKey(armorData.Type))
 				{
 					if (armorData.LevelOverride <= 0)
