@@ -586,6 +586,11 @@ public class Level : MonoBehaviour
 
         foreach (Pawn pawn in pawns)
         {
+            if (count2 >= pawnPositions.Length)
+            {
+                break;
+            }
+
             PawnSkin pawnSkin = pawn.Skin;
             
             if (pawnSkin)
