@@ -105,9 +105,14 @@ public class LevelManager : MonoBehaviour
         // when it becomes active.
         AsyncOperationHandle<SceneInstance> sceneLoading = Addressables.LoadSceneAsync(levelData.Prefab, LoadSceneMode.Additive, false, 100);
 
-        // Only success ends this wait. If the load fails, the coroutine waits forever and the
+        // The wait ends when the load finishes. If the load fails, the coroutine stops and the
         // callback is never called.
-        yield return new WaitUntil(() => sceneLoading.Status == AsyncOperationStatus.Succeeded);
+        yield return new WaitUntil(() => sceneLoading.IsDone);
+        if (sceneLoading.Status != AsyncOperationStatus.Succeeded)
+        {
+            Debug.LogError("Level scene load failed: " + levelData.Prefab, gameObject);
+            yield break;
+        }
         yield return sceneLoading.Result.ActivateAsync();
 
         // Setting the level scene active for one frame lets its objects finish activating there
