@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using InputManagement;
 using Managers;
@@ -80,6 +81,10 @@ namespace Tests
             Assert.Equal(3, saves.Game.CurrentLevel);
             Assert.Equal(3, saves.Game.UnlockedLevel);
             Assert.Equal(3, saves.CurrentLevel.FileInfo.index);
+            // A refinery's queue keeps each order's tier: two at tier 1, then one at tier 2.
+            saves.CurrentLevel.EnqueueRefineryProducts(0, 1, 2);
+            saves.CurrentLevel.EnqueueRefineryProducts(0, 2, 1);
+            Assert.Equal(new[] { 1, 1, 2, -1 }, Enumerable.Range(0, 4).Select(_ => saves.CurrentLevel.DequeueRefineryProduct(0)));
             Assert.Empty(errors);
         }
 

@@ -336,8 +336,8 @@ public class LevelSave : SaveBase
         Save();
     }
     /// <summary>
-    /// Creates the refinery entry if needed. The tier argument is used only when the queue is
-    /// empty. Otherwise the amount is added to the last queued entry, whatever its tier.
+    /// Creates the refinery entry if needed. The amount is added to the last queued entry when its
+    /// tier matches; otherwise a new entry for the tier is queued.
     /// </summary>
     public void EnqueueRefineryProducts(int levelElementIndex, int tier, int amount)
     {
@@ -355,7 +355,8 @@ public class LevelSave : SaveBase
             // A time of zero or less means the clock was never started, so it is started here
             // without restarting a clock that is already running.
             if (refinerySaveData.PreviousRefinedTime <= 0) refinerySaveData.PreviousRefinedTime = DateTime.Now.Ticks;
-            productQueue[productQueue.Count - 1].Amount += amount;
+            if (productQueue[productQueue.Count - 1].Tier == tier) productQueue[productQueue.Count - 1].Amount += amount;
+            else productQueue.Add(new RefineryQueueSaveData(tier, amount));
         }
 
         Save();
