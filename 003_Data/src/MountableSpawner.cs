@@ -66,12 +66,12 @@ public class MountableSpawner : LevelElement,
 
     public void SpawnMountable() => Spawn();
 
-    private void Spawn(Player player = null)
+    private void Spawn(Player player = null, bool killPrevious = true)
     {
         // New indexes follow the highest saved one, e.g. highest 7 gives 8, so they never collide
         // with existing saves.
         var mountableIndex = SaveManager.I.CurrentLevel.GetHighestMountableIndex() + 1;
-        var mountable = SpawnMountable(mountableIndex, player: player);
+        var mountable = SpawnMountable(mountableIndex, killPrevious, player);
 
         if (mountable)
         {
@@ -200,7 +200,7 @@ public class MountableSpawner : LevelElement,
 
         // With no non-null spawn points, the spawner's own transform is used.
         if (!spawnPoints.WithoutNulls().IsNullOrEmpty())
-            return spawnPoints.GetRandomElement();
+            return spawnPoints.WithoutNulls().GetRandomElement();
 
         return transform;
     }
@@ -244,7 +244,7 @@ public class MountableSpawner : LevelElement,
             mountable.PreviousPawn = null;
             mountable.Kill(save: true);
 
-            Spawn(player);
+            Spawn(player, killPrevious: false);
             break;
         }
     }
@@ -260,6 +260,7 @@ public class MountableSpawner : LevelElement,
         // Ship refineries are appended to the cached raft list itself, so that cache entry grows
         // on each call.
         if (isRaft && isShip) mountSpotsRaft.AddRange(mountSpotsShip);
+        else if (isShip) mountSpotsRaft = mountSpotsShip;
         else if (!isRaft) return null;
 
         return mountSpotsRaft.FirstOrDefault(refinery => refinery.GetCompletedMountableSpawner() == this);
