@@ -274,7 +274,11 @@ public class MovableObject : LevelElement, ILateUpdate, IExecutableElement, IFix
 
         // An inactive object cannot run coroutines or take forces, so the throw and the save stop
         // here.
-        if(!gameObject.activeInHierarchy) return;
+        if(!gameObject.activeInHierarchy)
+        {
+            _pickupSequence = null;
+            return;
+        }
 
         if (throwObject)
         {
@@ -378,7 +382,10 @@ public class MovableObject : LevelElement, ILateUpdate, IExecutableElement, IFix
     public void OnLateUpdate(float deltaTime, bool arg)
     {
         Vector3 transformPosition = transform.position;
-        billboardSet(transformPosition);
+        if (billboard != null)
+        {
+            billboardSet(transformPosition);
+        }
 
         // Keeps falling below zero between pickups; only its sign matters in Pickup.
         _currentPickupDelay -= deltaTime;
