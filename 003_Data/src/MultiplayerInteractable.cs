@@ -493,9 +493,17 @@ public class MultiplayerInteractable : MonoBehaviour, IInteractable
         playersJoined.Clear();
 
         var mainPlayer = LevelManager.I.CurrentLevel.MainPlayer;
-        // After the count changes to one, the main player is joined at once and can interact on
-        // the first press.
-        if (PlayerCountRequired == 1 && playersInRange.Contains(mainPlayer))
+        // In single-player mode every player in range is joined at once; after the count changes
+        // to one, the main player is. Either can interact on the first press.
+        if (SinglePlayerMode)
+        {
+            foreach (var player in playersInRange)
+            {
+                playersJoined.AddIfNotContains(player);
+                OfferToInteract(player);
+            }
+        }
+        else if (PlayerCountRequired == 1 && playersInRange.Contains(mainPlayer))
         {
             playersJoined.AddIfNotContains(mainPlayer);
             OfferToInteract(mainPlayer);
