@@ -73,9 +73,14 @@ public class MultipleConditionEvent : MonoBehaviour
         _executed = false;
     }
 
+    private void OnEnable()
+    {
+        CheckAllEventsExecuted();
+    }
+
     private void CheckAllEventsExecuted()
     {
-        // The check stays marked, so firing waits for a later EventExecuted call.
+        // The check stays marked, so firing waits until the component is enabled again.
         if (!gameObject.activeInHierarchy || !enabled)
             return;
 
