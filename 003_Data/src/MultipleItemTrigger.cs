@@ -73,7 +73,7 @@ public class MultipleItemTrigger : GenericTrigger
         StopCheckDisabled();
 
         // Check if precondition was not met
-        if (_enteredCount >= amountToActivate)
+        if (_enteredCount >= amountToActivate || !hasEntered)
         {
             return;
         }
@@ -120,7 +120,22 @@ public class MultipleItemTrigger : GenericTrigger
             for (var i = 0; i < _enteredColliders.Count; i++)
             {
                 if (_enteredColliders[i] == null)
+                {
+                    // A destroyed collider sends no exit and can't be read, so it is dropped here
+                    // and the exit runs without it.
+                    _enteredColliders.RemoveAt(i);
+                    _enteredCount = Mathf.Max(0, _enteredCount - 1);
+                    if (_enteredCount < amountToActivate && hasEntered && !(exitOnlyOnce && _hadExited))
+                    {
+                        hasExited = _hadExited = true;
+                        hasEntered = false;
+                        if (onExitDelay.Enabled) ExitWithDelay(null);
+                        else Exit(null);
+                    }
+
+                    i--;
                     continue;
+                }
 
                 // Check if gameobject the object is attached to is disabled
                 if (!_enteredColliders[i].gameObject.activeInHierarchy)
