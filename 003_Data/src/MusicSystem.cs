@@ -309,9 +309,9 @@ public class MusicSystem : AudioComponent
         var current1 = _manager.Outputs.MenuMusic.volume;
         var current2 = _manager.Outputs.GameMusic.volume;
         var t = 0f;
-        // Clearing the flag here lets the next shark call start another fade while this one is
-        // running.
-        _sharksDeployed = false;
+        // The flag stays set while ducked, so later shark calls are ignored until
+        // StopSharksRoutine restores the music.
+        _sharksDeployed = true;
 
         while (t < 1f)
         {
