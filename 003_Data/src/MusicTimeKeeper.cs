@@ -41,7 +41,7 @@ public class MusicTimeKeeper
     /// Example: paused at 100 s, resumed at 130 s: the down time is 30 s, so the scheduled time
     /// moves by 30 s. Needs GetPauseTime first.
     /// </summary>
-    public void RecalculateNextMusicTime() => NextMusicTime -= CalculateDownTime();
+    public void RecalculateNextMusicTime() => NextMusicTime += CalculateDownTime();
 
     private float CalculateDownTime() => Time.unscaledTime - _pauseTime;
 
