@@ -96,8 +96,9 @@ public class NPCActions : PawnActions
                     }
                     break;
 
-                // Resources are matched but never added as targets.
+                // Resources are added as targets when gathering on aggro is enabled.
                 case Resource _ when _npc.Data.NpcGatherResourcesOnAggro:
+                    _nearbyTargets.Add((attackable, enemyCollider));
                     break;
             }
         }

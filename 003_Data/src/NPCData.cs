@@ -30,7 +30,7 @@ public class NPCData : PawnData
 
     public NPCBehaviourData BehaviourData => behaviourData;
     /// <summary>
-    /// Whether resources in range count while looking for targets; they are never attacked as
+    /// Whether resources in range count while looking for targets; they are then added as
     /// targets.
     /// </summary>
     public bool NpcGatherResourcesOnAggro => npcGatherResourcesOnAggro;
