@@ -82,7 +82,7 @@ public class ObjectRespawn : MonoBehaviour
 				movableObject.Graphics.SetActive(true);
 				var appearRoutine = new TransitionLocalScale(graphicsT, 0.25f, Vector3.zero, Vector3.one, appearCurve)
 					.GetTransition();
-				StartCoroutine(appearRoutine);
+				movableObject.StartCoroutine(appearRoutine);
 			}
 			movableObject.PhysicsObject.IsResetting = false;
 			// Physics stays off for a short delay after the teleport, then is switched back on and
