@@ -134,17 +134,19 @@ public class ObjectSpawner : LevelElement, IUpdate, IExecutableElement
     public void SpawnObjectRemotely()
     {
         // Temporarily forces looping so a remote spawn does not disable the spawner, then restores
-        // it to false whatever its serialized value was.
+        // its previous value.
+        bool wasLooping = looping;
         looping = true;
         SpawnObject(spawnParent);
-        looping = false;
+        looping = wasLooping;
     }
 
     public void SpawnObjectsRemotely()
     {
+        bool wasLooping = looping;
         looping = true;
         SpawnObjects(spawnParent);
-        looping = false;
+        looping = wasLooping;
     }
 
     protected bool SpawnAvailable()
