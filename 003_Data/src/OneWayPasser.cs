@@ -101,10 +101,10 @@ public class OneWayPasser : MonoBehaviour
         // rotated relative to this object.
         bool penetrationIsCalculated = Physics.ComputePenetration(
                                            trigger,
-                                           trigger.bounds.center,
+                                           trigger.transform.position,
                                            transform.rotation,
                                            other,
-                                           other.bounds.center,
+                                           other.transform.position,
                                            other.transform.rotation,
                                            out var direction,
                                            out var distance);
