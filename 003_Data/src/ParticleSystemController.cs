@@ -124,7 +124,7 @@ public class ParticleSystemController : MonoBehaviour
 
     public void OnUpdate()
     {
-        if (!_runProcess)
+        if (!_runProcess || !particleAudio)
         {
             return;
         }
@@ -137,7 +137,7 @@ public class ParticleSystemController : MonoBehaviour
     #region Event Functions
     private void SetCustomSound()
     {
-        if (sound != ParticleSoundType.Sound)
+        if (sound != ParticleSoundType.Sound || !particleAudio)
         {
             return;
         }
