@@ -140,6 +140,7 @@ public class ParticleTrigger : MonoBehaviour, IMultipleConditionEventObject
 
     private void Enter(Pawn pawn)
     {
+        _entered = false;
         try
         {
             onEnter.Invoke();
