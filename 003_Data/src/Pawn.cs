@@ -85,6 +85,7 @@ public class Pawn : LevelElement, IUpdate, IExecutableElement, ILateUpdate, IFix
     public Interfaces.ISelectable Attachment { get; set; }
 
     bool _physicsEnabled = false;
+    int _skinVersion;
     protected Transform SkinTransform;
 
     public bool PhysicsEnabled => _physicsEnabled;
@@ -304,8 +305,8 @@ public class Pawn : LevelElement, IUpdate, IExecutableElement, ILateUpdate, IFix
     }
     
     /// <summary>
-    /// Each call adds another pair of death and despawn listeners that return this skin prefab.
-    /// Those listeners are cleared only on death, despawn or return.
+    /// Each call adds another pair of death and despawn listeners; only the latest pair returns
+    /// the skin. Those listeners are cleared only on death, despawn or return.
     /// </summary>
     public virtual void SetSkin(PawnSkin skinPrefab, bool change = false)
     {
@@ -318,14 +319,18 @@ public class Pawn : LevelElement, IUpdate, IExecutableElement, ILateUpdate, IFix
 
         SkinTransform = Skin.transform;
 
+        int skinVersion = ++_skinVersion;
+
         OnDeathEvent.AddListener(_ =>
         {
-            PoolManager.Return(skinPrefab, Skin); 
+            if (skinVersion == _skinVersion)
+                PoolManager.Return(skinPrefab, Skin); 
         });
         
         OnDespawn.AddListener(() =>
         {
-            PoolManager.Return(skinPrefab, Skin);
+            if (skinVersion == _skinVersion)
+                PoolManager.Return(skinPrefab, Skin);
         });
 
         OnSkinChange?.Invoke();
@@ -347,7 +352,7 @@ public class Pawn : LevelElement, IUpdate, IExecutableElement, ILateUpdate, IFix
             if (mountable == CurrentMountable)
                 return;
 
-            mountable.Deactivate();
+            CurrentMountable.Deactivate();
         }
 
         CurrentMountable = mountable;
