@@ -324,7 +324,7 @@ public class PawnCombat : PawnComponent
             return;
         }
         
-        _abilityEventManager.Add(abilityRecordEvents);
+        _abilityEventManager.Remove(abilityRecordEvents);
     }
 
     public void Attack(IAttackable target, AttackType attackType)
