@@ -862,6 +862,7 @@ public class PawnSkin : MonoBehaviour, IPoolable, IAttackable
         {
             this._processManager.Kill(this._flashProcess);
         }
+        this._flashDirection = FlashDirection.Down;
 
         // First() throws when there are no flashing renderers. Auto assignment on a skin without
         // skinned meshes would stop Initialize here.
@@ -1043,6 +1044,7 @@ public class PawnSkin : MonoBehaviour, IPoolable, IAttackable
             return;
         }
         this._processManager.Kill(this._flashProcess);
+        this._flashDirection = FlashDirection.Down;
     }
 
     /// <summary>
