@@ -118,8 +118,8 @@ public class PawnSpawner : LevelElement, IUpdate, IExecutableElement, IMultipleC
     }
 
     /// <summary>
-    /// Order matters: constructions are checked before the first wave is built, and the wave copy
-    /// is made before the waves array is filtered by disabled gangs.
+    /// Order matters: constructions are checked before the first wave is built. If the disabled
+    /// gangs filter any wave out, the first wave is rebuilt from the filtered array.
     /// </summary>
     public override void Initialize(Level level, Action onInitialized = null)
     {
@@ -159,10 +159,18 @@ public class PawnSpawner : LevelElement, IUpdate, IExecutableElement, IMultipleC
             if ( wave.IsSuitable(DisabledGangs) )
                 _waves.Add(wave);
 
+        var filtered = _waves.Count != waves.Length;
         waves = _waves.ToArray();
 
         if ( waves.Length != 0 )
         {
+            if ( filtered )
+            {
+                currentWaveData = null;
+                firstWaveData = nextWaveData = new WaveData(GetWaveData(0));
+                SetWave(0);
+            }
+
             base.Initialize(level, onInitialized);
             return;
         }
@@ -521,7 +529,7 @@ public class PawnSpawner : LevelElement, IUpdate, IExecutableElement, IMultipleC
                 pawnSpawner.SetWave(pawnSpawner.CurrentWave + 1);
             }
             else
-                pawnSpawner.SetAvailabilityCooldown(delay.GetRandom());
+                pawnSpawner.SetAvailabilityCooldown(cooldown.GetRandom());
 
             pawnData.GetPawnPrefab(prefab =>
             {
@@ -607,6 +615,7 @@ public class PawnSpawner : LevelElement, IUpdate, IExecutableElement, IMultipleC
 
             // The previous wave is cleared so that the CurrentWave > 0 gate in SpawnAvailable does
             // not wait on a wave that will never complete.
+            pawnSpawner.nextWaveData = new WaveData(pawnSpawner.GetWaveData(0));
             pawnSpawner.SetWave(0);
             pawnSpawner.previousWaveData = null;
             pawnSpawner.SetAvailabilityCooldown(0f);
@@ -639,8 +648,8 @@ public class PawnSpawner : LevelElement, IUpdate, IExecutableElement, IMultipleC
         }
 
         /// <summary>
-        /// Runs once per wave. It starts the next wave's cooldown, and after the last wave nothing
-        /// is scheduled.
+        /// Runs once per wave. It starts the next wave's delay before its first pawn, and after the
+        /// last wave nothing is scheduled.
         /// </summary>
         private void CompleteWave()
         {
@@ -652,7 +661,7 @@ public class PawnSpawner : LevelElement, IUpdate, IExecutableElement, IMultipleC
             if ( lastWave )
                 return;
 
-            var cooldown = nextWaveData.cooldown.GetRandom();
+            var cooldown = nextWaveData.delay.GetRandom();
             pawnSpawner.SetAvailabilityCooldown(cooldown);
         }
 
