@@ -382,9 +382,12 @@ namespace Tests
             Assert.Equal(boosters, player.Boosters.Values.Count);
             Assert.Equal(player.Health.HealthFull, player.Health.HealthCurrent);
 
-            // None pending: a booster is lost.
+            // None pending: a booster is lost, and so is the level, keeping the progress made into it.
+            player.Attributes.Experience += 10;
+            var progress = player.Attributes.GetCurrentLevelProgress();
             Die();
             Assert.Equal(level - 1, player.Attributes.Level);
+            Assert.Equal(progress, player.Attributes.GetCurrentLevelProgress(), 2);
             Assert.Equal(boosters - 1, player.Boosters.Values.Count);
             game.Clean();
         }

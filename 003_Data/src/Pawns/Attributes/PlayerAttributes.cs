@@ -81,8 +81,9 @@ namespace Pawns.Attributes
                 return;
             }
 
+            var experienceAfterDeath = GetExperienceAfterDeath();
             Level--;
-            Experience = GetExperienceAfterDeath();
+            Experience = experienceAfterDeath;
         }
 
         public float GetCurrentLevelProgress()
@@ -125,8 +126,8 @@ namespace Pawns.Attributes
         }
 
         /// <summary>
-        /// Must run after the level has been lowered; it maps the old progress fraction onto the
-        /// new level's range.
+        /// Must run before the level is lowered; it maps the old progress fraction onto the
+        /// lower level's range.
         /// </summary>
         private int GetExperienceAfterDeath()
         {
