@@ -66,6 +66,7 @@ namespace Pawns.Behaviours
 
             if (!_target.PhysicsEnabled)
             {
+                _target.OnDeathEvent.RemoveListener(OnTargetDeath);
                 _target = null;
                 _targetTransform = null;
                 Npc.SetBehaviour(new ReturnHomeBehaviour());
