@@ -52,14 +52,15 @@ namespace Pawns.Behaviours
                 return;
             }
 
-            Physics.OverlapSphereNonAlloc(NpcTransform.position, 
+            var count = Physics.OverlapSphereNonAlloc(NpcTransform.position, 
                                           Npc.Data.AggroRange, 
                                           _pawnsInRange, 
                                           AssetManager.I.Assets.Layers.pawn | AssetManager.I.Assets.Layers.mountable);
             
             // Takes the first valid target in buffer order, not the nearest.
-            foreach (var targetCollider in _pawnsInRange)
+            for (var i = 0; i < count; i++)
             {
+                var targetCollider = _pawnsInRange[i];
                 if (targetCollider == null || Npc.Skin.AttackableCollidersContains(targetCollider))
                     continue;
 
