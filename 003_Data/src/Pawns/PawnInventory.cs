@@ -205,6 +205,8 @@ namespace Pawns
                 ToolEquipped = false;
 
                 this.Tool = null;
+
+                this.Pawn.Attributes.RemoveAll(ToolAttributeModifierKey);
             }
 
             OnToolSwitched.Invoke();
