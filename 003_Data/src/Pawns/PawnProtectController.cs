@@ -102,10 +102,15 @@ namespace Pawns
             // OnEmptyProtectees fires only when the last protectee leaves.
             if(_activeProtectees.Contains(pawn) == false) return;
             _activeProtectees.Remove(pawn);
+            if (pawn != null)
+            {
+                pawn.State.Invincible = false;
+                pawn.Skin.DisableProtectionShield();
+                if (pawn.ProtectController == this) pawn.ProtectController = null;
+            }
             if(HasActiveProtectees == false)
                 OnEmptyProtectees.Invoke();
-            // The removed pawn is not in the list any more, so its invincibility and shield stay
-            // as they were.
+            // The removed pawn loses its invincibility and shield when it leaves the list.
             RefreshProtectees();
         }
 
