@@ -71,7 +71,7 @@ public class PlaytimeCounter : MonoBehaviour
         var t = TimeSpan.FromSeconds(TotalPlaytime);
         int seconds = t.Seconds;
         int minutes = t.Minutes;
-        int hours = t.Hours;
+        int hours = (int)t.TotalHours;
 
         // Leading zeros appear only above each threshold, e.g. 5 s gives "5S", 75 s gives
         // "1M:15S", 3725 s gives "1H:02M:05S".
