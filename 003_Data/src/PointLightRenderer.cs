@@ -119,11 +119,7 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
         // whatever it held before, and the shader still counts that slot in the Length value.
         for (int i = 0; i < pointLightsVertex.Count; i++)
         {
-            // This returns rather than breaking out of the loop. Once one category exceeds its
-            // array capacity, every later category and the final shader upload are skipped for
-            // this call. With 151 vertex point lights, for example, nothing is sent to the GPU at
-            // all.
-            if (i >= pointLightsVertexPositions.Length) { return; }
+            if (i >= pointLightsVertexPositions.Length) { break; }
             if (pointLightsVertex[i] != null)
             {
                 var pointLight = pointLightsVertex[i];
@@ -143,9 +139,7 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
 
         for (int i = 0; i < volumeLightsVertex.Count; i++)
         {
-            // This has the same early return as the vertex point loop, so overflow here also skips
-            // the pixel, spot and projector loops and the upload.
-            if (i >= volumeLightsVertexPositions.Length) { return; }
+            if (i >= volumeLightsVertexPositions.Length) { break; }
             if (volumeLightsVertex[i] != null)
             {
                 var volumeLight = volumeLightsVertex[i];
@@ -160,7 +154,7 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
 
         for (int i = 0; i < pointLightsPixel.Count; i++)
         {
-            if (i >= pointLightsPixelPositions.Length) { return; }
+            if (i >= pointLightsPixelPositions.Length) { break; }
             if (pointLightsPixel[i] != null)
             {
                 var pointLight = pointLightsPixel[i];
@@ -175,7 +169,7 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
 
         for (int i = 0; i < volumeLightsPixel.Count; i++)
         {
-            if (i >= pointLightsPixelPositions.Length) { return; }
+            if (i >= pointLightsPixelPositions.Length) { break; }
             if (volumeLightsPixel[i] != null)
             {
                 var volumeLight = volumeLightsPixel[i];
@@ -190,7 +184,7 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
 
         for (int i = 0; i < spotLights.Count; i++)
         {
-            if (i >= pointLightsPixelPositions.Length) { return; }
+            if (i >= pointLightsPixelPositions.Length) { break; }
             if (spotLights[i] != null)
             {
                 var spotLight = spotLights[i];
@@ -215,19 +209,19 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
 
         for (int i = 0; i < projectorLights.Count; i++)
         {
-            if (i >= projectorLightsPositions.Length) { return; }
+            if (i >= projectorLightsPositions.Length) { break; }
             if (projectorLights[i] != null)
             {
                 var projectorLight = projectorLights[i];
                 var projectorLightPosition = new Vector4(projectorLight.transform.position.x, projectorLight.transform.position.y, projectorLight.transform.position.z, 0);
 
                 // The normal and tangent are built as Vector4 values with w = 0. The result of
-                // TransformPoint is a Vector3, so w stays 0 after the implicit conversion.
+                // TransformDirection is a Vector3, so w stays 0 after the implicit conversion.
                 Vector4 projectorLightNormal = new Vector4(1, 0, 0, 0);
-                projectorLightNormal = projectorLight.transform.TransformPoint(projectorLightNormal);
+                projectorLightNormal = projectorLight.transform.TransformDirection(projectorLightNormal);
 
                 Vector4 projectorLightTangent = new Vector4(0, 0, 1, 0);
-                projectorLightTangent = projectorLight.transform.TransformPoint(projectorLightTangent);
+                projectorLightTangent = projectorLight.transform.TransformDirection(projectorLightTangent);
 
                 var projectorLightColor = new Vector4(projectorLight.Color.r, projectorLight.Color.g, projectorLight.Color.b, projectorLight.Intesity);
 
@@ -350,19 +344,19 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
             {
                 var pointLightPosition = new Vector4(pointLight.transform.position.x, pointLight.transform.position.y, pointLight.transform.position.z, 0);
                 spotLightsPositions[spotLightIndex] = pointLightPosition;
+
+                // The spot normal is recomputed with each transform update and is sent with the
+                // transform group.
+                Vector3 localPosition = pointLight.transform.TransformPoint(pointLight.transform.localPosition);
+                Vector3 localForeward = pointLight.transform.TransformPoint(pointLight.transform.localPosition + Vector3.back);
+                var spotLightNormal = Vector3.Normalize((localPosition - localForeward));
+                spotLightsNormals[spotLightIndex] = spotLightNormal;
             }
             if (updateProperties && validIndex)
             {
                 var spotLightColor = new Vector4(pointLight.Color.r, pointLight.Color.g, pointLight.Color.b, pointLight.Intesity);
 
-                // The spot normal is only recomputed when properties are updated. A rotation-only
-                // change with updateProperties false keeps the old normal in the array.
-                Vector3 localPosition = pointLight.transform.TransformPoint(pointLight.transform.localPosition);
-                Vector3 localForeward = pointLight.transform.TransformPoint(pointLight.transform.localPosition + Vector3.back);
-                var spotLightNormal = Vector3.Normalize((localPosition - localForeward));
-
                 spotLightsColors[spotLightIndex] = spotLightColor;
-                spotLightsNormals[spotLightIndex] = spotLightNormal;
                 spotLightsProperties[spotLightIndex] = new Vector4(pointLight.Angle, pointLight.Softness, pointLight.Falloff, pointLight.Range);
             }
         }
@@ -378,10 +372,10 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
                 // The projector frame axes are recomputed from the local X and Z axes with each
                 // transform update, which keeps them in step with the stored position.
                 Vector4 projectorLightNormal = new Vector4(1, 0, 0, 0);
-                projectorLightNormal = pointLight.transform.TransformPoint(projectorLightNormal);
+                projectorLightNormal = pointLight.transform.TransformDirection(projectorLightNormal);
 
                 Vector4 projectorLightTangent = new Vector4(0, 0, 1, 0);
-                projectorLightTangent = pointLight.transform.TransformPoint(projectorLightTangent);
+                projectorLightTangent = pointLight.transform.TransformDirection(projectorLightTangent);
 
                 projectorLightsPositions[index] = pointLightPosition;
                 projectorLightsNormals[index] = projectorLightNormal;
