@@ -96,6 +96,7 @@ public class PopUpManager : MonoBehaviour
         yield return new WaitWhile(() => Paused);
 
         var pop = _currentPopUpSequence[0].PopUpType;
+        var current = _currentPopUpSequence[0];
 
         bool waitForLoad = true;
 
@@ -127,7 +128,8 @@ public class PopUpManager : MonoBehaviour
 
         // Removed only after it is done, so NextPopUpInSequence sees the following entry while the
         // current one is shown.
-        _currentPopUpSequence.RemoveAt(0);
+        if (_currentPopUpSequence.Count > 0 && _currentPopUpSequence[0] == current)
+          _currentPopUpSequence.RemoveAt(0);
       }
 
       _popupSequenceCoroutine = null;
@@ -150,9 +152,12 @@ public class PopUpManager : MonoBehaviour
     if (PopUps.ContainsKey(popUpType))
     {
       var popUp = PopUps[popUpType];
-      // A pop-up already on the active stack is not reopened, and onOpen is not called.
+      // A pop-up already on the active stack is not reopened; onOpen is still called.
       if (_activePopUps.Contains(popUp))
+      {
+        onOpen?.Invoke();
         return;
+      }
 
       onLoaded?.Invoke(popUp);
 
@@ -222,8 +227,9 @@ public class PopUpManager : MonoBehaviour
       return;
 
     var type = _currentPopUpSequence[0].PopUpType;
-    // Assumes the head entry's pop-up is already loaded, otherwise the lookup throws.
-    var popUp = PopUps[type];
+    // Returns early if the head entry's pop-up has not finished loading.
+    if (!PopUps.TryGetValue(type, out var popUp))
+      return;
 
     if (!popUp.Opened)
       return;
