@@ -88,8 +88,7 @@ public class Refinery : Building
                     foreach (ResourceInfo resource in resourceCollection.resources)
                     {
                         int t = (int) resource.Type;
-                        // This removes UpdateUIButtonsAndProducts, but Initialize subscribed empty
-                        // lambdas to these events, so those lambdas are not removed here.
+                        // This removes the UpdateUIButtonsAndProducts handlers that Initialize subscribed.
                         EventManager.Events.RefreshResources[t].RemoveListener(UpdateUIButtonsAndProducts);
                     }
                 }
@@ -138,9 +137,9 @@ public class Refinery : Building
                     }
                     listeningResources.Add(t);
                     int t1 = (int) t;
-                    // Subscribes an empty handler once for each distinct resource type. The
+                    // Subscribes the UI refresh handler once for each distinct resource type. The
                     // duplicate check above keeps one subscription per type.
-                    EventManager.Events.RefreshResources[t1].AddListener(() => { });
+                    EventManager.Events.RefreshResources[t1].AddListener(UpdateUIButtonsAndProducts);
                 }
             }
         }
@@ -460,18 +459,21 @@ public class Refinery : Building
 
         RemovePlayerInteractionEvents(player);
         _playersInRange.Remove(player);
-        // This is cleared on any exit, even if other players are still in range.
-        Interacting = false;
+        // This stays set while other players are still in range.
+        Interacting = _playersInRange.Count > 0;
         
         //Update collides
-        if (scaleInteractColliderOnEnter)
+        if (!Interacting)
         {
-            SetColliderSize(_inactiveColliderSize);
-        }
-        else
-        {
-            interactionInactiveCollider.enabled = true;
-            interactionActiveCollider.enabled = false;
+            if (scaleInteractColliderOnEnter)
+            {
+                SetColliderSize(_inactiveColliderSize);
+            }
+            else
+            {
+                interactionInactiveCollider.enabled = true;
+                interactionActiveCollider.enabled = false;
+            }
         }
 
         if (_refineryBillboardController)
@@ -493,7 +495,10 @@ public class Refinery : Building
             });
         }
 
-        refineryCore.ActiveResourcesEvent(false);
+        if (!Interacting)
+        {
+            refineryCore.ActiveResourcesEvent(false);
+        }
         EventManager.Events.OnRefineryInteractionExit.Invoke(this);
 
         player.PlayerCanvas.Screens.OnScreenOpen -= RemoveSelectListener;
