@@ -132,7 +132,10 @@ public class RefineryCore
                                                 refiningSequenceCoroutine = StartRefiningSequence();
                                         }
                                         else
+                                        {
                                             Refined(refinery.Data.GetProductsCurrent(), amountToRefine, false, false);
+                                            RefineryActive = false;
+                                        }
 
                                         // The requirement types must be refreshed before
                                         // ActiveResourcesEvent broadcasts them.
@@ -180,7 +183,10 @@ public class RefineryCore
                                 refiningSequenceCoroutine = StartRefiningSequence();
                         }
                         else
+                        {
                             Refined(refinery.Data.GetProductsCurrent(), amountToRefine, false, false);
+                            RefineryActive = false;
+                        }
 
                         UpdateCurrentRequirementResourceTypes();
                         ActiveResourcesEvent(true);
