@@ -838,7 +838,16 @@ public class Resource : LevelElement, IAttackable, ISavableElement, IPoolable, I
                 }
             }
 
-            ResetFullResourceEffects();
+            if (fullResourcesEffects.Enabled && fullResourcesEffects.Value != null)
+            {
+                foreach (Effect t in fullResourcesEffects.Value)
+                {
+                    if (t.effect != null)
+                    {
+                        t.effect.SetActive(false);
+                    }
+                }
+            }
         }
     }
 
