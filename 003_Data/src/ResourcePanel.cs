@@ -341,7 +341,7 @@ public class ResourcePanel : MonoBehaviour
             return;
         }
 
-        _visibleResourceCount = _maxResourceCount;
+        _visibleResourceCount = visibleCount;
         if (_visibleResourceCount == 0)
         {
             gameObject.SetActive(false);
