@@ -86,6 +86,8 @@ namespace Saves.Player
         {
             base.Initialize(sManager, fileInfo, data);
             _players.Clear();
+            _playerBoosters.Clear();
+            _playerUpgradeBoosters.Clear();
 
             var levelProgression = AssetManager.I.Assets.PlayerLevelProgression;
             foreach (var player in Players)
