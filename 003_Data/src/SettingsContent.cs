@@ -311,8 +311,8 @@ public class SettingsContent : MonoBehaviour
     public void SetLanguage()
     {
         languageSaveButtonAnimator.SetTrigger(AnimHash.Pressed);
-        // Saves language 0, then restarts into the main menu so every text is loaded again.
-        SaveManager.I.Settings.Language = 0;
+        // Saves the chosen language, then restarts into the main menu so every text is loaded again.
+        SaveManager.I.Settings.Language = languageIndex;
         SaveManager.I.Settings.Save();
         GameManager.I.RestartScene(StartGameStateType.MainMenu);
     }
