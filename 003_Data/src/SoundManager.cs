@@ -227,7 +227,7 @@ public class SoundManager : MonoBehaviour
     /// </summary>
     public void PortalScreen(bool open)
     {
-        PauseParticleSounds(!open);
+        PauseParticleSounds(open);
         Music.OnPortalScreen(open);
         if (open)
         {
@@ -505,7 +505,7 @@ public class SoundManager : MonoBehaviour
 
     public void BackpackOpen(bool open = true)
     {
-        Sound.PlaySound(!open ? sounds.inventoryOpen : sounds.inventoryClose);
+        Sound.PlaySound(open ? sounds.inventoryOpen : sounds.inventoryClose);
     }
 
     public void BackpackPage(int id)
