@@ -54,10 +54,24 @@ public class TimerEvent : MonoBehaviour
         CoroutineExt.Stop(ref timerCoroutine, LevelManager.I);
     }
 
+    private void OnDestroy()
+    {
+        if (timerCoroutine != null && LevelManager.I != null)
+        {
+            StopTimer();
+        }
+    }
+
     private IEnumerator RunTimer()
     {
         yield return new WaitForSeconds(duration);
+        Coroutine current = timerCoroutine;
         timerEvent.Invoke();
+
+        if (timerCoroutine != current)
+        {
+            yield break;
+        }
 
         if (looping)
         {
