@@ -105,6 +105,7 @@ namespace UI.Elements
         {
             _player.Controls.RemoveListener("UIButtonDown", Close);
             _player.Controls.RemoveListener("UIButtonRight", RedeemSkin);
+            _player.Controls.RemoveListener("UIButtonRight", Confirm);
             _player.Controls.SelectionController.Deselect();
             _settingsScreen.ClosedRedeem();
             if (DebugManager.I.DebugMode)
