@@ -44,8 +44,7 @@ namespace UI.PerPlayerUI
       _player.Attributes.OnLevelChanged += SetLevel;
       _player.Attributes.OnExperienceChanged += SetProgress;
       _player.Boosters.OnBoosterUpgradesGenerated += SetLevelUpAvailable;
-      // OnDestroy does not remove this handler, so the booster source keeps a reference to this
-      // component after it is destroyed.
+      // OnDestroy removes this handler along with the others.
       _player.Boosters.OnBoosterRemoved += PlayRemoveCardAnimation;
     }
 
@@ -86,6 +85,7 @@ namespace UI.PerPlayerUI
       _player.Attributes.OnLevelChanged -= SetLevel;
       _player.Attributes.OnExperienceChanged -= SetProgress;
       _player.Boosters.OnBoosterUpgradesGenerated -= SetLevelUpAvailable;
+      _player.Boosters.OnBoosterRemoved -= PlayRemoveCardAnimation;
     }
 
     private void ResetInfo()
