@@ -44,12 +44,12 @@ namespace UI.PerPlayerUI
     private IObjectPool<ControlsOverlayButton> _objectPool;
 
     /// <summary>
-    /// Only the localisation handler is removed here; the device-type listener added in Awake stays
-    /// registered.
+    /// Removes the localisation handler and the device-type listener added in Awake.
     /// </summary>
     private void OnDestroy()
     {
       I2.Loc.LocalizationManager.OnLocalizeEvent -= ShowOnLocalize;
+      EventManager.UI.OnMainPlayerDeviceTypeChanged.RemoveListener(Refresh);
     }
 
     private void Awake()
@@ -199,9 +199,10 @@ namespace UI.PerPlayerUI
 
       _currentButtons.Clear();
 
-      // Cleared in place, so a list that Show was given and still holds in _inputActions is
-      // emptied too.
+      // Cleared in place; _inputActions is dropped so a language change does not redraw hidden
+      // buttons.
       CurrentInputActions.Clear();
+      _inputActions = null;
     }
 
     public void Refresh()
