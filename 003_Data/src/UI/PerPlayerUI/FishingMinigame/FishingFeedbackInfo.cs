@@ -115,7 +115,7 @@ namespace UI.PerPlayerUI.FishingMinigame
                 {
                     _moveTween = null;
                     if(text != null && text.transform != null)
-                        text.transform.position = randomPosition;
+                        text.transform.localPosition = randomPosition;
                 });;
             _moveTween.SetLink(gameObject);
         }
