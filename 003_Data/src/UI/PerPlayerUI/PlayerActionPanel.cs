@@ -73,6 +73,7 @@ namespace UI.PerPlayerUI
             }
             else
             {
+                _visibilityTween?.Kill();
                 rect.localScale = Vector3.one;;
             }
 
