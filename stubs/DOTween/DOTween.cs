@@ -57,6 +57,19 @@ namespace DG.Tweening
 
         internal static void Register(Tween tween) => tweens.Add(tween);
 
+        /// <summary>Kills the live tweens of a target (completing them first if asked); returns how many.</summary>
+        internal static int Kill(object target, bool complete)
+        {
+            var killed = 0;
+            foreach (var tween in tweens.ToArray())
+            {
+                if (tween.killed || !ReferenceEquals(tween.target, target)) continue;
+                tween.KillNow(complete);
+                killed++;
+            }
+            return killed;
+        }
+
         static void Update()
         {
             if (tweens.Count == 0) return;

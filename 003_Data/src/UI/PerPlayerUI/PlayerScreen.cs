@@ -88,6 +88,9 @@ namespace UI.PerPlayerUI
                 inputUser.SetActionMap(InputManager.NewControlMapType.UI);
             }
             
+            // Stop a fade out still running from an earlier close, so it cannot hide the screen
+            if (canvasGroup != null) canvasGroup.DOKill();
+
             // Activate our GameObject
             gameObject.SetActive(true);
 
@@ -100,6 +103,7 @@ namespace UI.PerPlayerUI
                 {
                     canvasGroup.alpha = 1f;
                 }
+                Toggling = false;
                 OnOpened?.Invoke();
                 return;
             }
@@ -182,6 +186,8 @@ namespace UI.PerPlayerUI
             // Otherwise, set our canvas feed out
             else
             {
+                Toggling = true;
+                
                 canvasGroup.DOFade(0f, FadeDuration).OnComplete(() =>
                 {
                     Toggling = false;
