@@ -85,8 +85,9 @@ namespace UI.PerPlayerUI
             UpdateAll();
 
             // The reward text needs the product's overlay sprite name. This is loaded
-            // asynchronously and the amount is redrawn when it arrives. It fails if the tier has
-            // no products, because _product is then null.
+            // asynchronously and the amount is redrawn when it arrives. A tier with no products
+            // has none to load.
+            if (_product == null) return;
             AssetData.GetProductData(_product.productKey, "LevelResources", productData =>
                 productData.GetSpriteAssetOverlay(
                     sprite => { _productSpriteAsset = sprite.name; UpdateDynamicAmount(); }));
@@ -181,13 +182,16 @@ namespace UI.PerPlayerUI
             // with a maximum of 5 gives Lerp(1,5,0.5) = 3.
             _dynamicAmount = Mathf.RoundToInt(Mathf.Lerp(1, _maximumProducts, slider.value));
             
-            rewardAmountText.text =
-                $"<sprite=\"{_productSpriteAsset}\" index=0> {(_product.amount * _dynamicAmount).FormatNumber(RoundingType.Down)}";
-            // Rebuilds the text mesh now, so the new sprite tag shows this frame.
-            rewardAmountText.ForceMeshUpdate();
+            if (_product != null)
+            {
+                rewardAmountText.text =
+                    $"<sprite=\"{_productSpriteAsset}\" index=0> {(_product.amount * _dynamicAmount).FormatNumber(RoundingType.Down)}";
+                // Rebuilds the text mesh now, so the new sprite tag shows this frame.
+                rewardAmountText.ForceMeshUpdate();
 
-            AssetData.GetProductData(_product.productKey, AssetData.GetType(_product.productKey),
-                productData => rewardTitleText.SetTerm($"Resources/{productData.ResourceData.Type}"));
+                AssetData.GetProductData(_product.productKey, AssetData.GetType(_product.productKey),
+                    productData => rewardTitleText.SetTerm($"Resources/{productData.ResourceData.Type}"));
+            }
             
             if (requirements.IsNullOrEmpty())
             {
