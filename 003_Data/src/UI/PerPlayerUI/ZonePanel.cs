@@ -183,7 +183,11 @@ namespace UI.PerPlayerUI
         {
             // When already visible, the panel fades out first so the name and counts do not change
             // on screen.
-            if (Active) yield return HideTransition();
+            if (Active)
+            {
+                yield return HideTransition();
+                EventManager.UI.OnZonePanelOpened.Invoke();
+            }
             else
             {
                 // Snapping to the lower position makes the slide always start from below.
