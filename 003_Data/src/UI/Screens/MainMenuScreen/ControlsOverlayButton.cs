@@ -29,6 +29,7 @@ namespace UI.Screens.MainMenuScreen
         private float _t;
         private bool _holding;
         private string _inputAction;
+        private Player _player;
 
         public Action HoldStart;
         public Action HoldEnd;
@@ -91,6 +92,7 @@ namespace UI.Screens.MainMenuScreen
                 // Only the first input action drives holding; the listener goes to the given
                 // player or, if none, the main player.
                 _inputAction = buttonData.InputActions[0];
+                _player = player;
                 if (player == null)
                 {
                     LevelManager.I.CurrentLevel.MainPlayer.Controls.AddListener(buttonData.InputActions[0],
@@ -229,6 +231,8 @@ namespace UI.Screens.MainMenuScreen
                 return;
             }
 
+            if (!Interactable) return;
+
             // Non-hold buttons fire on release; for hold buttons this triggers a second Perform
             // after a completed hold.
             Perform();
@@ -249,9 +253,15 @@ namespace UI.Screens.MainMenuScreen
         public void RemoveHoldListener()
         {
             if (_inputAction == null) return;
-            // Always removes from the main player, even when Setup registered on a specific
-            // player.
-            LevelManager.I.CurrentLevel.MainPlayer.Controls.RemoveListener(_inputAction, InputAction, 0);
+            // Removes from the player Setup registered on or, if none, the main player.
+            if (_player == null)
+            {
+                LevelManager.I.CurrentLevel.MainPlayer.Controls.RemoveListener(_inputAction, InputAction, 0);
+            }
+            else
+            {
+                _player.Controls.RemoveListener(_inputAction, InputAction, 0);
+            }
         }
 
         public void SetInteractable(bool value)
