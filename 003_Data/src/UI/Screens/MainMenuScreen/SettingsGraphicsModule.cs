@@ -246,9 +246,10 @@ namespace UI.Screens.MainMenuScreen
 
         public override bool HasChanges()
         {
-            // Compares the de-duplicated option index against the count of the raw resolution
-            // list. The two lengths can differ when refresh rates repeat sizes.
-            if (resolution.SelectedOptionIndex != Screen.resolutions.Length - 1)
+            // Compares the selected size against the last size Unity reports, which is the
+            // default.
+            var lastResolution = Screen.resolutions[Screen.resolutions.Length - 1];
+            if (_resolutions[resolution.SelectedOptionIndex].Value != new Vector2Int(lastResolution.width, lastResolution.height))
             {
                 return true;
             }
