@@ -17,6 +17,7 @@ namespace UI.World
         [SerializeField] private GameObject[] indicatorGenericBackgrounds;
         
         private MultiplayerInteractable _interactable;
+        private bool _hasInteractionPrompt;
         public Player CachedPlayer => Player;
 
         /// <summary>
@@ -38,7 +39,7 @@ namespace UI.World
             UpdateInteractionText();
             UpdateWaitText();
             // Runs after UpdateInteractionText on purpose: this toggle decides the final active
-            // state of both texts, overriding any earlier deactivation.
+            // state of both texts, though a prompt without text or input key stays hidden.
             ToggleWaitText(_interactable.GetWaitTextToggle(Player));
             // Each toggle array is walked by its own length and indexes the serialized arrays
             // directly, so an array longer than its serialized counterpart throws.
@@ -61,8 +62,9 @@ namespace UI.World
 
             string inputActionKey = _interactable.GetInteractionInputActionKey();
             
-            // With no text or no input key the prompt is hidden, though ToggleWaitText may
-            // reactivate it in the same UpdateUI call.
+            // With no text or no input key the prompt is hidden, and ToggleWaitText keeps it
+            // hidden in the same UpdateUI call.
+            _hasInteractionPrompt = !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(inputActionKey);
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(inputActionKey))
             {
                 interactionText.gameObject.SetActive(false);
@@ -86,7 +88,7 @@ namespace UI.World
         private void ToggleWaitText(bool toggle)
         {
             waitText.gameObject.SetActive(toggle);
-            interactionText.gameObject.SetActive(!toggle);
+            interactionText.gameObject.SetActive(!toggle && _hasInteractionPrompt);
         }
 
         private void TogglePlayerIndicators(bool[] toggles)
