@@ -90,6 +90,7 @@ public class UberCamera : MonoBehaviour
         private set
         {
             _postProcessSource = value;
+            this.profilesChanged = true;
             this.commandBuffersChanged = true;
             this.propertiesChanged = true;
         }
@@ -229,7 +230,8 @@ public class UberCamera : MonoBehaviour
 
     private void OnDisable()
     {
-        // Only the bloom and post process buffers are detached here.
+        // All buffers are detached here.
+        RemoveCommandBuffer(cam, ssaoBuffer, ssaoBufferEvent);
         RemoveCommandBuffer(cam, bloomBuffer, bloomBufferEvent);
         RemoveCommandBuffer(cam, postProcessBuffer, postProcessBufferEvent);
 
