@@ -322,7 +322,6 @@ public class UberLight : MonoBehaviour
         ShadowCam.clearFlags = CameraClearFlags.SolidColor;
         // Cleared texels take the value ShadowVolumeRange, which is also the far clip plane. Empty
         // areas of the RFloat map then read as the farthest possible depth.
-        ShadowCam.backgroundColor = new Color(ShadowVolumeRange, ShadowVolumeRange, ShadowVolumeRange, ShadowVolumeRange);
         // Depth -10 makes this camera render before cameras with a higher depth value.
         ShadowCam.depth = -10;
         // A near plane of 0 lets casters right at the light's origin be captured.
@@ -390,7 +389,10 @@ public class UberLight : MonoBehaviour
                 RenderTexture.active = null;
             }
 
-            ShadowCam.targetTexture = null;
+            if (ShadowCam != null)
+            {
+                ShadowCam.targetTexture = null;
+            }
             ShadowMap.Release();
             ShadowMap = null;
         }
