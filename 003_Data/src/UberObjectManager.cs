@@ -898,8 +898,9 @@ public class UberObjectManager : GraphicsModule<UberObjectManager>
         // destroyed object.
         DirectionalLights.RemoveAll((light) => light == null);
 
-        // The search starts from the current main light, so a candidate must have strictly higher
-        // intensity to take its place. On a tie the earlier choice is kept.
+        // The search starts from no main light, and a candidate must have strictly higher
+        // intensity to take its place. On a tie the earlier light in the list is kept.
+        mainLight = null;
         foreach (var light in DirectionalLights)
         {
             //Determining which light intensity is highest (Main Light Selection)
@@ -910,8 +911,8 @@ public class UberObjectManager : GraphicsModule<UberObjectManager>
             }
         }
 
-        // With no main light, no main-light globals are set, and shaders keep whatever values were
-        // last pushed.
+        // With no main light the main-light globals are cleared, so a removed light no longer
+        // drives them.
         if (mainLight != null)
         {
             Color color = new Color(mainLight.Color.r, mainLight.Color.g, mainLight.Color.b, mainLight.Intensity);
@@ -931,6 +932,16 @@ public class UberObjectManager : GraphicsModule<UberObjectManager>
             mainLightProperties = new Matrix4x4();
             mainLightProperties.SetRow(0, properties2);
             mainLightProperties.SetRow(1, properties3);
+
+            Shader.SetGlobalColor(MainLightColorID, mainLightColor);
+            Shader.SetGlobalMatrix(MainLightTransformID, mainLightTransform);
+            Shader.SetGlobalMatrix(MainLightPropertiesID, mainLightProperties);
+        }
+        else
+        {
+            mainLightColor = Vector4.zero;
+            mainLightTransform = Matrix4x4.zero;
+            mainLightProperties = Matrix4x4.zero;
 
             Shader.SetGlobalColor(MainLightColorID, mainLightColor);
             Shader.SetGlobalMatrix(MainLightTransformID, mainLightTransform);
