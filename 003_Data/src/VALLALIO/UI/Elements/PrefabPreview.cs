@@ -28,6 +28,11 @@ namespace VALLALIO.UI.Elements
 
             AssetManager.LoadAsset<T>(previewAddress, (previewPrefab) =>
             {
+                if (preview.Scene == null)
+                {
+                    return;
+                }
+
                 if (preview.Show(previewPrefab.name))
                 {
                     return;
