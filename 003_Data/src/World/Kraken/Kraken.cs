@@ -132,10 +132,11 @@ namespace World.Kraken
             OnLegCut.AddListener((leg) => _aliveLegs.Remove(leg));
             
             _poisonPropertyBlock = new MaterialPropertyBlock();
-            // Sets the dangerous colour at once, so the fade started by TogglePoison below begins
+            // Sets the target colour at once, so the fade started by TogglePoison below begins
             // from that colour, not from whatever the material held.
-            SetPoisonWaterColor(poisonWaterColorDangerous);
-            TogglePoison(true);
+            var poisoned = !(SaveManager.I.CurrentLevel.KrakenKilled && activeOnce);
+            SetPoisonWaterColor(poisoned ? poisonWaterColorDangerous : poisonWaterColorSafe);
+            TogglePoison(poisoned);
             
             headCollider.enabled = false;
             
