@@ -510,9 +510,9 @@ namespace World.Kraken
                 }
             }
 
-            // Moves the billboard only after the per-player UIs have updated; billboard must be
-            // assigned or this throws.
-            billboard.position = billboardPoint.position;
+            // Moves the billboard only after the per-player UIs have updated; skipped when no
+            // billboard is assigned.
+            if (billboard) billboard.position = billboardPoint.position;
         }
 
         #region Animation Events
