@@ -24,6 +24,7 @@ namespace World.LevelMap
         private float _targetOrthoSize;
         private float _targetFollowOffsetZ;
         private float _targetFarClipPlane;
+        private bool _zoomTargetsSet;
 
         public void CacheCamera()
         {
@@ -57,11 +58,18 @@ namespace World.LevelMap
         }
 
         /// <summary>
-        /// Only the lens and offset are reset, not the _target fields, so UpdateZoom can ease back
-        /// toward the old targets after the map reopens.
+        /// The lens and offset are reset; the _target fields are only seeded on first open, so
+        /// UpdateZoom can ease back toward the old targets after the map reopens.
         /// </summary>
         private void ResetZoom()
         {
+            if (!_zoomTargetsSet)
+            {
+                _targetOrthoSize = Profile.OrthoSizeDefault;
+                _targetFollowOffsetZ = Profile.FollowOffsetZDefault;
+                _targetFarClipPlane = Profile.FarClipPlaneDefault;
+                _zoomTargetsSet = true;
+            }
             SetOrthoSize(Profile.OrthoSizeDefault);
             SetFollowOffsetZ(Profile.FollowOffsetZDefault);
             SetFarClipPlane(Profile.FarClipPlaneDefault);
