@@ -43,7 +43,7 @@ namespace World.Tutorial
 
                 // The key embeds the tool's string form, so it is tied to the tool as well as the
                 // tracker.
-                var key = $"TutorialGatherWithAbilityStepTracker{tool}";
+                var key = $"TutorialGatherWithAbilityStepTracker{tool}{tools.Count}";
                 tools.Add(key, tool);
                 player.Attributes.Add(key, toolAttribute);
             }
