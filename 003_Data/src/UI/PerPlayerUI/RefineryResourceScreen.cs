@@ -98,7 +98,8 @@ namespace UI.PerPlayerUI
             }
 
             // The sprite asset name goes into the reward text's TMP sprite tag, so the amount is
-            // redrawn once it loads.
+            // redrawn once it loads. A tier with no products has none to load.
+            if (_product == null) return;
             AssetData.GetProductData(_product.productKey, "LevelResources", productData =>
             {
                 productData.GetSpriteAssetOverlay(sprite =>
@@ -134,8 +135,7 @@ namespace UI.PerPlayerUI
             currentTier = SaveManager.I.Game.GetRefineryTierSaveData(refinery.Data.RefineryType).TierCurrent;
             products = refinery.Data.GetProducts(currentTier);
 
-            // With no product, _product becomes null, and UpdateDynamicAmount would then fail on
-            // _product.amount.
+            // With no product, _product becomes null, and the reward text is left as it is.
             if (products.IsNullOrEmpty())
             {
                 _product = null;
@@ -200,8 +200,11 @@ namespace UI.PerPlayerUI
             // Maps the slider's value onto 1 to _maximumProducts. With a maximum of 5 and a value
             // of 0.5 it gives 3.
             _dynamicAmount = Mathf.RoundToInt(Mathf.Lerp(1, _maximumProducts, slider.value));
-            rewardAmountText.text = $"<sprite=\"{_productSpriteAsset}\" index=0> " + (_product.amount * _dynamicAmount).FormatNumber(RoundingType.Down);
-            rewardAmountText.ForceMeshUpdate();
+            if (_product != null)
+            {
+                rewardAmountText.text = $"<sprite=\"{_productSpriteAsset}\" index=0> " + (_product.amount * _dynamicAmount).FormatNumber(RoundingType.Down);
+                rewardAmountText.ForceMeshUpdate();
+            }
             
             if (requirements.IsNullOrEmpty())
             {
