@@ -173,6 +173,7 @@ namespace UI.PerPlayerUI
                 return;
             }
 
+            Toggling = true;
             canvasGroup.DOFade(0f, FadeDuration).OnComplete(() =>
             {
                 Toggling = false;
