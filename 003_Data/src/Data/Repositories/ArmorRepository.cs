@@ -29,8 +29,7 @@ namespace Data.Repositories
         {
             Action<ArmorData> localCallback = (armorData) =>
             {
-                // Unlike the overload above, there is no null check before Setup here.
-                armorData.Setup(0);
+                if (armorData) armorData.Setup(0);
                 callback?.Invoke(armorData);
             };
 
