@@ -28,7 +28,12 @@ public class LoadingScene : MonoBehaviour
     // call below.
     var gameSceneHandle = Addressables.LoadSceneAsync("GameScene", LoadSceneMode.Additive, false);
 
-    yield return new WaitUntil(() => gameSceneHandle.Status == AsyncOperationStatus.Succeeded);
+    yield return new WaitUntil(() => gameSceneHandle.IsDone);
+    if (gameSceneHandle.Status != AsyncOperationStatus.Succeeded)
+    {
+      Debug.LogError("Game scene load failed", gameObject);
+      yield break;
+    }
     yield return gameSceneHandle.Result.ActivateAsync();
 
     // The loading scene is captured before the load, so only it is unloaded here, never the game
