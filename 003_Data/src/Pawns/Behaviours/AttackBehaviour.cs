@@ -115,15 +115,14 @@ namespace Pawns.Behaviours
             if (Npc == null || !Npc.State.Alive)
                 return;
 
-            // The buffer is not cleared, so stale colliders from an earlier query can remain; each
-            // is still validated by FindTarget.
-            Physics.OverlapSphereNonAlloc(NpcTransform.position,
+            var count = Physics.OverlapSphereNonAlloc(NpcTransform.position,
                                           Npc.Data.AggroRange,
                                           _pawnsInRange,
                                           AssetManager.I.Assets.Layers.pawn | AssetManager.I.Assets.Layers.mountable);
 
-            foreach (var targetCollider in _pawnsInRange)
+            for (var i = 0; i < count; i++)
             {
+                var targetCollider = _pawnsInRange[i];
                 // Skips the NPC's own colliders.
                 if (targetCollider == null || Npc.Skin.AttackableCollidersContains(targetCollider))
                     continue;
