@@ -79,6 +79,7 @@ namespace Pawns.Behaviours
 
             if (_targetPawn != null && !_targetPawn.PhysicsEnabled)
             {
+                _targetPawn.OnDeathEvent.RemoveListener(OnTargetDeath);
                 _targetPawn = null;
                 _targetTransform = null;
                 Npc.SetBehaviour(new ReturnHomeBehaviour());
