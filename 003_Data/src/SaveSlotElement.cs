@@ -105,7 +105,7 @@ public class SaveSlotElement : CustomSelectable
 
         var seconds = time.Seconds;
         var minutes = time.Minutes;
-        var hours = time.Hours;
+        var hours = (int)time.TotalHours;
 
         if (time.TotalSeconds < 10)
         {
@@ -125,8 +125,6 @@ public class SaveSlotElement : CustomSelectable
         }
         if (time.TotalHours < 10)
         {
-            // Hours come from TimeSpan.Hours, so whole days are dropped; 90000 seconds shows as
-            // "01H:00M:00S".
             return $"{hours:D1}H:{minutes:D2}M:{seconds:D2}S";
         }
         return $"{hours:D2}H:{minutes:D2}M:{seconds:D2}S";
