@@ -59,6 +59,11 @@ namespace UI.PerPlayerUI
             _processManager.Kill(_animationDelay);
         }
 
+        private void OnDestroy()
+        {
+            if (_player != null) _player.Boosters.OnBoosterRemoved -= PlayRemoveCardAnimation;
+        }
+
         private IEnumerator AnimationDelay()
         {
             // Realtime wait, so the delay still passes while timeScale is paused.
