@@ -19,6 +19,7 @@ namespace Data.Repositories.AbilityRepository.Entities
         /// Overlap hits beyond 50 colliders in one check are ignored.
         /// </summary>
         private readonly Collider[] _hits = new Collider[50];
+        private readonly HashSet<IAttackable> _hitTargets = new HashSet<IAttackable>();
         private int _cycles;
         private bool _anticipationFinished;
         private Transform _followTarget;
@@ -189,12 +190,21 @@ namespace Data.Repositories.AbilityRepository.Entities
             // A DamageRadius of 0 or less falls back to the caster's AttackRange.
             var hitsCount = Physics.OverlapSphereNonAlloc(Caster.Skin.CenterPoint.position, Record.DamageRadius > 0 ? Record.DamageRadius : Caster.Attributes.AttackRange.Value, _hits, AttackLayerMask);
         
+            _hitTargets.Clear();
+            
             for (var i = 0; i < hitsCount; i++)
             {
                 Collider targetCollider = _hits[i];
 
                 // The caster's own colliders are skipped so it cannot hit itself.
                 if (targetCollider == null || Caster.Skin.AttackableCollidersContains(targetCollider))
+                {
+                    continue;
+                }
+
+                // Each attackable target is handled at most once per tick.
+                var attackable = targetCollider.GetComponentInParent<IAttackable>();
+                if (attackable != null && !_hitTargets.Add(attackable))
                 {
                     continue;
                 }
