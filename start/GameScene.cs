@@ -179,8 +179,8 @@ namespace Start
         /// <summary>The player: the pawn and its parts, its input, camera rig and own canvas.</summary>
         static Player PlayerPrefab()
         {
-            var player = Prefab("Player", typeof(Player), typeof(PlayerHealth), typeof(PlayerAttributes), typeof(PlayerActions), typeof(PlayerMovement), typeof(PlayerInventory))
-                .GetComponent<Player>();
+            var player = Prefab("Player", typeof(Player), typeof(PlayerHealth), typeof(PlayerAttributes), typeof(PlayerActions), typeof(PlayerMovement), typeof(PlayerInventory),
+                typeof(Data.Repositories.EffectRepository.PlayerEffects)).GetComponent<Player>();
             Link(player, "input", "rigidbody", "collider", "attributes", "effects", "health", "combat", "actions", "movement", "inventory", "state",
                 "controls", "zoneTracker", "boosters", "xRay", "abilitySoundControl");
             Wire(player, "cameraController", "playerCanvas");

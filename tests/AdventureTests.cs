@@ -227,6 +227,15 @@ namespace Tests
             game.Until(() => player.Effects.HasSpecificEffect(Boot.BuffEffectId), 60, "no buff bought");
             Assert.Equal(0, resources.GetResourceAmount(ResourceType.FishOil));
             Assert.Empty(game.Logged);
+
+            // The bought buff comes back after a restart and, as bought, outlasts a death.
+            GameManager.I.RestartScene();
+            game.Until(() => !GameManager.Restarting && GameManager.I.GameStarted, what: "no play after the restart");
+            player = game.Player;
+            Assert.True(player.Effects.HasSpecificEffect(Boot.BuffEffectId), "no buff after the restart");
+            player.Combat.Kill();
+            game.Until(() => player.State.Alive && GameManager.I.GameStarted, 1200, "no respawn");
+            Assert.True(player.Effects.HasSpecificEffect(Boot.BuffEffectId), "the death took the bought buff");
             game.Clean();
         }
 

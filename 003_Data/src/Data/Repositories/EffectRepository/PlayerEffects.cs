@@ -32,6 +32,10 @@ namespace Data.Repositories.EffectRepository
         
         private void EffectRemoved(EffectEntity removedEffect, EffectApplicationContext applicationContext)
         {
+            // Effects cleared as the scene unloads keep their save entries; the save may be gone.
+            if (GameManager.Restarting || GameManager.QuittingApplication)
+                return;
+
             // A timed non-debuff effect cleared with time left keeps its save entry so it can
             // resume; debuffs and expired or untimed effects are deleted.
             if (applicationContext.saveContext != EffectSaveContext.Debuff && removedEffect.IsTimed && removedEffect.CurentLifeTime > 0)
