@@ -11,7 +11,7 @@ public sealed class CreditsPortal : Portal
 
         // A saved current level of -2001 falls back to the previous level, so the next index is
         // previous plus one, e.g. previous 4 gives 5.
-        targetLevelIndex = SaveManager.I.Game.CurrentLevel == -2001 ? SaveManager.I.Game.PreviousLevel + 1 : SaveManager.I.Game.CurrentLevel + 1;
+        targetLevelIndex = SaveManager.I.Game.CurrentLevel == GameManager.MENU_LEVEL_INDEX ? SaveManager.I.Game.PreviousLevel + 1 : SaveManager.I.Game.CurrentLevel + 1;
         _startGameStateType = StartGameStateType.MainMenu;
     }
 }

@@ -12,7 +12,7 @@ public class GameManager : MonoBehaviour
     /// Sentinel saved as the current level while the menu is shown; at startup it is swapped for
     /// the previous level.
     /// </summary>
-    private const int MENU_LEVEL_INDEX = -2001;
+    public const int MENU_LEVEL_INDEX = -2001;
 
     public static GameManager I { get; private set; }
 

@@ -213,9 +213,9 @@ public class InventoryResourceModule : MonoBehaviour
     /// </summary>
     private static Selectable GetSelectOnDown(int i, IReadOnlyList<InventoryResourceItem> array)
     {
-        if (i + 4 < array.Count)
+        if (i + ItemsInRow < array.Count)
         {
-            return array[i + 4];
+            return array[i + ItemsInRow];
         }
         
         return array[array.Count - 1];
@@ -223,7 +223,7 @@ public class InventoryResourceModule : MonoBehaviour
 
     private static Selectable GetSelectOnLeft(int i, IReadOnlyList<InventoryResourceItem> array)
     {
-        if (i % 4 != 0) //not left most
+        if (i % ItemsInRow != 0) //not left most
         {
            return array[i - 1]; 
         }
@@ -233,7 +233,7 @@ public class InventoryResourceModule : MonoBehaviour
 
     private static Selectable GetSelectOnRight(int i, IReadOnlyList<InventoryResourceItem> array)
     {
-        if ((i+1) % 4 == 0) //right most
+        if ((i+1) % ItemsInRow == 0) //right most
         {
             return null;
         }
@@ -248,9 +248,9 @@ public class InventoryResourceModule : MonoBehaviour
 
     private static Selectable GetSelectOnUp(int i, IReadOnlyList<InventoryResourceItem> array)
     {
-        if (i - 4 >= 0)
+        if (i - ItemsInRow >= 0)
         {
-            return array[i - 4];
+            return array[i - ItemsInRow];
         }
 
         return null;
@@ -271,7 +271,7 @@ public class InventoryResourceModule : MonoBehaviour
         if (activeItemsCount > MinItemCount)
         {
             scrollRect.enabled = true;
-            itemsToToggle += 4 - activeItemsCount % 4; //compensate for unfinished rows
+            itemsToToggle += ItemsInRow - activeItemsCount % ItemsInRow; //compensate for unfinished rows
         }
         else
         {

@@ -305,7 +305,7 @@ public class ResourcePanel : MonoBehaviour
     public void OpenInventoryButton()
     {
         // No inventory in the tutorial or in the level with index -2001.
-        if (LevelManager.I.CurrentLevel is not World.Tutorial.TutorialLevel && LevelManager.I.CurrentLevel.Index != -2001)
+        if (LevelManager.I.CurrentLevel is not World.Tutorial.TutorialLevel && LevelManager.I.CurrentLevel.Index != GameManager.MENU_LEVEL_INDEX)
         {
             foreach (var player in LevelManager.I.CurrentLevel.Players)
             {

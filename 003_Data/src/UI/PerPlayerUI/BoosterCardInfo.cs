@@ -69,7 +69,7 @@ namespace UI.PerPlayerUI
     public void OpenBoosterScreenButton()
     {
       if (LevelManager.I.CurrentLevel is global::World.Tutorial.TutorialLevel ||
-          LevelManager.I.CurrentLevel.Index == -2001) return;
+          LevelManager.I.CurrentLevel.Index == GameManager.MENU_LEVEL_INDEX) return;
       if (!_player.User.TryGetTarget(out var user)) return;
       if (user.PCDeviceType != PCDeviceType.Keyboard) return;
 

@@ -150,7 +150,7 @@ namespace UI.PerPlayerUI
         {
             // Tutorial levels and level index -2001 never get these listeners, and the matching
             // remove is skipped there too, so the two stay paired.
-            if (_player.Level is TutorialLevel || _player.Level.Index == -2001)
+            if (_player.Level is TutorialLevel || _player.Level.Index == GameManager.MENU_LEVEL_INDEX)
                 return;
 
             _player.Controls.AddListener("Inventory", OpenInventory);
@@ -160,7 +160,7 @@ namespace UI.PerPlayerUI
 
         private void RemoveUIScreenActionMap()
         {
-            if (_player.Level is TutorialLevel || _player.Level.Index == -2001)
+            if (_player.Level is TutorialLevel || _player.Level.Index == GameManager.MENU_LEVEL_INDEX)
                 return;
 
             _player.Controls.RemoveListener("Inventory", OpenInventory);

@@ -63,10 +63,10 @@ namespace UI.Screens.MainMenuScreen
         /// </summary>
         public override void SetToDefaults()
         {
-            masterVolume.value = 1;
-            sfxVolume.value = 1;
-            musicVolume.value = 1;
-            environmentVolume.value = 1;
+            masterVolume.value = SettingDefaults.MasterVolume;
+            sfxVolume.value = SettingDefaults.SfxVolume;
+            musicVolume.value = SettingDefaults.MusicVolume;
+            environmentVolume.value = SettingDefaults.EnvironmentVolume;
             
             SettingsManager.I.ApplyAudioSettings();
             
@@ -142,22 +142,22 @@ namespace UI.Screens.MainMenuScreen
         /// </summary>
         public override bool HasChanges()
         {
-            if (masterVolume.value != 1)
+            if (masterVolume.value != SettingDefaults.MasterVolume)
             {
                 return true;
             }
             
-            if (sfxVolume.value != 1)
+            if (sfxVolume.value != SettingDefaults.SfxVolume)
             {
                 return true;
             }
             
-            if (musicVolume.value != 1)
+            if (musicVolume.value != SettingDefaults.MusicVolume)
             {
                 return true;
             }
             
-            if (environmentVolume.value != 1)
+            if (environmentVolume.value != SettingDefaults.EnvironmentVolume)
             {
                 return true;
             }

@@ -194,7 +194,7 @@ namespace UI.Screens.PauseScreen
         {
             // The level id -2001 is treated specially: it returns via the previous level rather
             // than a scene restart.
-            if (SaveManager.I.Game.CurrentLevel == -2001)
+            if (SaveManager.I.Game.CurrentLevel == GameManager.MENU_LEVEL_INDEX)
             {
                 GameManager.I.ChangeLevel(SaveManager.I.Game.PreviousLevel, -1, 0, StartGameStateType.MainMenu);
             }
