@@ -491,7 +491,7 @@ public class NPC : Pawn
     }
 
     /// <summary>
-    ///  Needs to be after default drops, since it mutates <see cref="productBountyEffects"/> EM-610
+    ///  Needs to be after default drops, since it mutates <see cref="productBountyEffects"/>
     /// </summary>
     private void CreateLootDropsFromBounty(Player player, 
         Dictionary<string, List<BountyEffectRecord>> productBountyEffects, int lootCount)
