@@ -74,14 +74,14 @@ namespace Rennotra.Achievements
             if (value == 0)
                 return;
 
-            var addValue = Mathf.Max(0, Value + value);
+            var newValue = Mathf.Max(0, Value + value);
 
             // Once at or above MaxValue, further increases are dropped with no events; decreases
             // still pass through.
-            if (Value < addValue && Value >= MaxValue)
+            if (Value < newValue && Value >= MaxValue)
                 return;
 
-            Value = Mathf.Min(addValue, MaxValue);
+            Value = Mathf.Min(newValue, MaxValue);
 
             // Dropping below the target clears completion, so the achievement can be completed
             // again later.

@@ -32,16 +32,16 @@ public class AbilitySoundCaster : AudioComponent
         }
     }
 
-    public void AddCastControl(AbilitySoundController _castController)
+    public void AddCastControl(AbilitySoundController controller)
     {
-        CastControllers.Add(_castController);
-        _castController.Setup(abilityStart, _nextCasterIndex, this);
-        GetNextIndex();
+        CastControllers.Add(controller);
+        controller.Setup(abilityStart, _nextCasterIndex, this);
+        AdvanceCasterIndex();
     }
 
-    public void RemoveCasterControl(AbilitySoundController _castController)
+    public void RemoveCasterControl(AbilitySoundController controller)
     {
-        CastControllers.Remove(_castController);
+        CastControllers.Remove(controller);
         // Removing a controller does not free its index; indices keep cycling.
         CastControllers.TrimExcess();
     }
@@ -108,7 +108,7 @@ public class AbilitySoundCaster : AudioComponent
     /// With 3 start clips, controllers get 0, 1, 2, 0, and so on. abilityStart needs at least one
     /// clip.
     /// </summary>
-    private void GetNextIndex()
+    private void AdvanceCasterIndex()
     {
         _nextCasterIndex = (_nextCasterIndex + 1) % abilityStart.Clips.Count;
     }

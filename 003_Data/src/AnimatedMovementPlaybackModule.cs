@@ -233,7 +233,7 @@ public class AnimatedMovementPlaybackModule
         // When the first point is special, waypoint 0 is only the play start, and loops never
         // return to it.
         int startIndex = ModuleOwner.FirstPointIsSpecial ? 1 : 0;
-        int bombResetIndex = ModuleOwner.FirstPointIsSpecial ? 2 : 1;
+        int indexAfterTeleport = ModuleOwner.FirstPointIsSpecial ? 2 : 1;
 
         if (isGoingForward)
         {
@@ -258,7 +258,7 @@ public class AnimatedMovementPlaybackModule
                         break;
                     case AnimationLoopMode.Teleport:
                         // Overwrites the start point set above with the teleport destination.
-                        toWaypointIndex = bombResetIndex;
+                        toWaypointIndex = indexAfterTeleport;
                         TeleportToWaypoint(startIndex);
                         break;
                 }
@@ -308,11 +308,11 @@ public class AnimatedMovementPlaybackModule
     /// </summary>
     private static AnimationCurve CreateSmoothCurve(float height = 1f)
     {
-        AnimationCurve m_cachedCurve = new AnimationCurve();
+        AnimationCurve smoothCurve = new AnimationCurve();
         
-        m_cachedCurve.AddKey(new Keyframe(0, 0, 0, 0));
-        m_cachedCurve.AddKey(new Keyframe(1, height, 0, 0));
+        smoothCurve.AddKey(new Keyframe(0, 0, 0, 0));
+        smoothCurve.AddKey(new Keyframe(1, height, 0, 0));
 
-        return m_cachedCurve;
+        return smoothCurve;
     }
 }

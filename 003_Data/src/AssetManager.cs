@@ -98,11 +98,11 @@ public class AssetManager : MonoBehaviour
         }, true, false);
     }
 
-    public static void LoadSpriteAsset(AssetReference address, Action<TMP_SpriteAsset> callBack = null)
+    public static void LoadSpriteAsset(AssetReference assetReference, Action<TMP_SpriteAsset> callBack = null)
     {
-        var first = GetAssetState(address.AssetGUID) == LoadedAssetState.None;
+        var first = GetAssetState(assetReference.AssetGUID) == LoadedAssetState.None;
 
-        LoadAsset<TMP_SpriteAsset>(address, spriteAsset =>
+        LoadAsset<TMP_SpriteAsset>(assetReference, spriteAsset =>
         {
             if (first) MaterialReferenceManager.AddSpriteAsset(TMP_TextUtilities.GetSimpleHashCode(spriteAsset.name), spriteAsset);
             callBack?.Invoke(spriteAsset);

@@ -34,9 +34,9 @@ public class AudioComponent : MonoBehaviour {
     /// <summary>
     /// Request Audio Manager
     /// </summary>
-    public virtual void OnInitialize(SoundManager getTheManager)
+    public virtual void OnInitialize(SoundManager manager)
     {
-        _manager = getTheManager;
+        _manager = manager;
     }
 
     /// <summary>

@@ -47,9 +47,9 @@ public class AudioStateControl : AudioComponent {
     /// <summary>
     /// Set Audio Listener
     /// </summary>
-    public override void OnInitialize(SoundManager getTheManager)
+    public override void OnInitialize(SoundManager manager)
     {
-        base.OnInitialize(getTheManager);
+        base.OnInitialize(manager);
         // Initialization assumes single player and the loading state until told otherwise.
         SetSingleplayer(true);
         // Loading sets SkipSelect on the manager, so OnInitialize needs the manager assigned

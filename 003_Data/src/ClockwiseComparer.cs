@@ -33,22 +33,22 @@ public class ClockwiseComparer : IComparer
             return 0;
         }
 
-        Vector3 arg = first - origin;
-        Vector3 arg2 = second - origin;
-        float num = (float)Mathf.Atan2(arg.x, arg.z);
-        float num2 = (float)Mathf.Atan2(arg2.x, arg2.z);
-        if (num < num2)
+        Vector3 firstOffset = first - origin;
+        Vector3 secondOffset = second - origin;
+        float firstAngle = Mathf.Atan2(firstOffset.x, firstOffset.z);
+        float secondAngle = Mathf.Atan2(secondOffset.x, secondOffset.z);
+        if (firstAngle < secondAngle)
         {
             return 1;
         }
 
-        if (num > num2)
+        if (firstAngle > secondAngle)
         {
             return -1;
         }
 
         // Equal angles: the nearer point is reported as 1.
-        if (arg.sqrMagnitude < arg2.sqrMagnitude)
+        if (firstOffset.sqrMagnitude < secondOffset.sqrMagnitude)
         {
             return 1;
         }

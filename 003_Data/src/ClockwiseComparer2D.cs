@@ -31,22 +31,22 @@ public class ClockwiseComparer2D : IComparer
             return 0;
         }
 
-        Vector2 arg = first - origin;
-        Vector2 arg2 = second - origin;
-        float num = (float)Mathf.Atan2(arg.x, arg.y);
-        float num2 = (float)Mathf.Atan2(arg2.x, arg2.y);
-        if (num < num2)
+        Vector2 firstOffset = first - origin;
+        Vector2 secondOffset = second - origin;
+        float firstAngle = Mathf.Atan2(firstOffset.x, firstOffset.y);
+        float secondAngle = Mathf.Atan2(secondOffset.x, secondOffset.y);
+        if (firstAngle < secondAngle)
         {
             return 1;
         }
 
-        if (num > num2)
+        if (firstAngle > secondAngle)
         {
             return -1;
         }
 
         // Equal angles: the nearer point is reported as 1.
-        if (arg.sqrMagnitude < arg2.sqrMagnitude)
+        if (firstOffset.sqrMagnitude < secondOffset.sqrMagnitude)
         {
             return 1;
         }

@@ -80,28 +80,28 @@ public class ConstructionUI : BillboardUI
 
             // The local function captures resourceInfo from the loop pass that called it, so the
             // override check applies that one slot's setting to every row.
-            void ApplyText((string[] spriteAssets, string[] confirmedAmount, string[] totalAmount) spriteAssets)
+            void ApplyText((string[] spriteAssets, string[] confirmedAmount, string[] totalAmount) columns)
             {
                 for (int j = 0; j < count; j++)
                 {
                     if (j == 0)
                     {
                         if (resourceInfo.overrideSprite != null && resourceInfo.overrideSprite.Enabled)
-                            text = $"<sprite=\"{spriteAssets.spriteAssets[j]}Overlay\" index=0>";
+                            text = $"<sprite=\"{columns.spriteAssets[j]}Overlay\" index=0>";
                         else
-                            text = $"{spriteAssets.confirmedAmount[j]}<size=50%>/{spriteAssets.totalAmount[j]}</size><sprite=\"{spriteAssets.spriteAssets[j]}Overlay\" index=0>";
+                            text = $"{columns.confirmedAmount[j]}<size=50%>/{columns.totalAmount[j]}</size><sprite=\"{columns.spriteAssets[j]}Overlay\" index=0>";
                     }
                     else
                     {
                         if (resourceInfo.overrideSprite != null && resourceInfo.overrideSprite.Enabled)
-                            text += $"<sprite=\"{spriteAssets.spriteAssets[j]}Overlay\" index=0>";
+                            text += $"<sprite=\"{columns.spriteAssets[j]}Overlay\" index=0>";
                         else
-                            text += $"<br>{spriteAssets.confirmedAmount[j]}<size=50%>/{spriteAssets.totalAmount[j]}</size><sprite=\"{spriteAssets.spriteAssets[j]}Overlay\" index=0>";
+                            text += $"<br>{columns.confirmedAmount[j]}<size=50%>/{columns.totalAmount[j]}</size><sprite=\"{columns.spriteAssets[j]}Overlay\" index=0>";
                     }
 
                     // The text is assigned only after all count overlay sprite assets have loaded,
                     // so no tag points at a missing asset.
-                    AssetManager.LoadSpriteAsset($"SpriteAssets/LevelResources/{spriteAssets.spriteAssets[j]}Overlay.asset", () =>
+                    AssetManager.LoadSpriteAsset($"SpriteAssets/LevelResources/{columns.spriteAssets[j]}Overlay.asset", () =>
                     {
                         amount++;
                         if (amount == count)

@@ -337,7 +337,7 @@ public class DebugPanel : MonoBehaviour
                 // The timeout starts at the first match and is not restarted by later matches, so
                 // the whole sequence must be entered within gamepadSequencePeriod real seconds.
                 if (!_processManager.Running(_gamepadPeriodProcess))
-                    _processManager.Run(_gamepadPeriodProcess, Run());
+                    _processManager.Run(_gamepadPeriodProcess, ResetSequenceAfterPeriod());
             }
             else
             {
@@ -359,7 +359,7 @@ public class DebugPanel : MonoBehaviour
     /// <summary>
     /// Uses realtime seconds so the window still expires when timeScale is zero or sped up.
     /// </summary>
-    private IEnumerator Run()
+    private IEnumerator ResetSequenceAfterPeriod()
     {
         yield return new WaitForSecondsRealtime(gamepadSequencePeriod);
         _gamepadSequenceIndex = 0;

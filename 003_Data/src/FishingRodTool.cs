@@ -137,7 +137,7 @@ public class FishingRodTool : Tool, IPoolable
         
         Quaternion startRotation = hookTransform.rotation;
 
-        IEnumerator ProcessFunction()
+        IEnumerator ThrowRoutine()
         {
             float t = 0f;
             // t may pass 1 on the last frame; the curve and rotation lerp clamp it.
@@ -152,7 +152,7 @@ public class FishingRodTool : Tool, IPoolable
             OnLineThrown();
         }
         
-        _processManager.Run(_throwProcess, ProcessFunction());
+        _processManager.Run(_throwProcess, ThrowRoutine());
     }
 
     private void ReelInAnimation()
@@ -167,7 +167,7 @@ public class FishingRodTool : Tool, IPoolable
     {
         ResetHook();
 
-        IEnumerator ProcessFunction()
+        IEnumerator FadeOutLine()
         {
             float t = 0;
             while (t < 1f)
@@ -179,7 +179,7 @@ public class FishingRodTool : Tool, IPoolable
         }
         
         // Runs on the same handle as the fade-in, so a reel replaces a still-running fade-in.
-        _processManager.Run(_reelProcess, ProcessFunction());
+        _processManager.Run(_reelProcess, FadeOutLine());
     }
 
     private void ResetHook()
@@ -200,7 +200,7 @@ public class FishingRodTool : Tool, IPoolable
         LineThrown();
         lineRenderer.enabled = true;
 
-        IEnumerator ProcessFunction()
+        IEnumerator FadeInLine()
         {
             float t = 0;
             while (t < 1f)
@@ -211,7 +211,7 @@ public class FishingRodTool : Tool, IPoolable
             }
         }
 
-        _processManager.Run(_reelProcess, ProcessFunction());
+        _processManager.Run(_reelProcess, FadeInLine());
 
         // From here LateUpdate keeps the line between rod end and hook.
         _follow = true;

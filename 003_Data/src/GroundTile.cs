@@ -156,9 +156,9 @@ public class GroundTile : LevelElement, ISetup, IExecutableElement
     }
 
     [CalledByEvent]
-    public void SetBiome(BiomeDataAssetReferenceLink loader)
+    public void SetBiome(BiomeDataAssetReferenceLink assetReferenceLink)
     {
-        SetBiome(loader.AssetReference);
+        SetBiome(assetReferenceLink.AssetReference);
     }
     
     public void SetBiome(AssetReferenceT<BiomeData> assetReference, bool visual = true, bool force = false, Action callback = null)
@@ -252,17 +252,16 @@ public class GroundTile : LevelElement, ISetup, IExecutableElement
         Bounds bounds = SurfaceMeshFilter.mesh.bounds;
         // Radius is half the smaller horizontal extent minus a 0.1 margin. A 4×4 footprint gives
         // 1.9, which keeps the cast from touching neighbouring tiles.
-        float largestDimension = Mathf.Min(bounds.size.x, bounds.size.z) * .5f - .1f;
+        float castRadius = Mathf.Min(bounds.size.x, bounds.size.z) * .5f - .1f;
 
         // On a spherical level "up" is the direction from the world origin, so the tile position
         // is assumed to be relative to a planet centred at the origin.
         Vector3 up = _sphericalSurface ? transform.position.normalized : Vector3.up;
 
-        Vector3 from = up;
-        Vector3 to = transform.position + from * bounds.size.y;
+        Vector3 to = transform.position + up * bounds.size.y;
         // The cast length covers the tile height plus the sphere radius, so objects near the top
         // of the mesh are still hit.
-        RaycastHit[] hits = Physics.SphereCastAll(transform.position, largestDimension, from, bounds.size.y + largestDimension);
+        RaycastHit[] hits = Physics.SphereCastAll(transform.position, castRadius, up, bounds.size.y + castRadius);
         for (int i = 0; i < hits.Length; i++)
         {
             Collider c = hits[i].collider;
@@ -281,12 +280,12 @@ public class GroundTile : LevelElement, ISetup, IExecutableElement
             if (!c.TryGetComponent(out Rigidbody rb)) continue;
             
             Transform t = rb.transform;
-            Vector3 toTo = to - t.position;
+            Vector3 toTarget = to - t.position;
 
-            float distance = toTo.magnitude;
+            float distance = toTarget.magnitude;
             // Bodies already at the top (within 0.1), or lying above the target point, are left
             // where they are.
-            if((distance <= 0.1f) || Vector3.Dot(from, toTo) < 0.0f) continue;
+            if((distance <= 0.1f) || Vector3.Dot(up, toTarget) < 0.0f) continue;
 
             // Lifts along the body's own up axis by its distance to the surface top. Rigidbody and
             // transform are both set so the physics and render positions match straight away.

@@ -125,9 +125,9 @@ public class InteractableFishingSpot : LevelElement, IInteractable, ISelectable
         {
             // Each fish comes back through a callback, so the list grows as loads finish, not in
             // record order.
-            AssetManager.I.Assets.FishingRepository.Get(record.Id, iFish =>
+            AssetManager.I.Assets.FishingRepository.Get(record.Id, fishEntity =>
             {
-                _fishEntities.Add(iFish);
+                _fishEntities.Add(fishEntity);
             });
         }
         
@@ -237,8 +237,7 @@ public class InteractableFishingSpot : LevelElement, IInteractable, ISelectable
         // blocked.
         player.Collider.enabled = false;
 
-        var standPoint = standPosition;
-        var targetPostion = standPoint.position;
+        var targetPostion = standPosition.position;
 
         var distance = (targetPostion - player.Movement.transform.position).magnitude;
 

@@ -577,12 +577,12 @@ public class ItemSave : SaveBase
 		}
 
 		ArmorData highestLevelArmor = loadedArmors[0];
-		foreach (ArmorData loadedTool in loadedArmors)
+		foreach (ArmorData loadedArmor in loadedArmors)
 		{
-			if (loadedTool != null && (highestLevelArmor == null || loadedTool.Level > highestLevelArmor.Level
+			if (loadedArmor != null && (highestLevelArmor == null || loadedArmor.Level > highestLevelArmor.Level
 				|| highestLevelArmor.LevelOverride > 0))
 			{
-				highestLevelArmor = loadedTool;
+				highestLevelArmor = loadedArmor;
 			}
 		}
 
@@ -593,10 +593,10 @@ public class ItemSave : SaveBase
 	{
 		for (int i = EquippedArmors.Count - 1; i >= 0; i--)
 		{
-			ArmorSaveData equippedTool = EquippedArmors[i];
-			if (equippedTool.Type == type)
+			ArmorSaveData equippedArmor = EquippedArmors[i];
+			if (equippedArmor.Type == type)
 			{
-				return equippedTool;
+				return equippedArmor;
 			}
 		}
 
@@ -642,12 +642,12 @@ public class ItemSave : SaveBase
 			{
 				SaveManager.I.Game.SetRefineryTier(RefineryType.TailorChestplate, chestplateTier);
 				// RefreshArmors slot 1 belongs to the chestplate and slot 2 to the helmet.
-				EventManager.Events.RefreshArmors[1].Invoke();
+				EventManager.Events.RefreshArmors[(int)ArmorType.Chestplate].Invoke();
 			}
 			if (helmetTier > highestTierHelmet)
 			{
 				SaveManager.I.Game.SetRefineryTier(RefineryType.TailorHelmet, helmetTier);
-				EventManager.Events.RefreshArmors[2].Invoke();
+				EventManager.Events.RefreshArmors[(int)ArmorType.Helmet].Invoke();
 			}
 
 			if (spawnArmors)
@@ -769,17 +769,17 @@ public class ItemSave : SaveBase
 			if (highestUnlockedArmors.ContainsKey(ArmorType.Chestplate))
 			{
 				// First throws if the highest armour's name is not in UnlockedArmors.
-				ArmorSaveData sameEquippedTool = UnlockedArmors.First(x => x.Key == highestUnlockedArmors[ArmorType.Chestplate].name);
+				ArmorSaveData highestArmorSave = UnlockedArmors.First(x => x.Key == highestUnlockedArmors[ArmorType.Chestplate].name);
 
 				for (int i = 0; i < EquippedArmors.Count; i++)
 				{
-					if (EquippedArmors[i].Type == ArmorType.Chestplate && EquippedArmors[i].Key != sameEquippedTool.Key)
+					if (EquippedArmors[i].Type == ArmorType.Chestplate && EquippedArmors[i].Key != highestArmorSave.Key)
 					{
 						// The equipped slot is replaced with the entry from UnlockedArmors itself,
 						// so both lists then hold the same object; the cache follows it.
 						equippedArmorsCache.Remove(EquippedArmors[i].Key);
-						EquippedArmors[i] = sameEquippedTool;
-						equippedArmorsCache[sameEquippedTool.Key] = sameEquippedTool;
+						EquippedArmors[i] = highestArmorSave;
+						equippedArmorsCache[highestArmorSave.Key] = highestArmorSave;
 						break;
 					}
 				}
@@ -787,15 +787,15 @@ public class ItemSave : SaveBase
 
 			if (highestUnlockedArmors.ContainsKey(ArmorType.Helmet))
 			{
-				ArmorSaveData sameEquippedTool = UnlockedArmors.First(x => x.Key == highestUnlockedArmors[ArmorType.Helmet].name);
+				ArmorSaveData highestArmorSave = UnlockedArmors.First(x => x.Key == highestUnlockedArmors[ArmorType.Helmet].name);
 
 				for (int i = 0; i < EquippedArmors.Count; i++)
 				{
-					if (EquippedArmors[i].Type == ArmorType.Helmet && EquippedArmors[i].Key != sameEquippedTool.Key)
+					if (EquippedArmors[i].Type == ArmorType.Helmet && EquippedArmors[i].Key != highestArmorSave.Key)
 					{
 						equippedArmorsCache.Remove(EquippedArmors[i].Key);
-						EquippedArmors[i] = sameEquippedTool;
-						equippedArmorsCache[sameEquippedTool.Key] = sameEquippedTool;
+						EquippedArmors[i] = highestArmorSave;
+						equippedArmorsCache[highestArmorSave.Key] = highestArmorSave;
 					}
 				}
 			}

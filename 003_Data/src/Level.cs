@@ -417,9 +417,9 @@ public class Level : MonoBehaviour
 
         if (!string.IsNullOrEmpty(planetData.MusicDataReference.AssetGUID))
         {
-            AssetManager.LoadAsset<MusicData>(planetData.MusicDataReference, md =>
+            AssetManager.LoadAsset<MusicData>(planetData.MusicDataReference, musicData =>
             {
-                SoundManager.I.Music.SelectPlaylist(md);
+                SoundManager.I.Music.SelectPlaylist(musicData);
                 musicLoaded = true;
             });
             
@@ -582,11 +582,11 @@ public class Level : MonoBehaviour
             PoolManager.CleanPools();
         }
         
-        int count2 = 0;
+        int pawnCount = 0;
 
         foreach (Pawn pawn in pawns)
         {
-            if (count2 >= pawnPositions.Length)
+            if (pawnCount >= pawnPositions.Length)
             {
                 break;
             }
@@ -600,13 +600,13 @@ public class Level : MonoBehaviour
 
                 // The w component carries 60 percent of the pawn's radius, taken from the skin's
                 // approximate radius or, when that is zero or less, the collider radius. Pawns
-                // without a skin are skipped, so only the first count2 entries are current for
+                // without a skin are skipped, so only the first pawnCount entries are current for
                 // this frame.
-                pawnPositions[count2++] = new Vector4(position.x, position.y, position.z, radius * 0.6f);
+                pawnPositions[pawnCount++] = new Vector4(position.x, position.y, position.z, radius * 0.6f);
             }
         }
         
-        Shader.SetGlobalInt(ShaderHash.PAWN_COUNT, count2);
+        Shader.SetGlobalInt(ShaderHash.PAWN_COUNT, pawnCount);
         // The whole 64-entry array is sent each frame; shaders should read only PAWN_COUNT
         // entries.
         Shader.SetGlobalVectorArray(ShaderHash.PAWN_POSITIONS, pawnPositions);
@@ -1231,8 +1231,8 @@ public class Level : MonoBehaviour
         {
             // Number of stages still to go. Example: 5 stage requirements with CurrentStage 2 runs
             // CompleteStage 3 times.
-            int currentStage = construction.StageRequirements.Length - construction.CurrentStage;
-            for(int it = 0; it < currentStage; it++)
+            int remainingStages = construction.StageRequirements.Length - construction.CurrentStage;
+            for(int i = 0; i < remainingStages; i++)
             {
                 construction.CompleteStage();
             }

@@ -579,23 +579,23 @@ public class LevelSave : SaveBase
         if (movableObjectsCache.ContainsKey(levelElementIndex))
             return movableObjectsCache[levelElementIndex];
 
-        MovableObjectSaveData pickupSaveData = new MovableObjectSaveData(levelElementIndex);
-        MovableObjects.Add(pickupSaveData);
-        movableObjectsCache.Add(levelElementIndex, pickupSaveData);
+        MovableObjectSaveData movableObjectSaveData = new MovableObjectSaveData(levelElementIndex);
+        MovableObjects.Add(movableObjectSaveData);
+        movableObjectsCache.Add(levelElementIndex, movableObjectSaveData);
 
         Save();
 
-        return pickupSaveData;
+        return movableObjectSaveData;
     }
     /// <summary>
     /// Creates the entry on first use; its scale then starts at zero until this sets it.
     /// </summary>
     public void UpdateMovableObject(int levelElementIndex, Vector3 scale, Vector3 position, Quaternion rotation)
     {
-        MovableObjectSaveData pickupSaveData = GetMovableObjectSaveData(levelElementIndex);
-        pickupSaveData.Scale = scale;
-        pickupSaveData.Position = position;
-        pickupSaveData.Rotation = rotation;
+        MovableObjectSaveData movableObjectSaveData = GetMovableObjectSaveData(levelElementIndex);
+        movableObjectSaveData.Scale = scale;
+        movableObjectSaveData.Position = position;
+        movableObjectSaveData.Rotation = rotation;
 
         Save();
     }

@@ -331,12 +331,12 @@ public class MultiplayerInteractable : MonoBehaviour, IInteractable
 
         // Must be computed before the player is added, because afterwards the player counts as
         // joined and the check fails.
-        bool sdf = IsLastOneNeeded(player);
+        bool isLastOneNeeded = IsLastOneNeeded(player);
         
         playersJoined.Add(player);
         ForbidToJoin(player);
 
-        if (sdf)
+        if (isLastOneNeeded)
         {
             OfferAllToInteract();
             // The button press that completes the group also fires the interaction, so the last

@@ -48,9 +48,9 @@ public class MusicSystem : AudioComponent
     
     #endregion
     
-    public override void OnInitialize(SoundManager getTheManager)
+    public override void OnInitialize(SoundManager manager)
     {
-        base.OnInitialize(getTheManager);
+        base.OnInitialize(manager);
         EventManager.Events.OnGamePaused.AddListener(OnGamePause);
         EventManager.Events.OnGameUnPaused.AddListener(OnGameUnpause);
         
@@ -252,10 +252,10 @@ public class MusicSystem : AudioComponent
     
     #region Crossfade Routines
     
-    private IEnumerator MusicFader(float target1, float target2, float time)
+    private IEnumerator MusicFader(float menuTargetVolume, float gameTargetVolume, float time)
     {
-        var current1 = _manager.Outputs.MenuMusic.volume;
-        var current2 = _manager.Outputs.GameMusic.volume;
+        var menuStartVolume = _manager.Outputs.MenuMusic.volume;
+        var gameStartVolume = _manager.Outputs.GameMusic.volume;
         var t = 0f;
         
         while (t < 1f)
@@ -264,8 +264,8 @@ public class MusicSystem : AudioComponent
             // finishes in one frame.
             t += Time.unscaledDeltaTime / time;
             
-            _manager.Outputs.MenuMusic.volume = Mathf.Lerp(current1, target1, _settings.fadeCurve.Evaluate(t));
-            _manager.Outputs.GameMusic.volume = Mathf.Lerp(current2, target2, _settings.fadeCurve.Evaluate(t));
+            _manager.Outputs.MenuMusic.volume = Mathf.Lerp(menuStartVolume, menuTargetVolume, _settings.fadeCurve.Evaluate(t));
+            _manager.Outputs.GameMusic.volume = Mathf.Lerp(gameStartVolume, gameTargetVolume, _settings.fadeCurve.Evaluate(t));
             
             yield return null;
         }
@@ -306,8 +306,8 @@ public class MusicSystem : AudioComponent
     
     private IEnumerator SharkAttackFadeIn()
     {
-        var current1 = _manager.Outputs.MenuMusic.volume;
-        var current2 = _manager.Outputs.GameMusic.volume;
+        var menuStartVolume = _manager.Outputs.MenuMusic.volume;
+        var gameStartVolume = _manager.Outputs.GameMusic.volume;
         var t = 0f;
         // The flag stays set while ducked, so later shark calls are ignored until
         // StopSharksRoutine restores the music.
@@ -317,8 +317,8 @@ public class MusicSystem : AudioComponent
         {
             // 0.1 s duck to silence.
             t += Time.unscaledDeltaTime / 0.1f;
-            _manager.Outputs.MenuMusic.volume = Mathf.Lerp(current1, 0f, _settings.fadeCurve.Evaluate(t));
-            _manager.Outputs.GameMusic.volume = Mathf.Lerp(current2, 0f, _settings.fadeCurve.Evaluate(t));
+            _manager.Outputs.MenuMusic.volume = Mathf.Lerp(menuStartVolume, 0f, _settings.fadeCurve.Evaluate(t));
+            _manager.Outputs.GameMusic.volume = Mathf.Lerp(gameStartVolume, 0f, _settings.fadeCurve.Evaluate(t));
             
             yield return null;
         }
@@ -327,8 +327,8 @@ public class MusicSystem : AudioComponent
     
     private IEnumerator SharkAttackEnd()
     {
-        var current1 = _manager.Outputs.MenuMusic.volume;
-        var current2 = _manager.Outputs.GameMusic.volume;
+        var menuStartVolume = _manager.Outputs.MenuMusic.volume;
+        var gameStartVolume = _manager.Outputs.GameMusic.volume;
         var t = 0f;
 
         // Scaled-time wait, so this hold stalls while the time scale is 0; the fade after it uses
@@ -341,8 +341,8 @@ public class MusicSystem : AudioComponent
             t += Time.unscaledDeltaTime / 0.6f;
             // Restores the volumes from the last MusicDynamics state, not the volumes held before
             // the duck.
-            _manager.Outputs.MenuMusic.volume = Mathf.Lerp(current1, _mainMenuVolume, _settings.fadeCurve.Evaluate(t));
-            _manager.Outputs.GameMusic.volume = Mathf.Lerp(current2, _gameplayVolume, _settings.fadeCurve.Evaluate(t));
+            _manager.Outputs.MenuMusic.volume = Mathf.Lerp(menuStartVolume, _mainMenuVolume, _settings.fadeCurve.Evaluate(t));
+            _manager.Outputs.GameMusic.volume = Mathf.Lerp(gameStartVolume, _gameplayVolume, _settings.fadeCurve.Evaluate(t));
             
             yield return null;
         }

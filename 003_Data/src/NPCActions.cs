@@ -71,9 +71,7 @@ public class NPCActions : PawnActions
                     switch (skin.Pawn)
                     {
                         case Player _:
-                            var player = (PawnSkin)attackable;
-                            
-                            if (!player.Pawn.State.Alive || player.Pawn.State.Teleporting)
+                            if (!skin.Pawn.State.Alive || skin.Pawn.State.Teleporting)
                             {
                                 break;
                             }
@@ -83,12 +81,10 @@ public class NPCActions : PawnActions
                         case NPC _:
                             // Should pursue any other npc of another gangs
                             
-                            var npc = (PawnSkin)attackable;
-                            
                             // Targets only NPCs of a different gang, and never friend-type NPCs.
-                            if (npc.Pawn != null 
-                                && npc.Pawn.Gang != _npc.Data.Gang 
-                                && npc.Pawn.Data.Type != PawnType.Friend) // No need to protect friends
+                            if (skin.Pawn != null 
+                                && skin.Pawn.Gang != _npc.Data.Gang 
+                                && skin.Pawn.Data.Type != PawnType.Friend) // No need to protect friends
                             {
                                 _nearbyTargets.Add((attackable, enemyCollider));
                             }

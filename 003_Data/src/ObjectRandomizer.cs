@@ -92,11 +92,11 @@ public class ObjectRandomizer : MonoBehaviour
         // Disable all first
         for (var i = objects.Count - 1; i >= 0; i--)
         {
-            var randomObj = objects[i];
+            var obj = objects[i];
 
-            if (randomObj != null)
+            if (obj != null)
             {
-                randomObj.SetActive(false);
+                obj.SetActive(false);
             }
         }
 
@@ -120,11 +120,11 @@ public class ObjectRandomizer : MonoBehaviour
     {
         for (var i = objects.Count - 1; i >= 0; i--)
         {
-            var randomObj = objects[i];
+            var obj = objects[i];
 
-            if (randomObj != null)
+            if (obj != null)
             {
-                randomObj.SetActive(false);
+                obj.SetActive(false);
             }
         }
 

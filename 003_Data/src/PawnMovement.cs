@@ -772,9 +772,9 @@ public class PawnMovement : PawnComponent
                 // Raycasting forward from the hit point finds the true hit point in these cases
                 if (hit.point == Vector3.zero)
                 {
-                    Vector3 cloestColliderUp = hit.collider.transform.up;
+                    Vector3 closestColliderUp = hit.collider.transform.up;
 
-                    Vector3 directionToSurface = Vector3.ProjectOnPlane(hit.collider.transform.position - pawnCenter, cloestColliderUp) - cloestColliderUp;
+                    Vector3 directionToSurface = Vector3.ProjectOnPlane(hit.collider.transform.position - pawnCenter, closestColliderUp) - closestColliderUp;
                     Vector3 forwardDirection = directionToSurface.normalized;
 
                     // The Raycast overwrites hit, so the height and distance checks below use the

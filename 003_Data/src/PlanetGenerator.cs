@@ -65,16 +65,8 @@ public class PlanetGenerator : MonoBehaviour
 		{
 			hexsphere.tileScale = tileScale;
 			hexsphere.detailLevel = tileDetailLevel;
-			Hexsphere hexsphere2 = hexsphere;
-			Hexsphere hexsphere3 = hexsphere;
-			Material[] array = new Material[1] { biomeData.SurfacePrimaryMaterial };
-			Material[] array3 = (hexsphere3.GroupMaterials_HexExtruded = array);
-			hexsphere2.GroupMaterials_Hex = array3;
-			Hexsphere hexsphere4 = hexsphere;
-			Hexsphere hexsphere5 = hexsphere;
-			array = new Material[1] { biomeData.SurfacePrimaryMaterial };
-			array3 = (hexsphere5.GroupMaterials_PentExtruded = array);
-			hexsphere4.GroupMaterials_Pent = array3;
+			hexsphere.GroupMaterials_Hex = hexsphere.GroupMaterials_HexExtruded = new Material[1] { biomeData.SurfacePrimaryMaterial };
+			hexsphere.GroupMaterials_Pent = hexsphere.GroupMaterials_PentExtruded = new Material[1] { biomeData.SurfacePrimaryMaterial };
 			hexsphere.BuildPlanet(tileHolder);
 			UpdatePlanet(seed);
 		});
@@ -91,22 +83,22 @@ public class PlanetGenerator : MonoBehaviour
 		MaterialPropertyBlock materialPropertyBlock = new MaterialPropertyBlock();
 		// Noise is mapped to 0..1, and values above this become water. With waterLevel 0.1, the
 		// top 10% of noise is water.
-		float num = 1f - waterLevel;
+		float waterThreshold = 1f - waterLevel;
 		// waterFill 0 puts water at extrusion.min, and 1 puts it at the curve height of the shore.
-		float height = Mathf.Lerp(extrusion.min, Mathf.Lerp(extrusion.max, extrusion.min, extrusionCurve.Evaluate(num)), waterFill);
-		bool flag = false;
+		float height = Mathf.Lerp(extrusion.min, Mathf.Lerp(extrusion.max, extrusion.min, extrusionCurve.Evaluate(waterThreshold)), waterFill);
+		bool snapToStep = false;
 		if (extrusionStep > 0f)
 		{
-			flag = true;
+			snapToStep = true;
 			// With step 0.5, a height of 3.7 snaps to 3.5.
 			height = Mathf.Round(height / extrusionStep) * extrusionStep;
 		}
-		for (int num2 = hexsphere.tiles.Count - 1; num2 >= 0; num2--)
+		for (int i = hexsphere.tiles.Count - 1; i >= 0; i--)
 		{
-			Tile tile = hexsphere.tiles[num2];
+			Tile tile = hexsphere.tiles[i];
 			Renderer tileRenderer = tile.tileRenderer;
-			float num3 = (simplexNoise.Evaluate(tile.transform.position * noiseScale + noiseOffset) + 1f) * 0.5f;
-			if (num3 > num)
+			float noise = (simplexNoise.Evaluate(tile.transform.position * noiseScale + noiseOffset) + 1f) * 0.5f;
+			if (noise > waterThreshold)
 			{
 				tileRenderer.GetPropertyBlock(materialPropertyBlock);
 				materialPropertyBlock.SetColor(ShaderHash.COLOR, Color.cyan);
@@ -115,16 +107,16 @@ public class PlanetGenerator : MonoBehaviour
 				continue;
 			}
 			tileRenderer.GetPropertyBlock(materialPropertyBlock);
-			materialPropertyBlock.SetColor(ShaderHash.COLOR, new Color(num3, num3, num3));
+			materialPropertyBlock.SetColor(ShaderHash.COLOR, new Color(noise, noise, noise));
 			tileRenderer.SetPropertyBlock(materialPropertyBlock);
-			float time = extrusionCurve.Evaluate(num3);
-			if (flag)
+			float heightFactor = extrusionCurve.Evaluate(noise);
+			if (snapToStep)
 			{
 				// This rounds the curve value, which feeds the lerp, not the final height. So the
 				// step is in 0..1 units here.
-				time = Mathf.Round(time / extrusionStep) * extrusionStep;
+				heightFactor = Mathf.Round(heightFactor / extrusionStep) * extrusionStep;
 			}
-			tile.SetExtrusionHeight(Mathf.Lerp(extrusion.max, extrusion.min, time));
+			tile.SetExtrusionHeight(Mathf.Lerp(extrusion.max, extrusion.min, heightFactor));
 		}
 	}
 }

@@ -181,9 +181,9 @@ public class PlayerInventory : PawnInventory
 
     private void SpawnArmors()
     {
-        for (var _i = System.Enum.GetValues(typeof(ArmorType)).Length - 1; _i >= 0; _i--)
+        for (var i = System.Enum.GetValues(typeof(ArmorType)).Length - 1; i >= 0; i--)
         {
-            var type = (ArmorType)_i;
+            var type = (ArmorType)i;
 
             var save = SaveManager.I.Items.GetArmorEquipped(type);
             if (save != null)

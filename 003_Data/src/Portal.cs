@@ -110,7 +110,7 @@ public class Portal : LevelElement, ISavableElement
 	{
 		// Runs after the base initialisation. It keeps the portal closed until its construction is
 		// complete.
-		onInitialized = (Action)Delegate.Combine(onInitialized, (Action)delegate
+		onInitialized += () =>
 		{
 			if (!connectedConstruction.Enabled)
 			{
@@ -130,7 +130,7 @@ public class Portal : LevelElement, ISavableElement
 				}
 				connectedConstruction.Value.OnCompleted.AddListener(OnConnectedConstructionCompleted);
 			}
-		});
+		};
 		base.Initialize(level, onInitialized);
 	}
 
@@ -153,13 +153,13 @@ public class Portal : LevelElement, ISavableElement
 		}
 		_activated = false;
 		GetComponentInChildren<MultiplayerInteractable>().Enable();
-		foreach (Player item in base.Level.Players.Where((Player player) => player))
+		foreach (Player player in base.Level.Players.Where((Player player) => player))
 		{
-			item.Controls.Enable();
-			item.State.Teleporting = false;
-			if (playPawnTeleportAnimation && item.SkinSet)
+			player.Controls.Enable();
+			player.State.Teleporting = false;
+			if (playPawnTeleportAnimation && player.SkinSet)
 			{
-				item.Skin.Animator.SetInteger(AnimHash.EffectType, 0);
+				player.Skin.Animator.SetInteger(AnimHash.EffectType, 0);
 			}
 		}
 	}
@@ -184,9 +184,9 @@ public class Portal : LevelElement, ISavableElement
 		{
 			onTeleportStarted.Invoke();
 		}
-		catch (Exception arg)
+		catch (Exception e)
 		{
-			Debug.LogError($"Portal's OnTeleportStarted event is broken ({base.Level.gameObject.name} - {base.gameObject.name}). Exception: {arg}", base.gameObject);
+			Debug.LogError($"Portal's OnTeleportStarted event is broken ({base.Level.gameObject.name} - {base.gameObject.name}). Exception: {e}", base.gameObject);
 		}
 		foreach (Player player in base.Level.Players)
 		{
@@ -194,25 +194,25 @@ public class Portal : LevelElement, ISavableElement
 		}
 		// Players move one after another, each over at most about 2 seconds. A copy is used
 		// because the list can change while yielding.
-		foreach (Player player2 in base.Level.Players.ToList())
+		foreach (Player player in base.Level.Players.ToList())
 		{
-			if ((bool)player2)
+			if (player)
 			{
-				yield return Dissolve(player2);
+				yield return Dissolve(player);
 			}
 		}
 		if (portalSound)
 		{
 			SoundManager.I.ConstructionAction(SoundManager.ConstructionSoundType.Portal, base.gameObject);
 		}
-		if ((bool)animator && base.gameObject.activeInHierarchy)
+		if (animator && base.gameObject.activeInHierarchy)
 		{
 			animator.SetTrigger(AnimHash.Open);
 		}
 		this.OnTeleporting?.Invoke();
-		foreach (Player player3 in LevelManager.I.CurrentLevel.Players)
+		foreach (Player player in LevelManager.I.CurrentLevel.Players)
 		{
-			InventoryScreen inventoryScreen = player3.PlayerCanvas.Screens.InventoryScreen;
+			InventoryScreen inventoryScreen = player.PlayerCanvas.Screens.InventoryScreen;
 			if (inventoryScreen != null && inventoryScreen.Opened)
 			{
 				inventoryScreen.Close();
@@ -234,9 +234,8 @@ public class Portal : LevelElement, ISavableElement
 			if (waitForScreenToLoad)
 			{
 				ui.PreLoadUI(screenToShow.Value);
-				GameScreen value;
 				// Waits every frame until the screen is registered and loaded. It never times out.
-				while (!ui.Screens.TryGetValue(screenToShow.Value, out value) || !value.Loaded)
+				while (!ui.Screens.TryGetValue(screenToShow.Value, out GameScreen screen) || !screen.Loaded)
 				{
 					yield return null;
 				}

@@ -136,10 +136,9 @@ public class Refinery : Building
                         continue;
                     }
                     listeningResources.Add(t);
-                    int t1 = (int) t;
                     // Subscribes the UI refresh handler once for each distinct resource type. The
                     // duplicate check above keeps one subscription per type.
-                    EventManager.Events.RefreshResources[t1].AddListener(UpdateUIButtonsAndProducts);
+                    EventManager.Events.RefreshResources[(int) t].AddListener(UpdateUIButtonsAndProducts);
                 }
             }
         }

@@ -226,13 +226,13 @@ public class RefineryCore
 
             AmountQueued--;
 
-            ProductInfo[] products2 = refinery.Data.GetProductsCurrent();
-            if (!products2.IsNullOrEmpty() && products2[0] != null)
+            ProductInfo[] currentProducts = refinery.Data.GetProductsCurrent();
+            if (!currentProducts.IsNullOrEmpty() && currentProducts[0] != null)
             {
                 foreach (BillboardUI billboard in refinery.GetAllBillboardEntities())
                 {
                     if (billboard is RefineryUI refineryUI)
-                        refineryUI.SetAmount(AmountQueued * products2[0].amount);
+                        refineryUI.SetAmount(AmountQueued * currentProducts[0].amount);
                 }
             }
         }
@@ -567,20 +567,20 @@ public class RefineryCore
                     // arrived. This way both sets are gathered into the same list.
                     if (amount == length)
                     {
-                        var products2 = refinery.Data.GetProductsForAdCurrent();
-                        if (products2 != null)
+                        var adProducts = refinery.Data.GetProductsForAdCurrent();
+                        if (adProducts != null)
                         {
-                            int adLength = products2.Length;
+                            int adLength = adProducts.Length;
                             int adAmount = 0;
-                            for (int adIndex = 0; adIndex < products2.Length; adIndex++)
+                            for (int adIndex = 0; adIndex < adProducts.Length; adIndex++)
                             {
-                                AssetData.GetProductData(products2[adIndex].productKey, AssetData.GetType(products2[adIndex].productKey), productData2 =>
+                                AssetData.GetProductData(adProducts[adIndex].productKey, AssetData.GetType(adProducts[adIndex].productKey), adProductData =>
                                 {
                                     adAmount++;
-                                    ResourceData resourceData2 = productData2.ResourceData;
-                                    if (resourceData2)
+                                    ResourceData adResourceData = adProductData.ResourceData;
+                                    if (adResourceData)
                                     {
-                                        ResourceType resourceType = resourceData2.Type;
+                                        ResourceType resourceType = adResourceData.Type;
                                         if (!resourceTypes.Contains(resourceType))
                                             resourceTypes.Add(resourceType);
                                     }

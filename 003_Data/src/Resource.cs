@@ -331,18 +331,14 @@ public class Resource : LevelElement, IAttackable, ISavableElement, IPoolable, I
 
     public void Damage(float damage, AttackType attackType, Pawn attacker)
     {
-        bool wrong = true;
         ToolData attackerToolData = attacker.Inventory.Tool.ToolData;
-        if (wrong)
+        if (attacker is Player player)
         {
-            if (attacker is Player player)
+            if (attackerToolData.Level < resourceData.RequiredToolLevel)
             {
-                if (attackerToolData.Level < resourceData.RequiredToolLevel)
-                {
-                    HitAnimation(IdleAnimation);
-                    HandleToolInfo(player);
-                    return;
-                }
+                HitAnimation(IdleAnimation);
+                HandleToolInfo(player);
+                return;
             }
         }
         Gather(damage, attacker, attackType, attackerToolData);
@@ -608,9 +604,8 @@ public class Resource : LevelElement, IAttackable, ISavableElement, IPoolable, I
                 string spriteContent = $"+{dropAmount}<sprite=\"{resourceData.SpriteAsset}Overlay\" index=0>";
 
                 // Non-player pawns returned earlier, so pawn is a Player here.
-                Player cameraKO = (Player)pawn;
-                PlayerCameraController camera = cameraKO.CameraController;
-                Level.SpawnWorldPopup(text: spriteContent, position: spawnPosition, rotation: camera.Rotation, layer: camera.gameObject.layer, player: cameraKO);
+                PlayerCameraController camera = player.CameraController;
+                Level.SpawnWorldPopup(text: spriteContent, position: spawnPosition, rotation: camera.Rotation, layer: camera.gameObject.layer, player: player);
             });
         });
     }

@@ -85,8 +85,8 @@ public class SettingsContent : MonoBehaviour
         if(SaveManager.I.Settings.MusicMuted)
         {
             float v = SaveManager.I.Settings.MusicVolume;
-            var v2 = v <= 0;
-            AdjustMusic(v2 ? 0.2f : v, v2);
+            var noSavedVolume = v <= 0;
+            AdjustMusic(noSavedVolume ? 0.2f : v, noSavedVolume);
         } else
         {
             // Muting passes false so the saved volume stays for the next unmute.
@@ -100,8 +100,8 @@ public class SettingsContent : MonoBehaviour
         if (SaveManager.I.Settings.SoundMuted)
         {
             float v = SaveManager.I.Settings.SoundVolume;
-            var v2 = v <= 0;
-            AdjustSound(v2 ? 0.2f : v, v2);
+            var noSavedVolume = v <= 0;
+            AdjustSound(noSavedVolume ? 0.2f : v, noSavedVolume);
         }
         else
         {

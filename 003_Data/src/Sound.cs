@@ -273,13 +273,13 @@ public static class Sound
 	{
 		// Starts at infinity so the nearest player wins; with no players the result stays
 		// infinite.
-		float dis = Mathf.Infinity;
+		float nearest = Mathf.Infinity;
 		foreach (Player player in LevelManager.I.CurrentLevel.Players)
 		{
-			float _dis = Vector3.Distance(player.transform.position, position);
-			if (_dis < dis) dis = _dis;
+			float distance = Vector3.Distance(player.transform.position, position);
+			if (distance < nearest) nearest = distance;
 		}
-		return dis;
+		return nearest;
 	}
 	public static bool InAudibleRange(Vector3 position, float range)
 	{
@@ -295,9 +295,9 @@ public static class Sound
 		// InverseLerp runs from range down to 2, so volume is 0 at or beyond range and full at 2
 		// units or closer. With range 20 and the nearest player at 11, the factor is 0.5 and the
 		// result is half of maxVolume. Distances are clamped to the 0..1 factor.
-		var dis = Mathf.InverseLerp(range, 2, GetDistanceAsFloat(position));
+		var closeness = Mathf.InverseLerp(range, 2, GetDistanceAsFloat(position));
 
-		return Mathf.Lerp(0, maxVolume, dis);
+		return Mathf.Lerp(0, maxVolume, closeness);
 	}
 	
 
@@ -305,9 +305,9 @@ public static class Sound
 	{
 		// Same mapping as CoopAttenuate: silent at range, full volume within 2 units of the
 		// nearest player.
-		var dis = Mathf.InverseLerp(range, 2, GetDistanceAsFloat(position));
+		var closeness = Mathf.InverseLerp(range, 2, GetDistanceAsFloat(position));
 
-		return Mathf.Lerp(0, maxVolume, dis);
+		return Mathf.Lerp(0, maxVolume, closeness);
 	}
 
 	/// <summary>

@@ -342,13 +342,13 @@ public class Tool : MonoBehaviour, IPoolable
             return;
         }
 
-        (Collider, Vector3) tp =
+        (Collider, Vector3) grounded =
             EnvironmentManager.TransformFloatingPositionToGrounded(baseTransform, smashCenter, -baseTransform.up);
 
-        Vector3 result = tp.Item2;
+        Vector3 groundedPosition = grounded.Item2;
         Quaternion rotation =
-            tp.Item1 != null
-                ? tp.Item1.transform.rotation
+            grounded.Item1 != null
+                ? grounded.Item1.transform.rotation
                 : baseTransform.rotation;
 
         EffectManager.Spawn(new EffectBuilder
@@ -356,7 +356,7 @@ public class Tool : MonoBehaviour, IPoolable
             ToolData.HitVFX,
             new EffectSettings
             (
-                result,
+                groundedPosition,
                 rotation,
                 default,
                 default,
@@ -370,7 +370,7 @@ public class Tool : MonoBehaviour, IPoolable
             Modifiers.AllHitVFX,
             new EffectSettings
             (
-                result,
+                groundedPosition,
                 rotation,
                 default,
                 default,

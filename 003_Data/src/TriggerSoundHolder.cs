@@ -201,10 +201,10 @@ public class TriggerSoundHolder : MonoBehaviour
         if (!toggle)
             return;
 
-        animatedMovement.CallbackModule.OnFirstMovementStarted.AddListener(OnMovementFirstResoinse);
+        animatedMovement.CallbackModule.OnFirstMovementStarted.AddListener(OnMovementFirstResponse);
     }
 
-    void OnMovementFirstResoinse()
+    void OnMovementFirstResponse()
     {
         PlaySoundEvent(movementEvents.onFirst);
     }
@@ -373,5 +373,5 @@ public class TriggerSoundHolder : MonoBehaviour
     /// UnityEngine.Object converts to bool, so a destroyed component reads as false.
     /// </summary>
     public bool AnimatedMovementFound() => animatedMovement;
-    public bool AnimatedRotationtFound() => animatedRotation;
+    public bool AnimatedRotationFound() => animatedRotation;
 }

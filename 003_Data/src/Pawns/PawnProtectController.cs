@@ -85,9 +85,9 @@ namespace Pawns
         public void AddProtectee(Pawn pawn)
         {
             if(_activeProtectees.Contains(pawn)) return;
-            AssetManager.I.ProcessManager.StartCoroutine(ProcessAddingProeectee());
+            AssetManager.I.ProcessManager.StartCoroutine(ProcessAddingProtectee());
 
-            IEnumerator ProcessAddingProeectee()
+            IEnumerator ProcessAddingProtectee()
             {
                 yield return new WaitUntil(() => pawn.Initialized);
                 _activeProtectees.Add(pawn);

@@ -63,9 +63,7 @@ namespace UI.PerPlayerUI
 
     private ControlsOverlayButton CreateButton()
     {
-      var obj = Instantiate(buttonPrefab, transform);
-
-      return obj;
+      return Instantiate(buttonPrefab, transform);
     }
 
     /// <summary>

@@ -298,8 +298,8 @@ namespace UI.PerPlayerUI
                 var amount = $"<sprite=\"{data.SpriteAsset}Overlay\" index=0>";
                 // Remaining cost, for example cost 100 with 40 owned shows "60" plus the icon. The
                 // balance is read when the sprite loads, not when the method is called.
-                var tmp = "<size=29><color=black>" + MathExt.GetNumberWithSuffix(cost - SaveManager.I.Resources.GetTotal(CostType)) + amount + "</size></color>";
-                skinDescriptionTextParams.SetParameterValue("Param1", tmp);
+                var remainingCostText = "<size=29><color=black>" + MathExt.GetNumberWithSuffix(cost - SaveManager.I.Resources.GetTotal(CostType)) + amount + "</size></color>";
+                skinDescriptionTextParams.SetParameterValue("Param1", remainingCostText);
             });
 
             // Float cast avoids integer division: 40 / 100 gives 0.4 fill. This branch runs only

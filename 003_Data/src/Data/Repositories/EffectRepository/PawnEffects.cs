@@ -333,12 +333,12 @@ namespace Data.Repositories.EffectRepository
         
         private KeyValuePair<EffectApplicationContext, List<EffectEntity>> GetEffectInContext(string id)
         {
-            foreach (var activeeEffect in ActiveEffects)
+            foreach (var contextEffects in ActiveEffects)
             {
-                if (activeeEffect.Value.All(entity => entity.Id != id))
+                if (contextEffects.Value.All(entity => entity.Id != id))
                     continue;
                 
-                return activeeEffect;
+                return contextEffects;
             }
 
             return default;

@@ -26,7 +26,7 @@ namespace UI.Screens.MainMenuScreen
         /// </summary>
         private const float HoldTime = 1;
         private const float PaddingX = 15;
-        private float _t;
+        private float _heldTime;
         private bool _holding;
         private string _inputAction;
         private Player _player;
@@ -177,10 +177,10 @@ namespace UI.Screens.MainMenuScreen
             if (!_holding) return;
 
             // Unscaled time so hold progress advances while the game is paused.
-            _t += Time.unscaledDeltaTime;
-            holdProgressImage.fillAmount = _t / HoldTime;
+            _heldTime += Time.unscaledDeltaTime;
+            holdProgressImage.fillAmount = _heldTime / HoldTime;
 
-            if (Hold && _t >= HoldTime)
+            if (Hold && _heldTime >= HoldTime)
             {
                 // _holding is cleared before Perform so Update fires the callback only once per
                 // hold.
@@ -204,7 +204,7 @@ namespace UI.Screens.MainMenuScreen
         {
             if (!Interactable) return;
             if (!Hold) return;
-            _t = 0;
+            _heldTime = 0;
             _holding = true;
             HoldStart?.Invoke();
         }
@@ -224,7 +224,7 @@ namespace UI.Screens.MainMenuScreen
 
             // A release before the hold completes resets progress and reports HoldEnd without
             // firing the callback.
-            if (Hold && _t < HoldTime)
+            if (Hold && _heldTime < HoldTime)
             {
                 Reset();
                 HoldEnd?.Invoke();
@@ -246,7 +246,7 @@ namespace UI.Screens.MainMenuScreen
 
         public void Reset()
         {
-            _t = 0;
+            _heldTime = 0;
             holdProgressImage.fillAmount = 0;
         }
 

@@ -100,15 +100,15 @@ namespace UI.Screens.MainMenuScreen
             SettingsManager.I.ApplyAudioSettings();
 
             // Example: a normalized value of 0.5 gives X = 65 and Y = 0.65.
-            var sensitivitySpan = Mathf.Lerp(SensitivityMinX, SensitivityMaxX, cameraSensitivity.normalizedValue);
-            var sensitivityBase = Mathf.Lerp(SensitivityMinY, SensitivityMaxY, cameraSensitivity.normalizedValue);
+            var sensitivityX = Mathf.Lerp(SensitivityMinX, SensitivityMaxX, cameraSensitivity.normalizedValue);
+            var sensitivityY = Mathf.Lerp(SensitivityMinY, SensitivityMaxY, cameraSensitivity.normalizedValue);
 
-            var vecSens = new Vector2(sensitivitySpan, sensitivityBase);
+            var sensitivity = new Vector2(sensitivityX, sensitivityY);
 
             var invertXValue = invertXAxis.isOn;
             var invertYValue = invertYAxis.isOn;
 
-            Save.SetCameraSensitivity(vecSens);
+            Save.SetCameraSensitivity(sensitivity);
             Save.SetCameraDirectionX(invertXValue);
             Save.SetCameraDirectionY(invertYValue);
             Save.ToggleCameraShake(cameraShake.isOn);
@@ -134,7 +134,7 @@ namespace UI.Screens.MainMenuScreen
         {
             // Default X sensitivity is 50, which is (50 - 30) / 70, about 0.286 normalized. The
             // display value is then Lerp(1, 10, 0.286), about 3.57, shown as "3.6".
-            var percentage = Mathf.InverseLerp(SensitivityMinX, SensitivityMaxX, 50);
+            var percentage = Mathf.InverseLerp(SensitivityMinX, SensitivityMaxX, SettingDefaults.SensitivityX);
             var value = Mathf.Lerp(1, 10, percentage);
 
             cameraSensitivity.normalizedValue = percentage;
@@ -208,7 +208,7 @@ namespace UI.Screens.MainMenuScreen
 
             // Sensitivity is compared through its one-decimal display text, so slider positions
             // that round to "3.6" all count as the default.
-            var percentage = Mathf.InverseLerp(SensitivityMinX, SensitivityMaxX, 50);
+            var percentage = Mathf.InverseLerp(SensitivityMinX, SensitivityMaxX, SettingDefaults.SensitivityX);
             var value = Mathf.Lerp(1, 10, percentage);
 
             return cameraSensitivityText.text != value.ToString("f1", CultureInfo.InvariantCulture);
@@ -248,14 +248,14 @@ namespace UI.Screens.MainMenuScreen
 
             cameraSensitivityText.text = value.ToString("f1", CultureInfo.InvariantCulture);
 
-            var sensitivitySpan = Mathf.Lerp(SensitivityMinX, SensitivityMaxX, cameraSensitivity.normalizedValue);
-            var sensitivityBase = Mathf.Lerp(SensitivityMinY, SensitivityMaxY, cameraSensitivity.normalizedValue);
+            var sensitivityX = Mathf.Lerp(SensitivityMinX, SensitivityMaxX, cameraSensitivity.normalizedValue);
+            var sensitivityY = Mathf.Lerp(SensitivityMinY, SensitivityMaxY, cameraSensitivity.normalizedValue);
 
-            var vecSens = new Vector2(sensitivitySpan, sensitivityBase);
+            var sensitivity = new Vector2(sensitivityX, sensitivityY);
 
             // Exact float comparison: any slider movement that changes either component counts as
             // a change.
-            OnFieldChanged(Save.CameraSensitivity != vecSens);
+            OnFieldChanged(Save.CameraSensitivity != sensitivity);
         }
 
         private void OnInvertXAxisChanged(bool invertXAxisValue) =>

@@ -94,7 +94,7 @@ namespace UI.Screens.MainMenuScreen
 
             windowModeToggle.onValueChanged.AddListener(OnWindowModeChange);
             ssaoToggle.onValueChanged.AddListener(OnSSAOChange);
-            bloomToggle.onValueChanged.AddListener(OnBloomhange);
+            bloomToggle.onValueChanged.AddListener(OnBloomChange);
             chromaticAbberationToggle.onValueChanged.AddListener(OnChromaticAbberationChange);
             colorGradeToggle.onValueChanged.AddListener(OnColorGradeChange);
             vignettaToggle.onValueChanged.AddListener(OnVignetteChange);
@@ -170,43 +170,43 @@ namespace UI.Screens.MainMenuScreen
             SettingsManager.I.ApplyResolution(newResolution);
 
             // Preset index 2 is the default. HasChanges checks the same value.
-            const int newQualitySetting = 2;
+            const int newQualitySetting = SettingDefaults.QualityTierIndex;
             Save.SetQualityTierIndex(newQualitySetting);
             SettingsManager.I.ApplyQualityTier(newQualitySetting);
 
-            const int newFrameRate = 60;
+            const int newFrameRate = SettingDefaults.Fps;
             Save.SetFrameRate(newFrameRate);
             SettingsManager.I.ApplyFrameRate(newFrameRate);
 
-            const bool newWindowMode = false;
+            const bool newWindowMode = SettingDefaults.WindowMode;
             Save.SetWindowMode(newWindowMode);
             SettingsManager.I.ApplyScreenMode(newWindowMode);
 
-            const bool newSSAO = true;
+            const bool newSSAO = SettingDefaults.SSAO;
             Save.SetSSAO(newSSAO);
             SettingsManager.I.ApplySSAO(newSSAO);
 
-            var vSyncValue = false;
+            var vSyncValue = SettingDefaults.VSync;
             Save.SetVSync(vSyncValue);
             SettingsManager.I.ApplyVSync(vSyncValue);
 
-            const bool newBloom = false;
+            const bool newBloom = SettingDefaults.Bloom;
             Save.SetBloom(newBloom);
             SettingsManager.I.ApplyBloom(newBloom);
 
-            const bool newChromaticAb= true;
+            const bool newChromaticAb= SettingDefaults.ChromaticAbberation;
             Save.SetChromaticAbberation(newChromaticAb);
             SettingsManager.I.ApplyChromaticAbberation(newChromaticAb);
 
-            const bool newColorGrade = true;
+            const bool newColorGrade = SettingDefaults.ColorGrade;
             Save.SetColorGrade(newColorGrade);
             SettingsManager.I.ApplyColorGrade(newColorGrade);
 
-            const bool newVignette = true;
+            const bool newVignette = SettingDefaults.Vignette;
             Save.SetVignette(newVignette);
             SettingsManager.I.ApplyVignette(newVignette);
 
-            const bool newLensDistortion = true;
+            const bool newLensDistortion = SettingDefaults.LensDistortion;
             Save.SetLensDistortion(newLensDistortion);
             SettingsManager.I.ApplyLensDistortion(newLensDistortion);
 
@@ -254,7 +254,7 @@ namespace UI.Screens.MainMenuScreen
                 return true;
             }
 
-            if (GetFrameRate() != 60)
+            if (GetFrameRate() != SettingDefaults.Fps)
             {
                 return true;
             }
@@ -299,7 +299,7 @@ namespace UI.Screens.MainMenuScreen
                 return true;
             }
 
-            return graphicsPreset.SelectedOptionIndex != 2;
+            return graphicsPreset.SelectedOptionIndex != SettingDefaults.QualityTierIndex;
         }
 
         public override void SetSavedValues()
@@ -412,9 +412,8 @@ namespace UI.Screens.MainMenuScreen
         {
             // The cast truncates, so the slider is expected to sit on whole numbers. Example: with
             // 4 rates, a normalized value of 1/3 gives index 1, which is 60.
-            var indx = (int)Mathf.Lerp(0, frameRates.Length - 1, frameRateSlider.normalizedValue);
-            var newFrameRate = frameRates[indx];
-            return newFrameRate;
+            var index = (int)Mathf.Lerp(0, frameRates.Length - 1, frameRateSlider.normalizedValue);
+            return frameRates[index];
         }
 
         private void OnWindowModeChange(bool value)
@@ -425,7 +424,7 @@ namespace UI.Screens.MainMenuScreen
         }
 
         private void OnSSAOChange(bool value) => OnFieldChanged(value != Save.SSAO);
-        private void OnBloomhange(bool value) => OnFieldChanged(value != Save.Bloom);
+        private void OnBloomChange(bool value) => OnFieldChanged(value != Save.Bloom);
         private void OnChromaticAbberationChange(bool value) => OnFieldChanged(value != Save.ChromaticAbberation);
         private void OnColorGradeChange(bool value) => OnFieldChanged(value != Save.ColorGrade);
         private void OnVignetteChange(bool value) => OnFieldChanged(value != Save.Vignette);

@@ -200,7 +200,7 @@ namespace Data.Repositories.AbilityRepository.Entities
             _damageZoneEntities.ForEach(zone => zone.Start());
         }
 
-        protected static Transform FindClosestPlayer(NPC npc)
+        protected static Transform FindPlayerInAggroRange(NPC npc)
         {
             // Checks at most 8 colliders; players beyond those hits are not found.
             var hits = new Collider[8];

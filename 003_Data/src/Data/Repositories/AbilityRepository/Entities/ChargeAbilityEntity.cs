@@ -202,9 +202,9 @@ namespace Data.Repositories.AbilityRepository.Entities
 
             var marker = PoolManager.Spawn(Record.HitMarker, 1, 1, 0, true, true);
 
-            var chargeQueueMarker = marker.transform;
-            chargeQueueMarker.position = position;
-            chargeQueueMarker.rotation = rotation;
+            var markerTransform = marker.transform;
+            markerTransform.position = position;
+            markerTransform.rotation = rotation;
 
             var light = marker.GetComponent<UberLight>();
             if (light != null)
@@ -216,7 +216,7 @@ namespace Data.Repositories.AbilityRepository.Entities
             }
             else
             {
-                chargeQueueMarker.localScale = new Vector3(Record.DamageZone.Radius * 2, 15, Record.MaxDistance);
+                markerTransform.localScale = new Vector3(Record.DamageZone.Radius * 2, 15, Record.MaxDistance);
             }
 
             HitMarkers.Add(marker);
@@ -257,10 +257,10 @@ namespace Data.Repositories.AbilityRepository.Entities
 
             // Side and center rays reach 1 unit from the impact point; the caster ray reaches 3,
             // to catch walls between caster and zone.
-            return Physics.Raycast(leftRaycast, out _, 1, (int)Record.ImpactLayers) ||
-                   Physics.Raycast(centerRaycast, out _, 1, (int)Record.ImpactLayers) ||
-                   Physics.Raycast(rightRaycast, out _, 1, (int)Record.ImpactLayers) ||
-                   Physics.Raycast(casterFacingRaycast, out _, 3, (int)Record.ImpactLayers);
+            return Physics.Raycast(leftRaycast, out _, 1, Record.ImpactLayers) ||
+                   Physics.Raycast(centerRaycast, out _, 1, Record.ImpactLayers) ||
+                   Physics.Raycast(rightRaycast, out _, 1, Record.ImpactLayers) ||
+                   Physics.Raycast(casterFacingRaycast, out _, 3, Record.ImpactLayers);
         }
 
         private void Movement()
@@ -322,13 +322,13 @@ namespace Data.Repositories.AbilityRepository.Entities
 
             _detectedColliders.Add(targetCollider);
 
-            var hasTakenDamage = targetCollider.GetComponentInParent<IAttackable>();
-            if (hasTakenDamage == null)
+            var attackable = targetCollider.GetComponentInParent<IAttackable>();
+            if (attackable == null)
             {
                 return;
             }
 
-            caster.Combat.Attack(hasTakenDamage, AttackType.Ability);
+            caster.Combat.Attack(attackable, AttackType.Ability);
         }
     }
 }

@@ -83,7 +83,7 @@ namespace Data.Repositories.AbilityRepository.Entities
             {
                 // Chosen once per jump; the target is not re-picked if it dies, and a null target
                 // just skips following.
-                _target = FindClosestPlayer(npc);
+                _target = FindPlayerInAggroRange(npc);
             }
 
             var inAirTime = 0f;

@@ -54,7 +54,7 @@ namespace Data.Repositories.AbilityRepository.Entities
             _anticipationFinished = false;
             _cycles = 0;
 
-            _followTarget = FindClosestPlayer(npc);
+            _followTarget = FindPlayerInAggroRange(npc);
 
             Caster.Actions.FinishCurrentAction();            
 
