@@ -6,9 +6,9 @@ namespace Rennotra.ProcessManagement
     public interface ILateUpdate : IExecutableElement
     {
         /// <summary>
-        /// arg has the same meaning as in <see cref="IUpdate.OnUpdate"/>: false from the owner, true
+        /// force has the same meaning as in <see cref="IUpdate.OnUpdate"/>: false from the owner, true
         /// to skip the implementer's own availability check.
         /// </summary>
-        void OnLateUpdate(float deltaTime, bool arg = false);
+        void OnLateUpdate(float deltaTime, bool force = false);
     }
 }

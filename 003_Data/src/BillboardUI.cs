@@ -54,7 +54,7 @@ public class BillboardUI : LevelElement, ILateUpdate
         player.OnMovableObjectChange += OnPlayerMovableObjectChanged;
     }
 
-    public virtual void OnLateUpdate(float deltaTime, bool arg)
+    public virtual void OnLateUpdate(float deltaTime, bool force)
     {
         if (_playerCameraController)
             _cachedTransform.rotation = _playerCameraController.Rotation;

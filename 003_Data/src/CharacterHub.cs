@@ -56,7 +56,7 @@ public class CharacterHub : LevelElement,
         base.Initialize(level, onInitialized);
     }
     
-    public void OnLateUpdate(float deltaTime, bool arg)
+    public void OnLateUpdate(float deltaTime, bool force)
     {
         // Copies the camera rotation every late update so the billboard faces the player.
         if (billboard.Enabled)

@@ -447,7 +447,7 @@ public class CustomPawnSpawner : LevelElement, ISetup, IExecutableElement, IUpda
         _pawn.Kill(AttackType.None);
     }
 
-    public void OnUpdate(float deltaTime, bool arg)
+    public void OnUpdate(float deltaTime, bool force)
     {
         if (SpawnAvailable())
         {

@@ -188,7 +188,7 @@ public class CutsceneHandler : LevelElement, IUpdate, IExecutableElement
         cutscenePlaying = false;
     }
 
-    public void OnUpdate(float deltaTime, bool arg)
+    public void OnUpdate(float deltaTime, bool force)
     {
 	    if (cutsceneStarted)
 	        cutsceneInstance.OnUpdate();

@@ -342,7 +342,7 @@ public class Mountable : LevelElement,
     #endregion
 
     #region Processing
-    public void OnUpdate(float deltaTime, bool arg)
+    public void OnUpdate(float deltaTime, bool force)
     {
         if (!SkinSet)
             return;
@@ -400,7 +400,7 @@ public class Mountable : LevelElement,
         }
     }
 
-    public void OnLateUpdate(float deltaTime, bool arg)
+    public void OnLateUpdate(float deltaTime, bool force)
     {
         if (!SkinSet)
             return;
@@ -416,7 +416,7 @@ public class Mountable : LevelElement,
         billboard.Value.position = Skin.BillboardPoint.position;
     }
 
-    public void OnFixedUpdate(float fixedDeltaTime, bool arg)
+    public void OnFixedUpdate(float fixedDeltaTime, bool force)
     {
         if (!SkinSet)
             return;

@@ -379,7 +379,7 @@ public class MovableObject : LevelElement, ILateUpdate, IExecutableElement, IFix
         }
     }
 
-    public void OnLateUpdate(float deltaTime, bool arg)
+    public void OnLateUpdate(float deltaTime, bool force)
     {
         Vector3 transformPosition = transform.position;
         if (billboard != null)
@@ -454,7 +454,7 @@ public class MovableObject : LevelElement, ILateUpdate, IExecutableElement, IFix
         billboard.transform.SetPositionAndRotation(position, _playerCameraController.Rotation);
     }
 
-    public void OnFixedUpdate(float fixedDeltaTime, bool arg)
+    public void OnFixedUpdate(float fixedDeltaTime, bool force)
     {
         if (!Moving)
         {

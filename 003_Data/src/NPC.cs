@@ -114,10 +114,10 @@ public class NPC : Pawn
         );
     }
 
-    public override void OnLateUpdate(float deltaTime, bool arg)
+    public override void OnLateUpdate(float deltaTime, bool force)
     {
-        // When arg is true, the availability check is skipped and the update always runs.
-        if (!arg && !UpdateAvailable())
+        // When force is true, the availability check is skipped and the update always runs.
+        if (!force && !UpdateAvailable())
         {
             return;
         }
@@ -139,9 +139,9 @@ public class NPC : Pawn
         base.OnLateUpdate(deltaTime, true);
     }
 
-    public override void OnFixedUpdate(float fixedDeltaTime, bool arg)
+    public override void OnFixedUpdate(float fixedDeltaTime, bool force)
     {
-        if (!arg && !UpdateAvailable())
+        if (!force && !UpdateAvailable())
         {
             return;
         }

@@ -86,7 +86,7 @@ public class ObjectSpawner : LevelElement, IUpdate, IExecutableElement
 
     #region element functional
 
-    public virtual void OnUpdate(float deltaTime, bool arg)
+    public virtual void OnUpdate(float deltaTime, bool force)
     {
         if(SpawnAvailable())
         {

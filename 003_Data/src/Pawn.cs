@@ -15,7 +15,7 @@ using Pawns.Behaviours;
 
 /// <summary>
 /// Character root that owns its PawnComponents and drives them from the level's update, late update
-/// and fixed update ticks; work runs only while UpdateAvailable holds, unless the caller passes arg
+/// and fixed update ticks; work runs only while UpdateAvailable holds, unless the caller passes force
 /// as true.
 /// </summary>
 public class Pawn : LevelElement, IUpdate, IExecutableElement, ILateUpdate, IFixedUpdate, IPoolable, Interfaces.IPawnProtector
@@ -422,18 +422,18 @@ public class Pawn : LevelElement, IUpdate, IExecutableElement, ILateUpdate, IFix
         OnMovableObjectChange?.Invoke(null);
     }
 
-    public virtual void OnUpdate(float deltaTime, bool arg)
+    public virtual void OnUpdate(float deltaTime, bool force)
     {
-        if (!arg && !UpdateAvailable())
+        if (!force && !UpdateAvailable())
             return;
 
         for (int i = components.Length - 1; i >= 0; i--)
             components[i].OnUpdate(deltaTime);
     }
 
-    public virtual void OnLateUpdate(float deltaTime, bool arg)
+    public virtual void OnLateUpdate(float deltaTime, bool force)
     {
-        if (!arg && !UpdateAvailable())
+        if (!force && !UpdateAvailable())
             return;
 
         for (int i = components.Length - 1; i >= 0; i--)
@@ -456,9 +456,9 @@ public class Pawn : LevelElement, IUpdate, IExecutableElement, ILateUpdate, IFix
             billboard.Value.SetPositionAndRotation(Skin.BillboardPoint.position, _playerCameraController.Rotation);
     }
 
-    public virtual void OnFixedUpdate(float fixedDeltaTime, bool arg)
+    public virtual void OnFixedUpdate(float fixedDeltaTime, bool force)
     {
-        if(!arg && !UpdateAvailable())
+        if(!force && !UpdateAvailable())
             return;
 
         for (int i = components.Length - 1; i >= 0; i--)

@@ -30,7 +30,7 @@ public class PawnDropSpawner : ObjectSpawner
     /// <summary>
     /// Checks availability in the update. 
     /// </summary>
-    public override void OnUpdate(float deltaTime, bool arg)
+    public override void OnUpdate(float deltaTime, bool force)
     {
         if (!SpawnAvailable())
         {

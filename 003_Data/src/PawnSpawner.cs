@@ -180,7 +180,7 @@ public class PawnSpawner : LevelElement, IUpdate, IExecutableElement, IMultipleC
         Disable();
     }
 
-    public void OnUpdate(float deltaTime, bool arg)
+    public void OnUpdate(float deltaTime, bool force)
     {
         if (!SpawnAvailable())
             return;

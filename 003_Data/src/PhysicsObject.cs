@@ -136,10 +136,10 @@ public class PhysicsObject : LevelElement, IFixedUpdate, IExecutableElement
         rigidbody.velocity -= fixedDeltaTime * gravityMultiplier * Level.LevelSurfaceGravity * Vector3.up;
     }
 
-    public void OnFixedUpdate(float fixedDeltaTime, bool arg)
+    public void OnFixedUpdate(float fixedDeltaTime, bool force)
     {
         // fixedUpdate is null until Initialize has run, so calling this earlier throws.
-        fixedUpdate.Invoke(fixedDeltaTime, arg);
+        fixedUpdate.Invoke(fixedDeltaTime, force);
     }
 
     #endregion

@@ -188,7 +188,7 @@ public class Player : Pawn
         }
     }
 
-    public override void OnUpdate(float deltaTime, bool arg)
+    public override void OnUpdate(float deltaTime, bool force)
     {
         if (!UpdateAvailable()) return;
 
@@ -198,7 +198,7 @@ public class Player : Pawn
         base.OnUpdate(deltaTime, true);
     }
 
-    public override void OnLateUpdate(float deltaTime, bool arg)
+    public override void OnLateUpdate(float deltaTime, bool force)
     {
         if (UpdateAvailable())
         {

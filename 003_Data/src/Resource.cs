@@ -158,7 +158,7 @@ public class Resource : LevelElement, IAttackable, ISavableElement, IPoolable, I
         base.OnDisable();
     }
 
-    public void OnUpdate(float deltaTime, bool arg)
+    public void OnUpdate(float deltaTime, bool force)
     {
         CheckIdleAnimation();
     }

@@ -39,7 +39,7 @@ public class SignSpriteToggler : LevelElement, IFixedUpdate, IExecutableElement
         base.Initialize(level, onInitialized);
     }
 
-    public void OnFixedUpdate(float fixedDeltaTime, bool arg)
+    public void OnFixedUpdate(float fixedDeltaTime, bool force)
     {
         // This value is a squared distance, so a threshold of 3900 is reached at about 62.4 world
         // units.

@@ -119,7 +119,7 @@ public class TutorialArrow : LevelElement, IUpdate, IExecutableElement
         OnHide.Invoke();
     }
 
-    public void OnUpdate(float deltaTime, bool arg)
+    public void OnUpdate(float deltaTime, bool force)
     {
         if (!Initialized ||
             !billboard)

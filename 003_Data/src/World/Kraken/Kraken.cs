@@ -356,7 +356,7 @@ namespace World.Kraken
             Deactivate();
         }
 
-        public void OnUpdate(float deltaTime, bool arg)
+        public void OnUpdate(float deltaTime, bool force)
         {
             if (!Activated || !Alive) return;
 
@@ -377,7 +377,7 @@ namespace World.Kraken
             _processManager.Run(_activeAttackProcess, GetAttack());
         }
 
-        public void OnLateUpdate(float deltaTime, bool arg)
+        public void OnLateUpdate(float deltaTime, bool force)
         {
             if(!Activated || !Alive) return;
 

@@ -25,7 +25,7 @@ namespace World.Tutorial
         protected override void StartStep(Data.Tutorial.TutorialStepData stepData)
             => Pawns.Player.PlayerActions.AbilityEnabled = true;
 
-        public void OnUpdate(float deltaTime, bool arg)
+        public void OnUpdate(float deltaTime, bool force)
         {
             if (!Active)
                 return;

@@ -7,7 +7,7 @@ namespace World.Tutorial
     /// </summary>
     public class TutorialSprintStepTracker : TutorialStepTracker, IUpdate
     {
-        public void OnUpdate(float deltaTime, bool arg)
+        public void OnUpdate(float deltaTime, bool force)
         {
             if (!Active)
                 return;
