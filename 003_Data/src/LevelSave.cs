@@ -255,7 +255,7 @@ public class LevelSave : SaveBase
     {
         // A save whose file index is -400 is kept in memory only. Every mutator below still runs
         // but writes nothing to disk.
-        if (FileInfo.index == -400) return;
+        if (FileInfo.index == SaveManager.MemoryOnlyLevelFileIndex) return;
         base.Save();
     }
     #endregion

@@ -21,7 +21,7 @@ public class SaveManager : MonoBehaviour
     /// <summary>
     /// LevelSave keeps a save with this file index in memory only.
     /// </summary>
-    private const int MemoryOnlyLevelFileIndex = -400;
+    public const int MemoryOnlyLevelFileIndex = -400;
 
     /// <summary>
     /// GameManager's sentinel for the level shown behind the menu; on the first launch it is

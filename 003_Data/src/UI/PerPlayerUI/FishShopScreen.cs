@@ -295,10 +295,10 @@ namespace UI.PerPlayerUI
             AssetManager.LoadSpriteAsset($"SpriteAssets/LevelResources/{data.SpriteAsset}Overlay.asset", () =>
             {
 
-                var amount = $"<sprite=\"{data.SpriteAsset}Overlay\" index=0>";
+                var costIcon = $"<sprite=\"{data.SpriteAsset}Overlay\" index=0>";
                 // Remaining cost, for example cost 100 with 40 owned shows "60" plus the icon. The
                 // balance is read when the sprite loads, not when the method is called.
-                var remainingCostText = "<size=29><color=black>" + MathExt.GetNumberWithSuffix(cost - SaveManager.I.Resources.GetTotal(CostType)) + amount + "</size></color>";
+                var remainingCostText = "<size=29><color=black>" + MathExt.GetNumberWithSuffix(cost - SaveManager.I.Resources.GetTotal(CostType)) + costIcon + "</size></color>";
                 skinDescriptionTextParams.SetParameterValue("Param1", remainingCostText);
             });
 

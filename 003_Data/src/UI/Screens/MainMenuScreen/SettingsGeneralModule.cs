@@ -273,8 +273,8 @@ namespace UI.Screens.MainMenuScreen
         private void OnManualActionsChanged(bool manualActionsValue) =>
             OnFieldChanged(Save.ManualActionsEnabled != manualActionsValue);
 
-        private void OnMouseCameraToggle(bool manualActionsValue) =>
-            OnFieldChanged(Save.MouseCameraToggle != manualActionsValue);
+        private void OnMouseCameraToggle(bool mouseCameraValue) =>
+            OnFieldChanged(Save.MouseCameraToggle != mouseCameraValue);
 
         private void OnCameraShakeChanged(bool value) => OnFieldChanged(value != Save.CameraShake);
         private void OnHorizontalSplitScreenChanged(bool value) => OnFieldChanged(value != (Save.SplitScreenPreset == 1));
