@@ -1166,22 +1166,22 @@ public class Level : MonoBehaviour
         // Object is edge
         if (neighbourCount < tile.EdgeCount)
         {
-            tile.DepthIndex = 3;
+            tile.DepthIndex = (int)AmbienceControl.AmbienceState.Edge;
             return;
         }
 
         // check if neighbour is indeed an edge (which means that we are next to the edge)
         foreach (GroundTile neighbourGroundTile in tile.NeighbourGroundTiles)
         {
-            if (neighbourGroundTile.DepthIndex == 3)
+            if (neighbourGroundTile.DepthIndex == (int)AmbienceControl.AmbienceState.Edge)
             {
-                tile.DepthIndex = 2;
+                tile.DepthIndex = (int)AmbienceControl.AmbienceState.NearEdge;
                 return;
             }
         }
         
         // otherwise we are in the middle
-        tile.DepthIndex = 1;
+        tile.DepthIndex = (int)AmbienceControl.AmbienceState.Mainland;
     }
 
 
