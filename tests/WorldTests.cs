@@ -364,6 +364,30 @@ namespace Tests
         }
 
         [Fact]
+        public void AnAnimatedRotationStartsEachLegAfterItsDelayFromWhereItStoodAndAgainWhenPlayedAgain()
+        {
+            game.Play();
+            // To a quarter turn and back in a second each, half a second apart; played as its object is enabled.
+            var rotation = Boot.Component<AnimatedRotation>(Content("Rotation", Vector3.zero));
+            var playback = Boot.Get(rotation, "playbackModule");
+            Boot.Set(playback, "delayBeforeRotation", new ParticleSystem.MinMaxCurve(0.5f));
+            int legs = 0, plays = 0;
+            rotation.CallbackModule.OnRotationStarted.AddListener(() => legs++);
+            rotation.CallbackModule.OnFirstRotationStarted.AddListener(() => plays++);
+            rotation.gameObject.SetActive(true);
+            game.Tick();
+            Assert.Equal((1, 1), (legs, plays));
+
+            game.Until(() => legs == 2, 120, "the way back never started");
+            Assert.InRange(rotation.transform.localEulerAngles.y, 88f, 90.01f);
+            rotation.Stop();
+            rotation.Play();
+            game.Tick();
+            Assert.Equal((3, 2), (legs, plays));
+            game.Clean();
+        }
+
+        [Fact]
         public void ARaftRefineryRefusesTooLittleThenHasItsSpawnerMakeTheRaftAndAfterThatSpawnsItWithNoScreen()
         {
             var player = game.Play();

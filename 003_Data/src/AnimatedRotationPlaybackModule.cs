@@ -53,8 +53,8 @@ public class AnimatedRotationPlaybackModule
     private readonly AnimationCurve smoothCurve = CreateSmoothCurve();
 
     /// <summary>
-    /// Time advances before the rotation step, so the first frame after a leg starts already has
-    /// nonzero progress.
+    /// Time advances before the rotation step, so the first frame of a leg with no delay already
+    /// has nonzero progress.
     /// </summary>
     public void UpdatePlayback(float deltaTime)
     {
@@ -94,8 +94,7 @@ public class AnimatedRotationPlaybackModule
 
     private bool UpdateRotation(float deltaTime)
     {
-        // The delay is counted down here while rotationT still grows in IncreaseTime, so with
-        // TimeToTarget a long delay can leave little of the leg to animate.
+        // The delay is counted down here; IncreaseTime leaves rotationT alone until it is over.
         if (remainingDelay > 0)
         {
             remainingDelay -= deltaTime;
@@ -106,8 +105,8 @@ public class AnimatedRotationPlaybackModule
             }
         }
 
-        // Reset in SetNextTarget only through being false initially; once set it stays true, so
-        // these callbacks fire on the first leg after each fresh module only.
+        // Reset in SetNextTarget, so these callbacks fire as each leg starts, the first-rotation
+        // one on the first leg of each play.
         if (!hasMovementFromWaypointStarted)
         {
             hasMovementFromWaypointStarted = true;
@@ -155,7 +154,7 @@ public class AnimatedRotationPlaybackModule
 
     private void IncreaseTime(float deltaTime)
     {
-        if (duration > 0)
+        if (duration > 0 && remainingDelay <= 0)
         {
             rotationT += deltaTime / duration;
         }
@@ -165,6 +164,7 @@ public class AnimatedRotationPlaybackModule
     {
         completedWaypoints++;
         rotationT = 0;
+        hasMovementFromWaypointStarted = false;
         
         // On play with resetRotationOnPlay the start comes from the configured angle instead of
         // the transform, so the first leg always interpolates from that angle.
