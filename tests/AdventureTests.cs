@@ -1,4 +1,6 @@
 using System.Linq;
+using Data;
+using Data.Repositories.EffectRepository.Effects.Records;
 using Data.Repositories.FishRepository;
 using Data.Tutorial;
 using UI.PerPlayerUI.FishingMinigame;
@@ -300,6 +302,13 @@ namespace Tests
             game.Tick(30);
             // Half a second's ride at most 5 units a second, along the ground.
             Assert.InRange(Vector3.ProjectOnPlane(mount.transform.position - start, start.normalized).magnitude, 0.5f, 2.5f);
+            // Poison ground under the ridden mount, a layer it sees, poisons its rider.
+            var poison = PawnTests.Lava(player);
+            poison.transform.position = mount.transform.position - mount.transform.up * 0.1f;
+            poison.SetLayer(AssetManager.I.Assets.Layers.poison);
+            Boot.Set(Boot.Get(mount, "mountableData"), "visibleLayers", AssetManager.I.Assets.Layers.poison);
+            game.Until(() => player.Effects.Get<DebuffEffectRecord>().Any(debuff => debuff.DebuffType == PawnDebuffType.Poison), 60, "the poison never reached the rider");
+            Object.Destroy(poison);
             Raise(player, "ButtonRight");
             Assert.False(mount.Active);
             Assert.Null(player.CurrentMountable);
@@ -355,6 +364,8 @@ namespace Tests
             Assert.Equal(16 - 7, resources.GetResourceAmount(ResourceType.Coin));
             // The player, standing on its deck, rode along.
             Assert.True(Vector3.Distance(player.transform.position, end) < 1.5f, $"the player stayed at {player.transform.position}");
+            // On the deck the player moves by its vehicle movement.
+            Assert.Equal(MovementType.Vehicle, player.Movement.MovementType);
             game.Clean();
         }
 

@@ -161,7 +161,7 @@ public class MountableMovement : MountableComponent
 				{
 					Mountable.Pawn.Effects.AddDefaultDebuff(Data.PawnDebuffType.Fire);
 				}
-				else if(layers.lava.LayerMaskContainsLayer(groundLayer))
+				else if(layers.poison.LayerMaskContainsLayer(groundLayer))
 				{
 					Mountable.Pawn.Effects.AddDefaultDebuff(Data.PawnDebuffType.Poison);
 				}

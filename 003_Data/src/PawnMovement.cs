@@ -305,8 +305,7 @@ public class PawnMovement : PawnComponent
                     }
                 }
 
-                // Priority: Surface component, then the tile's biome, then the layer. The drivable
-                // layer maps to VehiclePuzzle and the puzzle layer to Vehicle.
+                // Priority: Surface component, then the tile's biome, then the layer.
                 if (surface)
                 {
                     SetMovementType(surface.MovementType);
@@ -321,11 +320,11 @@ public class PawnMovement : PawnComponent
                 }
                 else if (isVehicleDrivable)
                 {
-                    SetMovementType(MovementType.VehiclePuzzle);
+                    SetMovementType(MovementType.Vehicle);
                 }
                 else if (isVehiclePuzzle)
                 {
-                    SetMovementType(MovementType.Vehicle);
+                    SetMovementType(MovementType.VehiclePuzzle);
                 }
                 else
                 {
