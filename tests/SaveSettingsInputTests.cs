@@ -85,6 +85,9 @@ namespace Tests
             saves.CurrentLevel.EnqueueRefineryProducts(0, 1, 2);
             saves.CurrentLevel.EnqueueRefineryProducts(0, 2, 1);
             Assert.Equal(new[] { 1, 1, 2, -1 }, Enumerable.Range(0, 4).Select(_ => saves.CurrentLevel.DequeueRefineryProduct(0)));
+            // The save file's cipher keeps text that is not ASCII.
+            var service = new PCSaveService(saves);
+            Assert.Equal("Zoë", service.AESDecryption(service.AESEncryption("Zoë")));
             Assert.Empty(errors);
         }
 

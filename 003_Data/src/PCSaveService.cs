@@ -156,7 +156,7 @@ public class PCSaveService : ISaveService
 
     public byte[] AESEncryption(string dataText)
     {
-        byte[] bytes = Encoding.ASCII.GetBytes(dataText);
+        byte[] bytes = Encoding.UTF8.GetBytes(dataText);
 
         return AEScryptoProvider.CreateEncryptor(AEScryptoProvider.Key, AEScryptoProvider.IV).TransformFinalBlock(bytes, 0, bytes.Length);
     }
@@ -167,7 +167,7 @@ public class PCSaveService : ISaveService
 
         byte[] decryptedBytes = cryptoTransform.TransformFinalBlock(data, 0, data.Length);
 
-        return Encoding.ASCII.GetString(decryptedBytes);
+        return Encoding.UTF8.GetString(decryptedBytes);
     }
 
     public void DeleteSaveDirectory(string directoryPath)
