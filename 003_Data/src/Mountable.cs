@@ -484,6 +484,7 @@ public class Mountable : LevelElement,
 
         PoolManager.Return(mountableData.Prefab, this);
         PoolManager.Return(mountableData.SkinPrefab, Skin);
+        Skin = null;
         
         if (save)
         {
