@@ -81,8 +81,8 @@ public class PawnActions : PawnComponent
     void Reset()
     {
         ClearInteractions();
-        ExecuteAction(State.Idle);
         actionAvailable = true;
+        ExecuteAction(State.Idle);
     }
 
     /// <summary>
