@@ -964,7 +964,7 @@ public class SoundManager : MonoBehaviour
     {
         if (Time.unscaledTime > _resourceGatheredCooldown)
         {
-            Sound.PlaySound(last ? data.AssignedSound.lastBreakSound : data.AssignedSound.lastBreakSound, coords);
+            Sound.PlaySound(last ? data.AssignedSound.lastBreakSound : data.AssignedSound.breakSound, coords);
             _resourceGatheredCooldown = Time.unscaledTime + 0.02f;
         }
     }
