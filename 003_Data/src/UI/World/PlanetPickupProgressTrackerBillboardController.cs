@@ -14,10 +14,8 @@ namespace UI.World
         
         public void Initialize(PlanetPickupProgressTracker pickupProgressTracker, Action onEntityInitialized = null, AssetReference assetReferenceOverride = null)
         {
-            // The tracker is assigned after base initialization; any entity set up during that
-            // call gets a null tracker and shows "0%".
-            Initialize(onEntityInitialized, assetReferenceOverride);
             _pickupProgressTracker = pickupProgressTracker;
+            Initialize(onEntityInitialized, assetReferenceOverride);
         }
 
         protected override void SetupNewEntity(Player player, InputManagement.InputUser user)
