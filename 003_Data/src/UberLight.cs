@@ -207,12 +207,12 @@ public class UberLight : MonoBehaviour
             queueShadowCameraUpdate = false;
         }
 
-        // The reset flag is cleared after ResetLight runs. A request queued again inside
-        // ResetLight is overwritten in the same frame.
+        // The reset flag is cleared before ResetLight runs, so a request queued again inside
+        // ResetLight is retried next frame.
         if (queueLightReset)
         {
-            ResetLight();
             queueLightReset = false;
+            ResetLight();
         }
     }
 
@@ -308,6 +308,7 @@ public class UberLight : MonoBehaviour
         }
 
         UberShadowCam.Initialize();
+        shadowCameraInitialized = true;
     }
 
     private void CreateShadowCamera()
@@ -335,6 +336,7 @@ public class UberLight : MonoBehaviour
 
     private void RemoveShadowCamera()
     {
+        shadowCameraInitialized = false;
         // Destroy is deferred and only works in play mode. In edit mode the camera object has to
         // go through DestroyImmediate.
         if (Application.isPlaying)

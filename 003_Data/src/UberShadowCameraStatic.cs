@@ -22,6 +22,17 @@ public class UberShadowCameraStatic : MonoBehaviour
     }
 
     /// <summary>
+    /// Deactivation stops the coroutine; once Start has run, enabling starts it again.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (shadowCam != null)
+        {
+            StartCoroutine(RenderAtInterval());
+        }
+    }
+
+    /// <summary>
     /// The camera is enabled for one frame, then disabled. Initialize runs each cycle so changes to
     /// the light are picked up. Unlike the adaptive camera, the map is cleared to black.
     /// </summary>
