@@ -225,9 +225,9 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
 
                 var projectorLightColor = new Vector4(projectorLight.Color.r, projectorLight.Color.g, projectorLight.Color.b, projectorLight.Intesity);
 
-                // Projector properties here use the point layout (Falloff, Range, 0, 0).
-                // UpdateSingleLight writes the spot layout into the same array.
-                var projectorLightProperty = new Vector4(projectorLight.Falloff, projectorLight.Range, 0f, 0f);
+                // Projector properties use the spot layout (Angle, Softness, Falloff, Range), as
+                // UpdateSingleLight writes them into the same array.
+                var projectorLightProperty = new Vector4(projectorLight.Angle, projectorLight.Softness, projectorLight.Falloff, projectorLight.Range);
                 var projectorLightTexture = projectorLight.Texture;
 
                 projectorLightsPositions[i] = projectorLightPosition;
@@ -387,8 +387,8 @@ public class PointLightRenderer : GraphicsModule<PointLightRenderer>
 
                 Texture2D projectorLightTexture = pointLight.Texture;
 
-                // This uses the spot-style layout (Angle, Softness, Falloff, Range), unlike the
-                // (Falloff, Range, 0, 0) layout written by UpdateLights for the same array.
+                // This uses the spot-style layout (Angle, Softness, Falloff, Range), as UpdateLights
+                // does for the same array.
                 projectorLightsProperties[index] = new Vector4(pointLight.Angle, pointLight.Softness, pointLight.Falloff, pointLight.Range);
                 projectorLightsColors[index] = projectorLightColor;
                 // This replaces the single shared projector texture, which affects every
